@@ -1,0 +1,494 @@
+using System;
+using System.Collections;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
+using System.Threading;
+
+namespace POWERMICCTRLLib
+{
+    internal sealed partial class _IPowerMicIIEvents_EventProvider : _IPowerMicIIEvents_Event, IDisposable
+    {
+        /// <summary>
+        /// Null means no sink is attached. Each add_ method calls Init when it finds this null.
+        /// </summary>
+        private IConnectionPoint m_ConnectionPoint;
+
+        private IConnectionPointContainer m_ConnectionPointContainer;
+
+        /// <summary>
+        /// Sinks of all six event kinds, one per subscribed handler. This is null before the first
+        /// subscription and after the last removal.
+        /// </summary>
+        private ArrayList m_aEventSinkHelpers;
+
+        /// <summary>
+        /// Looks up the connection point of the microphone event interface named by this IID. It
+        /// runs lazily from the first add_, so constructing the provider opens no connection. It
+        /// also starts a new list.
+        /// </summary>
+        private void Init()
+        {
+            IConnectionPoint ppCP = null;
+            Guid riid = new Guid(new byte[16]
+            {
+                138, 141, 67, 130, 194, 244, 128, 69, 164, 241,
+                143, 144, 132, 163, 183, 180
+            });
+            m_ConnectionPointContainer.FindConnectionPoint(ref riid, out ppCP);
+            m_ConnectionPoint = (IConnectionPoint)ppCP;
+            m_aEventSinkHelpers = new ArrayList();
+        }
+
+        public void add_Connected(_IPowerMicIIEvents_ConnectedEventHandler handler)
+        {
+            bool lockTaken = false;
+            try
+            {
+                // Locks on this instance so Init, Advise and list updates don't interleave across
+                // threads. lockTaken makes the finally block call Exit only if Enter succeeded.
+                Monitor.Enter(this, ref lockTaken);
+                if (m_ConnectionPoint == null)
+                {
+                    Init();
+                }
+                // Each handler gets its own sink and Advise cookie, so removing one handler
+                // detaches only that sink.
+                _IPowerMicIIEvents_SinkHelper sinkHelper = new _IPowerMicIIEvents_SinkHelper();
+                int pdwCookie = 0;
+                // If Advise throws, the sink is never listed and the handler is not stored.
+                m_ConnectionPoint.Advise(sinkHelper, out pdwCookie);
+                sinkHelper.m_dwCookie = pdwCookie;
+                sinkHelper.m_ConnectedDelegate = handler;
+                m_aEventSinkHelpers.Add(sinkHelper);
+            }
+            finally
+            {
+                if (lockTaken)
+                {
+                    Monitor.Exit(this);
+                }
+            }
+        }
+
+        public void remove_Connected(_IPowerMicIIEvents_ConnectedEventHandler handler)
+        {
+            bool lockTaken = false;
+            try
+            {
+                Monitor.Enter(this, ref lockTaken);
+                // Nothing has been subscribed, or everything has been removed. A handler that
+                // matches no sink also changes nothing.
+                if (m_aEventSinkHelpers == null)
+                {
+                    return;
+                }
+                // Count is read before removal. A value of 1 means the matched sink is the last
+                // one of any kind, not just of Connected.
+                int count = m_aEventSinkHelpers.Count;
+                for (int i = 0; i < count; i++)
+                {
+                    _IPowerMicIIEvents_SinkHelper sinkHelper = (_IPowerMicIIEvents_SinkHelper)m_aEventSinkHelpers[i];
+                    // Sinks of other kinds have null here and are skipped. Only the first equal
+                    // delegate is removed, so a handler added twice needs two removals.
+                    if (sinkHelper.m_ConnectedDelegate == null || !sinkHelper.m_ConnectedDelegate.Equals(handler))
+                    {
+                        continue;
+                    }
+                    m_aEventSinkHelpers.RemoveAt(i);
+                    // The stored cookie tells the connection point which sink to drop. The break
+                    // that follows keeps the loop from indexing the shortened list.
+                    m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                    if (count <= 1)
+                    {
+                        // With no sinks left, the connection point is released and the list
+                        // dropped. The next add_ runs Init again.
+                        Marshal.ReleaseComObject(m_ConnectionPoint);
+                        m_ConnectionPoint = null;
+                        m_aEventSinkHelpers = null;
+                    }
+                    break;
+                }
+            }
+            finally
+            {
+                if (lockTaken)
+                {
+                    Monitor.Exit(this);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same steps as add_Connected, but only the Removed delegate is set.
+        /// </summary>
+        public void add_Removed(_IPowerMicIIEvents_RemovedEventHandler handler)
+        {
+            bool lockTaken = false;
+            try
+            {
+                Monitor.Enter(this, ref lockTaken);
+                if (m_ConnectionPoint == null)
+                {
+                    Init();
+                }
+                _IPowerMicIIEvents_SinkHelper sinkHelper = new _IPowerMicIIEvents_SinkHelper();
+                int pdwCookie = 0;
+                m_ConnectionPoint.Advise(sinkHelper, out pdwCookie);
+                sinkHelper.m_dwCookie = pdwCookie;
+                sinkHelper.m_RemovedDelegate = handler;
+                m_aEventSinkHelpers.Add(sinkHelper);
+            }
+            finally
+            {
+                if (lockTaken)
+                {
+                    Monitor.Exit(this);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same matching and release rules as remove_Connected, applied to the Removed delegate.
+        /// </summary>
+        public void remove_Removed(_IPowerMicIIEvents_RemovedEventHandler handler)
+        {
+            bool lockTaken = false;
+            try
+            {
+                Monitor.Enter(this, ref lockTaken);
+                if (m_aEventSinkHelpers == null)
+                {
+                    return;
+                }
+                int count = m_aEventSinkHelpers.Count;
+                for (int i = 0; i < count; i++)
+                {
+                    _IPowerMicIIEvents_SinkHelper sinkHelper = (_IPowerMicIIEvents_SinkHelper)m_aEventSinkHelpers[i];
+                    if (sinkHelper.m_RemovedDelegate == null || !sinkHelper.m_RemovedDelegate.Equals(handler))
+                    {
+                        continue;
+                    }
+                    m_aEventSinkHelpers.RemoveAt(i);
+                    m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                    if (count <= 1)
+                    {
+                        Marshal.ReleaseComObject(m_ConnectionPoint);
+                        m_ConnectionPoint = null;
+                        m_aEventSinkHelpers = null;
+                    }
+                    break;
+                }
+            }
+            finally
+            {
+                if (lockTaken)
+                {
+                    Monitor.Exit(this);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same steps as add_Connected. The sink forwards the button value it receives.
+        /// </summary>
+        public void add_ButtonPress(_IPowerMicIIEvents_ButtonPressEventHandler handler)
+        {
+            bool lockTaken = false;
+            try
+            {
+                Monitor.Enter(this, ref lockTaken);
+                if (m_ConnectionPoint == null)
+                {
+                    Init();
+                }
+                _IPowerMicIIEvents_SinkHelper sinkHelper = new _IPowerMicIIEvents_SinkHelper();
+                int pdwCookie = 0;
+                m_ConnectionPoint.Advise(sinkHelper, out pdwCookie);
+                sinkHelper.m_dwCookie = pdwCookie;
+                sinkHelper.m_ButtonPressDelegate = handler;
+                m_aEventSinkHelpers.Add(sinkHelper);
+            }
+            finally
+            {
+                if (lockTaken)
+                {
+                    Monitor.Exit(this);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same matching and release rules as remove_Connected, applied to the ButtonPress
+        /// delegate.
+        /// </summary>
+        public void remove_ButtonPress(_IPowerMicIIEvents_ButtonPressEventHandler handler)
+        {
+            bool lockTaken = false;
+            try
+            {
+                Monitor.Enter(this, ref lockTaken);
+                if (m_aEventSinkHelpers == null)
+                {
+                    return;
+                }
+                int count = m_aEventSinkHelpers.Count;
+                for (int i = 0; i < count; i++)
+                {
+                    _IPowerMicIIEvents_SinkHelper sinkHelper = (_IPowerMicIIEvents_SinkHelper)m_aEventSinkHelpers[i];
+                    if (sinkHelper.m_ButtonPressDelegate == null || !sinkHelper.m_ButtonPressDelegate.Equals(handler))
+                    {
+                        continue;
+                    }
+                    m_aEventSinkHelpers.RemoveAt(i);
+                    m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                    if (count <= 1)
+                    {
+                        Marshal.ReleaseComObject(m_ConnectionPoint);
+                        m_ConnectionPoint = null;
+                        m_aEventSinkHelpers = null;
+                    }
+                    break;
+                }
+            }
+            finally
+            {
+                if (lockTaken)
+                {
+                    Monitor.Exit(this);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same steps as add_Connected, for button release.
+        /// </summary>
+        public void add_ButtonRelease(_IPowerMicIIEvents_ButtonReleaseEventHandler handler)
+        {
+            bool lockTaken = false;
+            try
+            {
+                Monitor.Enter(this, ref lockTaken);
+                if (m_ConnectionPoint == null)
+                {
+                    Init();
+                }
+                _IPowerMicIIEvents_SinkHelper sinkHelper = new _IPowerMicIIEvents_SinkHelper();
+                int pdwCookie = 0;
+                m_ConnectionPoint.Advise(sinkHelper, out pdwCookie);
+                sinkHelper.m_dwCookie = pdwCookie;
+                sinkHelper.m_ButtonReleaseDelegate = handler;
+                m_aEventSinkHelpers.Add(sinkHelper);
+            }
+            finally
+            {
+                if (lockTaken)
+                {
+                    Monitor.Exit(this);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same matching and release rules as remove_Connected, applied to the ButtonRelease
+        /// delegate.
+        /// </summary>
+        public void remove_ButtonRelease(_IPowerMicIIEvents_ButtonReleaseEventHandler handler)
+        {
+            bool lockTaken = false;
+            try
+            {
+                Monitor.Enter(this, ref lockTaken);
+                if (m_aEventSinkHelpers == null)
+                {
+                    return;
+                }
+                int count = m_aEventSinkHelpers.Count;
+                for (int i = 0; i < count; i++)
+                {
+                    _IPowerMicIIEvents_SinkHelper sinkHelper = (_IPowerMicIIEvents_SinkHelper)m_aEventSinkHelpers[i];
+                    if (sinkHelper.m_ButtonReleaseDelegate == null || !sinkHelper.m_ButtonReleaseDelegate.Equals(handler))
+                    {
+                        continue;
+                    }
+                    m_aEventSinkHelpers.RemoveAt(i);
+                    m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                    if (count <= 1)
+                    {
+                        Marshal.ReleaseComObject(m_ConnectionPoint);
+                        m_ConnectionPoint = null;
+                        m_aEventSinkHelpers = null;
+                    }
+                    break;
+                }
+            }
+            finally
+            {
+                if (lockTaken)
+                {
+                    Monitor.Exit(this);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same steps as add_Connected, for the start of a scan.
+        /// </summary>
+        public void add_ScanStarted(_IPowerMicIIEvents_ScanStartedEventHandler handler)
+        {
+            bool lockTaken = false;
+            try
+            {
+                Monitor.Enter(this, ref lockTaken);
+                if (m_ConnectionPoint == null)
+                {
+                    Init();
+                }
+                _IPowerMicIIEvents_SinkHelper sinkHelper = new _IPowerMicIIEvents_SinkHelper();
+                int pdwCookie = 0;
+                m_ConnectionPoint.Advise(sinkHelper, out pdwCookie);
+                sinkHelper.m_dwCookie = pdwCookie;
+                sinkHelper.m_ScanStartedDelegate = handler;
+                m_aEventSinkHelpers.Add(sinkHelper);
+            }
+            finally
+            {
+                if (lockTaken)
+                {
+                    Monitor.Exit(this);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same matching and release rules as remove_Connected, applied to the ScanStarted
+        /// delegate.
+        /// </summary>
+        public void remove_ScanStarted(_IPowerMicIIEvents_ScanStartedEventHandler handler)
+        {
+            bool lockTaken = false;
+            try
+            {
+                Monitor.Enter(this, ref lockTaken);
+                if (m_aEventSinkHelpers == null)
+                {
+                    return;
+                }
+                int count = m_aEventSinkHelpers.Count;
+                for (int i = 0; i < count; i++)
+                {
+                    _IPowerMicIIEvents_SinkHelper sinkHelper = (_IPowerMicIIEvents_SinkHelper)m_aEventSinkHelpers[i];
+                    if (sinkHelper.m_ScanStartedDelegate == null || !sinkHelper.m_ScanStartedDelegate.Equals(handler))
+                    {
+                        continue;
+                    }
+                    m_aEventSinkHelpers.RemoveAt(i);
+                    m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                    if (count <= 1)
+                    {
+                        Marshal.ReleaseComObject(m_ConnectionPoint);
+                        m_ConnectionPoint = null;
+                        m_aEventSinkHelpers = null;
+                    }
+                    break;
+                }
+            }
+            finally
+            {
+                if (lockTaken)
+                {
+                    Monitor.Exit(this);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same steps as add_Connected. The sink forwards the scan data and result.
+        /// </summary>
+        public void add_ScanFinished(_IPowerMicIIEvents_ScanFinishedEventHandler handler)
+        {
+            bool lockTaken = false;
+            try
+            {
+                Monitor.Enter(this, ref lockTaken);
+                if (m_ConnectionPoint == null)
+                {
+                    Init();
+                }
+                _IPowerMicIIEvents_SinkHelper sinkHelper = new _IPowerMicIIEvents_SinkHelper();
+                int pdwCookie = 0;
+                m_ConnectionPoint.Advise(sinkHelper, out pdwCookie);
+                sinkHelper.m_dwCookie = pdwCookie;
+                sinkHelper.m_ScanFinishedDelegate = handler;
+                m_aEventSinkHelpers.Add(sinkHelper);
+            }
+            finally
+            {
+                if (lockTaken)
+                {
+                    Monitor.Exit(this);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same matching and release rules as remove_Connected, applied to the ScanFinished
+        /// delegate.
+        /// </summary>
+        public void remove_ScanFinished(_IPowerMicIIEvents_ScanFinishedEventHandler handler)
+        {
+            bool lockTaken = false;
+            try
+            {
+                Monitor.Enter(this, ref lockTaken);
+                if (m_aEventSinkHelpers == null)
+                {
+                    return;
+                }
+                int count = m_aEventSinkHelpers.Count;
+                for (int i = 0; i < count; i++)
+                {
+                    _IPowerMicIIEvents_SinkHelper sinkHelper = (_IPowerMicIIEvents_SinkHelper)m_aEventSinkHelpers[i];
+                    if (sinkHelper.m_ScanFinishedDelegate == null || !sinkHelper.m_ScanFinishedDelegate.Equals(handler))
+                    {
+                        continue;
+                    }
+                    m_aEventSinkHelpers.RemoveAt(i);
+                    m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                    if (count <= 1)
+                    {
+                        Marshal.ReleaseComObject(m_ConnectionPoint);
+                        m_ConnectionPoint = null;
+                        m_aEventSinkHelpers = null;
+                    }
+                    break;
+                }
+            }
+            finally
+            {
+                if (lockTaken)
+                {
+                    Monitor.Exit(this);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The container must implement IConnectionPointContainer, or the cast throws. No
+        /// connection point is fetched here.
+        /// </summary>
+        public _IPowerMicIIEvents_EventProvider(object container)
+        {
+            m_ConnectionPointContainer = (IConnectionPointContainer)container;
+        }
+
+        /// <summary>
+        /// Runs the finalizer's cleanup now, then suppresses the later finalizer run so it isn't
+        /// repeated.
+        /// </summary>
+        public void Dispose()
+        {
+            Finalize();
+            GC.SuppressFinalize(this);
+        }
+    }
+}

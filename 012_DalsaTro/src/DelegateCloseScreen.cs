@@ -1,0 +1,7 @@
+namespace DalsaTro
+{
+    /// <summary>
+    /// Takes no arguments and returns nothing.
+    /// </summary>
+    public delegate void DelegateCloseScreen();
+}
