@@ -29,7 +29,9 @@ namespace SRExchange {
             BMS,        //bitmap select range < == SELECTION OFF SECTION BIT-MAP MENU
             MMR,        //manual input box (1.2mm input) < either part of BMS function (minRange, maxRange are NOT null) OR stand alone (minRange and maxRange are null)
             MOB,        //manual input box by Observation (GA) required for calculation < == BOTH OBSERVED AND EXPECTED MEASUREMENT
-            CAL         //calculation box //calculated manual entry
+            CAL,        //calculation box //calculated manual entry
+            IGN,        //entries that take no ID
+            UNKNOWN     //line that could not be parsed
         }
 
         public enum HistoricStatus

@@ -742,7 +742,7 @@ namespace SRExchange
 			strCell = strCell.Replace("$L$", label);
 			strCell = strCell.Replace("$U$", re.unitRange);
 			strCell = strCell.Replace("$V$", re.inputValue);
-			strCell = strCell.Replace("$R$", re.GetRangeText(skipRangeValue: false));
+			strCell = strCell.Replace("$R$", re.GetRangeText(includeUnits: false));
 			strCell = strCell.Replace("$G$", re.GA != null ? re.GA : string.Empty);
 			strCell = strCell.Replace("$P$", re.percentile.HasValue ? re.percentile.ToString() : string.Empty);
 			strCell = strCell.Trim().Replace("  ", " ").Trim();

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using ZTable;
 using static ZTable.OB.GAMethodStrings;
-using SRiRpr_WPF;
 
 namespace SRExchange
 {

@@ -186,7 +186,7 @@ namespace SRExchange
         public bool prefUncheckNormals { get; set; } = false;
         public bool prefRecurseNormals { get; set; }
 
-        internal srPicomQRC.SMGPR_STUDY studyData = null;
+        internal srPicomQRC.SMGPR_STUDY studyData;
         private srPicomQRC.StudyFiles _studyFiles = null;
         internal srPicomQRC.StudyFiles studyFiles
         {

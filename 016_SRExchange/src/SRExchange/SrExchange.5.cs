@@ -1,5 +1,3 @@
-using SRCodeBase;
-using SRCharts;
 using System;
 using System.Windows.Controls;
 using System.Collections.Generic;
@@ -416,7 +414,7 @@ namespace SRExchange
             {
                 if (mainFNDG == null)
                 {
-                    mainFNDG = new RptFindingSection(this, "FNDG", rptSect.optional);
+                    mainFNDG = new RptFindingSection(this, "FNDG", rptSect.optional, true, string.Empty);
                     mainFNDG.reportOrders = new List<int>();
 
                     // A custom findings order is read only outside OB fetal mode.
@@ -563,7 +561,7 @@ namespace SRExchange
             {
                 if (mainOB == null)
                 {
-                    mainOB = new RptBiometrySection(this, "MSMTBIOMETRY", rptSect.optional);
+                    mainOB = new RptBiometrySection(this, "MSMTBIOMETRY", rptSect.optional, true, string.Empty);
                     mainOB.reportOrders = new List<int>();
 
                     if (mainOB.report == null)

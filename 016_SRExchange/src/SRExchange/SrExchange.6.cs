@@ -8,23 +8,6 @@ namespace SRExchange
 {
     public partial class SrExchange : IDisposable
     {
-        internal bool designerMode = false;
-        internal bool designerPreviewMode = false;
-        public RptFindingSection rptEndOfReport;
-        public RptFindingSection rptFindings;
-        public RptFindingSection rptConclusions;
-
-        private int _plurality = 1;
-        public int plurality { get { return _plurality; } set { SetPlurality(value); } }
-        internal static muParser.Parser parser;
-        public string iniFilePath;
-        public RptSection mainFNDG;
-        public BindingList<RptSection> rptAddendumSections { get; set; }
-        public DBMacro dbMacro;
-        internal bool localUpdateOnly;
-        public SRIPreviewSettings SPSettings;
-        public string TemplateName;
-
         /// <summary>
         /// Copies the current template to a new file and renames it there. The same path is
         /// refused, compared case-insensitively, because the copy would overwrite its own source.

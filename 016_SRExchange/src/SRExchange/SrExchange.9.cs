@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using SrExchange.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -546,7 +545,7 @@ namespace SRExchange
         /// HC_Percent_B; with neither it gives HC_B. When both flags are true, only the GA form is
         /// built. Returns null if OB2 has no field with that exact, case-sensitive name.
         /// </summary>
-        public FieldInfo GetOB2Field(string sriFieldName, bool isGA, string fetus, bool isPercent)
+        public FieldInfo GetOB2Field(string sriFieldName, bool isGA, string fetus, bool isPercent = false)
         {
             string findName = sriFieldName;
             // These report names differ from the OB2 field prefixes, so they are renamed before

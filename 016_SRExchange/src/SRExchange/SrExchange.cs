@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using Ini;
 using System.Windows.Controls.Primitives;
 using System.ComponentModel;
-using FileManager;
 using System.Windows.Media.Effects;
 
 namespace SRExchange

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.Runtime.InteropServices;
-using PicomXMLDLL;
 
 namespace SRExchange {
     public class WallMotion {

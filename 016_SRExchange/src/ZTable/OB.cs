@@ -1,4 +1,3 @@
-using muParser;
 using System;
 using System.Linq;
 using System.Text;
