@@ -54,7 +54,7 @@ namespace FenviBex.Utils
     // If the RegistrySubKey doesn't exist . then return true
     if (rk == null) return true;
     // If the RegistryKey exists I delete it
-    rk.DeleteValue(KeyName);
+    rk.DeleteValue(KeyName.ToUpper());
     
     return true;
    }

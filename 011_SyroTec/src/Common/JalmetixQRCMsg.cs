@@ -77,7 +77,7 @@ namespace SyroTec.Common
             if (icreatevalue >= 0)
                 returnvalue = "Success";
 
-            // Codes -13 to -99 and below -111 match no branch and return an empty string.
+            // Codes below -111 match no branch and return an empty string.
             if (icreatevalue == -1)
                 returnvalue = "Unable to open file";
             else if (icreatevalue == -4)
@@ -100,7 +100,7 @@ namespace SyroTec.Common
                 returnvalue = "Error during receivng data for the PDF.";
             else if (icreatevalue == -100)
                 returnvalue = "JALMETIX Server doesn't support PDF Creation engine.";
-            else if ((icreatevalue < -100 && icreatevalue > -12))
+            else if ((icreatevalue > -100 && icreatevalue < -12))
                 returnvalue = "Server side error.";
             else if (icreatevalue == -101)
                 returnvalue = "Error finding Study Folder Path.";

@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using System.Runtime.InteropServices;
 using SyroTec.Utils;
-using SrExchange;
 
 namespace SyroTec.Common
 {
@@ -544,7 +543,8 @@ namespace SyroTec.Common
                             }
                         }
                     }
-                    strbWhere.Append(strbIn.ToString().Substring(0, strbIn.ToString().Length - 1) + ")");
+                    // With every owner filtered out, the list holds only '', which matches no owner.
+                    strbWhere.Append((strbIn.Length > 0 ? strbIn.ToString(0, strbIn.Length - 1) : Functions.AddQuote(String.Empty)) + ")");
                 }
                 else
                 {

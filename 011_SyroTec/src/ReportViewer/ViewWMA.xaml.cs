@@ -195,9 +195,8 @@ namespace SyroTec.ReportViewer
 
                 seekBar.Maximum = ts.TotalSeconds;
                 seekBar.SmallChange = 1;
-                // Uses the seconds component, not the total: for 3:05, ts.Seconds is 5 and
-                // LargeChange becomes 0.
-                seekBar.LargeChange = Math.Min(10, ts.Seconds / 10);
+                // A tenth of the length, at most 10 seconds.
+                seekBar.LargeChange = Math.Min(10, ts.TotalSeconds / 10);
                 lblTotalTime.Content = ((int)ts.TotalSeconds).ToString();
             }
 

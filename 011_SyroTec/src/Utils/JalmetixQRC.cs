@@ -407,7 +407,7 @@ namespace SyroTec.Utils {
         /// The return value is the timer's last validation result, and IsHandleOut is set to its
         /// opposite.
         /// </summary>
-        public static bool ValidatePqrHandle(Handle handle, BackgroundWorker worker = null, uint retries = 10) {
+        public static bool ValidatePqrHandle(this Handle handle, BackgroundWorker worker = null, uint retries = 10) {
             if (handle == null || SyroTec.Settings.settings.IsBlockDashboard) return false;
             if (worker != null && worker.CancellationPending) return false;
             if (SyroTec.Settings.settings.InLogout)
@@ -578,7 +578,7 @@ namespace SyroTec.Utils {
                 lock (_lockObject) {
                     // The 5 and 1 are the flags and the retry count for LoginWithFeedback. The
                     // retries are handled by this loop instead.
-                    pqrHandle = LoginWithFeedback(Settings.settings.UserName, Settings.settings.PassWord, Settings.settings.JalmetixServerURL, Settings.settings.JalmetixServerPort, ref feedback, 5, 1);
+                    pqrHandle = LoginWithFeedback(Settings.settings.UserName, Settings.settings.PassWord, Settings.settings.PicomServerURL, Settings.settings.PicomServerPort, ref feedback, 5, 1);
                 }
                 if (pqrHandle != null && pqrHandle.GetHandle != Settings.settings.INVALID_HANDLE_VALUE) {
                     // If cancellation arrives after a successful login, the session is closed
@@ -1279,7 +1279,7 @@ namespace SyroTec.Utils {
         #region Structs
         public static class Structs {
 
-            const int MAX_PATH = 260;
+            public const int MAX_PATH = 260;
             //------------------------------------------------------
             // Public
             //------------------------------------------------------

@@ -1,5 +1,5 @@
-using JalmetixQRC;
-using JalmetixQRC.Structs;
+using static SyroTec.Utils.JalmetixQRC;
+using static SyroTec.Utils.JalmetixQRC.Structs;
 using SyroTec;
 
 namespace SyroTec.Utils

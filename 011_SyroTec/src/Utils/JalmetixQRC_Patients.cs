@@ -1,5 +1,5 @@
 using SyroTec;
-using JalmetixQRC.Structs;
+using static SyroTec.Utils.JalmetixQRC.Structs;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,5 @@
 using SyroTec.Common;
-using JalmetixQRC;
+using static SyroTec.Utils.JalmetixQRC;
 using System;
 using System.Windows;
 
@@ -102,7 +102,7 @@ namespace SyroTec.Utils
 
                 try
                 {
-                    h = ExternFunctions.pqr_PowerListConnectEx(Settings.settings.JalmetixServerURL, (ushort)Settings.settings.JalmetixServerPort, Settings.settings.UserName, pwd, 1u);
+                    h = ExternFunctions.pqr_PowerListConnectEx(Settings.settings.PicomServerURL, (ushort)Settings.settings.PicomServerPort, Settings.settings.UserName, pwd, 1u);
                 }
                 catch
                 {

@@ -1,4 +1,4 @@
-using JalmetixQRC;
+using static SyroTec.Utils.JalmetixQRC;
 using System;
 using System.Collections.Generic;
 using System.Windows.Media.Media3D;
@@ -88,10 +88,10 @@ namespace SyroTec.Utils
             return val;
         }
         /// <summary>
-        /// Without includeWriteToDisk the change lives only in the cache. With it, the file is
-        /// saved and the whole cache, every file included, is dropped.
+        /// With includeWriteToDisk false the change lives only in the cache. Otherwise (also in the
+        /// 4-argument form) the file is saved and the whole cache, every file included, is dropped.
         /// </summary>
-        public static int SaveSectionValue(String section, String key, String value, String filename, bool includeWriteToDisk)
+        public static int SaveSectionValue(String section, String key, String value, String filename, bool includeWriteToDisk = true)
         {
             Ini ini = loadIniFile(filename);
             ini.WriteValue(key, section, value);

@@ -1,5 +1,5 @@
 using System;
-using JalmetixQRC;
+using static SyroTec.Utils.JalmetixQRC;
 using System.Windows;
 using Microsoft.Win32;
 using System.Runtime.InteropServices;
@@ -36,7 +36,7 @@ namespace SyroTec.Utils
 
             bool isLocalMachine = (baseRegistryKey == Registry.LocalMachine);
             // String reads are capped at MAX_PATH bytes; DWORD reads use 4 bytes.
-            long type = (long)ValueType, bufSize = ExternFunctions.Constants.MAX_PATH;
+            long type = (long)ValueType, bufSize = Structs.MAX_PATH;
             Byte[] buf = new Byte[bufSize];
 
             if (ValueType == RegistryValueKind.DWord)
@@ -52,7 +52,7 @@ namespace SyroTec.Utils
                     return BitConverter.ToInt32(buf, 0).ToString();
                 }
 
-                String retval = Handle.ConvertBytesToString(buf);
+                String retval = ConvertBytesToString(buf);
                 // Cuts at the first NUL, dropping padding from the fixed-size buffer.
                 int first = retval.IndexOf("\0");
                 if (first != -1) retval = retval.Substring(0, first);
@@ -74,7 +74,7 @@ namespace SyroTec.Utils
                 {
                     // Setting
                     baseRegistryKey.CreateSubKey(subKey, RegistryKeyPermissionCheck.ReadWriteSubTree)
-                        .SetValue(KeyName, Value, ValueType);
+                        .SetValue(KeyName.ToUpper(), Value, ValueType);
                 }
                 catch (Exception e)
                 {
@@ -139,7 +139,7 @@ namespace SyroTec.Utils
                     // missing value, returns false.
                     RegistryKey rk = baseRegistryKey.CreateSubKey(subKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
                     if (rk == null) return true;
-                    rk.DeleteValue(KeyName);
+                    rk.DeleteValue(KeyName.ToUpper());
                     return true;
                 }
                 catch (Exception)

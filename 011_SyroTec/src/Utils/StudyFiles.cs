@@ -1,4 +1,4 @@
-using JalmetixQRC.Structs;
+using static SyroTec.Utils.JalmetixQRC.Structs;
 using System.Collections.Generic;
 
 namespace SyroTec.Utils

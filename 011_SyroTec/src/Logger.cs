@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Reflection;
+
+namespace SyroTec
+{
+    /// <summary>
+    /// The program's log: one file in the temp folder named after the program, one line per entry.
+    /// </summary>
+    public class Logger : IDisposable
+    {
+        private static readonly Lazy<Logger> instance = new Lazy<Logger>(() => new Logger());
+
+        private readonly object sync = new object();
+
+        private StreamWriter writer;
+
+        public static Logger Instance
+        {
+            get { return instance.Value; }
+        }
+
+        private Logger()
+        {
+            Assembly entry = Assembly.GetEntryAssembly();
+            string name = entry != null ? entry.GetName().Name : "SyroTec";
+            LogFile = Path.Combine(Path.GetTempPath(), name + ".log");
+        }
+
+        public string LogFile { get; private set; }
+
+        public void WriteToLogInformation(string message)
+        {
+            Write("INFO", message);
+        }
+
+        public void WriteToLogVerbose(string message)
+        {
+            Write("VERBOSE", message);
+        }
+
+        public void WriteException(string message, Exception ex)
+        {
+            Write("ERROR", message + ": " + ex);
+        }
+
+        public void WriteUnhandledException(string message, Exception ex)
+        {
+            Write("FATAL", message + ": " + ex);
+        }
+
+        private void Write(string level, string message)
+        {
+            lock (sync)
+            {
+                try
+                {
+                    if (writer == null)
+                        writer = new StreamWriter(LogFile, true) { AutoFlush = true };
+                    writer.WriteLine("{0:yyyy-MM-dd HH:mm:ss.fff} {1} {2}", DateTime.Now, level, message);
+                }
+                catch (IOException)
+                {
+                    // A log that can't be written must not stop the program.
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            lock (sync)
+            {
+                if (writer != null)
+                {
+                    writer.Dispose();
+                    writer = null;
+                }
+            }
+        }
+    }
+}
