@@ -76,7 +76,7 @@ namespace SRExchange
         public override void DerivedSave()
         {
             // Save Finding Images
-            var sectSaved = "SNIPPETS_" + menuString;
+            var sectSaved = "SNIPPETS_" + menuString.Replace(" ", "_");
             srExchange.iniFile.CleanSection(sectSaved);
             srExchange.iniFile.RemoveSection(sectSaved);
 
@@ -157,9 +157,7 @@ namespace SRExchange
 
         public void ParseFindingsImages()
         {
-            // Spaces become underscores here, but DerivedSave writes the raw menu string. A menu
-            // string with spaces is read from a different section name than the one it was saved
-            // under.
+            // Spaces become underscores, as in DerivedSave.
             var sectKey = "SNIPPETS_" + menuString.Replace(" ", "_");
             if (srExchange.iniFile.HasKey(sectKey))
             {

@@ -840,7 +840,7 @@ namespace SRExchange {
                 rptGroup.groupSection = new RptFindingSection(srExch, sectionName, true, false, "");
             }
             else if (secType == SectType.measurment
-                && sectionName == "MSMTBIOMETRY")
+                && sectionName.StartsWith("MSMT_BIOMETRY_"))
             {
                 rptGroup.groupSection = new RptBiometrySection(srExch, sectionName, true, false, "");
             }

@@ -371,7 +371,8 @@ namespace SRExchange
 				Enum.TryParse<ETDType>(stringValue, out ETDtype);
 			}
 
-			enableOBCalculation = null;
+			stringValue = iniFile.GetValue("Disable_OB_Calculations", "General");
+			enableOBCalculation = !(!string.IsNullOrEmpty(stringValue) && stringValue == "1");
 			stringValue = iniFile.GetValue("Disable_OB_Graphs", "General");
 			enableOBGraph = true;
 			if (!string.IsNullOrEmpty(stringValue) && stringValue == "1")
