@@ -70,7 +70,7 @@ namespace DicomImport
             }
             // Uses the last value of InstanceNumber. A missing or unparsable value falls back to
             // 0.
-            string instanceStr = dcmDataset.GetDicomItem<DicomElement>(DicomTag.InstanceNumber).Get<string>(-1);
+            string instanceStr = dcmDataset.GetDicomItem<DicomElement>(DicomTag.InstanceNumber)?.Get<string>(-1);
             int instance = 0;
             Int32.TryParse(instanceStr, out instance);
             // Pads to width 4, for example 7 gives "Image:    7". Two files in a series with the

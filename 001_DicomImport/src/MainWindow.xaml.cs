@@ -13,7 +13,6 @@ using Microsoft.Win32;
 using System.Windows.Threading;
 using System.Diagnostics;
 using Dicom;
-using Dicom.Log;
 using System.Reflection;
 
 namespace DicomImport

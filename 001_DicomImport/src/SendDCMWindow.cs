@@ -18,29 +18,16 @@ namespace DicomImport
     {
         DataSet dsSetting;
         List<DicomFile> files;
+        MainWindow mw;
         public SendDCMWindow(MainWindow mw)
         {
             InitializeComponent();
             dsSetting = new DataSet();
             ReadSetting();
+            this.mw = mw;
             if (mw != null)
             {
-                // Runs straight after InitializeComponent, so the XAML defaults hold: Image is
-                // checked and only the current file is sent. Changing the radio buttons later does
-                // not rebuild this list.
-                if (isStudyImages.IsChecked == true)
-                {
-                    files = mw.GetDCMFiles(DicomTag.StudyInstanceUID);
-                }
-                else if (isSeriesImages.IsChecked == true)
-                {
-                    files = mw.GetDCMFiles(DicomTag.SeriesInstanceUID);
-                }
-                else
-                {
-                    files = new List<DicomFile>();
-                    files.Add(mw.currFile);
-                }
+                SelectFiles();
                 if (files != null && files.Count() > 0)
                 {
                     string xferSyntax = files[0].FileMetaInfo.TransferSyntax.UID.ToString();
@@ -57,6 +44,26 @@ namespace DicomImport
                     }
                     TransferSyntaxLabel.Text = xferSyntax;
                 }
+            }
+        }
+
+        /// <summary>
+        /// The files to send, as the Study/Series/Image choice says (Image: the current file).
+        /// </summary>
+        private void SelectFiles()
+        {
+            if (isStudyImages.IsChecked == true)
+            {
+                files = mw.GetDCMFiles(DicomTag.StudyInstanceUID);
+            }
+            else if (isSeriesImages.IsChecked == true)
+            {
+                files = mw.GetDCMFiles(DicomTag.SeriesInstanceUID);
+            }
+            else
+            {
+                files = new List<DicomFile>();
+                files.Add(mw.currFile);
             }
         }
 
@@ -246,6 +253,7 @@ namespace DicomImport
             sender1.port = Convert.ToInt32(port.Text);
             sender1.remoteAE = remoteAE.Text;
             sender1.localAE = localAE.Text;
+            SelectFiles();
             foreach (DicomFile file in files)
             {
                 // Every file is queued first; Send then transmits the whole batch.

@@ -70,7 +70,6 @@ namespace Dicom
         {
             byte[] bytes = DicomFileFormat.Write(FileMetaInfo, Dataset);
             System.IO.File.WriteAllBytes(fileName, bytes);
-            File = new FileReference(fileName);
         }
     }
 
