@@ -201,11 +201,10 @@ namespace PcmAnnotate
 
         private void LoadButton_Click(object sender, EventArgs e)
         {
-            Microsoft.Win32.OpenFileDialog od = new Microsoft.Win32.OpenFileDialog();
+            System.Windows.Forms.OpenFileDialog od = new System.Windows.Forms.OpenFileDialog();
             od.Multiselect = false;
             od.Filter = "Image Files|*.png;*.bmp;*.jpg|All Files|*.*";
-            bool? bResult = od.ShowDialog();
-            if (bResult == false)
+            if (od.ShowDialog() != DialogResult.OK)
                 return;
             imgFilename = od.FileName;
 
@@ -1278,14 +1277,13 @@ namespace PcmAnnotate
             }
             else
             {
-                Microsoft.Win32.SaveFileDialog saveDlg = new Microsoft.Win32.SaveFileDialog();
+                System.Windows.Forms.SaveFileDialog saveDlg = new System.Windows.Forms.SaveFileDialog();
                 saveDlg.AddExtension = true;
                 saveDlg.OverwritePrompt = true;
                 saveDlg.FileName = "VascularDiagramNotation";
                 saveDlg.Filter = "Image Files|*.png;*.bmp;*.jpg|All Files|*.*";
 
-                bool? bReturn = saveDlg.ShowDialog();
-                if (bReturn == false)
+                if (saveDlg.ShowDialog() != DialogResult.OK)
                     return;
 
                 saveFilename = saveDlg.FileName;
