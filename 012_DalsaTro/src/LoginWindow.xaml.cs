@@ -1,7 +1,7 @@
 using FenviBex.Common;
 using FenviBex.Utils;
 using DalsaTro.AppClass;
-using SharedLibraries.ShareTypes;
+using static SharedLibraries.ShareTypes;
 using System;
 using System.ComponentModel;
 using System.Windows;
@@ -44,7 +44,7 @@ namespace DalsaTro
         {
             settings.TEMPPATH = Functions.GetWinTempPath();
             string iniPath = "";
-            GetSetSettingfile.GetJalmetixViewerPath(ref iniPath);
+            GetSetSettingfile.GetPicomViewerPath(ref iniPath);
             this.m_INIpath = settings.TEMPPATH + "DalsaTro.ini";
             this.userCredential = new AppUserCredential();
             if (!string.IsNullOrEmpty(m_login))

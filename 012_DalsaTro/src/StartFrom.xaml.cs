@@ -8,12 +8,10 @@ using System.Windows.Forms;
 using System.Windows.Input;
 using System.Windows.Media;
 using SharedLibraries;
-using SharedLibraries.TagUtil;
 using System.Reflection;   
 using System.Drawing; 
 using DalsaTro.AppClass;
 using System.Net.Sockets;
-using smartLink;
 using DalsaTro.Auto_Listeners;
 using FenviBex.Common;
 using FenviBex.Utils;
@@ -76,10 +74,6 @@ namespace DalsaTro
                 {
                     execPath = Assembly.GetExecutingAssembly().Location;
                     if(ProcessData.IsAutoStartEnabled(SharedLibraries.ShareTypes.settings.DATA_TRANSFER, execPath))
-                    {
-                        ProcessData.SetAutoStart(SharedLibraries.ShareTypes.settings.DATA_TRANSFER, execPath);
-                    }
-                    else
                     {
                         ProcessData.UnSetAutoStart(SharedLibraries.ShareTypes.settings.DATA_TRANSFER);
                     }
@@ -814,7 +808,7 @@ namespace DalsaTro
                     {
                         iCatchID = 9;
                     }
-                    else if (f.iExit == SharedLibraries.ShareTypes.settings.sendState.Cancel)
+                    else if (f.iExit == SharedLibraries.ShareTypes.settings.sendState.Cancelled)
                     {
                         iCatchID = 2;
                     }

@@ -16,7 +16,7 @@ using Infragistics.Windows.DataPresenter;
 using DalsaTro.AppClass;
 using FenviBex.Utils;
 using FenviBex.Common;
-using SharedLibraries.ShareTypes;
+using static SharedLibraries.ShareTypes;
 
 namespace DalsaTro
 {

@@ -4,9 +4,9 @@ using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.Win32;
 using FenviBex.Common;
 using FenviBex.Utils;
-using FenviBex.Utils.JalmetixQRC;
+using static FenviBex.Utils.JalmetixQRC;
 using SharedLibraries;
-using SharedLibraries.ShareTypes;
+using static SharedLibraries.ShareTypes;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -35,7 +35,7 @@ namespace DalsaTro.AppClass
             {
                 using (System.IO.FileStream stream = System.IO.File.Open(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None))
                 {
-                    return stream.Length > 0;
+                    return true;
                 }
             }
             catch (Exception)
@@ -109,7 +109,7 @@ namespace DalsaTro.AppClass
                             if( filtered != null && 
                                 filtered.Count() > 0 )
                             {
-                                return false;
+                                continue;
                             }
                         }
 
@@ -135,7 +135,7 @@ namespace DalsaTro.AppClass
             return ret;
         }
 
-        public static bool CopyDirectoryChangeExtension(string SourcePath, string DestinationPath, bool overwriteexisting, string extension)
+        public static bool CopyDirectoryChangeExtension(string SourcePath, string DestinationPath, bool overwriteexisting, string extension = ".dcm")
         {
             bool ret = false;
             try
@@ -160,7 +160,7 @@ namespace DalsaTro.AppClass
                     {
                         DirectoryInfo subDirInfo = new DirectoryInfo(subdir);
 
-                        if (CopyDirectory(subdir, DestinationPath + Path.ChangeExtension(subDirInfo.Name,extension), overwriteexisting) == false)
+                        if (CopyDirectoryChangeExtension(subdir, DestinationPath + Path.ChangeExtension(subDirInfo.Name,extension), overwriteexisting, extension) == false)
                             ret = false;
                     }
                 }
@@ -848,7 +848,7 @@ namespace DalsaTro.AppClass
 
             double n = f.Length / (double)sizeOfEachFile;
             filenumber = (int)n;
-            if ((n % 10) != 0)
+            if ((f.Length % sizeOfEachFile) != 0)
                 filenumber++;
             if ( string.IsNullOrEmpty(foldername) )
             {
@@ -883,8 +883,10 @@ namespace DalsaTro.AppClass
                         string pureFileName = Path.GetFileNameWithoutExtension(strFile);
                         string ext = Path.GetExtension(strFile);
                         byte[] b = new byte[sizeOfEachFile];
-                        if (fs.Read(b, 0, sizeOfEachFile) > 0)
+                        int read = fs.Read(b, 0, sizeOfEachFile);
+                        if (read > 0)
                         {
+                            Array.Resize(ref b, read);
                             string fileName = pureFileName + "." + i.ToString().PadLeft(5, Convert.ToChar("0")) + ext + ".tmp";                                                        
                             UserServiceProxy.DataUpload(foldername, fileName, b);
                         }

@@ -104,12 +104,13 @@ namespace DalsaTro.Auto_Listeners
         private bool disposedValue = false; // To detect redundant calls
 
         /// <summary>
-        /// The watcher is not released here; only disposeFSW unhooks and disposes it.
+        /// Stops and releases the watcher, so no folderChanged follows a turned-off option.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
             if (!disposedValue)
             {
+                disposeFSW();
 
                 disposedValue = true;
             }
