@@ -1,0 +1,8 @@
+// Stand-in for the control library's platform marker attribute UwpWidget, placed on the library's own classes (007_InfragisticsControls).
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public sealed class UwpWidgetAttribute : Attribute
+    {
+    }
+}
