@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Dicom;
+using Dicom.Media;
+using DicomImport;
+using Xunit;
+using E = FrontEnd.Tests.DicomImport.DcmWriter.E;
+
+namespace FrontEnd.Tests.DicomImport
+{
+    /// <summary>
+    /// 001's jobs without its window: files read into the Patient/Study/Series/Image tree, a header
+    /// edit applied to a group of files, saved and read back; the header lines 009 and 012 parse;
+    /// a DICOMDIR walked as 001 and 012 walk it.
+    /// </summary>
+    public class DicomImportTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "DicomImport" + Guid.NewGuid().ToString("N"));
+
+        public DicomImportTests()
+        {
+            Directory.CreateDirectory(dir);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
+
+        private string WriteFile(string name, bool explicitVR, List<E> ds)
+        {
+            string path = Path.Combine(dir, name);
+            File.WriteAllBytes(path, new DcmWriter().Write(explicitVR, ds));
+            return path;
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void OpenReadsTagsAndSequences(bool explicitVR)
+        {
+            string path = WriteFile("a.dcm", explicitVR, DcmWriter.Image("P1", "DOE^JOHN", "1.2.3", "1.2.3.4", "7"));
+
+            DicomFile file = DicomFile.Open(path, FileReadOption.Default);
+
+            Assert.Equal(path, file.File.Name);
+            Assert.Equal("DOE^JOHN", file.Dataset.Get<string>(DicomTag.PatientName, 0));
+            Assert.Equal("1.2.3", file.Dataset.Get<string>(DicomTag.StudyInstanceUID, 0));
+            Assert.Equal("64", file.Dataset.Get<string>(DicomTag.Rows, 0));
+            DicomSequence seq = file.Dataset.Get<DicomSequence>(DicomTag.ReferencedImageSequence, 0);
+            Assert.Equal("1.2.3.9", seq.Items.Single().Get<string>(DicomTag.ReferencedSOPInstanceUID, 0));
+            Assert.Null(file.Dataset.Get<DicomCodeString>(DicomTag.ReferencedFileID, 0));
+            Assert.EndsWith(explicitVR ? "[1.2.840.10008.1.2.1]" : "[1.2.840.10008.1.2]", file.FileMetaInfo.TransferSyntax.UID.ToString());
+        }
+
+        [Fact]
+        public void GroupEditIsSavedToEveryFileOfThePatient()
+        {
+            string[] paths =
+            {
+                WriteFile("a1.dcm", true, DcmWriter.Image("P1", "DOE^JOHN", "1.2.3", "1.2.3.4", "1")),
+                WriteFile("a2.dcm", true, DcmWriter.Image("P1", "DOE^JOHN", "1.2.3", "1.2.3.4", "2")),
+                WriteFile("b.dcm", false, DcmWriter.Image("P2", "DOE^JOHN", "1.2.5", "1.2.5.6", null)),
+            };
+            List<DicomFile> files = paths.Select(p => DicomFile.Open(p)).ToList();
+
+            List<DcmHdr> hdrs = DcmHdr.GetDcmHdrs(files);
+
+            Assert.Equal(new[] { "Patient: P1", "Patient: P2" }, hdrs.Select(h => h.nodeText));
+            Assert.Equal("Study: 1.2.3 (US)", hdrs[0].nodes.Single().nodeText);
+            DcmHdr series = hdrs[0].nodes[0].nodes.Single();
+            Assert.Equal(new[] { "Image:    1", "Image:    2" }, series.nodes.Select(n => n.nodeText));
+            Assert.Equal("Image:    0", hdrs[1].nodes[0].nodes[0].nodes.Single().nodeText);
+            Assert.DoesNotContain(hdrs[0].dcmItems, di => DicomTag.Parse(di.tag) == DicomTag.StudyInstanceUID);
+
+            // A Patient-level edit as MainWindow.UpdateGroup makes it: every file with this PatientID.
+            DcmItem nameRow = hdrs[0].dcmItems.Single(di => DicomTag.Parse(di.tag) == DicomTag.PatientName);
+            DcmItem path = new DcmItem { tag = nameRow.tag, vr = nameRow.vr, val = nameRow.val, desc = nameRow.desc };
+            string filterValue = files[0].Dataset.Get<string>(DicomTag.PatientID, 0);
+            foreach (DicomFile f in files.Where(f => f.Dataset.Get<string>(DicomTag.PatientID, 0) == filterValue))
+                DcmItem.UpdateDcmItem<string>(f.Dataset, DicomTag.Parse(nameRow.tag), "ROE^JANE", DicomVR.Parse(nameRow.vr), path);
+            // An edit inside the first image's sequence, with the chain MainWindow.FindObject builds.
+            DcmItem sqRow = series.nodes[0].dcmItems.Single(di => di.vr == "SQ");
+            DcmItem inner = sqRow.seq.Single();
+            DcmItem chain = new DcmItem { tag = sqRow.tag, vr = "SQ", seq = new List<DcmItem> { new DcmItem { tag = inner.tag, vr = inner.vr } } };
+            DcmItem.UpdateDcmItem<string>(files[0].Dataset, DicomTag.Parse(inner.tag), "1.2.3.10", DicomVR.Parse(inner.vr), chain);
+            foreach (DicomFile f in files)
+                f.Save(f.File.Name);
+
+            List<DicomFile> back = paths.Select(p => DicomFile.Open(p)).ToList();
+            Assert.Equal(new[] { "ROE^JANE", "ROE^JANE", "DOE^JOHN" }, back.Select(f => f.Dataset.Get<string>(DicomTag.PatientName, 0)));
+            Assert.Equal(new[] { "1.2.3.10", "1.2.3.9", "1.2.3.9" }, back.Select(f => f.Dataset.Get<DicomSequence>(DicomTag.ReferencedImageSequence, 0).Items[0].Get<string>(DicomTag.ReferencedSOPInstanceUID, 0)));
+            Assert.Equal("64", back[2].Dataset.Get<string>(DicomTag.Rows, 0));
+            Assert.EndsWith("[1.2.840.10008.1.2]", back[2].FileMetaInfo.TransferSyntax.UID.ToString());
+        }
+
+        [Fact]
+        public void IsDicomListsHeaderLinesAndRejectsOtherFiles()
+        {
+            string path = WriteFile("a.dcm", true, DcmWriter.Image("P1", "DOE^JOHN", "1.2.3", "1.2.3.4", "7"));
+            List<string> lines = new List<string>();
+
+            Assert.True(DicomImage.Dicom.isDicom(path, ref lines));
+            Assert.Contains("00100020 LO//Patient ID: P1", lines);
+            Assert.Contains("0008103E LO//Series Description: CARDIAC", lines);
+
+            string text = Path.Combine(dir, "notes.txt");
+            File.WriteAllText(text, "not an image");
+            List<string> none = new List<string>();
+            Assert.False(DicomImage.Dicom.isDicom(text));
+            Assert.False(DicomImage.Dicom.isDicom(text, ref none));
+            Assert.Empty(none);
+
+            // A file cut short: the exception holds what was read, as 001's loader expects.
+            byte[] bytes = File.ReadAllBytes(path);
+            string cut = Path.Combine(dir, "cut.dcm");
+            File.WriteAllBytes(cut, bytes.Take(bytes.Length - 3).ToArray());
+            DicomFileException ex = Assert.Throws<DicomFileException>(() => DicomFile.Open(cut));
+            Assert.Equal("P1", ex.File.Dataset.Get<string>(DicomTag.PatientID, 0));
+        }
+
+        [Fact]
+        public void DicomDirRecordsAreWalkedByTheirOffsets()
+        {
+            uint[] offsets = new uint[5];
+            Func<List<E>> build = () => new List<E>
+            {
+                DcmWriter.UL(0x0004, 0x1200, offsets[0]),
+                DcmWriter.Seq(0x0004, 0x1220,
+                    Record(offsets[4], offsets[1], "PATIENT", DcmWriter.Str(0x0010, 0x0020, "LO", "P1")),
+                    Record(0, offsets[2], "STUDY", DcmWriter.Str(0x0020, 0x000D, "UI", "1.2.3")),
+                    Record(0, offsets[3], "SERIES", DcmWriter.Str(0x0020, 0x000E, "UI", "1.2.3.4")),
+                    Record(0, 0, "IMAGE", DcmWriter.Str(0x0004, 0x1500, "CS", "IMAGES\\IMG1"), DcmWriter.Str(0x0004, 0x1510, "UI", "1.2.840.10008.5.1.4.1.1.6.1")),
+                    Record(0, 0, "PATIENT", DcmWriter.Str(0x0010, 0x0020, "LO", "P2"))),
+            };
+            DcmWriter writer = new DcmWriter();
+            writer.Write(true, build());
+            for (int i = 0; i < offsets.Length; i++)
+                offsets[i] = (uint)writer.ItemPositions[i];
+            string path = WriteFile("DICOMDIR", true, build());
+
+            DicomDirectory dicomDir = DicomDirectory.Open(path);
+
+            Assert.Equal(new[] { "P1", "P2" }, dicomDir.RootDirectoryRecordCollection.Select(r => r.Get<string>(DicomTag.PatientID, 0)));
+            DicomDirectoryRecord study = dicomDir.RootDirectoryRecordCollection[0].LowerLevelDirectoryRecordCollection.Single();
+            Assert.Equal("1.2.3", study.Get<string>(DicomTag.StudyInstanceUID, 0));
+            DicomDirectoryRecord image = study.LowerLevelDirectoryRecordCollection.Single().LowerLevelDirectoryRecordCollection.Single();
+            Assert.Equal("1.2.840.10008.5.1.4.1.1.6.1", image.Get<string>(DicomTag.ReferencedSOPClassUIDInFile, 0));
+            Assert.Empty(dicomDir.RootDirectoryRecordCollection[1].LowerLevelDirectoryRecordCollection);
+            // 001 reads the records in file order and takes those with a Referenced File ID.
+            DicomSequence seq = dicomDir.Dataset.Get<DicomSequence>(DicomTag.DirectoryRecordSequence, 0);
+            Assert.Equal(new[] { "IMAGES\\IMG1" }, seq.Items.Select(ds => ds.Get<DicomCodeString>(DicomTag.ReferencedFileID, 0)).Where(cs => cs != null).Select(cs => cs.Get<string>(-1)));
+        }
+
+        private static List<E> Record(uint next, uint lower, string type, params E[] more)
+        {
+            List<E> record = new List<E> { DcmWriter.UL(0x0004, 0x1400, next), DcmWriter.UL(0x0004, 0x1420, lower), DcmWriter.Str(0x0004, 0x1430, "CS", type) };
+            record.AddRange(more);
+            return record;
+        }
+    }
+}
