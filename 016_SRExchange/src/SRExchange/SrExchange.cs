@@ -247,13 +247,15 @@ namespace SRExchange
                 List<Rule> exclusiveRules = srExchange.rules.ToList().FindAll(r => r.operand == OperandType.EXCLUSIVE);
                 foreach (var rule in exclusiveRules)
                 {
-                    // Each EXCLUSIVE rule that holds the selected entry clears its other members.
-                    BindingList<RuleEvidence> rules = rule.FEMALE_RuleEvidences;
-                    if (srExchange.gender == SrExchange.GenderType.male) rules = rule.MALE_RuleEvidences;
+                    // The member list comes from this rule, the one whose handler is attached, not
+                    // from the loop variable, so the same set is processed once per EXCLUSIVE
+                    // rule.
+                    BindingList<RuleEvidence> rules = this.FEMALE_RuleEvidences;
+                    if (srExchange.gender == SrExchange.GenderType.male) rules = this.MALE_RuleEvidences;
                     List<RptEntry> exclusiveEntries = new List<RptEntry>();
-                    if (rule.targetEntry != null && !exclusiveEntries.Exists(s => s == rule.targetEntry))
+                    if (this.targetEntry != null && !exclusiveEntries.Exists(s => s == this.targetEntry))
                     {
-                        exclusiveEntries.Add(rule.targetEntry);
+                        exclusiveEntries.Add(this.targetEntry);
                     }
 
                     foreach (var re in rules)
@@ -264,7 +266,6 @@ namespace SRExchange
                         }
                     }
 
-                    if (!exclusiveEntries.Contains(currentRptEntry)) continue;
                     foreach (var ree in exclusiveEntries)
                     {
                         if (currentRptEntry != ree)

@@ -1,0 +1,109 @@
+using System.IO;
+using System.Linq;
+using SRExchange;
+using Xunit;
+
+namespace FrontEnd.Tests.SRExchange
+{
+    public class TemplateTests
+    {
+        internal const string Echo = @"[General]
+BSA=1.8
+[REPORT]
+001=SCT|O|S|MSMT_2D
+002=SCT|O|S|FNDG_Left_Ventricle
+[MSMT_2D]
+001=MMR|O|T|L|LVIDd|4.2|3.5|5.6|1|cm|LV diastolic diameter
+002=MMR|O|T|L|IVSd|0.9|0.6|1.1|1|cm|Septum
+003=CAL|O|T|L|LVIDd Z|ZSCORE([001])|||2||LVIDd Z
+[FNDG_Left_Ventricle]
+001=BRM|O|T|L|Size|size is^Cavity|1|2|normal|dilated
+";
+
+        [Fact]
+        public void TemplateLoadsAndSavesBack()
+        {
+            var srx = TestIni.Load(Echo);
+            string saved = Path.Combine(Path.GetDirectoryName(srx.iniFilePath), "saved.ini");
+            srx.Save(true, saved);
+
+            var back = new global::SRExchange.SrExchange(saved, false);
+            Assert.Equal(srx.rptSections.Select(s => s.section), back.rptSections.Select(s => s.section));
+            Assert.Equal("SCT|O|U|FNDG_Left_Ventricle", back.iniFile.GetValue("002", "REPORT"));
+            var lvid = back.GetRptEntry(1, 1);
+            Assert.Equal("4.2", lvid.inputValue);
+            Assert.Equal("cm", lvid.unitRange);
+            Assert.Equal("[ 3.5 - 5.6 ] cm", lvid.GetRangeText());
+            var size = back.GetRptEntry(2, 1);
+            Assert.Equal("Cavity", size.groupName);
+            Assert.Equal("normal", size.rptSubEntries.Single(s => s.selected).menuString);
+        }
+
+        [Fact]
+        public void SelectedEntriesBecomeReportSentences()
+        {
+            var srx = TestIni.Load(Echo);
+            var finding = srx.rptSections.Single(s => s.section.StartsWith("FNDG")).report;
+            var group = finding.subReports.Single();
+            Assert.Equal("Cavity", group.rptText);
+            Assert.Equal("size is normal", group.subReports.Single().text);
+
+            srx.GetRptEntry(1, 2).selected = false;
+            var msmt = srx.rptSections[0].report.subReports.Single();
+            Assert.DoesNotContain(msmt.subReports, r => r.text.StartsWith("Septum"));
+            Assert.Contains(msmt.subReports, r => r.text == "LV diastolic diameter 4.2 cm");
+        }
+
+        [Fact]
+        public void FindingImagesSurviveSave()
+        {
+            var srx = TestIni.Load(Echo + "[SNIPPETS_Left_Ventricle]\nImage00=lv.jpg\nImagesPerRow=2\n");
+            string saved = Path.Combine(Path.GetDirectoryName(srx.iniFilePath), "saved.ini");
+            srx.Save(true, saved);
+
+            var back = new Ini(saved);
+            Assert.Equal("lv.jpg", back.GetValue("Image00", "SNIPPETS_Left_Ventricle"));
+            Assert.Equal("2", back.GetValue("ImagesPerRow", "SNIPPETS_Left_Ventricle"));
+            Assert.DoesNotContain("SNIPPETS_Left Ventricle", back.GetSections());
+        }
+
+        [Fact]
+        public void MissingTemplateLoadsNothing()
+        {
+            var srx = new global::SRExchange.SrExchange(false);
+            Assert.False(srx.Init(Path.Combine(Path.GetTempPath(), "no_such_template.ini")));
+            Assert.Empty(srx.rptSections);
+        }
+
+        [Fact]
+        public void DisableOBCalculationsIsRead()
+        {
+            Assert.True(TestIni.Load("[General]\nBSA=1\n").enableOBCalculation);
+            Assert.False(TestIni.Load("[General]\nDisable_OB_Calculations=1\n").enableOBCalculation);
+        }
+
+        [Fact]
+        public void ExclusiveRuleClearsOnlyItsOwnMembers()
+        {
+            var srx = TestIni.Load(@"[REPORT]
+001=SCT|O|S|INDI_Reason
+[INDI_Reason]
+001=BRM|O|T|L|Chest pain|chest pain
+002=BRM|O|U|L|Syncope|syncope
+003=BRM|O|T|L|Murmur|murmur
+004=BRM|O|U|L|Fever|fever
+[RULE01]
+001=||||OPERAND|EXCLUSIVE
+002=||||ACTION|001^001
+003=||||FEVIDENCE01|001^002
+[RULE02]
+001=||||OPERAND|EXCLUSIVE
+002=||||ACTION|001^003
+003=||||FEVIDENCE01|001^004
+");
+            srx.GetRptEntry(1, 2).selected = true;
+            Assert.False(srx.GetRptEntry(1, 1).selected);
+            Assert.True(srx.GetRptEntry(1, 3).selected);
+        }
+    }
+}
