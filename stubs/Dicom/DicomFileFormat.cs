@@ -139,10 +139,9 @@ namespace Dicom
 
         private static byte[] ReadBytes(BinaryReader br, uint length)
         {
-            byte[] data = br.ReadBytes((int)length);
-            if (data.Length != length)
+            if (length > br.BaseStream.Length - br.BaseStream.Position)
                 throw new EndOfStreamException("the file ends inside a value");
-            return data;
+            return br.ReadBytes((int)length);
         }
 
         /// <summary>
