@@ -4,8 +4,9 @@ using System.IO;
 using System.Linq;
 using System.ComponentModel;
 using System.Collections.Generic;
-using ZaldeVel.Utils.POBStruct;
-using ZaldeVel.Utils.JSFStruct;
+using static ZaldeVel.Utils.POBStruct;
+using static ZaldeVel.Utils.JSFStruct;
+using FenviBex.IO;
 namespace ZaldeVel
 {
     /// <summary>

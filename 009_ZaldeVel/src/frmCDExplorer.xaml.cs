@@ -14,7 +14,7 @@ namespace ZaldeVel
          
         [System.Runtime.InteropServices.DllImport("kernel32")]
         public static extern int LoadLibrary(string librayName);
-        private string _JalmetixInfoFile = "JalmetixInfo.DAT";
+        private string _JalmetixInfoFile = "PicomInfo.DAT";
         private string _DATFilePath = "";
         private int NumberOfStudies = 0;
         private BindingList<SeriesData> sed;

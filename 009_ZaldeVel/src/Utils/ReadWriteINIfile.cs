@@ -26,7 +26,7 @@ namespace ZaldeVel.Utils
             IntPtr ptr = Marshal.AllocCoTaskMem(1 * 2048);
             try
             {
-                int sectionLen = ZaldeVel.Utils.ExternalFunc.GetPrivateProfileSection(section, ptr, 2048, filename);
+                int sectionLen = FenviBex.Utils.JalmetixQRC.ExternFunctions.GetPrivateProfileSection(section, ptr, 2048, filename);
                 // Stopping one byte early drops the last terminator so the split does not end with
                 // an empty item; an empty or missing section returns a single empty string.
                 for (int i = 0; i < (sectionLen - 1); i++)
@@ -54,7 +54,7 @@ namespace ZaldeVel.Utils
             IntPtr ptr = Marshal.AllocCoTaskMem(1 * 10240);
             try
             {
-                int sectionLen = ZaldeVel.Utils.ExternalFunc.GetPrivateProfileSectionNames(ptr, 10240, filename);
+                int sectionLen = FenviBex.Utils.JalmetixQRC.ExternFunctions.GetPrivateProfileSectionNames(ptr, 10240, filename);
                 for (int i = 0; i < (sectionLen - 1); i++)
                 {
                     sb.Append((char)Marshal.ReadByte(ptr, i));
@@ -79,7 +79,7 @@ namespace ZaldeVel.Utils
             IntPtr ptr = Marshal.AllocCoTaskMem(1 * 2048);
             try
             {
-                sectionLen = ZaldeVel.Utils.ExternalFunc.GetPrivateProfileSection(section, ptr, 2048, filename);
+                sectionLen = FenviBex.Utils.JalmetixQRC.ExternFunctions.GetPrivateProfileSection(section, ptr, 2048, filename);
             }
             finally
             {
@@ -101,7 +101,7 @@ namespace ZaldeVel.Utils
             StringBuilder temp = new StringBuilder(255);
             // The value is capped at 254 characters plus the terminator; a missing key gives the
             // empty default.
-            ZaldeVel.Utils.ExternalFunc.GetPrivateProfileString(section, key, "", temp, 255, fileName);
+            FenviBex.Utils.JalmetixQRC.ExternFunctions.GetPrivateProfileString(section, key, "", temp, 255, fileName);
             return temp.ToString();
         }
 
@@ -115,7 +115,7 @@ namespace ZaldeVel.Utils
         /// <returns></returns>
         public static int SaveSectionValue(string section, string key, string value, String filename)
         {
-            return ZaldeVel.Utils.ExternalFunc.WritePrivateProfileString(section, key, value, filename);
+            return FenviBex.Utils.JalmetixQRC.ExternFunctions.WritePrivateProfileString(section, key, value, filename);
 
         }
         /// <summary>
@@ -129,7 +129,7 @@ namespace ZaldeVel.Utils
         {
             // Passing null as the value makes the API remove the key from the section instead of
             // writing it.
-            return ZaldeVel.Utils.ExternalFunc.WritePrivateProfileString(section, key, null, filename);
+            return FenviBex.Utils.JalmetixQRC.ExternFunctions.WritePrivateProfileString(section, key, null, filename);
 
         }
     }

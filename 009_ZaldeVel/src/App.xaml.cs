@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace ZaldeVel
+{
+    public partial class App : Application
+    {
+    }
+}
