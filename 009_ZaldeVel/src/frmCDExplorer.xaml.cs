@@ -114,7 +114,7 @@ namespace ZaldeVel
         {
             if (object.Equals(e.FieldLayout.Key, "StudyData"))
             {
-                e.FieldLayout.Fields["ID"].Visibility = System.Windows.Visibility.Collapsed;
+                e.FieldLayout.Fields["Number"].Visibility = System.Windows.Visibility.Collapsed;
             }
         }
 
