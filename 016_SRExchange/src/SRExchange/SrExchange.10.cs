@@ -704,10 +704,9 @@ namespace SRExchange
         {
             string section = "HIDE_" + sectionID;
             string specs = iniFile.GetValue("001", section);
-            // This is a plain text removal, so removing "1" also changes "12" into "2"; a
-            // remaining length of 1 or less is taken as empty.
-            specs = specs.Replace(entryID, "");
-            specs = specs.Replace("^^", "^");
+            // Only the listed number equal to entryID is removed; a remaining length of 1 or less
+            // is taken as empty.
+            specs = string.Join("^", specs.Replace("|", "").Split('^').Where(s => s != entryID)) + "|";
             if (specs.Length > 1)
             {
                 iniFile.WriteValue("001", section, specs);

@@ -660,9 +660,8 @@ namespace SRExchange
                         if (this.designerMode)
                         {
                             // By this point i has already been advanced past the missing ID, so i
-                            // + 1 probes two numbers ahead. If "004" is missing, i is 5 and "006"
-                            // is checked. The ID just after the gap is not probed.
-                            var tmp = $"{(i + 1):D3}";
+                            // is the ID just after the gap.
+                            var tmp = $"{i:D3}";
                             txt = iniFile.GetValue(tmp, "REPORT");
                             if (!string.IsNullOrEmpty(txt))
                             {

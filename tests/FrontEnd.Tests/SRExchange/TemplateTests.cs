@@ -68,6 +68,15 @@ BSA=1.8
         }
 
         [Fact]
+        public void HideSpecEntryRemovesOnlyThatNumber()
+        {
+            var srx = TestIni.Load(Echo);
+            srx.iniFile.WriteValue("001", "HIDE_001", "1^12^3|");
+            srx.RemoveHideSpecEntry("001", "1");
+            Assert.Equal("12^3|", srx.iniFile.GetValue("001", "HIDE_001"));
+        }
+
+        [Fact]
         public void MissingTemplateLoadsNothing()
         {
             var srx = new global::SRExchange.SrExchange(false);
