@@ -20,8 +20,7 @@ namespace SRExchange
             table,
             divider,
             MMR,
-            Note,
-            SrExchangeTable
+            Note
         }
 
         public enum AddendumOp
