@@ -1,0 +1,7 @@
+// Stand-in for the control library's vertical numeric chart axis (NumericYAxis).
+namespace Infragistics.Controls.Charts
+{
+    public class NumericYAxis : Axis
+    {
+    }
+}

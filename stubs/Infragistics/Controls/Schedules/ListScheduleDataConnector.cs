@@ -1,0 +1,16 @@
+// Stand-in for the control library's list data connector (ListScheduleDataConnector): the lists of resources, calendars, appointments and categories a schedule shows.
+using System.Collections;
+
+namespace Infragistics.Controls.Schedules
+{
+    public class ListScheduleDataConnector
+    {
+        public IEnumerable ResourceItemsSource { get; set; }
+
+        public IEnumerable ResourceCalendarItemsSource { get; set; }
+
+        public IEnumerable AppointmentItemsSource { get; set; }
+
+        public IEnumerable ActivityCategoryItemsSource { get; set; }
+    }
+}
