@@ -19,7 +19,7 @@ namespace FrontEnd.Tests.ZaldeVel
 
         public GetDataTests()
         {
-            MessageBoxStandIn.Install();
+            MessageBoxStandIn.Shown.Clear();
             Directory.CreateDirectory(disc);
         }
 
@@ -91,7 +91,7 @@ namespace FrontEnd.Tests.ZaldeVel
             File.WriteAllText(Path.Combine(loose, "P.JPG"), "");
 
             PatientData pt = GetData.ReadPatientInfo(info, "Patient");
-            Assert.Equal(new string[0], MessageBoxStandIn.Shown); Assert.Equal(new object[] { "MRN42", "DOE^JANE", "F", "1970-01-02", 2 }, new object[] { pt.MRN, pt.Name, pt.Gender, pt.DOB, pt.NumberOfStudies });
+            Assert.Equal(new object[] { "MRN42", "DOE^JANE", "F", "1970-01-02", 2 }, new object[] { pt.MRN, pt.Name, pt.Gender, pt.DOB, pt.NumberOfStudies });
 
             var studies = GetData.ReadStudyInfo(info, "Study", pt.NumberOfStudies);
             Assert.Equal(new[] { "ACC1|US|2020-03-15|Echo|Dr Who|0", "ACC2|ECG||||1" },
@@ -107,6 +107,18 @@ namespace FrontEnd.Tests.ZaldeVel
             Assert.EndsWith("A.DCM", items["DICOM Image"].Description);
             Assert.Equal("JPG", items["Picture"].ImgType);
             Assert.Empty(MessageBoxStandIn.Shown);
+        }
+
+        [Fact]
+        public void PatientLineWithoutValueStopsTheReadWithAMessage()
+        {
+            string info = Path.Combine(disc, "PicomInfo.DAT");
+            File.WriteAllText(info, "[Patient]\r\nID=M1\r\nbroken\r\nName=X\r\n");
+            PatientData pt = GetData.ReadPatientInfo(info, "Patient");
+
+            Assert.Equal(new[] { "M1", null }, new[] { pt.MRN, pt.Name });
+            Assert.StartsWith("Error in ReadPatientInfo:", Assert.Single(MessageBoxStandIn.Shown));
+            Assert.Equal(0, GetData.ReadPatientInfo(Path.Combine(disc, "none.DAT"), "Patient").NumberOfStudies);
         }
 
         [Fact]

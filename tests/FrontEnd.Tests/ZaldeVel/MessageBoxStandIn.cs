@@ -38,10 +38,6 @@ namespace FrontEnd.Tests.ZaldeVel
             };
         }
 
-        public static void Install()
-        {
-        }
-
         public static void Record(string text)
         {
             Shown.Add(text);
