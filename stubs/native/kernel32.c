@@ -65,3 +65,46 @@ int GetPrivateProfileSection(const char *lpAppName, char *lpReturnedString, int 
     fclose(f);
     return n;
 }
+
+/* Copies the value of lpKeyName in section lpAppName (lpDefault when there is
+   none), cut to nSize - 1 characters, and returns its length; keys matched without regard to
+   case. Used by 003's ReadWriteINIfile.ReadString (012's settings file). */
+int GetPrivateProfileString(const char *lpAppName, const char *lpKeyName, const char *lpDefault,
+                            char *lpReturnedString, int nSize, const char *lpFileName)
+{
+    FILE *f;
+    char line[4096];
+    const char *value = lpDefault ? lpDefault : "";
+    int in = 0, n;
+    if (nSize < 1)
+        return 0;
+    f = fopen(lpFileName, "r");
+    while (f && fgets(line, sizeof line, f))
+    {
+        char *s = trim(line), *eq;
+        if (*s == '[')
+        {
+            char *e = strchr(s, ']');
+            if (e)
+                *e = 0;
+            in = strcasecmp(trim(s + 1), lpAppName) == 0;
+            continue;
+        }
+        if (!in || !(eq = strchr(s, '=')))
+            continue;
+        *eq = 0;
+        if (strcasecmp(trim(s), lpKeyName) == 0)
+        {
+            value = trim(eq + 1);
+            break;
+        }
+    }
+    n = strlen(value);
+    if (n > nSize - 1)
+        n = nSize - 1;
+    memcpy(lpReturnedString, value, n);
+    lpReturnedString[n] = 0;
+    if (f)
+        fclose(f);
+    return n;
+}
