@@ -123,7 +123,7 @@ namespace PcmAnnotate
                 case NativeMethods.WM_SETTINGCHANGE:
                     // For WM_SETTINGCHANGE, LParam points to the name of the changed setting.
                     string changed = Marshal.PtrToStringUni(m.LParam);
-                    if (string.Compare(changed, "ConvertableSlateMode") == 0)
+                    if (string.Compare(changed, "ConvertibleSlateMode") == 0)
                     {
                         isTabletMode = true; // iView mode
                     }
@@ -427,7 +427,7 @@ namespace PcmAnnotate
                     Rectangle selRect = Rectangle.Empty;
 
                     bool bBackMenu = false;
-                    if (rect.Contains(selSymbol.location))
+                    if (annotateSymbols.Contains(selSymbol))
                     {
                         // Bitmap height, selSymbol != null 
                         // annotateSymbols.Count is always the same as iSymbols
@@ -1092,16 +1092,17 @@ namespace PcmAnnotate
                     }
                     else if (selSymbol.idx == (int)TOOLS.DELTEXT)   // Texts
                     {
-                        // With a dragged item whose idx matches the text tool, that item is
-                        // deleted only if the click lands on this tool's square cell. Without a
-                        // dragged item, every text annotation is removed.
-                        if (selMoved != null && selMoved.idx == (int)TOOLS.TEXT)
+                        // A dragged text item is deleted only if the click lands on this tool's
+                        // square cell, and other dragged items are left alone. Without a dragged
+                        // item, every text annotation is removed.
+                        if (selMoved != null)
                         {
                             Rectangle trashRect = Rectangle.Empty;
                             trashRect.X = (int)selSymbol.location.X;
                             trashRect.Y = (int)selSymbol.location.Y;
                             trashRect.Width = trashRect.Height = tools.Width;
-                            if (trashRect.Contains(e.Location))
+                            if (selMoved.GetType() == typeof(VascAnnotationText) &&
+                                trashRect.Contains(e.Location))
                             {
                                 annotates.Remove(selMoved);
                                 Invalidate();
