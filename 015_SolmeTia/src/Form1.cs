@@ -101,16 +101,21 @@ namespace SolmeTia
             this.DestroyHandle();
             }
             // This is a one-shot timer, since its period is Timeout.Infinite. It fires 20 × 60 ×
-            // 1000 = 1,200,000 ms after the program is displayed.
+            // 1000 = 1,200,000 ms after the program is first displayed.
+            if (_timeoutTimer == null)
             _timeoutTimer = new System.Threading.Timer(OnTimerElapsed, null,20 * 60 * 1000,Timeout.Infinite); //timeout after 20 minutes
         }
 
         private void OnTimerElapsed(object state)
         {
+            // The timer runs on a pool thread: the client and the form are used on the form's thread.
+            this.BeginInvoke((MethodInvoker)delegate
+            {
             rdpClient.Disconnect();
             _timeoutTimer.Dispose();
             Close();
         this.DestroyHandle();
+            });
         }
 
         void rdpClient_OnDisconnected(object sender, AxMSTSCLib.IMsTscAxEvents_OnDisconnectedEvent e)
