@@ -201,10 +201,11 @@ namespace PcmAnnotate
 
         private void LoadButton_Click(object sender, EventArgs e)
         {
-            System.Windows.Forms.OpenFileDialog od = new System.Windows.Forms.OpenFileDialog();
+            Microsoft.Win32.OpenFileDialog od = new Microsoft.Win32.OpenFileDialog();
             od.Multiselect = false;
             od.Filter = "Image Files|*.png;*.bmp;*.jpg|All Files|*.*";
-            if (od.ShowDialog() != DialogResult.OK)
+            bool? bResult = od.ShowDialog();
+            if (bResult == false)
                 return;
             imgFilename = od.FileName;
 
@@ -1263,6 +1264,21 @@ namespace PcmAnnotate
 
             Invalidate();
         }
+        // The WPF save dialog sits in its own method so that the command-line save, which
+        // needs no dialog, runs without WPF.
+        private string AskSaveFilename()
+        {
+            Microsoft.Win32.SaveFileDialog saveDlg = new Microsoft.Win32.SaveFileDialog();
+            saveDlg.AddExtension = true;
+            saveDlg.OverwritePrompt = true;
+            saveDlg.FileName = "VascularDiagramNotation";
+            saveDlg.Filter = "Image Files|*.png;*.bmp;*.jpg|All Files|*.*";
+
+            bool? bReturn = saveDlg.ShowDialog();
+            if (bReturn == false)
+                return null;
+            return saveDlg.FileName;
+        }
         private void SaveButton_Click(object sender, EventArgs e)
         {
             if (imgScreen == null)
@@ -1278,16 +1294,9 @@ namespace PcmAnnotate
             }
             else
             {
-                System.Windows.Forms.SaveFileDialog saveDlg = new System.Windows.Forms.SaveFileDialog();
-                saveDlg.AddExtension = true;
-                saveDlg.OverwritePrompt = true;
-                saveDlg.FileName = "VascularDiagramNotation";
-                saveDlg.Filter = "Image Files|*.png;*.bmp;*.jpg|All Files|*.*";
-
-                if (saveDlg.ShowDialog() != DialogResult.OK)
+                saveFilename = AskSaveFilename();
+                if (saveFilename == null)
                     return;
-
-                saveFilename = saveDlg.FileName;
             }
 
             // This copy holds the on-screen size so the zoom can be restored once the file is
