@@ -1,9 +1,9 @@
 // Stand-in for the control library's drag-and-drop event data base (DragDropEventArgs): the element dragged and the element under it.
-using System;
+using System.Windows;
 
 namespace Infragistics.DragDrop
 {
-    public class DragDropEventArgs : EventArgs
+    public class DragDropEventArgs : RoutedEventArgs
     {
         internal DragDropEventArgs(object dragSource, object dropTarget)
         {

@@ -53,9 +53,9 @@ namespace Infragistics.Controls.Charts
             AddVisualChild(_root);
         }
 
-        public AxisCollection Axes { get; private set; }
+        public AxisCollection Axes { get; }
 
-        public SeriesCollection Series { get; private set; }
+        public SeriesCollection Series { get; }
 
         public object Title
         {

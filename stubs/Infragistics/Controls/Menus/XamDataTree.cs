@@ -47,7 +47,7 @@ namespace Infragistics.Controls.Menus
             set { SetValue(ItemsSourceProperty, value); }
         }
 
-        public NodeLayoutCollection GlobalNodeLayouts { get; private set; }
+        public NodeLayoutCollection GlobalNodeLayouts { get; }
 
         public TreeSelectionSettings SelectionSettings { get; set; }
 

@@ -38,7 +38,7 @@ namespace Infragistics.Controls.Menus
             get { return _data; }
         }
 
-        public XamDataTreeNodesCollection Nodes { get; private set; }
+        public XamDataTreeNodesCollection Nodes { get; }
 
         public bool IsExpanded
         {

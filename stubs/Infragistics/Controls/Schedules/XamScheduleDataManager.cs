@@ -17,7 +17,7 @@ namespace Infragistics.Controls.Schedules
 
         public ListScheduleDataConnector DataConnector { get; set; }
 
-        public CalendarGroupCollection CalendarGroups { get; private set; }
+        public CalendarGroupCollection CalendarGroups { get; }
 
         public ScheduleSettings Settings { get; set; }
 

@@ -29,11 +29,11 @@ namespace Infragistics.Windows.DataPresenter
 
         public object Key { get; set; }
 
-        public FieldCollection Fields { get; private set; }
+        public FieldCollection Fields { get; }
 
-        public FieldSortDescriptionCollection SortedFields { get; private set; }
+        public FieldSortDescriptionCollection SortedFields { get; }
 
-        public RecordFilterCollection RecordFilters { get; private set; }
+        public RecordFilterCollection RecordFilters { get; }
 
         public FieldLayoutSettings Settings
         {

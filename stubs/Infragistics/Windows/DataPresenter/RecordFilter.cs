@@ -10,6 +10,6 @@ namespace Infragistics.Windows.DataPresenter
 
         public string FieldName { get; set; }
 
-        public ConditionGroup Conditions { get; private set; }
+        public ConditionGroup Conditions { get; }
     }
 }
