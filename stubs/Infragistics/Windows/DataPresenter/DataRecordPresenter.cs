@@ -79,7 +79,6 @@ namespace Infragistics.Windows.DataPresenter
             ChildArea.Margin = new Thickness(18, 0, 0, 0);
             panel.Children.Add(ChildArea);
             Content = panel;
-            UpdateState();
             RefreshChildren();
         }
 
@@ -104,7 +103,7 @@ namespace Infragistics.Windows.DataPresenter
         }
 
         /// <summary>Shows selection and activation in the row's background, and expansion in the expander.</summary>
-        internal void UpdateState()
+        internal override void UpdateState()
         {
             if (_row == null)
             {

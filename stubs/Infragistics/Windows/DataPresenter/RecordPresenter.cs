@@ -50,9 +50,15 @@ namespace Infragistics.Windows.DataPresenter
             RefreshChildren();
         }
 
+        /// <summary>Shows the record's state (selection, expansion); the group row shows none.</summary>
+        internal virtual void UpdateState()
+        {
+        }
+
         /// <summary>Fills the child area while the record is expanded (a lone child list always shows with its row).</summary>
         internal void RefreshChildren()
         {
+            UpdateState();
             ChildArea.Children.Clear();
             bool shown = _record.IsExpanded;
             if (_record.RecordType == RecordType.ExpandableFieldRecord && _record.ParentDataRecord.ChildRecords.Count == 1)
