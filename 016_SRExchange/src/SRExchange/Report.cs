@@ -198,19 +198,33 @@ namespace SRExchange
 
         /// <summary>
         /// Adds this report to its parent, before the first sibling built later from the model.
-        /// A group or entry without a parent goes under its section's report.
+        /// A nested group goes under its parent group's report (made when missing), any other
+        /// group or entry without a parent under its section's report.
         /// </summary>
         public void AddToParent()
         {
-            if (reportParent == null)
+            RptGroup grp = linkedRptBase as RptGroup;
+            if (grp != null && sentenceType != SentenceType.divider && (reportParent == null || reportParent.linkedRptBase is RptSection))
             {
-                if (linkedRptBase is RptGroup)
-                    reportParent = ((RptGroup)linkedRptBase).rptSection?.report;
-                else if (linkedRptBase is RptEntry)
+                RptGroup parentGrp = grp.parent as RptGroup;
+                Report secRpt = grp.rptSection?.report;
+                if (parentGrp != null && secRpt != null)
                 {
-                    RptGroup grp = ((RptEntry)linkedRptBase).rptGroup;
-                    reportParent = grp?.rptSection?.report?.FindReport(grp.menuString, grp);
+                    Report pr = secRpt.FindReport(parentGrp.menuString, parentGrp);
+                    if (pr == null)
+                    {
+                        pr = new Report(parentGrp.rptText ?? parentGrp.menuString, SentenceType.group) { linkedRptBase = parentGrp };
+                        pr.AddToParent();
+                    }
+                    reportParent = pr;
                 }
+                else if (reportParent == null)
+                    reportParent = secRpt;
+            }
+            if (reportParent == null && linkedRptBase is RptEntry)
+            {
+                RptGroup entryGrp = ((RptEntry)linkedRptBase).rptGroup;
+                reportParent = entryGrp?.rptSection?.report?.FindReport(entryGrp.menuString, entryGrp);
             }
             if (reportParent == null)
                 return;

@@ -44,7 +44,9 @@ BSA=1.8
         {
             var srx = TestIni.Load(Echo);
             var finding = srx.rptSections.Single(s => s.section.StartsWith("FNDG")).report;
-            var group = finding.subReports.Single();
+            var section = finding.subReports.Single();
+            Assert.Equal("Left Ventricle", section.rptText);
+            var group = section.subReports.Single();
             Assert.Equal("Cavity", group.rptText);
             Assert.Equal("size is normal", group.subReports.Single().text);
 
