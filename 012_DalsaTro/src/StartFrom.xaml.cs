@@ -16,6 +16,7 @@ using DalsaTro.Auto_Listeners;
 using FenviBex.Common;
 using FenviBex.Utils;
 using System.Web.Script.Serialization;
+using csMailSlot = SyroTec.Common.csMailSlot;
 
 namespace DalsaTro
 {
@@ -51,7 +52,7 @@ namespace DalsaTro
         public StartFrom()
         {
             string slotName = @"\\.\mailslot\DalsaTroMailSlot";
-            m_mailslot = new csMailSlot(slotName);
+            m_mailslot = new csMailSlot(slotName, slotName);
             m_mailslot.CloudMsg += LaunchListener;
             m_mailslot.LoginMsg += M_mailslot_LoginMsg;
             m_mailslot.Connect();

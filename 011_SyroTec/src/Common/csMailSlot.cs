@@ -59,6 +59,10 @@ namespace SyroTec.Common
         public event Action<string> ECGWorkFlowMsg;
         public event Action<string> ListStudiesByMRN;
 
+        public event Action<string, string, string> CloudMsg;
+
+        public event Action LoginMsg;
+
         public csMailSlot(string slotname, string readerSlotName_in = null,int sleepMillis = 2000)
         {
             this.m_SlotName = slotname;
@@ -228,6 +232,10 @@ namespace SyroTec.Common
                             var strparmater = msgflag[1].ToLower().Trim().Replace("\0", "");
                             ListStudiesByMRN?.Invoke(strparmater);
                         }
+                        if (cmdflag.Equals("login"))
+                        {
+                            LoginMsg?.Invoke();
+                        }
                     }
                     else if (msgflag.Length == 3)
                     {
@@ -244,6 +252,17 @@ namespace SyroTec.Common
                             ListStudiesByMRN_OWNER?.Invoke(cmdflag, proid);
                         }
 
+                    }
+                    else if (msgflag.Length == 4)
+                    {
+                        var cmdflag = msgflag[0].ToLower().Trim().Replace("\0", "");
+                        if (cmdflag.Equals("cloud"))
+                        {
+                            var user = msgflag[1].Trim().Replace("\0", "");
+                            var pwdhash = msgflag[2].Trim().Replace("\0", "");
+                            var server = msgflag[3].Trim().Replace("\0", "");
+                            CloudMsg?.Invoke(user, pwdhash, server);
+                        }
                     }
                     else if (msgflag.Length == 5)
                     {

@@ -1,0 +1,4 @@
+namespace DalsaTro.User_Control
+{
+    public class passwordWithClear : SyroTec.User_Control.passwordWithClear { }
+}

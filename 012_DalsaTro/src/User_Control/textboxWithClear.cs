@@ -1,0 +1,4 @@
+namespace DalsaTro.User_Control
+{
+    public class textboxWithClear : SyroTec.User_Control.textboxWithClear { }
+}
