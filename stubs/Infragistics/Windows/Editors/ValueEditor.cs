@@ -94,6 +94,16 @@ namespace Infragistics.Windows.Editors
             ShowValue();
         }
 
+        /// <summary>Focus given to the editor goes on to its TextBox or CheckBox.</summary>
+        protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e)
+        {
+            base.OnGotKeyboardFocus(e);
+            if (e.NewFocus == this && InputElement != null)
+            {
+                InputElement.Focus();
+            }
+        }
+
         /// <summary>Text to show for the value.</summary>
         protected virtual string FormatValue(object value)
         {
