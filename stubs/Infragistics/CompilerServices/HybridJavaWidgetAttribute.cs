@@ -2,7 +2,7 @@
 namespace System.Runtime.CompilerServices
 {
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
-    public sealed class HybridJavaWidgetAttribute : Attribute
+    internal sealed class HybridJavaWidgetAttribute : Attribute
     {
     }
 }

@@ -2,7 +2,7 @@
 namespace System.Runtime.CompilerServices
 {
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
-    public sealed class UwpWidgetAttribute : Attribute
+    internal sealed class UwpWidgetAttribute : Attribute
     {
     }
 }

@@ -2,7 +2,7 @@
 namespace System.Runtime.CompilerServices
 {
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
-    public sealed class XamWidgetAttribute : Attribute
+    internal sealed class XamWidgetAttribute : Attribute
     {
     }
 }
