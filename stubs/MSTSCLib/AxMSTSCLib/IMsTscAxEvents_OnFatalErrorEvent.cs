@@ -6,10 +6,5 @@ namespace AxMSTSCLib
     public class IMsTscAxEvents_OnFatalErrorEvent
     {
         public int errorCode;
-
-        public IMsTscAxEvents_OnFatalErrorEvent(int errorCode)
-        {
-            this.errorCode = errorCode;
-        }
     }
 }

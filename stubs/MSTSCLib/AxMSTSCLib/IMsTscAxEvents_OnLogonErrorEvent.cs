@@ -6,10 +6,5 @@ namespace AxMSTSCLib
     public class IMsTscAxEvents_OnLogonErrorEvent
     {
         public int lError;
-
-        public IMsTscAxEvents_OnLogonErrorEvent(int lError)
-        {
-            this.lError = lError;
-        }
     }
 }
