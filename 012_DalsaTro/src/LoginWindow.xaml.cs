@@ -2,6 +2,7 @@ using FenviBex.Common;
 using FenviBex.Utils;
 using DalsaTro.AppClass;
 using static SharedLibraries.ShareTypes;
+using SyroTec;
 using System;
 using System.ComponentModel;
 using System.Windows;

@@ -17,6 +17,8 @@ using DalsaTro.AppClass;
 using FenviBex.Utils;
 using FenviBex.Common;
 using static SharedLibraries.ShareTypes;
+using SyroTec;
+using static SyroTec.Common.ExtensionMethods;
 
 namespace DalsaTro
 {
