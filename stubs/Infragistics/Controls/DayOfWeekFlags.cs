@@ -6,7 +6,6 @@ namespace Infragistics.Controls
     [Flags]
     public enum DayOfWeekFlags
     {
-        None = 0,
         Sunday = 1,
         Monday = 2,
         Tuesday = 4,

@@ -19,14 +19,14 @@ namespace Infragistics.Controls.Charts
 
         internal XamDataChart Chart;
 
-        /// <summary>Lowest value shown; NaN: from the data.</summary>
+        /// <summary>Lowest value shown; NaN: 0.</summary>
         public double MinimumValue
         {
             get { return _minimumValue; }
             set { _minimumValue = value; Changed(); }
         }
 
-        /// <summary>Highest value shown; NaN: from the data.</summary>
+        /// <summary>Highest value shown; NaN: 10.</summary>
         public double MaximumValue
         {
             get { return _maximumValue; }

@@ -1,10 +1,8 @@
-// Stand-in for the control library's data chart (XamDataChart): draws its numeric axes (range, labelled and minor lines, titles),
-// its title and each series' line on a WPF Canvas, redrawn when the size, an axis or a series changes.
+// Stand-in for the control library's data chart (XamDataChart): draws its numeric axes (range, labelled and minor lines, titles)
+// and its title on a WPF Canvas, redrawn when the size or an axis changes.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
@@ -17,8 +15,6 @@ namespace Infragistics.Controls.Charts
 {
     public class XamDataChart : Control
     {
-        private static readonly Brush[] Palette = { Brushes.SteelBlue, Brushes.DarkOrange, Brushes.ForestGreen, Brushes.Firebrick, Brushes.MediumPurple, Brushes.SaddleBrown, Brushes.HotPink, Brushes.Gray, Brushes.Olive, Brushes.Teal };
-
         private const double LeftMargin = 60.0;
 
         private const double BottomMargin = 45.0;
@@ -111,7 +107,7 @@ namespace Infragistics.Controls.Charts
                 foreach (FrameworkElement part in e.OldItems)
                 {
                     RemoveLogicalChild(part);
-                    SetChart(part, null);
+                    SetChart(part as Axis, null);
                 }
             }
             if (e.NewItems != null)
@@ -119,23 +115,17 @@ namespace Infragistics.Controls.Charts
                 foreach (FrameworkElement part in e.NewItems)
                 {
                     AddLogicalChild(part);
-                    SetChart(part, this);
+                    SetChart(part as Axis, this);
                 }
             }
             Redraw();
         }
 
-        private static void SetChart(FrameworkElement part, XamDataChart chart)
+        private static void SetChart(Axis axis, XamDataChart chart)
         {
-            Axis axis = part as Axis;
             if (axis != null)
             {
                 axis.Chart = chart;
-            }
-            ScatterLineSeries series = part as ScatterLineSeries;
-            if (series != null)
-            {
-                series.Chart = chart;
             }
         }
 
@@ -150,43 +140,20 @@ namespace Infragistics.Controls.Charts
             {
                 return;
             }
-            Dictionary<ScatterLineSeries, List<Point>> points = Series.ToDictionary(s => s, ReadPoints);
-            Dictionary<Axis, Tuple<double, double>> ranges = new Dictionary<Axis, Tuple<double, double>>();
             foreach (Axis axis in Axes)
             {
-                IEnumerable<double> values = axis is NumericXAxis
-                    ? points.Where(p => p.Key.XAxis == axis).SelectMany(p => p.Value.Select(v => v.X))
-                    : points.Where(p => p.Key.YAxis == axis).SelectMany(p => p.Value.Select(v => v.Y));
-                ranges[axis] = Range(axis, values.ToList());
-                DrawAxis(axis, ranges[axis], plot);
+                DrawAxis(axis, Range(axis), plot);
             }
             _canvas.Children.Add(new Rectangle { Width = plot.Width, Height = plot.Height, Stroke = Brushes.Black, StrokeThickness = 1.0 });
             Canvas.SetLeft(_canvas.Children[_canvas.Children.Count - 1], plot.Left);
             Canvas.SetTop(_canvas.Children[_canvas.Children.Count - 1], plot.Top);
-            int index = 0;
-            foreach (KeyValuePair<ScatterLineSeries, List<Point>> entry in points)
-            {
-                Brush brush = Palette[index++ % Palette.Length];
-                if (entry.Key.XAxis == null || entry.Key.YAxis == null || !ranges.ContainsKey(entry.Key.XAxis) || !ranges.ContainsKey(entry.Key.YAxis))
-                {
-                    continue;
-                }
-                Tuple<double, double> x = ranges[entry.Key.XAxis];
-                Tuple<double, double> y = ranges[entry.Key.YAxis];
-                Polyline line = new Polyline { Stroke = brush, StrokeThickness = 2.0 };
-                foreach (Point point in entry.Value.OrderBy(p => p.X))
-                {
-                    line.Points.Add(new Point(plot.Left + (point.X - x.Item1) / (x.Item2 - x.Item1) * plot.Width, plot.Bottom - (point.Y - y.Item1) / (y.Item2 - y.Item1) * plot.Height));
-                }
-                _canvas.Children.Add(line);
-            }
         }
 
-        /// <summary>The axis' set range, else that of the values on it (0 to 10 without any).</summary>
-        private static Tuple<double, double> Range(Axis axis, List<double> values)
+        /// <summary>The axis' set range, else 0 to 10.</summary>
+        private static Tuple<double, double> Range(Axis axis)
         {
-            double min = !double.IsNaN(axis.MinimumValue) ? axis.MinimumValue : (values.Count > 0 ? values.Min() : 0.0);
-            double max = !double.IsNaN(axis.MaximumValue) ? axis.MaximumValue : (values.Count > 0 ? values.Max() : 10.0);
+            double min = !double.IsNaN(axis.MinimumValue) ? axis.MinimumValue : 0.0;
+            double max = !double.IsNaN(axis.MaximumValue) ? axis.MaximumValue : 10.0;
             if (max <= min)
             {
                 max = min + 1.0;
@@ -254,37 +221,6 @@ namespace Infragistics.Controls.Charts
             double power = Math.Pow(10.0, Math.Floor(Math.Log10(step)));
             double[] factors = { 1.0, 2.0, 5.0, 10.0 };
             return factors.Select(f => f * power).First(s => s >= step);
-        }
-
-        private static List<Point> ReadPoints(ScatterLineSeries series)
-        {
-            List<Point> points = new List<Point>();
-            if (series.ItemsSource == null || string.IsNullOrEmpty(series.XMemberPath) || string.IsNullOrEmpty(series.YMemberPath))
-            {
-                return points;
-            }
-            foreach (object item in series.ItemsSource)
-            {
-                double? x = Read(item, series.XMemberPath);
-                double? y = Read(item, series.YMemberPath);
-                if (x.HasValue && y.HasValue)
-                {
-                    points.Add(new Point(x.Value, y.Value));
-                }
-            }
-            return points;
-        }
-
-        private static double? Read(object item, string path)
-        {
-            PropertyDescriptor property = item != null ? TypeDescriptor.GetProperties(item).Find(path, false) : null;
-            object value = property != null ? property.GetValue(item) : null;
-            if (value == null || value == DBNull.Value)
-            {
-                return null;
-            }
-            double number = Convert.ToDouble(value, CultureInfo.InvariantCulture);
-            return double.IsNaN(number) ? (double?)null : number;
         }
     }
 }

@@ -3,8 +3,6 @@ namespace Infragistics.Controls.Menus
 {
     public enum TreeSelectionType
     {
-        None,
-        Single,
-        Multiple
+        Single
     }
 }

@@ -68,10 +68,6 @@ namespace Infragistics.Controls.Menus
             get { return _isSelected; }
             set
             {
-                if (value && _tree.SelectionSettings != null && _tree.SelectionSettings.NodeSelection == TreeSelectionType.None)
-                {
-                    return;
-                }
                 if (value && _tree.SelectionSettings != null && _tree.SelectionSettings.NodeSelection == TreeSelectionType.Single)
                 {
                     _tree.ClearSelection();

@@ -1,17 +1,12 @@
-// Stand-in for the control library's event data ActivityDialogDisplayingEventArgs: the appointment (new or double-clicked) whose dialog is about to open; Cancel keeps it closed.
+// Stand-in for the control library's event data ActivityDialogDisplayingEventArgs: an appointment dialog is about to open.
 using System;
 
 namespace Infragistics.Controls.Schedules
 {
     public class ActivityDialogDisplayingEventArgs : EventArgs
     {
-        internal ActivityDialogDisplayingEventArgs(Appointment activity)
+        internal ActivityDialogDisplayingEventArgs()
         {
-            Activity = activity;
         }
-
-        public Appointment Activity { get; private set; }
-
-        public bool Cancel { get; set; }
     }
 }

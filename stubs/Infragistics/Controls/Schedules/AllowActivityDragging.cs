@@ -3,8 +3,6 @@ namespace Infragistics.Controls.Schedules
 {
     public enum AllowActivityDragging
     {
-        No,
-        WithinCalendar,
-        AcrossCalendars
+        No
     }
 }

@@ -3,9 +3,6 @@ namespace Infragistics.Controls.Schedules
 {
     public enum AllowActivityResizing
     {
-        No,
-        Start,
-        End,
-        StartAndEnd
+        No
     }
 }

@@ -1,7 +1,4 @@
-// Stand-in for the control library's calendar group (CalendarGroup): the resources (comma-separated ids) whose appointments a view shows together.
-using System;
-using System.Linq;
-
+// Stand-in for the control library's calendar group (CalendarGroup): the calendars (comma-separated ids) a view shows together.
 namespace Infragistics.Controls.Schedules
 {
     public class CalendarGroup
@@ -9,10 +6,5 @@ namespace Infragistics.Controls.Schedules
         public string InitialCalendarIds { get; set; }
 
         public string InitialSelectedCalendarId { get; set; }
-
-        internal bool Contains(string resourceId)
-        {
-            return InitialCalendarIds != null && InitialCalendarIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).Contains(resourceId);
-        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the control library's list data connector (ListScheduleDataConnector): the lists of resources, calendars, appointments and categories a schedule shows.
+// Stand-in for the control library's list data connector (ListScheduleDataConnector): the lists of resources, calendars, appointments and categories handed to a schedule.
 using System.Collections;
 
 namespace Infragistics.Controls.Schedules

@@ -3,10 +3,5 @@ namespace Infragistics.Controls.Schedules
 {
     public class ResourceCalendar
     {
-        public string Id { get; set; }
-
-        public string OwningResourceId { get; set; }
-
-        public string Name { get; set; }
     }
 }

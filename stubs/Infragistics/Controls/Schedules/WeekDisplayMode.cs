@@ -4,7 +4,6 @@ namespace Infragistics.Controls.Schedules
     public enum WeekDisplayMode
     {
         None,
-        Week,
-        WorkWeek
+        Week
     }
 }

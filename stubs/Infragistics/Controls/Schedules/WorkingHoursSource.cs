@@ -3,7 +3,6 @@ namespace Infragistics.Controls.Schedules
 {
     public enum WorkingHoursSource
     {
-        CurrentUser,
         VisibleCalendars
     }
 }

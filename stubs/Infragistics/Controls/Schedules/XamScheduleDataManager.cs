@@ -40,14 +40,12 @@ namespace Infragistics.Controls.Schedules
             }
         }
 
-        internal bool RaiseActivityDialogDisplaying(Appointment activity)
+        internal void RaiseActivityDialogDisplaying()
         {
-            ActivityDialogDisplayingEventArgs args = new ActivityDialogDisplayingEventArgs(activity);
             if (ActivityDialogDisplaying != null)
             {
-                ActivityDialogDisplaying(this, args);
+                ActivityDialogDisplaying(this, new ActivityDialogDisplayingEventArgs());
             }
-            return !args.Cancel;
         }
     }
 }

@@ -1,8 +1,7 @@
-// Stand-in for the control library's record filter condition (ICondition): tells whether a cell value passes.
+// Stand-in for the control library's record filter condition (ICondition): the element type of a record filter's conditions.
 namespace Infragistics.Windows.Controls
 {
     public interface ICondition
     {
-        bool IsMatch(object value);
     }
 }

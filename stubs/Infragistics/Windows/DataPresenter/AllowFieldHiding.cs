@@ -4,7 +4,6 @@ namespace Infragistics.Windows.DataPresenter
     public enum AllowFieldHiding
     {
         Default,
-        Never,
         Always
     }
 }

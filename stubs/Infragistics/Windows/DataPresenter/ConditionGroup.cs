@@ -1,4 +1,4 @@
-// Stand-in for the control library's group of filter conditions (ConditionGroup): a value passes when it meets every condition.
+// Stand-in for the control library's group of filter conditions (ConditionGroup): the conditions of one record filter.
 using System.Collections.ObjectModel;
 using Infragistics.Windows.Controls;
 
@@ -6,16 +6,5 @@ namespace Infragistics.Windows.DataPresenter
 {
     public class ConditionGroup : Collection<ICondition>
     {
-        internal bool IsMatch(object value)
-        {
-            foreach (ICondition condition in this)
-            {
-                if (!condition.IsMatch(value))
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
     }
 }

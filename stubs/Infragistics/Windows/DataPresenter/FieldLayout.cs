@@ -24,7 +24,7 @@ namespace Infragistics.Windows.DataPresenter
             Id = ++_nextId;
             Fields = new FieldCollection(this);
             SortedFields = new FieldSortDescriptionCollection(this);
-            RecordFilters = new RecordFilterCollection(this);
+            RecordFilters = new RecordFilterCollection();
         }
 
         public object Key { get; set; }

@@ -1,4 +1,4 @@
-// Stand-in for the control library's record filter (RecordFilter): the conditions a field's cell value must meet for a row to be shown.
+// Stand-in for the control library's record filter (RecordFilter): the field a filter is for and its conditions.
 namespace Infragistics.Windows.DataPresenter
 {
     public class RecordFilter

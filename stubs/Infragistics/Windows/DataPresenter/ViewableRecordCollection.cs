@@ -1,4 +1,4 @@
-// Stand-in for the control library's list of the rows actually shown (ViewableRecordCollection): the records that pass their layout's record filters.
+// Stand-in for the control library's list of the rows actually shown (ViewableRecordCollection).
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
@@ -7,21 +7,8 @@ namespace Infragistics.Windows.DataPresenter
     public class ViewableRecordCollection : ReadOnlyCollection<Record>
     {
         internal ViewableRecordCollection(RecordCollection records)
-            : base(Filter(records))
+            : base(new List<Record>(records))
         {
-        }
-
-        private static List<Record> Filter(RecordCollection records)
-        {
-            List<Record> shown = new List<Record>();
-            foreach (Record record in records)
-            {
-                if (RecordFilterCollection.Passes(record))
-                {
-                    shown.Add(record);
-                }
-            }
-            return shown;
         }
     }
 }

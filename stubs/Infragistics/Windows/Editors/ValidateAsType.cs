@@ -4,7 +4,6 @@ namespace Infragistics.Windows.Editors
     public enum ValidateAsType
     {
         Unknown,
-        Text,
         Integer,
         Integer16,
         Integer32,

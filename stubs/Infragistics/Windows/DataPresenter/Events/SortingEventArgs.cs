@@ -5,11 +5,8 @@ namespace Infragistics.Windows.DataPresenter.Events
 {
     public class SortingEventArgs : RoutedEventArgs
     {
-        internal SortingEventArgs(Field field)
+        internal SortingEventArgs()
         {
-            Field = field;
         }
-
-        internal Field Field { get; private set; }
     }
 }
