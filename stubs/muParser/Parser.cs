@@ -14,11 +14,8 @@ namespace muParser
     {
         public enum EBaseType
         {
-            tpDOUBLE,
-            tpINT
+            tpDOUBLE
         }
-
-        private EBaseType m_baseType;
 
         private string m_expr = string.Empty;
 
@@ -26,17 +23,11 @@ namespace muParser
 
         public Parser(EBaseType baseType)
         {
-            m_baseType = baseType;
         }
 
         public void SetExpr(string expr)
         {
             m_expr = expr ?? string.Empty;
-        }
-
-        public string GetExpr()
-        {
-            return m_expr;
         }
 
         public double Eval()
@@ -48,8 +39,6 @@ namespace muParser
             SkipSpaces();
             if (m_pos < m_expr.Length)
                 Error("Unexpected token");
-            if (m_baseType == EBaseType.tpINT)
-                v = Math.Round(v);
             return v;
         }
 

@@ -21,7 +21,7 @@ namespace SRExchange
 
         private Dictionary<string, List<KeyValuePair<string, string>>> marks;
 
-        public List<string> jpgFilePaths { get; protected set; }
+        private List<string> jpgFilePaths;
 
         public CorTree(SrExchange srExchange_in)
         {

@@ -108,11 +108,6 @@ namespace SRExchange
             get { return linkedRptBase == null || linkedRptBase.rptEnabled; }
         }
 
-        internal override SrExchange srExch
-        {
-            get { return linkedRptBase != null ? linkedRptBase.srExch : SrExchange.current; }
-        }
-
         public Report(string text_in, SentenceType sentenceType_in)
         {
             rptText = text_in;
@@ -122,7 +117,7 @@ namespace SRExchange
 
         /// <summary>
         /// Builds the sentence of an entry, group or section and, with a parent, adds it to the
-        /// parent's sub reports: at index when given, else in model order.
+        /// parent's sub reports: at index when given, else as AddToParent places it.
         /// </summary>
         public Report(RptBase linked, Report parent, int index = -1)
         {
@@ -163,7 +158,7 @@ namespace SRExchange
 
         public bool IsMultiLevelGroup()
         {
-            return subReports != null && subReports.Any(r => r.subReports != null && r.subReports.Count > 0);
+            return linkedGroup != null && linkedGroup.IsMultiLevelGroup();
         }
 
         /// <summary>
@@ -197,9 +192,9 @@ namespace SRExchange
         }
 
         /// <summary>
-        /// Adds this report to its parent, before the first sibling built later from the model.
-        /// A nested group goes under its parent group's report (made when missing), any other
-        /// group or entry without a parent under its section's report.
+        /// Adds this report to its parent: an entry's sentence at the end, a group's before the
+        /// first sibling built later from the model. A nested group goes under its parent group's
+        /// report (made when missing), any other group without a parent under its section's report.
         /// </summary>
         public void AddToParent()
         {
@@ -221,24 +216,23 @@ namespace SRExchange
                 else if (reportParent == null)
                     reportParent = secRpt;
             }
-            if (reportParent == null && linkedRptBase is RptEntry)
-            {
-                RptGroup entryGrp = ((RptEntry)linkedRptBase).rptGroup;
-                reportParent = entryGrp?.rptSection?.report?.FindReport(entryGrp.menuString, entryGrp);
-            }
             if (reportParent == null)
                 return;
             reportParent.PrepareSubReports();
             if (reportParent.subReports.Contains(this))
                 return;
-            int index = 0;
-            int myID = linkedRptBase != null ? linkedRptBase.ID() : ID();
-            foreach (Report r in reportParent.subReports)
+            int index = reportParent.subReports.Count;
+            if (!(linkedRptBase is RptEntry))
             {
-                int otherID = r.linkedRptBase != null ? r.linkedRptBase.ID() : r.ID();
-                if (otherID > myID)
-                    break;
-                ++index;
+                int myID = linkedRptBase != null ? linkedRptBase.ID() : ID();
+                index = 0;
+                foreach (Report r in reportParent.subReports)
+                {
+                    int otherID = r.linkedRptBase != null ? r.linkedRptBase.ID() : r.ID();
+                    if (otherID > myID)
+                        break;
+                    ++index;
+                }
             }
             reportParent.subReports.Insert(index, this);
             reportParent.RaiseEvent("subReports");

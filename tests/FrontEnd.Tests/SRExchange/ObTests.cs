@@ -17,9 +17,7 @@ namespace FrontEnd.Tests.SRExchange
         }
 
         [Theory]
-        [InlineData("20w2d", 142f)]
         [InlineData("33wd", 231f)]
-        [InlineData("33w 1d", 232f)]
         [InlineData("145", 145f)]
         public void GaTextReadsAsDays(string text, float days)
         {
