@@ -13,6 +13,8 @@ namespace SyroTec
 
         private readonly object sync = new object();
 
+        private readonly string logFile;
+
         private StreamWriter writer;
 
         public static Logger Instance
@@ -24,10 +26,8 @@ namespace SyroTec
         {
             Assembly entry = Assembly.GetEntryAssembly();
             string name = entry != null ? entry.GetName().Name : "SyroTec";
-            LogFile = Path.Combine(Path.GetTempPath(), name + ".log");
+            logFile = Path.Combine(Path.GetTempPath(), name + ".log");
         }
-
-        public string LogFile { get; private set; }
 
         public void WriteToLogInformation(string message)
         {
@@ -56,7 +56,7 @@ namespace SyroTec
                 try
                 {
                     if (writer == null)
-                        writer = new StreamWriter(LogFile, true) { AutoFlush = true };
+                        writer = new StreamWriter(logFile, true) { AutoFlush = true };
                     writer.WriteLine("{0:yyyy-MM-dd HH:mm:ss.fff} {1} {2}", DateTime.Now, level, message);
                 }
                 catch (IOException)

@@ -1,7 +1,8 @@
 /*
  * Stand-in for the kernel32.dll INI-file calls that Mono lacks on Linux: reads real INI files
  * (ANSI text, section names matched without regard to case, as Windows does). Built by build.sh
- * into bin/libkernel32.so and mapped by a Mono dllmap in tests/FrontEnd.Tests/app.config.
+ * into bin/libkernel32.so, which the test project copies beside the test assemblies, where Mono
+ * finds it for kernel32.dll.
  */
 #include <stdio.h>
 #include <string.h>
