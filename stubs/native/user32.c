@@ -3,8 +3,8 @@
  * Built by build.sh into bin/libuser32.so, mapped by a Mono dllmap in the program's .config and
  * copied beside the test assemblies by the test project.
  *
- * An X display here is a plain desktop screen: no slate/convertible hardware. No touch gesture
- * (WM_GESTURE) ever arrives, so GetGestureInfo and CloseGestureInfoHandle are never called.
+ * An X display here is a plain desktop screen: no slate/convertible hardware and no touch
+ * gestures, so no gesture handle ever exists.
  */
 
 #define SM_CONVERTIBLESLATEMODE 0x2003
@@ -20,4 +20,15 @@ int GetSystemMetrics(int nIndex)
     default:
         return 0;
     }
+}
+
+/* No WM_GESTURE is ever posted here, so any handle passed in is not a gesture handle: FALSE. */
+int GetGestureInfo(void *hGestureInfo, void *pGestureInfo)
+{
+    return 0;
+}
+
+int CloseGestureInfoHandle(void *hGestureInfo)
+{
+    return 0;
 }
