@@ -73,12 +73,6 @@ namespace Dicom
             return AddOrUpdate(DicomElement.Create(tag, vr, DicomElement.Encode(vr, texts)));
         }
 
-        public DicomDataset Remove(DicomTag tag)
-        {
-            items.Remove(tag);
-            return this;
-        }
-
         public DicomDataset Clone()
         {
             DicomDataset copy = new DicomDataset(items.Values.Select(i => i.Copy()));

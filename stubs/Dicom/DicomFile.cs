@@ -108,7 +108,7 @@ namespace Dicom
         }
 
         /// <summary>The name of a known transfer syntax with the UID in brackets, else the UID.</summary>
-        public string Name
+        private string Name
         {
             get
             {

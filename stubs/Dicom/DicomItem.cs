@@ -54,11 +54,6 @@ namespace Dicom
             return copy;
         }
 
-        public int Count
-        {
-            get { return GetValues().Length; }
-        }
-
         /// <summary>
         /// Item -1 gives the whole value (multiple values joined by '\'); 0, 1, … one value, or
         /// the default when there is no such value.

@@ -11,9 +11,7 @@ namespace Dicom.Network
 {
     public enum DicomPriority
     {
-        Low,
-        Medium,
-        High
+        Medium
     }
 
     public abstract class DicomRequest
@@ -39,23 +37,12 @@ namespace Dicom.Network
 
         public ResponseDelegate OnResponseReceived;
 
-        public DicomFile File { get; private set; }
-
-        public DicomDataset Dataset { get; private set; }
-
-        public DicomPriority Priority { get; private set; }
-
         public DicomCStoreRequest(DicomFile file, DicomPriority priority = DicomPriority.Medium)
         {
-            File = file;
-            Dataset = file.Dataset;
-            Priority = priority;
         }
 
         public DicomCStoreRequest(DicomDataset dataset)
         {
-            Dataset = dataset;
-            Priority = DicomPriority.Medium;
         }
     }
 
@@ -65,16 +52,10 @@ namespace Dicom.Network
 
         public ResponseDelegate OnResponseReceived;
 
-        public DicomDataset Dataset { get; private set; }
-
-        /// <summary>A study-level query; only the study UID is filled by the callers here.</summary>
+        /// <summary>A study-level query; nothing is sent (see above), so the keys are not kept.</summary>
         public static DicomCFindRequest CreateStudyQuery(string patientId, string patientName, DicomDateRange studyDateTime, string accession, string studyId, string modalitiesInStudy, string studyInstanceUid)
         {
-            DicomCFindRequest request = new DicomCFindRequest();
-            request.Dataset = new DicomDataset();
-            request.Dataset.AddOrUpdate(DicomVR.CS, new DicomTag(0x0008, 0x0052), "STUDY");
-            request.Dataset.AddOrUpdate(DicomVR.UI, DicomTag.StudyInstanceUID, studyInstanceUid ?? "");
-            return request;
+            return new DicomCFindRequest();
         }
     }
 

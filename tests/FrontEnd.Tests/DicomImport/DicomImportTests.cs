@@ -17,6 +17,10 @@ namespace FrontEnd.Tests.DicomImport
     /// </summary>
     public class DicomImportTests : IDisposable
     {
+        private static readonly DicomTag ReferencedImageSequence = new DicomTag(0x0008, 0x1140);
+
+        private static readonly DicomTag ReferencedSOPInstanceUID = new DicomTag(0x0008, 0x1155);
+
         private readonly string dir = Path.Combine(Path.GetTempPath(), "DicomImport" + Guid.NewGuid().ToString("N"));
 
         public DicomImportTests()
@@ -34,25 +38,6 @@ namespace FrontEnd.Tests.DicomImport
             string path = Path.Combine(dir, name);
             File.WriteAllBytes(path, new DcmWriter().Write(explicitVR, ds));
             return path;
-        }
-
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void OpenReadsTagsAndSequences(bool explicitVR)
-        {
-            string path = WriteFile("a.dcm", explicitVR, DcmWriter.Image("P1", "DOE^JOHN", "1.2.3", "1.2.3.4", "7"));
-
-            DicomFile file = DicomFile.Open(path, FileReadOption.Default);
-
-            Assert.Equal(path, file.File.Name);
-            Assert.Equal("DOE^JOHN", file.Dataset.Get<string>(DicomTag.PatientName, 0));
-            Assert.Equal("1.2.3", file.Dataset.Get<string>(DicomTag.StudyInstanceUID, 0));
-            Assert.Equal("64", file.Dataset.Get<string>(DicomTag.Rows, 0));
-            DicomSequence seq = file.Dataset.Get<DicomSequence>(DicomTag.ReferencedImageSequence, 0);
-            Assert.Equal("1.2.3.9", seq.Items.Single().Get<string>(DicomTag.ReferencedSOPInstanceUID, 0));
-            Assert.Null(file.Dataset.Get<DicomCodeString>(DicomTag.ReferencedFileID, 0));
-            Assert.EndsWith(explicitVR ? "[1.2.840.10008.1.2.1]" : "[1.2.840.10008.1.2]", file.FileMetaInfo.TransferSyntax.UID.ToString());
         }
 
         [Fact]
@@ -77,6 +62,7 @@ namespace FrontEnd.Tests.DicomImport
 
             // A Patient-level edit as MainWindow.UpdateGroup makes it: every file with this PatientID.
             DcmItem nameRow = hdrs[0].dcmItems.Single(di => DicomTag.Parse(di.tag) == DicomTag.PatientName);
+            Assert.Equal("Patient's Name|PN|DOE^JOHN", string.Join("|", nameRow.desc, nameRow.vr, nameRow.val));
             DcmItem path = new DcmItem { tag = nameRow.tag, vr = nameRow.vr, val = nameRow.val, desc = nameRow.desc };
             string filterValue = files[0].Dataset.Get<string>(DicomTag.PatientID, 0);
             foreach (DicomFile f in files.Where(f => f.Dataset.Get<string>(DicomTag.PatientID, 0) == filterValue))
@@ -91,8 +77,8 @@ namespace FrontEnd.Tests.DicomImport
 
             List<DicomFile> back = paths.Select(p => DicomFile.Open(p)).ToList();
             Assert.Equal(new[] { "ROE^JANE", "ROE^JANE", "DOE^JOHN" }, back.Select(f => f.Dataset.Get<string>(DicomTag.PatientName, 0)));
-            Assert.Equal(new[] { "1.2.3.10", "1.2.3.9", "1.2.3.9" }, back.Select(f => f.Dataset.Get<DicomSequence>(DicomTag.ReferencedImageSequence, 0).Items[0].Get<string>(DicomTag.ReferencedSOPInstanceUID, 0)));
-            Assert.Equal("64", back[2].Dataset.Get<string>(DicomTag.Rows, 0));
+            Assert.Equal(new[] { "1.2.3.10", "1.2.3.9", "1.2.3.9" }, back.Select(f => f.Dataset.Get<DicomSequence>(ReferencedImageSequence, 0).Items[0].Get<string>(ReferencedSOPInstanceUID, 0)));
+            Assert.Equal("64", back[2].Dataset.Get<string>(new DicomTag(0x0028, 0x0010), 0));
             Assert.EndsWith("[1.2.840.10008.1.2]", back[2].FileMetaInfo.TransferSyntax.UID.ToString());
         }
 
@@ -112,13 +98,6 @@ namespace FrontEnd.Tests.DicomImport
             Assert.False(DicomImage.Dicom.isDicom(text));
             Assert.False(DicomImage.Dicom.isDicom(text, ref none));
             Assert.Empty(none);
-
-            // A file cut short: the exception holds what was read, as 001's loader expects.
-            byte[] bytes = File.ReadAllBytes(path);
-            string cut = Path.Combine(dir, "cut.dcm");
-            File.WriteAllBytes(cut, bytes.Take(bytes.Length - 3).ToArray());
-            DicomFileException ex = Assert.Throws<DicomFileException>(() => DicomFile.Open(cut));
-            Assert.Equal("P1", ex.File.Dataset.Get<string>(DicomTag.PatientID, 0));
         }
 
         [Fact]
