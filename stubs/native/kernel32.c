@@ -1,10 +1,11 @@
 /*
- * Stand-in for the kernel32.dll INI-file calls that Mono lacks on Linux: reads real INI files
- * (ANSI text, section names matched without regard to case, as Windows does). Built by build.sh
+ * Stand-in for the kernel32.dll INI-file calls that Mono lacks on Linux: reads and writes real INI
+ * files (ANSI text, section names matched without regard to case, as Windows does). Built by build.sh
  * into bin/libkernel32.so, which the test project copies beside the test assemblies, where Mono
  * finds it for kernel32.dll.
  */
 #include <stdio.h>
+#include <stdlib.h>
 #include <string.h>
 #include <strings.h>
 #include <ctype.h>
@@ -18,6 +19,24 @@ static char *trim(char *s)
     while (e > s && isspace((unsigned char)e[-1]))
         *--e = 0;
     return s;
+}
+
+/* Appends s and its \0 to the list at *n; one that does not fit is cut, the list closed with
+   two \0 at nSize - 2 (the count returned then) and 0 returned. */
+static int add(char *list, int *n, int nSize, const char *s)
+{
+    int len = strlen(s);
+    if (*n + len + 2 > nSize)
+    {
+        if (nSize - 2 > *n)
+            memcpy(list + *n, s, nSize - 2 - *n);
+        *n = nSize - 2;
+        list[nSize - 2] = list[nSize - 1] = 0;
+        return 0;
+    }
+    memcpy(list + *n, s, len + 1);
+    *n += len + 1;
+    return 1;
 }
 
 /* Copies the lines of the first section named lpAppName as "line\0line\0\0" and returns the
@@ -37,7 +56,6 @@ int GetPrivateProfileSection(const char *lpAppName, char *lpReturnedString, int 
     while (fgets(line, sizeof line, f))
     {
         char *s = trim(line);
-        int len;
         if (*s == '[')
         {
             char *e = strchr(s, ']');
@@ -50,17 +68,8 @@ int GetPrivateProfileSection(const char *lpAppName, char *lpReturnedString, int 
         }
         if (!in || !*s)
             continue;
-        len = strlen(s);
-        if (n + len + 2 > nSize)
-        {
-            if (nSize - 2 > n)
-                memcpy(lpReturnedString + n, s, nSize - 2 - n);
-            lpReturnedString[nSize - 2] = lpReturnedString[nSize - 1] = 0;
-            fclose(f);
-            return nSize - 2;
-        }
-        memcpy(lpReturnedString + n, s, len + 1);
-        n += len + 1;
+        if (!add(lpReturnedString, &n, nSize, s))
+            break;
     }
     lpReturnedString[n] = 0;
     fclose(f);
@@ -108,4 +117,100 @@ int GetPrivateProfileString(const char *lpAppName, const char *lpKeyName, const 
     if (f)
         fclose(f);
     return n;
+}
+
+/* Copies the section names as "name\0name\0\0" and returns the count of characters copied
+   without the last \0; a name that does not fit is cut and nSize - 2 is returned. */
+int GetPrivateProfileSectionNames(char *lpszReturnBuffer, int nSize, const char *lpFileName)
+{
+    FILE *f;
+    char line[4096];
+    int n = 0;
+    if (nSize < 2)
+        return 0;
+    lpszReturnBuffer[0] = lpszReturnBuffer[1] = 0;
+    f = fopen(lpFileName, "r");
+    if (!f)
+        return 0;
+    while (fgets(line, sizeof line, f))
+    {
+        char *s = trim(line), *e;
+        if (*s != '[')
+            continue;
+        if ((e = strchr(s, ']')))
+            *e = 0;
+        if (!add(lpszReturnBuffer, &n, nSize, trim(s + 1)))
+            break;
+    }
+    lpszReturnBuffer[n] = 0;
+    fclose(f);
+    return n;
+}
+
+/* Sets lpKeyName=lpString in section lpAppName, adding the key at the end of the section and the
+   section at the end of the file (made if missing) when they are not there. A null lpString
+   deletes the key, a null lpKeyName the whole section. Returns nonzero on success. */
+int WritePrivateProfileString(const char *lpAppName, const char *lpKeyName, const char *lpString,
+                              const char *lpFileName)
+{
+    FILE *f = fopen(lpFileName, "r");
+    char *text = NULL, line[4096];
+    size_t size = 0, used = 0;
+    int in = 0, found = 0, done = 0;
+    if (!lpAppName)
+        return 0;
+#define PUT(str) do { size_t l_ = strlen(str); if (used + l_ + 1 > size) { size = (used + l_ + 1) * 2; text = realloc(text, size); } memcpy(text + used, str, l_ + 1); used += l_; } while (0)
+#define PUTKEY() do { if (lpKeyName && lpString) { PUT(lpKeyName); PUT("="); PUT(lpString); PUT("\n"); } done = 1; } while (0)
+    PUT("");
+    while (f && fgets(line, sizeof line, f))
+    {
+        char copy[4096], *s, *eq;
+        strcpy(copy, line);
+        s = trim(copy);
+        if (*s == '[')
+        {
+            char *e = strchr(s, ']');
+            if (in && !done)
+                PUTKEY();
+            if (e)
+                *e = 0;
+            in = strcasecmp(trim(s + 1), lpAppName) == 0;
+            found |= in;
+            if (in && !lpKeyName)
+                continue;
+        }
+        else if (in && !lpKeyName)
+            continue;
+        else if (in && !done && (eq = strchr(s, '=')))
+        {
+            *eq = 0;
+            if (strcasecmp(trim(s), lpKeyName) == 0)
+            {
+                PUTKEY();
+                continue;
+            }
+        }
+        PUT(line);
+        if (line[strlen(line) - 1] != '\n')
+            PUT("\n");
+    }
+    if (f)
+        fclose(f);
+    if (in && !done)
+        PUTKEY();
+    if (!found && lpKeyName && lpString)
+    {
+        PUT("[");
+        PUT(lpAppName);
+        PUT("]\n");
+        PUTKEY();
+    }
+    f = fopen(lpFileName, "w");
+    if (f)
+    {
+        fputs(text, f);
+        fclose(f);
+    }
+    free(text);
+    return f != NULL;
 }

@@ -371,7 +371,7 @@ namespace SRExchange
             if (e.controlType == RptEntry.ControlType.radiobutton || e.controlType == RptEntry.ControlType.multiselection
                 || e.controlType == RptEntry.ControlType.inputbox || e.controlType == RptEntry.ControlType.calculated)
             {
-                string label = string.IsNullOrEmpty(e.rptText) ? e.menuString : e.rptText;
+                string label = string.IsNullOrEmpty(e._rptText) ? e.menuString : e._rptText;
                 if (string.IsNullOrEmpty(value))
                     return label;
                 return string.IsNullOrEmpty(label) ? value : label + " " + value;

@@ -64,7 +64,8 @@ namespace FrontEnd.Tests.DalsaTro
         {
             string ini = Functions.GetWinTempPath() + "DalsaTro.ini";
             string loginStr = null;
-            File.WriteAllText(ini, "[DATA_TRANSFER]\r\nLogin=" + CryptorEngine.Encrypt("user;pw;" + server + ";1", true) + "\r\n");
+            File.Delete(ini);
+            ReadWriteINIfile.SaveSectionValue(ShareTypes.settings.DATA_TRANSFER, "Login", CryptorEngine.Encrypt("user;pw;" + server + ";1", true), ini);
             Assert.True(ProcessData.Login(ref loginStr));
             Assert.Equal("user;pw;" + server + ";1", loginStr);
             Assert.Equal("http://" + server + "/JalmetixDataService/dataTransfer", ShareTypes.settings.BaseAddressUrl);
@@ -72,7 +73,8 @@ namespace FrontEnd.Tests.DalsaTro
             Assert.Equal("user", ShareTypes.settings.UserName);
 
             // signed out at exit ("…;0"): no sign-in; a refused password: no sign-in
-            File.WriteAllText(ini, "[DATA_TRANSFER]\r\nLogin=" + CryptorEngine.Encrypt("user;pw;" + server + ";0", true) + "\r\n");
+            ReadWriteINIfile.SaveSectionValue(ShareTypes.settings.DATA_TRANSFER, "Login", CryptorEngine.Encrypt("user;pw;" + server + ";0", true), ini);
+            Assert.Single(ReadWriteINIfile.GetSections(ini).Where(x => x.Length > 0));
             Assert.False(ProcessData.Login(ref loginStr));
             Assert.False(ProcessData.Login("user", "wrong", server));
             File.Delete(ini);

@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using Xunit;
 using SrX = global::SRExchange.SrExchange;
@@ -19,6 +20,14 @@ namespace FrontEnd.Tests.SRExchange
             double z = new ZTable.ZScoreTable(srx).ZScore("LVIDd", 4.2);
             Assert.NotEqual(0, z);
             Assert.Equal(z.ToString("F2"), srx.GetRptEntry(1, 3).inputValue);
+        }
+
+        [Fact]
+        public void CalSentenceReadsItsReportText()
+        {
+            var srx = TestIni.Load(TemplateTests.Echo.Replace("003=CAL|O|T|L|LVIDd Z|ZSCORE([001])|||2||LVIDd Z", "003=CAL|M|T|L|RWT|2*[002]/[001]|||2||Relative wall thickness"));
+            var msmt = srx.rptSections[0].report.subReports.Single();
+            Assert.Contains(msmt.subReports, r => r.text == "Relative wall thickness 0.43");
         }
 
         [Theory]
