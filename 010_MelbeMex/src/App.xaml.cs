@@ -18,7 +18,7 @@ using MelbeMex.PatientStudyCentric;
 using SyroTec;
 using SyroTec.Common;
 using SyroTec.Utils;
-using SrExchange;
+using GetSetSettingfile = SyroTec.Utils.GetSetSettingfile;
 
 namespace MelbeMex
 {
@@ -219,7 +219,7 @@ namespace MelbeMex
 				clf = new CommandLineFactory(commandLine);
 				// A parse error, missing module, parse exception or decrypt error is written to
 				// standard error and ends the application before any login.
-				if (clf.commandErrors != default(CommandError) || clf.activeModule == null || clf.activeCommand == CommandModule.parseexception || clf.activeCommand == CommandModule.decrypterror)
+				if (clf.commandErrors != default(CommandParseErrors) || clf.activeModule == null || clf.activeCommand == CommandModule.parseexception || clf.activeCommand == CommandModule.decrypterror)
 				{
 					Console.Error.WriteLine("Command line error " + clf.commandErrors.ToString() + " : " + clf.activeCommand.ToString());
 					Current.Shutdown();
@@ -321,7 +321,7 @@ namespace MelbeMex
 						bMinimizeModuleSent = true;
 						{
 							string mRN = clf.activeModule.getMRN();
-							if (!string.IsNullOrEmpty(mRN) && string.Equals(mRN, "sciblank", StringComparison.OrdinalIgnoreCase))
+							if (!string.IsNullOrEmpty(mRN) && !string.Equals(mRN, "sciblank", StringComparison.OrdinalIgnoreCase))
 							{
 								SendStudyToExistingDashboard(mRN, clf.activeCommand);
 							}
@@ -370,7 +370,7 @@ namespace MelbeMex
 					}
 				}
 			}
-			PicomSplashScreen splashScreen = new PicomSplashScreen(null);
+			JalmetixSplashScreen splashScreen = new JalmetixSplashScreen(null);
 			string password = "";
 			try
 			{
@@ -407,7 +407,7 @@ namespace MelbeMex
 			}
 			Common.SetMultiInstancesTempPath();
 			Common.SetLanguage();
-			global::SyroTec.Utils.PicomQRC.ValidatePqrHandle(global::SyroTec.Settings.settings.Hhandle_Query, null);
+			global::SyroTec.Utils.JalmetixQRC.ValidatePqrHandle(global::SyroTec.Settings.settings.Hhandle_Query, null);
 			Common.LoadProfiles();
 			GetSetSettingfile.GetPicomPermanentPath();
 			GetSetSettingfile.GetLocalCachePath();
@@ -510,7 +510,7 @@ namespace MelbeMex
 				{
 					if (clf.activeCommand == CommandModule.reportandminimize)
 					{
-						frmStudyCentric frmStudyCentric = new frmStudyCentric(isRemoteLaunchupMin: true);
+						frmStudyCentric frmStudyCentric = new frmStudyCentric(true);
 						frmStudyCentric.Loaded += frmStudyCentric_Loaded;
 						frmStudyCentric.Show();
 						return;
@@ -529,7 +529,7 @@ namespace MelbeMex
 					frmStudyCentric frmStudyCentric2 = null;
 					// restore and list open the study list normally; the other commands open it
 					// minimized.
-					frmStudyCentric2 = ((clf.activeCommand != CommandModule.restore && clf.activeCommand != CommandModule.list) ? new frmStudyCentric(isRemoteLaunchupMin: true) : new frmStudyCentric());
+					frmStudyCentric2 = ((clf.activeCommand != CommandModule.restore && clf.activeCommand != CommandModule.list) ? new frmStudyCentric(true) : new frmStudyCentric());
 					if (clf.activeCommand == CommandModule.listandminimize || clf.activeCommand == CommandModule.list)
 					{
 						if (!string.IsNullOrEmpty(clf.activeModule.getMRN()))
@@ -707,7 +707,7 @@ namespace MelbeMex
 			Logger.Instance.WriteToLogInformation(" mailslot gotoreportingSK");
 			if (activeCommand == CommandModule.reportandminimize)
 			{
-				msg = "gotoreportingThenMIN|" + studyKey;
+				msg = "gotoreportingMIN|" + studyKey;
 			}
 			else if (activeCommand == CommandModule.listandminimize)
 			{
@@ -773,13 +773,17 @@ namespace MelbeMex
 			}
 			catch (Exception ex)
 			{
-				frmDialog dialog = new frmDialog("Error in SwitchLanguage to " + inFiveCharLang + ":" + ex.Message, "", unlocked: false, oktolink: false, cancelclose: false, "OK", "", "");
+				frmDialog dialog = new frmDialog("Error in SwitchLanguage to " + inFiveCharLang + ":" + ex.Message, "", false, false, false, "OK", "", "");
 				dialog.ShowDialog();
 			}
 		}
 
+		/// <summary>
+		/// The US English dictionary, the one the constructor loads for an en-US culture.
+		/// </summary>
 		private void LoadDefaultUS()
 		{
+			SetLanguageResourceDictionary(GetLocXAMLFilePath("en-US"));
 		}
 
 		private string GetLocXAMLFilePath(string inFiveCharLang)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using MelbeMex.AppClass;
+using SyroTec.Common;
 using SyroTec.Settings;
 
 namespace MelbeMex

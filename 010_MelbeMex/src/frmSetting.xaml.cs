@@ -3,11 +3,10 @@
 using Microsoft.Win32;
 using MelbeMex.AppClass;
 using MelbeMex.OrderCentric;
-using MelbeMex.RadiologyCentric;
 using MelbeMex.User_Control;
 using SyroTec;
 using SyroTec.Common;
-using SyroTec.Security;
+using Settings = SyroTec.Settings;
 using SyroTec.Utils;
 using System;
 using System.Collections.Generic;
@@ -35,19 +34,26 @@ namespace MelbeMex
         String m_oriLogoff = string.Empty;
         String m_oriCachedays = string.Empty;
 
-        #region Private Members
+        PCLayoutINI.GeneralSetting general;
+        PCLayoutINI.Appearance appearance;
+        PCLayoutINI.PriorsSetting priors;
+        Dictionary<int, string> m_followup;
+        Dictionary<string, PCLayoutINI.DicomRetrieve> m_DICOMcollection;
+        Dictionary<string, PCLayoutINI.StudyExport> m_StudyExport;
+        Dictionary<string, string> m_StatusText_Study;
+        Dictionary<string, string> m_StatusText_Order;
+        bool bProfileUpdateToggleChanged = false;
+        bool m_bLoadingPriors = false;
 
-        enum pressTab
-        {
-            General = 0,
-            Appearance,
-            StudyWorklist,
-            RelevantStudies,
-            Reporting,
-            FollowUp,
-            Export,
-            DICOMRetrieve
-        };
+        /// <summary>
+        /// Set by the study list: run after a save, and the study list's log off.
+        /// </summary>
+        public Action SettingsChange;
+        public Action logoffAction;
+        public bool PrefetchSettingChanged = false;
+        public bool AppearanceChanged = false;
+
+        #region Private Members
 
         pressTab curPressTab;
 
@@ -588,7 +594,7 @@ namespace MelbeMex
         /// MaxInclusive of -1 means no upper bound. MinInclusive is always applied, and the value
         /// is validated as an integer.
         /// </summary>
-        private void setmaskEditor(User_Control.maskEditor me, string mask, int MinInclusive, int MaxInclusive)
+        private void setmaskEditor(SyroTec.User_Control.maskEditor me, string mask, int MinInclusive, int MaxInclusive)
         {
             Infragistics.Windows.Editors.ValueConstraint vc = new Infragistics.Windows.Editors.ValueConstraint();
             vc.MinInclusive = MinInclusive;
@@ -675,6 +681,293 @@ namespace MelbeMex
             }
         }
 
+        /// <summary>
+        /// Loads the general and study worklist tabs from the GeneralSetting holder and the Power
+        /// List keys the window writes itself. Options cleared for referring users stay cleared.
+        /// </summary>
+        private void setGeneral()
+        {
+            general = PCLayoutINI.GeneralSetting.Instance;
+
+            textPolling.maskedText.Value = ReadWriteINIfile.ReadString("Power List", "PollingDuration", m_INIpath);
+            textMaxStudy.maskedText.Text = general.StudyNumber.ToString();
+            textOrderMaxStudy.Text = general.OrderMaxStudyNumber.ToString();
+            comboStartup.ItemsSource = general.ShortCutStartup;
+            string startup = new PCLayoutINI.SettingsFromPCLayOutiniFile().buttonstartup;
+            comboStartup.SelectedItem = general.ShortCutStartup.Contains(startup) ? startup : "Last Selected";
+
+            m_oriLogoff = ReadWriteINIfile.ReadString("Power List", "InactivityTimeLimit", m_INIpath);
+            textminuteLogoff.maskedText.Value = (m_oriLogoff == "") ? null : m_oriLogoff;
+            chkautorenew.IsChecked = ReadWriteINIfile.ReadString("Power List", "AutoLogin", m_INIpath) != "0";
+
+            chkuserremark.IsChecked = general.PlaceUserNameRemark;
+            chkTerminateViewers.IsChecked = general.bAutoCloseViewer;
+            chkConfidential.IsChecked = general.bStudyConfidential;
+            chkSharing.IsChecked = general.bShareStudy;
+            chkPeerReview.IsChecked = general.bPeerReview;
+            chkPersonalStats.IsChecked = general.PersonalStats;
+            int view;
+            comboView.SelectedIndex = int.TryParse(general.SelectViewIndex, out view) ? view : 0;
+            chkAutoUpdProfile.IsChecked = general.bAutoUploadProfile;
+            chkNotifyUpdates.IsChecked = Settings.settings.notifyUpdate;
+
+            chkBatchProcess.IsChecked = general.bBatchProcess;
+            chkClassicApps.IsChecked = general.bClassicApp;
+            if (chkManageStudy.IsEnabled) chkManageStudy.IsChecked = general.bManageStudy;
+            if (chlkClassicManageStudy.IsEnabled) chlkClassicManageStudy.IsChecked = general.bClassicManageStudy;
+            if (chkAddFile.IsEnabled) chkAddFile.IsChecked = general.bAddFile_Study;
+            if (chkClassicFiler.IsEnabled) chkClassicFiler.IsChecked = general.bClassicFiler;
+            if (chkOrderClassicFiler.IsEnabled) chkOrderClassicFiler.IsChecked = general.bClassicFiler_Order;
+            if (chkOrderAddFile.IsEnabled) chkOrderAddFile.IsChecked = general.bAddFile_Order;
+        }
+
+        /// <summary>
+        /// Loads the appearance tab. The status texts are edited in copies of the StatusDescription
+        /// labels; an order status that is also a study status shows under the study statuses.
+        /// </summary>
+        private void setAppearance()
+        {
+            appearance = PCLayoutINI.Appearance.Instance;
+
+            ComboFontSize.SelectedItem = appearance.FontSize;
+            if (ComboFontSize.SelectedIndex < 0)
+                ComboFontSize.SelectedItem = "Normal";
+            comboTimeFormat.SelectedIndex = Settings.settings.TimeFormatIndex;
+            comboDateFormat.SelectedIndex = Settings.settings.DateFormatIndex;
+            comboUnitFormat.SelectedIndex = Settings.settings.UnitFormatIndex;
+            chkMilitary.IsChecked = appearance.m_isMilitaryTime;
+
+            m_StatusText_Study = new Dictionary<string, string>(StatusDescription.Instance.statusText_Study);
+            m_StatusText_Order = new Dictionary<string, string>(StatusDescription.Instance.statusText_Order);
+            StatusTextPanel.Children.Clear();
+            foreach (string status in m_StatusText_Study.Keys)
+                AddStatusTextRow(status, m_StatusText_Study);
+            foreach (string status in m_StatusText_Order.Keys)
+            {
+                if (!m_StatusText_Study.ContainsKey(status))
+                    AddStatusTextRow(status, m_StatusText_Order);
+            }
+        }
+
+        private void AddStatusTextRow(string status, Dictionary<string, string> statusText)
+        {
+            DockPanel row = new DockPanel();
+            row.Children.Add(new Label { Content = status, Width = 160 });
+            TextBox text = new TextBox { Text = statusText[status] };
+            text.TextChanged += (s, e) =>
+            {
+                statusText[status] = text.Text;
+                if (statusText == m_StatusText_Study && m_StatusText_Order.ContainsKey(status))
+                    m_StatusText_Order[status] = text.Text;
+            };
+            row.Children.Add(text);
+            StatusTextPanel.Children.Add(row);
+        }
+
+        /// <summary>
+        /// One radio button per modality for the primary modality and one check box per modality
+        /// for the modalities relevant to it; each primary keeps its list in
+        /// m_primaryModalityToRelevantPriors.
+        /// </summary>
+        private void InitializeRadioButtonsForPrimaryPriors()
+        {
+            foreach (string modality in Settings.settings.MODALITYLIST)
+            {
+                RadioButton primary = new RadioButton { Content = modality, GroupName = "PrimaryPriors", Margin = new Thickness(2) };
+                primary.Checked += (s, e) => ShowRelevantPriors();
+                PrimaryPriorsPanel.Children.Add(primary);
+                m_primaryModalityToRelevantPriors.Add(primary, new List<string>());
+
+                CheckBox relevant = new CheckBox { Content = modality, Margin = new Thickness(2) };
+                relevant.Checked += RelevantPriors_Changed;
+                relevant.Unchecked += RelevantPriors_Changed;
+                RelevantPriorsPanel.Children.Add(relevant);
+            }
+        }
+
+        private void ShowRelevantPriors()
+        {
+            RadioButton primary = m_primaryModalityToRelevantPriors.Keys.FirstOrDefault(rb => rb.IsChecked == true);
+            m_bLoadingPriors = true;
+            foreach (CheckBox relevant in RelevantPriorsPanel.Children)
+            {
+                relevant.IsEnabled = primary != null;
+                relevant.IsChecked = primary != null && m_primaryModalityToRelevantPriors[primary].Contains((string)relevant.Content);
+            }
+            m_bLoadingPriors = false;
+        }
+
+        private void RelevantPriors_Changed(object sender, RoutedEventArgs e)
+        {
+            RadioButton primary = m_primaryModalityToRelevantPriors.Keys.FirstOrDefault(rb => rb.IsChecked == true);
+            if (m_bLoadingPriors || primary == null)
+                return;
+            m_primaryModalityToRelevantPriors[primary] = RelevantPriorsPanel.Children.OfType<CheckBox>().Where(c => c.IsChecked == true).Select(c => (string)c.Content).ToList();
+        }
+
+        /// <summary>
+        /// The primary modality bit to the bits of its relevant modalities; primaries without
+        /// relevant modalities are left out.
+        /// </summary>
+        private Dictionary<ulong, ulong> ConvertUIMapsToPriorsCompatible()
+        {
+            Dictionary<ulong, ulong> map = new Dictionary<ulong, ulong>();
+            foreach (KeyValuePair<RadioButton, List<string>> primary in m_primaryModalityToRelevantPriors)
+            {
+                ulong relevant = 0;
+                foreach (string modality in primary.Value)
+                    relevant |= JalmetixQRC_Patients.GetModalityValueFromString(modality);
+                if (relevant != 0)
+                    map[JalmetixQRC_Patients.GetModalityValueFromString((string)primary.Key.Content)] = relevant;
+            }
+            return map;
+        }
+
+        private void SetPriors()
+        {
+            priors = PCLayoutINI.PriorsSetting.Instance;
+
+            textPriorNumber.Text = priors.PriorNumber;
+            chkMatchBodyPart.IsChecked = priors.isBodyPart;
+            chkMatchDesc.IsChecked = priors.isMatchDesc;
+            chkExamCode.IsChecked = priors.isExamCode;
+            chkDisplayPriorList.IsChecked = priors.isDisplayPriorList;
+            chkNotNewer.IsChecked = priors.NotNewerStudy;
+            chkMatchMod.IsChecked = priors.isMatchMod;
+            chkprefetch.IsChecked = priors.isPrefetch;
+            textPrefetchNum.Text = priors.PrefetchStudyNum;
+
+            foreach (RadioButton primary in m_primaryModalityToRelevantPriors.Keys.ToList())
+            {
+                ulong relevant;
+                m_primaryModalityToRelevantPriors[primary] = priors.PrimaryAndRelevant.TryGetValue(JalmetixQRC_Patients.GetModalityValueFromString((string)primary.Content), out relevant)
+                    ? JalmetixQRC_Patients.GetModalityListFromValue(relevant) : new List<string>();
+            }
+            ShowRelevantPriors();
+        }
+
+        /// <summary>
+        /// The server list is read once; later visits keep what the tab shows.
+        /// </summary>
+        private void SetDicomRetrieve()
+        {
+            if (m_DICOMcollection != null)
+                return;
+            m_DICOMcollection = PCLayoutINI.SettingsFromPCLayOutiniFile.GetDICOMSettingCollection(m_INIpath);
+            m_DICOMkeyList.Clear();
+            foreach (string key in m_DICOMcollection.Keys)
+                m_DICOMkeyList.Add(key);
+            ListViewDicom.ItemsSource = m_DICOMkeyList;
+            ListViewDicom.SelectedItem = ReadWriteINIfile.ReadString("Power List", "Current DICOM Server Name", m_INIpath);
+            chkHideDicomYearBack.IsChecked = PCLayoutINI.SettingsFromPCLayOutiniFile.HideDICOMYearBack(m_INIpath);
+            textDicomPriorNumber.Text = PCLayoutINI.PriorsSetting.Instance.DicomPriorNumber;
+        }
+
+        private void SetStudyExport()
+        {
+            if (m_StudyExport != null)
+                return;
+            m_StudyExport = PCLayoutINI.SettingsFromPCLayOutiniFile.GetStudyExportCollection(m_INIpath);
+            m_keyList.Clear();
+            foreach (string key in m_StudyExport.Keys)
+                m_keyList.Add(key);
+            ListViewExport.ItemsSource = m_keyList;
+            cbLocalPush.IsChecked = general.useLocalPush;
+        }
+
+        /// <summary>
+        /// The follow-up titles in order, and one more box for a new title.
+        /// </summary>
+        private void SetFollowupTitle()
+        {
+            if (m_followup != null)
+                return;
+            m_followup = new Dictionary<int, string>(StudyGridFollowUp.Instance.followup);
+            FollowupPanel.Children.Clear();
+            for (int i = 0; i <= m_followup.Count; i++)
+            {
+                int key = i;
+                TextBox title = new TextBox { Text = m_followup.ContainsKey(key) ? m_followup[key] : string.Empty, Margin = new Thickness(2) };
+                title.TextChanged += (s, e) => m_followup[key] = title.Text;
+                FollowupPanel.Children.Add(title);
+            }
+            chkHighlightCritical.IsChecked = StudyGridFollowUp.Instance.bHightlight;
+        }
+
+        private void SetReport()
+        {
+            PCLayoutINI.Report report = PCLayoutINI.Report.Instance;
+            rbPhilips.IsChecked = report.bPhilipSpeechMic;
+            rbToggleTalk.IsChecked = report.bPushRecord;
+            chkPhyName.IsChecked = report.bPhyName;
+            textPhyName.Text = report.PhysicianName;
+            chkPrefix.IsChecked = report.bPrefix;
+            textPrefix.Text = report.Prefix;
+            chkDictateName.IsChecked = report.bDictateName;
+            chkTranscribeName.IsChecked = report.bTranscribName;
+            chkTimeStamp.IsChecked = report.bTimeStamp;
+            chkSimpleTimeStamp.IsChecked = report.bSimpleTimeStamp;
+            chkNPI.IsChecked = report.NPI;
+            chkCopyDx.IsChecked = report.bCopyDx;
+            chkRefer.IsChecked = report.bRefPhy;
+            chkNotes.IsChecked = report.bNotes;
+            textNotes.Text = report.sNotes;
+            chkStdDesc.IsChecked = report.bStudyDesc;
+            textStudyDesc.Text = report.sStudyDesc;
+            chkReportDiagCode.IsChecked = report.bDiagCode;
+            rbOrderDiagCode.IsChecked = report.bDiagCodeOrder;
+            rbUsrProfileDiagCode.IsChecked = report.bDiagCodeUserProfile;
+            chkInstName.IsChecked = report.bInstitute;
+            textInstitution.Text = report.sInstitute;
+            rdTXT.IsChecked = report.bTXT;
+            chkTemplate.IsChecked = report.btemplate;
+            chkworklist.IsChecked = report.bStudyListOpen;
+            chkSplitScreen.IsChecked = report.bSplitScreen;
+            chkSELF.IsChecked = report.bSelfreport;
+            chkDIC.IsChecked = report.bDictation;
+            chkSRI.IsChecked = report.bSRI;
+            chkaddendumn.IsChecked = report.bExplicitSRIAddendumn;
+            chkReportFollowup.IsChecked = report.bFollowup;
+            chkReportReason.IsChecked = report.bReason;
+            chkReportBank.IsChecked = report.bReportBank;
+            chkReportPanelClose.IsChecked = report.bCloseReportPanel;
+            rbVRNone.IsChecked = report.SaveVRstatus == "0";
+            rbVRreportCreate.IsChecked = report.SaveVRstatus == "1";
+            chkDeleteVR.IsChecked = report.bDeleteVR;
+            xamColorReport.SelectedColor = report.rptBKColor;
+            // Without Dragon installed the stored choice is the global one (see SaveSettingsInINIFile).
+            chkDNS.IsChecked = report.bDNS;
+            chkDNS.IsEnabled = Functions.CheckInstalledApp("Dragon");
+            chkDM1.IsChecked = report.bDM1;
+            chkCloseViewer.IsChecked = report.bCloseViewer;
+            chkShowImageViewer.IsChecked = report.bShowImageViewer;
+            chkMostRecentPrior.IsChecked = report.bMostRecentPrior;
+            chkWarnXYZUnread.IsChecked = report.bWarnXYZUnread;
+            chkReportInsights.IsChecked = report.bReportInsightsReview;
+            txtReportInsightsKeyword.Text = report.reportInsighstKeyword;
+            rbICol1.IsChecked = Settings.settings.EmbeddedImagesColumns == 1;
+            rbICol2.IsChecked = Settings.settings.EmbeddedImagesColumns == 2;
+            rbICol3.IsChecked = Settings.settings.EmbeddedImagesColumns == 3;
+        }
+
+        /// <summary>
+        /// Assigning Dictation lets SaveTag and SaveSettingsInINIFile save the dictation and
+        /// report keys, which the reporting tab has now loaded.
+        /// </summary>
+        private void SetDictation()
+        {
+            Dictation = PCLayoutINI.Dictation.Instance;
+            comboDictStatus.ItemsSource = StatusDescription.Instance.AllStatusList;
+            comboDictStatus.Text = Dictation.sDictStatus;
+            comboFinalDictStatus.ItemsSource = StatusDescription.Instance.AllStatusList;
+            comboFinalDictStatus.Text = Dictation.sFinalDicStatus;
+            chkForceDictFollowUp.IsChecked = Dictation.bForceDictationFollowUp;
+            chkDisablePrelimDict.IsChecked = Dictation.bDisablePrelimDictOption;
+            chkUpdateDictStatusFollowUp.IsChecked = Dictation.bUpdateDictStatusInFollowUp;
+            chkDicWinApp.IsChecked = Dictation.bDicWinApp;
+            textAccessionIP.Text = Dictation.IPAddToSendAccessionNum;
+            textAccessionPort.Text = Dictation.PortToSendAccessionNum;
+        }
 
         #endregion Private Methods
     }

@@ -5,13 +5,8 @@ using MelbeMex.AppClass;
 using SyroTec.Common;
 using System.Resources;
 using SyroTec;
-using MelbeMex.PatientStudyCentric.StudyView;
-using SyroTec.WindowsServices;
 using Infragistics.Windows.DataPresenter;
 using MelbeMex.PatientStudyCentric;
-using MelbeMex.StudyReportingTool.Common;
-using MelbeMex.Repository;
-using SyroTec.Progress;
 
 
 namespace MelbeMex
@@ -21,18 +16,6 @@ namespace MelbeMex
     /// </summary>
     public partial class frmSettings : Window
     {
-        private PatientStudycentric m_patientStudycentric;
-        public PatientStudycentric patientStudycentric
-        {
-            get
-            {
-                return m_patientStudycentric;
-            }
-            set
-            {
-                m_patientStudycentric = value;
-            }
-        }
         private pressTab _pressTab;
         /// <summary>
         /// Each member has an explicit value, so reordering or inserting members does not change

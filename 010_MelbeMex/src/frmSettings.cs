@@ -17,12 +17,7 @@ using SyroTec;
 using SyroTec.Common;
 using SyroTec.Utils;
 using SyroTec.Settings;
-using SyroTec.Http;
-using SyroTec.Common.WPFPrint;
 
-using SyroTec.Profiles;
-using SyroTec.Option;
-using SyroTec.API;
 
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.Controls;

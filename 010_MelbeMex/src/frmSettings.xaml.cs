@@ -1,4 +1,3 @@
-using CryptStd;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -7,13 +6,12 @@ using System.Windows;
 using System.Windows.Controls;
 using MelbeMex.AppClass;
 using MelbeMex.PatientStudyCentric;
-using MelbeMex.RestDAL;
-using MelbeMex.AppClass.PCLayoutINI;
-using static MelbeMex.AppClass.Bean.PCLayoutBean;
+using static MelbeMex.AppClass.PCLayoutINI;
 using SyroTec;
 using System.Data.SqlClient;
 using System.Windows.Forms;
 using SyroTec.Common;
+using Settings = SyroTec.Settings;
 
 namespace MelbeMex
 {
@@ -24,8 +22,6 @@ namespace MelbeMex
 
     public partial class frmSettings : System.Windows.Window
     {
-
-        public enum pressTab { Default, Report, CheckList, Account };
 
         /// <summary>
         /// Copies the report-tab controls into the shared Report instance and settings object;
@@ -142,6 +138,176 @@ namespace MelbeMex
 
         }
 
+        /// <summary>
+        /// Copies the general and study worklist tabs into the GeneralSetting holder. The profile
+        /// upload toggle is tracked against its value when the window opened.
+        /// </summary>
+        private void SaveGeneralSettings()
+        {
+            general.PlaceUserNameRemark = chkuserremark.IsChecked == true;
+            general.bAutoCloseViewer = chkTerminateViewers.IsChecked == true;
+            general.bStudyConfidential = chkConfidential.IsChecked == true;
+            general.bShareStudy = chkSharing.IsChecked == true;
+            general.bPeerReview = chkPeerReview.IsChecked == true;
+            general.PersonalStats = chkPersonalStats.IsChecked == true;
+            general.SelectViewIndex = (comboView.SelectedIndex < 0) ? "0" : comboView.SelectedIndex.ToString();
+            general.bBatchProcess = chkBatchProcess.IsChecked == true;
+            general.bManageStudy = chkManageStudy.IsChecked == true;
+            general.bClassicManageStudy = chlkClassicManageStudy.IsChecked == true;
+            general.bAddFile_Study = chkAddFile.IsChecked == true;
+            general.bClassicFiler = chkClassicFiler.IsChecked == true;
+            general.bClassicApp = chkClassicApps.IsChecked == true;
+            general.bClassicFiler_Order = chkOrderClassicFiler.IsChecked == true;
+            general.bAddFile_Order = chkOrderAddFile.IsChecked == true;
+
+            int number;
+            if (int.TryParse(textMaxStudy.maskedText.Text, out number))
+                general.StudyNumber = number;
+            if (int.TryParse(textOrderMaxStudy.Text, out number))
+                general.OrderMaxStudyNumber = number;
+
+            if (chkAutoUpdProfile.IsEnabled && general.bAutoUploadProfile != (chkAutoUpdProfile.IsChecked == true))
+            {
+                general.bAutoUploadProfile = chkAutoUpdProfile.IsChecked == true;
+                bProfileUpdateToggleChanged = !bProfileUpdateToggleChanged;
+            }
+        }
+
+        /// <summary>
+        /// Every study and order status needs a text, and no two statuses of a list may show the
+        /// same text (the lists turn a text back into its status). Nothing loaded is nothing wrong.
+        /// </summary>
+        private bool VerifyStatusText()
+        {
+            foreach (Dictionary<string, string> statusText in new Dictionary<string, string>[] { m_StatusText_Study, m_StatusText_Order })
+            {
+                if (statusText == null)
+                    continue;
+                HashSet<string> texts = new HashSet<string>();
+                foreach (KeyValuePair<string, string> status in statusText)
+                {
+                    if (string.IsNullOrWhiteSpace(status.Value))
+                    {
+                        new frmDialog("The status text of " + status.Key + " is empty.").ShowDialog();
+                        return false;
+                    }
+                    if (!texts.Add(status.Value))
+                    {
+                        new frmDialog("The status text " + status.Value + " is used more than once.").ShowDialog();
+                        return false;
+                    }
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Copies the appearance tab into the Appearance and StatusDescription holders and the
+        /// global display settings the lists read.
+        /// </summary>
+        private void SaveAppearance()
+        {
+            if (appearance == null)
+                return;
+            appearance.FontSize = ComboFontSize.SelectedItem.ToString();
+            appearance.m_isMilitaryTime = chkMilitary.IsChecked == true;
+            StatusDescription.Instance.SetObjects_Study = m_StatusText_Study;
+            foreach (KeyValuePair<string, string> status in m_StatusText_Order)
+                StatusDescription.Instance.statusText_Order[status.Key] = status.Value;
+
+            Settings.settings.TimeFormatIndex = comboTimeFormat.SelectedIndex;
+            Settings.settings.DateFormatIndex = comboDateFormat.SelectedIndex;
+            Settings.settings.UnitFormatIndex = comboUnitFormat.SelectedIndex;
+            Settings.settings.IsMilitary = appearance.m_isMilitaryTime;
+            // The same scaling as PCLayoutINI.InitialGlobalVariables.
+            switch (appearance.FontSize)
+            {
+                case "Small":
+                    Settings.settings.Font_Size = 12 * 0.9;
+                    break;
+                case "Large":
+                    Settings.settings.Font_Size = 12 * 1.1;
+                    break;
+                case "Very Large":
+                    Settings.settings.Font_Size = 12 * 1.3;
+                    break;
+                default:
+                    Settings.settings.Font_Size = 12;
+                    break;
+            }
+            AppearanceChanged = true;
+        }
+
+        /// <summary>
+        /// False, with a message, when the number of relevant studies is not a whole number.
+        /// </summary>
+        private bool SavePriors()
+        {
+            if (priors == null)
+                return true;
+            int number;
+            if (!int.TryParse(textPriorNumber.Text, out number) || number < 0)
+            {
+                new frmDialog("The number of relevant studies must be a whole number.").ShowDialog();
+                return false;
+            }
+            priors.PriorNumber = number.ToString();
+            priors.isBodyPart = chkMatchBodyPart.IsChecked == true;
+            priors.isMatchDesc = chkMatchDesc.IsChecked == true;
+            priors.isExamCode = chkExamCode.IsChecked == true;
+            priors.isDisplayPriorList = chkDisplayPriorList.IsChecked == true;
+            priors.NotNewerStudy = chkNotNewer.IsChecked == true;
+            priors.isMatchMod = chkMatchMod.IsChecked == true;
+            if (priors.isPrefetch != (chkprefetch.IsChecked == true) || priors.PrefetchStudyNum != textPrefetchNum.Text)
+                PrefetchSettingChanged = true;
+            priors.isPrefetch = chkprefetch.IsChecked == true;
+            priors.PrefetchStudyNum = textPrefetchNum.Text;
+
+            Settings.settings.Priors = number;
+            Settings.settings.bPrefetchStudy = priors.isPrefetch;
+            if (int.TryParse(priors.PrefetchStudyNum, out number))
+                Settings.settings.PREFETCH_NUMBER = number;
+            return true;
+        }
+
+        private void SaveDicomRetrieve()
+        {
+            if (m_DICOMcollection == null)
+                return;
+            PCLayoutINI.PriorsSetting.Instance.DicomPriorNumber = textDicomPriorNumber.Text;
+        }
+
+        private void SaveFollowup()
+        {
+            if (m_followup == null)
+                return;
+            if (m_followup.Count > 0)
+                StudyGridFollowUp.Instance.SetObjects = new Dictionary<int, string>(m_followup);
+            StudyGridFollowUp.Instance.bHightlight = chkHighlightCritical.IsChecked == true;
+        }
+
+        /// <summary>
+        /// False, with a message, when the port for the accession number is not a port number.
+        /// </summary>
+        private bool SaveDictation()
+        {
+            int port;
+            if (textAccessionPort.Text != "" && (!int.TryParse(textAccessionPort.Text, out port) || port < 0 || port > 65535))
+            {
+                new frmDialog("The port to send the accession number to must be a number from 0 to 65535.").ShowDialog();
+                return false;
+            }
+            Dictation.sDictStatus = comboDictStatus.Text;
+            Dictation.sFinalDicStatus = comboFinalDictStatus.Text;
+            Dictation.bForceDictationFollowUp = chkForceDictFollowUp.IsChecked == true;
+            Dictation.bDisablePrelimDictOption = chkDisablePrelimDict.IsChecked == true;
+            Dictation.bUpdateDictStatusInFollowUp = chkUpdateDictStatusFollowUp.IsChecked == true;
+            Dictation.bDicWinApp = chkDicWinApp.IsChecked == true;
+            Dictation.IPAddToSendAccessionNum = textAccessionIP.Text;
+            Dictation.PortToSendAccessionNum = textAccessionPort.Text;
+            return true;
+        }
+
         private void btnDragonProfile_Click(object sender, RoutedEventArgs e)
         {
             // Opened modeless, so the settings window stays usable while the profile editor is
@@ -150,6 +316,10 @@ namespace MelbeMex
             objdragon.Show();
         }
 
+        /// <summary>
+        /// The codes, mandatory modalities and mode the dialog sets are saved with the reporting
+        /// tab.
+        /// </summary>
         private void btnJalmetixDocTemplate_Click(object sender, RoutedEventArgs e)
         {
             try
@@ -161,7 +331,7 @@ namespace MelbeMex
             {
                 // Shows the localized prefix followed by the exception message, then logs the
                 // failure.
-                System.Windows.MessageBox.Show(Common.Functions.GetString("resSettingsTemplateError") + ex.Message);
+                System.Windows.MessageBox.Show(SyroTec.Common.Functions.GetString("resSettingsTemplateError") + ex.Message);
                 Logger.Instance.WriteException("Settings TEMPLATE EDITOR", ex);
             }
         }

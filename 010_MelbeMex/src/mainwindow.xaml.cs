@@ -1,16 +1,15 @@
 using Infragistics.Controls.Menus;
 using Microsoft.Win32;
-using PdfSharp.Drawing;
 using MelbeMex.AppClass;
-using MelbeMex.Common;
 using MelbeMex.OrderCentric;
 using MelbeMex.PatientStudyCentric;
-using MelbeMex.Utils;
 using MelbeMex.User_Control;
 using SyroTec;
 using SyroTec.Common;
 using SyroTec.Utils;
-using SyroTec.Utils.PicomQRC;
+using static SyroTec.Utils.JalmetixQRC;
+using Settings = SyroTec.Settings;
+using GetSetSettingfile = SyroTec.Utils.GetSetSettingfile;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -23,7 +22,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using System.Windows.Media.Imaging;
-using AxDNSTools;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
 
@@ -321,7 +319,7 @@ namespace MelbeMex
         /// </summary>
         private void txtpassword_KeyDown(object sender, KeyEventArgs e)
         {
-            if ((e.Key == Key.Return) || (e.Key == Key.Return))
+            if (e.Key == Key.Return)
             {
                 btnlogin_Click(null, null);
             }
@@ -427,7 +425,8 @@ namespace MelbeMex
                 {
                     bool IsSetTopmost = false;
 
-                    frmDialog fd = new frmDialog(SyroTec.Common.Functions.GetString("resDashboardRunSameUser"), "", false, IsSetTopmost, false, "OK", "", "Debug");
+                    frmDialog fd = new frmDialog(SyroTec.Common.Functions.GetString("resDashboardRunSameUser"), "", false, true, false, "OK", "", "Debug");
+                    fd.Topmost = IsSetTopmost;
                     fd.ShowDialog();
                     if (fd.IsOK)
                     {
@@ -698,7 +697,7 @@ namespace MelbeMex
                     {
                         DisplaySAML();
                     }
-                    else if (string.IsNullOrEmpty(m_login.host) || string.IsNullOrEmpty(m_login.host))
+                    else if (string.IsNullOrEmpty(m_login.host))
                     {
                         setErrorLabel(Visibility.Visible, SyroTec.Common.Functions.GetString("resLoginErr"));
                         return;
@@ -1095,8 +1094,8 @@ namespace MelbeMex
             else if (Int32.TryParse(sport, out nport))
             {
                 // The splash is shown while the blocking native test runs.
-                PicomSplashScreen PSS = new PicomSplashScreen(null);
-                ret = ExternFunctions.pqr_TestPicomServer(host, nport, ref nuploadSpeed, ref ndownloadSpeed);
+                JalmetixSplashScreen PSS = new JalmetixSplashScreen(null);
+                ret = ExternFunctions.pqr_TestJalmetixServer(host, nport, ref nuploadSpeed, ref ndownloadSpeed);
                 PSS.Close();
                 // 1 means success, -1 to -5 map to specific failures, and any other value is an
                 // unknown error.
@@ -1229,8 +1228,8 @@ namespace MelbeMex
             }
             else
             {
-                // A new section name increments the last character of the last section. For
-                // example, "Server0" becomes "Server1" and "Server9" becomes "Server10". With no
+                // A new section name increments the number ending the highest section. For
+                // example, "Server9" gives "Server10" and "Server19" gives "Server20". With no
                 // sections, the name starts at "Server0".
                 if (m_login.serverdescDic.Count == 0)
                 {
@@ -1239,10 +1238,11 @@ namespace MelbeMex
                 }
                 else
                 {
-                    string lastSection = m_login.serverdescDic.Last().Value.Trim();
+                    string lastSection = m_login.serverdescDic.Values.Select(v => v.Trim()).OrderBy(v => v.Length).ThenBy(v => v, StringComparer.Ordinal).Last();
                     if (lastSection.Length > 0)
                     {
-                        newSection = lastSection.Substring(0, (lastSection.Length - 1)) + (Convert.ToInt16(lastSection.Substring(lastSection.Length - 1)) + 1);
+                        string number = new string(lastSection.Reverse().TakeWhile(char.IsDigit).Reverse().ToArray());
+                        newSection = lastSection.Substring(0, lastSection.Length - number.Length) + (Convert.ToInt32(number) + 1);
                         newValue = seversrc + ";" + txthost.Text.Trim() + ";" + ttxport.Text.Trim() + ";" + txtusername1.Text.Trim() + ";" + ComboHome.SelectedIndex.ToString();
                     }
                 }

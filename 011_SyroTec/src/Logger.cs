@@ -9,7 +9,9 @@ namespace SyroTec
     /// </summary>
     public class Logger : IDisposable
     {
-        private static readonly Lazy<Logger> instance = new Lazy<Logger>(() => new Logger());
+        private static Logger instance;
+
+        private static readonly object instanceSync = new object();
 
         private readonly object sync = new object();
 
@@ -17,9 +19,25 @@ namespace SyroTec
 
         private StreamWriter writer;
 
+        // Set to null at exit; the next write makes a new one.
         public static Logger Instance
         {
-            get { return instance.Value; }
+            get
+            {
+                lock (instanceSync)
+                {
+                    if (instance == null)
+                        instance = new Logger();
+                    return instance;
+                }
+            }
+            set
+            {
+                lock (instanceSync)
+                {
+                    instance = value;
+                }
+            }
         }
 
         private Logger()

@@ -265,9 +265,13 @@ namespace ObleRix
             this.srExch = new SrExchange(null);
             srExch.designerMode = true;
             string sBakFilename = SyroTec.Settings.settings.TEMPPATH + fileName + ".bak";
-            // The backup "<name>.bak" is downloaded into TEMPPATH. A result of zero or more counts
-            // as success.
-            if (SyroTec.Utils.JalmetixQRC.ExternFunctions.pqr_DownloadFileFromVirtualFolderV2(SyroTec.Settings.settings.Hhandle.GetHandle, fileName+ ".bak", SyroTec.Settings.settings.OWNER, "VirtualJalmetixSR", SyroTec.Settings.settings.TEMPPATH, "") >= 0)
+            // The backup "<name>.bak" is downloaded into TEMPPATH from the folder the save uploaded
+            // it to: OWNER, or OWNER\facility for a facility other than "General". A result of
+            // zero or more counts as success.
+            string ownerpath = SyroTec.Settings.settings.OWNER;
+            if (sini_bak != null && !string.IsNullOrEmpty(sini_bak.facility) && sini_bak.facility != "General")
+                ownerpath = ownerpath + "\\" + sini_bak.facility;
+            if (SyroTec.Utils.JalmetixQRC.ExternFunctions.pqr_DownloadFileFromVirtualFolderV2(SyroTec.Settings.settings.Hhandle.GetHandle, fileName+ ".bak", ownerpath, SyroTec.Utils.GetSetSettingfile.PicomSRIvirtualFolder, SyroTec.Settings.settings.TEMPPATH, "") >= 0)
             {
                 if (File.Exists(sBakFilename))
                 {
@@ -339,7 +343,7 @@ namespace ObleRix
                 return;
             try
             {
-                lock (m_AutoSaveFile)
+                lock (lockobject)
                 {
                     m_AutoSaveTimer.Stop();
                     m_AutoSaveTimer.IsEnabled = false;

@@ -1,5 +1,5 @@
 using SyroTec.Utils;
-using SyroTec.Utils.JalmetixQRC;
+using static SyroTec.Utils.JalmetixQRC;
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;

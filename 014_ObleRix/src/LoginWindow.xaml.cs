@@ -9,7 +9,6 @@ using SyroTec;
 using SyroTec.Common;
 using SyroTec.Settings;
 using SyroTec.Utils;
-using ObleRix.AppClass;
 using ObleRix.Data;
 using Functions = SyroTec.Common.Functions;
 using Picom = SyroTec.Settings;
@@ -337,7 +336,7 @@ namespace ObleRix
                 {
                     maxLen = sources.Length;
                 }
-                var dialog = new frmDialog(" Source Lock Detected: " + sources.Substring(0, maxLen) + "...", null, false, false, false, "OK");
+                var dialog = new frmDialog(" Source Lock Detected: " + sources.Substring(0, maxLen) + "...", null, false, false, false, "OK", "", "");
                 dialog.Title = "Source Lock Found";
                 dialog.ShowInTaskbar = true;
                 dialog.ShowDialog();

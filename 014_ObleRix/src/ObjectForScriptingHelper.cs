@@ -59,15 +59,20 @@ namespace ObleRix
             foreach (Report rpt in r)
             {
                 // Skips patInfo sections and sections with a null or empty subreport list.
-                if (!(rpt.secType == RptSection.SectType.patInfo || rpt.subReports == null || rpt.subReports.Count == 0))
+                if (!(rpt.secType == RptSection.SectType.unknown || rpt.subReports == null || rpt.subReports.Count == 0))
                 {
                     mExternalWPF.updateSection(rpt);
                 }
             }
         }
 
+        /// <summary>
+        /// Opens the spelling dialog for the word the page marked; a word picked there is replaced
+        /// throughout the report.
+        /// </summary>
         public void Spell_Check(string badword)
         {
+            SyroTec.Common.SpellCheckFunc.SRICheckSpelling(badword, ReplaceWord, Window.GetWindow(mExternalWPF));
         }
 
         /// <summary>
@@ -90,7 +95,7 @@ namespace ObleRix
 
                 foreach (Report rpt in reportlist)
                 {
-                    if (!(rpt.secType == RptSection.SectType.patInfo || rpt.subReports == null || rpt.subReports.Count == 0))
+                    if (!(rpt.secType == RptSection.SectType.unknown || rpt.subReports == null || rpt.subReports.Count == 0))
                     {
                         foreach (var subreport in rpt.subReports)
                         {
@@ -107,7 +112,7 @@ namespace ObleRix
                                         if (!lstobj.Contains(rpt))
                                             lstobj.Add(rpt);
                                     }
-                                    else if (srpt.linkedEntry.controlType == RptEntry.ControlType.defValue && rpt.secType == RptSection.SectType.fullInfo)
+                                    else if (srpt.linkedEntry.controlType == RptEntry.ControlType.inputbox && rpt.secType == RptSection.SectType.information)
                                     {
                                         // info entry
                                         rpttext = srpt.linkedEntry.inputValue;
@@ -121,7 +126,7 @@ namespace ObleRix
                                     // Sub-entry text is replaced without a match test, so the
                                     // report is queued whenever such an entry has sub-entries and
                                     // the report is in rptsecLookup.
-                                    if ((srpt.linkedEntry.controlType == RptEntry.ControlType.comboBox || srpt.linkedEntry.controlType == RptEntry.ControlType.dropDown || srpt.linkedEntry.controlType == RptEntry.ControlType.groupBox)
+                                    if ((srpt.linkedEntry.controlType == RptEntry.ControlType.multiselection || srpt.linkedEntry.controlType == RptEntry.ControlType.radiobutton || srpt.linkedEntry.controlType == RptEntry.ControlType.checkbox)
                                         && srpt.linkedEntry.rptSubEntries != null)
                                     {
                                         foreach (var rptSubEntry in srpt.linkedEntry.rptSubEntries)
@@ -137,7 +142,7 @@ namespace ObleRix
                                     string rpttext = srpt.conclText;
                                     // Conclusion text is only changed for subreports of the
                                     // conclusions type.
-                                    if (rpttext.Contains(findstring) && srpt.secType == RptSection.SectType.conclusions)
+                                    if (rpttext.Contains(findstring) && srpt.secType == RptSection.SectType.conclusion)
                                     {
                                         rpttext = rpttext.Replace(findstring, replacestring);
                                         srpt.conclText = rpttext;

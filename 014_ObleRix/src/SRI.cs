@@ -1,4 +1,3 @@
-using Infragistics.Windows.Helpers;
 using Infragistics.Windows.DataPresenter;
 using System;
 using System.Collections.Generic;

@@ -3,8 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using Jalmetix.ExchangeServices;
-using ObleRix.User_Control;
+using SyroTec.User_Control;
 
 namespace ObleRix
 {

@@ -92,7 +92,7 @@ namespace ObleRix
                 string prevMacro = e.RemovedItems[0].ToString();
                 frmDialog frm = new frmDialog("Macro " + prevMacro + " was edited." + "\n" + "Do you want to save the macro?"
                     , null, false, false, true
-                    , "Yes", "No");
+                    , "Yes", "No", "");
                 frm.ShowDialog();
 
                 if (frm.IsOK && !Save())
@@ -325,7 +325,7 @@ namespace ObleRix
                 {
                     var frm = new frmDialog("Are you sure you want to delete the Macro?" + "\n" + "Macro is used in following entries:"
                         , null, false, false, true
-                        , "Proceed", "Cancel") { finePrint = sbEntries.ToString() };
+                        , "Proceed", "Cancel", "") { finePrint = sbEntries.ToString() };
                     frm.ShowDialog();
                     if (!frm.IsOK)
                         return;

@@ -17,7 +17,6 @@ namespace ObleRix
     using SyroTec.Common;
     using SyroTec.Settings;
     using SyroTec.Utils;
-    using ObleRix.AppClass;
     using ObleRix.Data;
     using SRExchange;
 
@@ -207,7 +206,7 @@ namespace ObleRix
 
             MenuItem item = null;
 
-            if (!(srExch.database == "Vascular" && section.secType == RptSection.SectType.Measurement))
+            if (!(srExch.database == "Vascular" && section.secType == RptSection.SectType.measurment))
             {
                 item = new MenuItem();
                 item.Header = Functions.GetString("resModifySection");
@@ -215,7 +214,7 @@ namespace ObleRix
                 menu.Items.Add(item);
             }
 
-            if (section.rptGroups == null || section.rptGroups.Count == 0 || section.secType == RptSection.SectType.Finding || section.secType == RptSection.SectType.Indication)
+            if (section.rptGroups == null || section.rptGroups.Count == 0 || section.secType == RptSection.SectType.finding || section.secType == RptSection.SectType.indication)
             {
                 Separator myseparator = new Separator();
                 myseparator.Style = (Style)FindResource("defaultSeparator");
@@ -240,37 +239,37 @@ namespace ObleRix
             List<secType> comboSource = new List<secType>();
 
             // 1 is procedure - only 1 procedure section
-            if (_rptSections.Where(x => x.secType == RptSection.SectType.Procedure).Count() <= 0)
+            if (_rptSections.Where(x => x.secType == RptSection.SectType.procedure).Count() <= 0)
             {
                 secType st = new secType();
-                st.val = RptSection.SectType.Procedure;
+                st.val = RptSection.SectType.procedure;
                 st.desc = "Procedure";
                 comboSource.Add(st);
             }
 
             // 2 is indication - only 1 indication
-            if (_rptSections.Where(x => x.secType == RptSection.SectType.Indication).Count() <= 0)
+            if (_rptSections.Where(x => x.secType == RptSection.SectType.indication).Count() <= 0)
             {
                 secType st = new secType();
-                st.val = RptSection.SectType.Indication;
+                st.val = RptSection.SectType.indication;
                 st.desc = "Indication";
                 comboSource.Add(st);
             }
 
             // 3 is measurement ---- And Pelvic
-            if (_rptSections.Where(x => x.secType == RptSection.SectType.Measurement).Count() <= 2)
+            if (_rptSections.Where(x => x.secType == RptSection.SectType.measurment).Count() <= 2)
             {
                 secType st = new secType();
-                st.val = RptSection.SectType.Measurement;
+                st.val = RptSection.SectType.measurment;
                 st.desc = "Measurment";
                 comboSource.Add(st);
             }
 
             // 4 is finding ---- And Pelvic 
-            if (_rptSections.Where(x => x.secType == RptSection.SectType.Finding).Count() <= 0)
+            if (_rptSections.Where(x => x.secType == RptSection.SectType.finding).Count() <= 0)
             {
                 secType st = new secType();
-                st.val = RptSection.SectType.Finding;
+                st.val = RptSection.SectType.finding;
                 st.desc = "Finding";
                 comboSource.Add(st);
             }
@@ -278,23 +277,23 @@ namespace ObleRix
             // 6 is Other ; allow multiple 
             {
                 secType st = new secType();
-                st.val = RptSection.SectType.Miscellaneous;
+                st.val = RptSection.SectType.misc;
                 st.desc = "Miscellaneous";
                 comboSource.Add(st);
             }
 
             // 5 is conclusion ---- And Pelvic 
-            if (_rptSections.Where(x => x.secType == RptSection.SectType.Conclusion).Count() <= 0)
+            if (_rptSections.Where(x => x.secType == RptSection.SectType.conclusion).Count() <= 0)
             {
                 secType st = new secType();
-                st.val = RptSection.SectType.Conclusion;
+                st.val = RptSection.SectType.conclusion;
                 st.desc = "Conclusion";
                 comboSource.Add(st);
             }
-            if (_rptSections.Where(x => x.secType == RptSection.SectType.SpecialTags).Count() <= 0)
+            if (_rptSections.Where(x => x.secType == RptSection.SectType.information).Count() <= 0)
             {
                 secType st = new secType();
-                st.val = RptSection.SectType.SpecialTags;
+                st.val = RptSection.SectType.information;
                 st.desc = "Information";
                 comboSource.Add(st);
             }
@@ -358,9 +357,9 @@ namespace ObleRix
             var sectionType = section.secType;
             // Mandatory section types keep their name, so only the optional flag can change for
             // them.
-            if (sectionType == RptSection.SectType.Procedure ||
-            sectionType == RptSection.SectType.Indication || sectionType == RptSection.SectType.Finding ||
-            sectionType == RptSection.SectType.Conclusion)
+            if (sectionType == RptSection.SectType.procedure ||
+            sectionType == RptSection.SectType.indication || sectionType == RptSection.SectType.finding ||
+            sectionType == RptSection.SectType.conclusion)
             {
                 editsec.SetNameReadOnly();
                 editsec.Title = "Modify Section Mandatory";
@@ -372,18 +371,17 @@ namespace ObleRix
             {
                 dirty=true;
 
-                // When the optional flag changed, the duplicate-name check is skipped. It runs
-                // only when the flag is unchanged.
-                if (section.optional != editsec.optional)
+                // The section itself does not count as a duplicate, so an unchanged name passes.
+                if (srExch.rptSections.Where(x => x != section && x.menuString.Equals(editsec.sectionname)).FirstOrDefault() != null)        // Check duplicate section
                 {
-                    section.optional = editsec.optional;
-                }
-                else if (srExch.rptSections.Where(x => x.menuString.Equals(editsec.sectionname)).FirstOrDefault() != null)        // Check duplicate section
-                {
-                    frmDialog instance = new frmDialog("Section " + section.menuString + " already existed.",
+                    frmDialog instance = new frmDialog("Section " + editsec.sectionname + " already existed.",
                                                                    "", false, false, false, "OK", "", "");
                     instance.ShowDialog();
                     return;
+                }
+                if (section.optional != editsec.optional)
+                {
+                    section.optional = editsec.optional;
                 }
 
                 if (!String.Equals(section.menuString , editsec.sectionname ))
@@ -474,7 +472,7 @@ namespace ObleRix
                             m_utSRIEntry.xamDataGrid_Entry.DataSource = null;
                             m_utSRIEntry.currentSection = EntryDictionary[_CurrentSection];
 
-                            if( sectype != RptSection.SectType.Finding )
+                            if( sectype != RptSection.SectType.finding )
                             {
                                 if (srExch.SSettings.AutoExpandFindingsGlobal)
                                 {
@@ -558,9 +556,9 @@ namespace ObleRix
             {
                     // Measurement sections other than "Biometry" are never expanded or collapsed,
                     // yet the caption still flips.
-                    if (sectype!=RptSection.SectType.Measurement || _CurrentSection == "Biometry")  // OB-GYN section has measurement, no biometry
+                    if (sectype!=RptSection.SectType.measurment || _CurrentSection == "Biometry")  // OB-GYN section has measurement, no biometry
                     {
-                        if (sectype == RptSection.SectType.Finding && !_expandall)
+                        if (sectype == RptSection.SectType.finding && !_expandall)
                         {
                             ExpandEntryFirstLevel(m_utSRIEntry.xamDataGrid_Entry);
                         }
@@ -574,7 +572,7 @@ namespace ObleRix
             }
             else
             {
-                if (sectype != RptSection.SectType.Measurement || _CurrentSection == "Biometry")               // OB-GYN section has measurement, no biometry
+                if (sectype != RptSection.SectType.measurment || _CurrentSection == "Biometry")               // OB-GYN section has measurement, no biometry
                     m_utSRIEntry.xamDataGrid_Entry.Records.CollapseAll(true);
 
                 tbrExpandCollapse.Content = txtexpand;
@@ -658,7 +656,7 @@ namespace ObleRix
             String checkValueString = String.Empty;
             foreach (RptSection rptSection in srExch.sectionsAsDefined)
             {
-                foreach ( var entry in rptSection.rptAllEntries.Where( en=> en.selected && en.controlType==RptEntry.ControlType.singlenumber && en._inputValue != null ))
+                foreach ( var entry in rptSection.rptAllEntries.Where( en=> en.selected && en.controlType==RptEntry.ControlType.inputbox && en._inputValue != null ))
                 {
                     checkList.Add(entry);
 
@@ -923,7 +921,7 @@ namespace ObleRix
             }
 
             string section = "ReportType";
-            List<string> rettype = ReadWriteINIfile.ReadSection(section, settings.TEMPPATH + SRIfilename);
+            List<string> rettype = ReadWriteINIfile.ReadSection(section, settings.TEMPPATH + SRIfilename).ToList();
 
             foreach (string t in rettype)
             {

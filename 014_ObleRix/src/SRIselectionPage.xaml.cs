@@ -14,12 +14,10 @@ using Infragistics.Controls.Menus;
 using Infragistics.DragDrop;
 
 using SyroTec.Common;
-using SyroTec.Reporter;
 using SyroTec.Settings;
-using SyroTec.Utils.JalmetixQRC;
+using static SyroTec.Utils.JalmetixQRC;
 using SyroTec.Utils;
 using ObleRix.Data;
-using ObleRix.AppClass;
 
 namespace ObleRix
 {
@@ -305,7 +303,7 @@ namespace ObleRix
             try
             {
                 string ININewFile = settings.TEMPPATH + ReadSRIScript.JalmetixSRIScripts + ".new";
-                using (FileStream fs = File.Open(ININewFile, System.IO.FileMode.OpenOrCreate))
+                using (FileStream fs = File.Open(ININewFile, System.IO.FileMode.Create))
                 {
                     using (StreamWriter sw = new StreamWriter(fs))
                     {

@@ -7,7 +7,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using SRExchange;
 using SyroTec.Common;
-using ObleRix.User_Control;
+using SyroTec.User_Control;
 
 namespace ObleRix
 {
@@ -49,7 +49,7 @@ namespace ObleRix
         {
             foreach (RptSection rs in mRptE.srExch.rptSections)
             {
-                if (rs.secType == RptSection.SectType.ST_FINDINGS)
+                if (rs.secType == RptSection.SectType.finding)
                 {
                     if (mRptE.srExch.mainFNDG != null)
                     {
@@ -59,7 +59,7 @@ namespace ObleRix
                         }
                     }
                 }
-                else if (rs.secType != RptSection.SectType.ST_IMPRESSIONS && rs.secType !=  RptSection.SectType.ST_RECOMMENDATION)
+                else if (rs.secType != RptSection.SectType.conclusion && rs.secType !=  RptSection.SectType.recommendation)
                 {
                     this.lbCopySections.Items.Add(new SectionWrapper(rs));
                 }
@@ -85,7 +85,7 @@ namespace ObleRix
                 dlg.ShowDialog();
                 return;
             }
-            if (this.newRule.operand == Rule.OperandType.ASSERTION)
+            if (this.newRule.operand == Rule.OperandType.ANY)
             {
                 CreateEvidences();
                 this.isOK = true;
@@ -120,11 +120,11 @@ namespace ObleRix
         private void CreateEvidences()
         {
             RptEntryWrapper rew = (this.lbCopyEntries.SelectedItem as RptEntryWrapper);
-            RuleEvidence rule1 = new RuleEvidence(SrExchange.GenderType.Male, this.newRule.MALE_RuleEvidences.Count() + 1, rew.re);
+            RuleEvidence rule1 = new RuleEvidence(SrExchange.GenderType.male, this.newRule.MALE_RuleEvidences.Count() + 1, rew.re);
             this.newRule.MALE_RuleEvidences.Add(rule1);
             string strRanges = "";
             System.Collections.Generic.List<System.Tuple<double, double>> myTuple = null;
-            if (this.newRule.operand != Rule.OperandType.ASSERTION)
+            if (this.newRule.operand != Rule.OperandType.ANY)
             {
                 strRanges = this.txtEdit1.Text;
                
@@ -145,9 +145,9 @@ namespace ObleRix
 
                 }
             }
-            RuleEvidence rule2 = new RuleEvidence(SrExchange.GenderType.Female, this.newRule.FEMALE_RuleEvidences.Count() + 1, rew.re);
+            RuleEvidence rule2 = new RuleEvidence(SrExchange.GenderType.female, this.newRule.FEMALE_RuleEvidences.Count() + 1, rew.re);
             this.newRule.FEMALE_RuleEvidences.Add(rule2);
-            if (this.newRule.operand != Rule.OperandType.ASSERTION)
+            if (this.newRule.operand != Rule.OperandType.ANY)
             {
                 if (this.cb1.IsChecked.HasValue)
                 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -51,7 +50,7 @@ namespace ObleRix
         {
             foreach (RptSection rs in mRptE.srExch.rptSections)
             {
-                if (rs.secType == RptSection.SectType.FINDINGS)
+                if (rs.secType == RptSection.SectType.finding)
                 {
                     if (mRptE.srExch.mainFNDG != null)
                     {
@@ -61,8 +60,8 @@ namespace ObleRix
                         }
                     }
                 }
-                else if (rs.secType != RptSection.SectType.STRESS &&
-                   rs.secType != RptSection.SectType.STRESSGROUP
+                else if (rs.secType != RptSection.SectType.unknown &&
+                   rs.secType != RptSection.SectType.unknown
                   )
                 {
                     this.lbCopySections.Items.Add((new SectionWrapper(rs)));
@@ -83,10 +82,10 @@ namespace ObleRix
             // and returns before the target check.
             if (rbEX.IsChecked == true)
             {
-                newRule.operand = Rule.OperandType.EXISTED;
-                RuleEvidence male = new RuleEvidence(SRExchange.SrExchange.GenderType.MALE, 1, mRptE);
+                newRule.operand = Rule.OperandType.OR;
+                RuleEvidence male = new RuleEvidence(SRExchange.SrExchange.GenderType.male, 1, mRptE);
                 newRule.MALE_RuleEvidences.Add(male);
-                RuleEvidence female = new RuleEvidence(SRExchange.SrExchange.GenderType.FEMALE, 1, mRptE);
+                RuleEvidence female = new RuleEvidence(SRExchange.SrExchange.GenderType.female, 1, mRptE);
                 newRule.FEMALE_RuleEvidences.Add(female);
                 isOK = true;
                 if (string.IsNullOrEmpty(txtDesc.Text) == false)
@@ -159,8 +158,8 @@ namespace ObleRix
             newRule.operand = Rule.OperandType.COPY;
             RptEntryWrapper rew = lbCopyEntries.SelectedItem as RptEntryWrapper;
             newRule.targetEntry = rew.re;
-            newRule.MALE_RuleEvidences.Add(new RuleEvidence(SRExchange.SrExchange.GenderType.MALE, 1, mRptE));
-            newRule.FEMALE_RuleEvidences.Add(new RuleEvidence(SRExchange.SrExchange.GenderType.FEMALE, 1, mRptE));
+            newRule.MALE_RuleEvidences.Add(new RuleEvidence(SRExchange.SrExchange.GenderType.male, 1, mRptE));
+            newRule.FEMALE_RuleEvidences.Add(new RuleEvidence(SRExchange.SrExchange.GenderType.female, 1, mRptE));
 
             // rules.Count is read here, before btnOK_Click adds the forward rule.
             newRuleCopy =new Rule(mRptE.srExch.iniFile, mRptE.srExch.rules.Count, mRptE.srExch);
@@ -169,8 +168,8 @@ namespace ObleRix
             newRuleCopy.operand = Rule.OperandType.COPY;
             newRuleCopy.targetEntry = mRptE;
             newRuleCopy.targetEntry.hasRule = true;
-            newRuleCopy.MALE_RuleEvidences.Add(new RuleEvidence(SRExchange.SrExchange.GenderType.MALE, 0, rew.re));
-            newRuleCopy.FEMALE_RuleEvidences.Add(new RuleEvidence(SRExchange.SrExchange.GenderType.FEMALE, 0, rew.re));
+            newRuleCopy.MALE_RuleEvidences.Add(new RuleEvidence(SRExchange.SrExchange.GenderType.male, 0, rew.re));
+            newRuleCopy.FEMALE_RuleEvidences.Add(new RuleEvidence(SRExchange.SrExchange.GenderType.female, 0, rew.re));
             newRuleCopy.isDuplicatedTwoWayCopy = this.newRule;
         }
 
@@ -190,7 +189,7 @@ namespace ObleRix
             }
             else if (rbEX.IsChecked == true)
             {
-                newRule.operand = Rule.OperandType.EXISTED;
+                newRule.operand = Rule.OperandType.OR;
             }
             else if (rbNXAND.IsChecked == true)
             {
@@ -208,7 +207,7 @@ namespace ObleRix
             rew = lbCopyEntries.SelectedItem as RptEntryWrapper;
             newRule.targetEntry = rew.re;
 
-            re = new RuleEvidence(SRExchange.SrExchange.GenderType.MALE, 1, mRptE);
+            re = new RuleEvidence(SRExchange.SrExchange.GenderType.male, 1, mRptE);
             newRule.MALE_RuleEvidences.Add(re);
 
             rst = RuleEvidenceWrapper.validRanges(txtEdit1.Text);
@@ -225,7 +224,7 @@ namespace ObleRix
             }
             else
             {
-                RuleEvidence ref2 = new RuleEvidence(SRExchange.SrExchange.GenderType.FEMALE, 1, mRptE);
+                RuleEvidence ref2 = new RuleEvidence(SRExchange.SrExchange.GenderType.female, 1, mRptE);
                 newRule.FEMALE_RuleEvidences.Add(ref2);
 
                 rst = RuleEvidenceWrapper.validRanges(txtEdit2.Text);
@@ -281,7 +280,7 @@ namespace ObleRix
             {
                 if (rbCOPY.IsChecked == true)
                 {
-                    foreach (RptEntry re in sw.sxn.rptAllEntries.Where(rret => rret.controlType == RptEntry.ControlType.LBL_VAL))
+                    foreach (RptEntry re in sw.sxn.rptAllEntries.Where(rret => rret.controlType == RptEntry.ControlType.inputbox))
                     {
                         rew = new RptEntryWrapper(re);
                         lbCopyEntries.Items.Add(rew);

@@ -70,8 +70,8 @@ namespace ObleRix
                 foreach (RptSection rs in ss)
                 {
                     RptSection.SectType rst = rs.secType;
-                    if (rst != RptSection.SectType.MEASUREMENTS &&
-                        (rst < RptSection.SectType.FINDINGS || rst > RptSection.SectType.CONCLUSION)
+                    if (rst != RptSection.SectType.measurment &&
+                        (rst < RptSection.SectType.finding || rst > RptSection.SectType.conclusion)
                     )
                     {
                         preSecs.Add(rs);
@@ -112,9 +112,9 @@ namespace ObleRix
                     {
                         // Only combo, radio and text entries are offered, and those whose
                         // menuString contains "free text" or "---" (any case) are skipped.
-                        if( re.controlType == RptEntry.ControlType.COMBOBOX || 
-                            re.controlType == RptEntry.ControlType.RADIOBOX ||
-                            re.controlType == RptEntry.ControlType.TEXTBOX )
+                        if( re.controlType == RptEntry.ControlType.multiselection || 
+                            re.controlType == RptEntry.ControlType.radiobutton ||
+                            re.controlType == RptEntry.ControlType.inputbox )
                         {
                            if( re.menuString != null )
                            {

@@ -76,19 +76,19 @@ namespace ObleRix
                 }
             }
 
-            var myTTR = mRptE.GetRules(Rule.OperandType.eBNQ);
+            var myTTR = mRptE.GetRules(Rule.OperandType.ANY);
 
             if (myTTR != null)
             {
                 foreach (Rule r in myTTR)
                 {
-                    if (r.operand == Rule.OperandType.eCOPY)
+                    if (r.operand == Rule.OperandType.COPY)
                     {
                         // A COPY rule with no isDuplicatedTwoWayCopy twin is listed as Target, and
                         // one with a twin as Source. EXCEPT rules from this call are never listed.
                         lbRules.Items.Add(new RuleWrapper(r, r.isDuplicatedTwoWayCopy == null ? RuleType.Target : RuleType.Source));
                     }
-                    else if (r.operand != Rule.OperandType.eEXCEPT)
+                    else if (r.operand != Rule.OperandType.EXCLUSIVE)
                     {
                         lbRules.Items.Add(new RuleWrapper(r, RuleType.Target));
                     }
@@ -119,7 +119,7 @@ namespace ObleRix
             {
                 // An eSUBE section is shown as the sections of every report group of mainFNDG
                 // instead of itself. ePBU and ePOU sections are never offered.
-                if (sxn.secType == RptSection.SectType.eSUBE)
+                if (sxn.secType == RptSection.SectType.finding)
                 {
 
                     if (mRptE.srExch.mainFNDG != null)
@@ -131,7 +131,7 @@ namespace ObleRix
                     }
 
                 }
-                else if ((sxn.secType != RptSection.SectType.ePBU) && (sxn.secType != RptSection.SectType.ePOU))
+                else if ((sxn.secType != RptSection.SectType.conclusion) && (sxn.secType != RptSection.SectType.recommendation))
                 {
                     lbCopySections.Items.Add(new SectionWrapper(sxn));
                 }
@@ -179,28 +179,28 @@ namespace ObleRix
             switch (rw.rule.operand)
             {
 
-                case Rule.OperandType.eAND:
+                case Rule.OperandType.AND:
                     rbAND.IsChecked = true;
                     SetNonCopySection(rw);
                     break;
 
-                case Rule.OperandType.eCOPY:
+                case Rule.OperandType.COPY:
 
                     rbCOPY.IsChecked = true;
                     lbNonCopyRules.Items.Clear();
                     break;
 
-                case Rule.OperandType.eEXCEPT:
+                case Rule.OperandType.EXCLUSIVE:
                     SetNonCopySection(rw);
                     rbEX.IsChecked = true;
                     break;
 
-                case Rule.OperandType.eNOT_EQUAL_AND:
+                case Rule.OperandType.NXAND:
                     SetNonCopySection(rw);
                     rbNXAND.IsChecked = true;
                     break;
 
-                case Rule.OperandType.eOR:
+                case Rule.OperandType.OR:
                     SetNonCopySection(rw);
                     rbOR.IsChecked = true;
                     break;
@@ -269,7 +269,7 @@ namespace ObleRix
             // showing the previous rule's entry.
             lbCopySections.SelectedItem = null;
 
-            if (rw.rule.operand == Rule.OperandType.eCOPY)
+            if (rw.rule.operand == Rule.OperandType.COPY)
             {
                 // First() throws when the rule's section is not in lbCopySections, so every rule
                 // listed must point into a section added by InitListBoxSection. A COPY rule is
@@ -339,7 +339,7 @@ namespace ObleRix
                 }
 
                 // Entries are matched by ID(), not by reference.
-                if (rw.rule.operand == Rule.OperandType.eCOPY)
+                if (rw.rule.operand == Rule.OperandType.COPY)
                 {
                     if (re.ID() == rw.rule.MALE_RuleEvidences[0].sourceEntry.ID())
                     {
@@ -455,7 +455,7 @@ namespace ObleRix
 
             // EXCEPT rules are refused before the editor opens; their evidence strings read
             // "exclusive" rather than ranges.
-            if (rw.rule.operand == Rule.OperandType.eEXCEPT)
+            if (rw.rule.operand == Rule.OperandType.EXCLUSIVE)
             {
                 frmDialog dd = new frmDialog("Edit Evidence not supported for EXCLUSIVE rules");
                 dd.ShowDialog();
@@ -520,7 +520,7 @@ namespace ObleRix
             }
 
 
-            if (rw.rule.operand == Rule.OperandType.eCOPY)
+            if (rw.rule.operand == Rule.OperandType.COPY)
             {
                 // The twin of a two-way copy gets the new entry as its target, so both directions
                 // keep pointing at the same pair of entries.
@@ -571,7 +571,7 @@ namespace ObleRix
 
                 rw.rule.DeleteRemarks();
 
-                if (rw.rule.operand == Rule.OperandType.eCOPY)
+                if (rw.rule.operand == Rule.OperandType.COPY)
                 {
 
                     try
@@ -580,7 +580,7 @@ namespace ObleRix
                         // The reverse copy is the first other COPY rule whose first male and
                         // female evidence both point at this rule's target entry. First() throws
                         // when there is none; the empty catch then leaves the rules unchanged.
-                        Rule r = mRptE.srExch.rules.Where(rul => (rul.operand == Rule.OperandType.eCOPY) && (rul.MALE_RuleEvidences[0].sourceEntry == rw.rule.targetEntry) && (rul.FEMALE_RuleEvidences[0].sourceEntry == rw.rule.targetEntry)).First();
+                        Rule r = mRptE.srExch.rules.Where(rul => (rul.operand == Rule.OperandType.COPY) && (rul.MALE_RuleEvidences[0].sourceEntry == rw.rule.targetEntry) && (rul.FEMALE_RuleEvidences[0].sourceEntry == rw.rule.targetEntry)).First();
 
                         if (r != null)
                         {
@@ -736,7 +736,7 @@ namespace ObleRix
             StringBuilder sb = new StringBuilder();
             string sRet = "none";
 
-            if (rule.operand == Rule.OperandType.eEXCEPT)
+            if (rule.operand == Rule.OperandType.EXCLUSIVE)
             {
                 return ("exclusive");
             }
@@ -765,7 +765,7 @@ namespace ObleRix
 
             string sRet = "none";
 
-            if (rule.operand == Rule.OperandType.eEXCEPT)
+            if (rule.operand == Rule.OperandType.EXCLUSIVE)
             {
                 return ("exclusive");
             }

@@ -32,7 +32,7 @@ namespace ObleRix
         public frmSelectMeasurements(SrExchange srx, RptGroup curGroup) : this()
         {
             srxIn = srx;
-            IEnumerable<RptSection> currentSxn = srx.rptSections.Where(x => x.secType == RptSection.SectType.Measurement);
+            IEnumerable<RptSection> currentSxn = srx.rptSections.Where(x => x.secType == RptSection.SectType.measurment);
             if (currentSxn == null)
                 return;
             
@@ -43,7 +43,7 @@ namespace ObleRix
             rptEWrapper = new List<RptEntryProcWrapper>();
             foreach (RptEntry rptE in lstOfAllEntries)
             {
-                if (rptE.controlType == RptEntry.ControlType.applyButton)
+                if (rptE.controlType == RptEntry.ControlType.blank)
                     continue;
 
                 if (rptE.hasRule && rptE.isRuleApplied)
@@ -54,13 +54,13 @@ namespace ObleRix
                         // Both branches start checked. The two-argument wrapper constructor sets
                         // selected to true, so the standard-section test changes nothing about the
                         // initial state.
-                        if (rule.operand == Rule.OperandType.targetEntryDropdown)
+                        if (rule.operand == Rule.OperandType.COPY)
                         {
                             if (rule.MALE_RuleEvidences.Count() > 0)
                             {
                                 RptEntry targetE = rule.targetEntry;
                                 RptEntry sourceE = rule.MALE_RuleEvidences[0].sourceEntry;
-                                if (sourceE.rptGroup.groupSection.secType == RptSection.SectType.standard &&
+                                if (sourceE.rptGroup.groupSection.secType == RptSection.SectType.measurment &&
                                     sourceE.rptGroup == curGroup)
                                     rptEWrapper.Add(new RptEntryProcWrapper(rptE, rule, true));
                                 else

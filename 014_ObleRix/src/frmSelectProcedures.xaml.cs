@@ -26,7 +26,7 @@ namespace ObleRix
         /// </summary>
         public frmSelectProcedures(SrExchange srx, RptSection curSxn) : this()
         {
-            RptSection procSxn = srx.rptSections.Where(x => x.secType == RptSection.SectType.Procedure).FirstOrDefault();
+            RptSection procSxn = srx.rptSections.Where(x => x.secType == RptSection.SectType.procedure).FirstOrDefault();
             if (procSxn == null)
                 return;
 

@@ -22,6 +22,9 @@ namespace ObleRix
         /// Cancel leaves the exchange unchanged. Specs added here map to themselves.
         /// </summary>
         public Dictionary<SentenceSpec, SentenceSpec> mLssp;
+
+        // Specs deleted from the list; OK removes them from the exchange.
+        private List<SentenceSpec> mDeleted = new List<SentenceSpec>();
         public bool isOK = false;
 
         public frmSentenceSpec()
@@ -89,8 +92,7 @@ namespace ObleRix
                     if (ssb4 != null)
                     {
                         ssb4.rptEntries.Clear();
-                        // A copy emptied by Delete or Clear removes its original spec from the
-                        // exchange.
+                        // A copy emptied by Clear removes its original spec from the exchange.
                         if( ss.rptEntries == null || ss.rptEntries.Count == 0)
                         {
                             sre.sentenceSpecs.Remove(ssb4);
@@ -108,6 +110,10 @@ namespace ObleRix
                         }
                         sre.sentenceSpecs.Add(ss);
                     }
+                }
+                foreach (SentenceSpec deleted in mDeleted)
+                {
+                    sre.sentenceSpecs?.Remove(deleted);
                 }
                 // The exchange is marked dirty whenever OK is pressed, even if nothing changed.
                 sre.SetDirty();
@@ -145,8 +151,8 @@ namespace ObleRix
             }
 
             // Both buttons are set, so an operand other than Comma or None leaves both unchecked.
-            rbComma.IsChecked = (ss.operand == SentenceSpec.OpType.Comma);
-            rbNone.IsChecked = (ss.operand == SentenceSpec.OpType.None);
+            rbComma.IsChecked = (ss.operand == SentenceSpec.OpType.COMMA_DELIMITED);
+            rbNone.IsChecked = (ss.operand == SentenceSpec.OpType.NO_DELIMITED);
         }
 
         bool validSpecType()
@@ -257,7 +263,7 @@ namespace ObleRix
                 SentenceSpec ss = kv.Value;
                 // The entries are replaced, not merged, and stored in entryID order.
                 ss.rptEntries.Clear();
-                ss.operand = (bool)rbComma.IsChecked ? SentenceSpec.OpType.Comma : SentenceSpec.OpType.None;
+                ss.operand = (bool)rbComma.IsChecked ? SentenceSpec.OpType.COMMA_DELIMITED : SentenceSpec.OpType.NO_DELIMITED;
                 foreach (RptEntryWrapper rew in selREW)
                 {
                     ss.rptEntries.Add(rew.re);
@@ -300,8 +306,8 @@ namespace ObleRix
                 return;
             }
 
-            SentenceSpec ssNew = new SentenceSpec(SentenceSpec.OpType.None);
-            ssNew.operand = (bool)rbComma.IsChecked ? SentenceSpec.OpType.Comma : SentenceSpec.OpType.None;
+            SentenceSpec ssNew = new SentenceSpec(SentenceSpec.OpType.NO_DELIMITED);
+            ssNew.operand = (bool)rbComma.IsChecked ? SentenceSpec.OpType.COMMA_DELIMITED : SentenceSpec.OpType.NO_DELIMITED;
             // An added spec is its own key, so OK sees it as new.
             mLssp.Add(ssNew, ssNew);
             selREW = selREW.OrderBy(rew => rew.re.entryID);
@@ -336,18 +342,25 @@ namespace ObleRix
 
             KeyValuePair<SentenceSpec, SentenceSpec> kv = mLssp.ElementAt(x);
 
-            // Delete only empties the working copy. The spec stays in mLssp, and OK removes the
-            // original from the exchange.
+            // The spec leaves mLssp, rebuilt so that its order still follows the rows, and OK
+            // removes the original from the exchange.
             if ( kv.Key != null )
             {
                 kv.Value.rptEntries.Clear();
             }
+            mDeleted.Add(kv.Key);
+            mLssp = mLssp.Where(p => p.Key != kv.Key).ToDictionary(p => p.Key, p => p.Value);
 
             BindingList<string> bsl = lbSpec.ItemsSource as BindingList<string>;
             // The handler is unhooked so removing the row and setting SelectedIndex to -1 don't
             // run lbSpec_SelectionChanged with an index of -1.
             lbSpec.SelectionChanged -= lbSpec_SelectionChanged;
             bsl.RemoveAt(x);
+            // The rows are numbered again, so a row added later gets a number of its own.
+            for (int i = 0; i < bsl.Count; i++)
+            {
+                bsl[i] = " # " + (i + 1).ToString();
+            }
 
             btnClear_Click(sender, e);
             lbSpec.SelectedIndex = -1;

@@ -41,7 +41,8 @@ namespace ObleRix
         public frmTableEditorStyleBIO(SrExchange _srx, RptTable rptTable)
             : this(_srx)
         {
-            inEditMode = true;
+            // A table made by CreateNewDefaultTable is new, so cells can still be added to it.
+            inEditMode = !rptTable.isNew;
             currentTable = rptTable;
             // Later code reads rTBio.groupCols, so the table passed in must be an RptTableExt.
             rTBio = currentTable as RptTableExt;
@@ -112,6 +113,7 @@ namespace ObleRix
                 // maintain table name in ini
                 srx.iniFile.RenameSection(sectionKey, "TBL_" + txtName.Text.Replace(" ", "_"));
                 sectionKey = "TBL_" + txtName.Text.Replace(" ", "_");
+                currentTable.tableName = txtName.Text;
             }
 
             // save lot sections

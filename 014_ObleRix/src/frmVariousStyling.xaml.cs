@@ -1,4 +1,4 @@
-using ObleRix.User_Control;
+using SyroTec.User_Control;
 using SRExchange;
 using System;
 using System.Collections.Generic;

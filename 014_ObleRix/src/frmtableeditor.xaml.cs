@@ -269,6 +269,12 @@ namespace ObleRix
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
+            // In build mode the table exists only once a style is picked.
+            if (currentTable == null)
+            {
+                MessageBox.Show("Please select a table style first.", "Table Editor");
+                return;
+            }
             // isOK is set before any record is written.
             isOK = true;
             // The ini section key is the table name with spaces turned into underscores, e.g.
@@ -280,6 +286,7 @@ namespace ObleRix
             {
                 srx.iniFile.RenameSection(sectionKey, "TBL_" + txtName.Text.Replace(" ", "_"));
                 sectionKey = "TBL_" + txtName.Text.Replace(" ", "_");
+                currentTable.tableName = txtName.Text;
             }
             //now save the new section information
             if (currentTable.isNew)

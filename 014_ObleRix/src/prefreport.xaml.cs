@@ -516,7 +516,7 @@ namespace ObleRix
             }
         }
 
-        private void setmaskEditor(User_Control.maskEditor me, int MinInclusive, int MaxInclusive)
+        private void setmaskEditor(SyroTec.User_Control.maskEditor me, int MinInclusive, int MaxInclusive)
         {
             ValueConstraint vc = new ValueConstraint();
             vc.MinInclusive = MinInclusive;

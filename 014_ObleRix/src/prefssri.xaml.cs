@@ -3,7 +3,7 @@ using SRExchange;
 using System.Windows;
 using System.Windows.Controls;
 using ObleRix;
-using ObleRix.User_Control;
+using SyroTec.User_Control;
 using Infragistics.Windows.Editors;
 
 namespace ObleRix
@@ -40,9 +40,10 @@ namespace ObleRix
         private void btnApply_Click(object sender, RoutedEventArgs e)
         {
             this.Saved = true;
-            int? assignPlurality = -1;
+            // -1 as the logo index leaves the logos as they are; they are set in prefReport.
+            int? logoIndex = -1;
             preferencesUndo pu = new preferencesUndo(_srExch, spSaved);
-            prefReport.WritePreference(_srExch, sp, assignPlurality);
+            prefReport.WritePreference(_srExch, sp, logoIndex);
             this.Close();
         }
 

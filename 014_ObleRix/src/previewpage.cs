@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using SRExchange;
 using ZTable;
-using SRIB;
 using Microsoft.Win32;
 
 namespace ObleRix
@@ -658,13 +657,13 @@ namespace ObleRix
             // Menu and Anatomy entries become the biometry rows. Every child needs a non-null
             // linkedEntry for this filter, and rptA.subReports must be non-null. Both callers
             // check subReports before calling.
-            BindingList<Report> rptBiometrySection = new BindingList<Report>(rptA.subReports.Where(rpt => rpt.linkedEntry.entryType == RptEntry.EntryType.Menu || rpt.linkedEntry.entryType == RptEntry.EntryType.Anatomy).ToList());
+            BindingList<Report> rptBiometrySection = new BindingList<Report>(rptA.subReports.Where(rpt => rpt.linkedEntry.entryType == RptEntry.EntryType.BRM || rpt.linkedEntry.entryType == RptEntry.EntryType.BRO).ToList());
 
             //native biometry tables
             generateOBTableOdd(script_sec, rptBiometrySection, TableDirection.None);
 
             //biometry sections can have notes under them but we want to skip printing them in the OB Biometry/Priors Table. This is what this filter is for
-            IEnumerable<Report> fetusMenu = rptA.subReports.Where(rpt => rpt.linkedEntry.entryType != RptEntry.EntryType.Menu && rpt.linkedEntry.entryType != RptEntry.EntryType.Anatomy).ToList();
+            IEnumerable<Report> fetusMenu = rptA.subReports.Where(rpt => rpt.linkedEntry.entryType != RptEntry.EntryType.BRM && rpt.linkedEntry.entryType != RptEntry.EntryType.BRO).ToList();
             // Notes are dropped only from the measurements list. The biometry list above keeps
             // entries of every sentence type.
             fetusMenu = fetusMenu.Where(rp => rp.sentenceType != Report.SentenceType.Note).ToList();

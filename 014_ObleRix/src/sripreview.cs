@@ -1,5 +1,6 @@
 namespace ObleRix {
     using SRExchange;
+    using SyroTec.Common;
     using System;
     using System.Collections.Generic;
     using System.Data;
@@ -107,7 +108,7 @@ namespace ObleRix {
                 foreach(var r in srxDup.rptSections) {
                     r.preReqEntries.Clear ();    // to avoid pre-requisit message
                     foreach(var e in r.rptAllEntries) {
-                        if(e.controlType == RptEntry.ControlType.RECORDABLE_VALUES || e.entryType == RptEntry.EntryType.RECORDING) {
+                        if(e.controlType == RptEntry.ControlType.inputbox || e.entryType == RptEntry.EntryType.MMR) {
                             e.inputValue = num.ToString();
                             num += 1;
                         }
@@ -141,7 +142,7 @@ namespace ObleRix {
                             e.selected = true;
                         }
 
-                        if (!e.selected && e.entryType == RptEntry.EntryType.INPUT)
+                        if (!e.selected && e.entryType == RptEntry.EntryType.BDR)
                         {
                             e.inputValue = "1";
                             e.selected = true;
@@ -170,7 +171,7 @@ namespace ObleRix {
                 if(srxDup.reportLogos != null && srxDup.reportLogos.Length > 0) {
                     string msg = "";
                     foreach(var f in srxDup.reportLogos) {
-                        if(ObleRix.AppClass.GetSetSettingfile.DownloadFile(s.Owner, f, SyroTec.Settings.settings.TEMPPATH, ref msg, "")) {
+                        if(SyroTec.Utils.GetSetSettingfile.DownloadFile(s.Owner, f, SyroTec.Settings.settings.TEMPPATH, ref msg, "")) {
                             logos.Add(SyroTec.Settings.settings.TEMPPATH + f);
                         }
                     }
@@ -207,7 +208,7 @@ namespace ObleRix {
                     if(v.FieldType.GenericTypeArguments.Count() > 0 && v.FieldType.GenericTypeArguments[0] == typeof(float) && v.FieldType.IsValueType) {
                         v.SetValue(ob, (float)(i + 1.1f));
                     }
-                    else if(v.FieldType == typeof(DateTime)) {
+                    else if(v.FieldType == typeof(DateTime) || v.FieldType == typeof(DateTime?)) {
                         // Substring tests, so a name holding both "lmp" and "cd" gets the LMP
                         // date.
                         if(v.Name.ToLower().Contains("lmp")) {
@@ -235,7 +236,7 @@ namespace ObleRix {
         }
 
         /// <summary>
-        /// Only float? fields get index-based values; of the DateTime fields only EDDbyLMP is set.
+        /// Only float? fields get index-based values; of the date fields only EddbyLMP is set.
         /// </summary>
         static int PopulateOB2(Z.OB2 ob2 , DateTime EDD) {
             FieldInfo[] fi = ob2.GetType().GetFields();
@@ -244,9 +245,9 @@ namespace ObleRix {
                 if(v.FieldType == typeof(float?) && v.FieldType.IsValueType) {
                     v.SetValue(ob2, (float?)(i + 1.1f));
                 }
-                else if(v.FieldType == typeof(DateTime)) {
-                    if(v.Name.Equals("EDDbyLMP")) {
-                        ob2.EDDbyLMP = EDD;
+                else if(v.FieldType == typeof(DateTime?)) {
+                    if(v.Name.Equals("EddbyLMP")) {
+                        ob2.EddbyLMP = EDD;
                     }
                 }
             }
@@ -284,7 +285,7 @@ namespace ObleRix {
             rptsecLookup = new Dictionary<Report, string>(); //key is Report name value is for string ex. key=this.heartSec ,value=section1...so on
 
             // Reports with an UNKNOWN section type get no label.
-            List<Report> rl = srExch.reports.Where(x => x.secType != RptSection.SectType.UNKNOWN).ToList();
+            List<Report> rl = srExch.reports.Where(x => x.secType != RptSection.SectType.unknown).ToList();
             int secnum = 0;
             string otherSectionName = String.Empty;
             foreach(var rpt in rl ) {
@@ -305,7 +306,7 @@ namespace ObleRix {
                     }
                     else {
                         // Every OBSERVATIONS report takes the label of the first one.
-                        if (rpt.secType == RptSection.SectType.OBSERVATIONS)
+                        if (rpt.secType == RptSection.SectType.misc)
                         {
                             if (!String.IsNullOrEmpty(otherSectionName))
                             {

@@ -1,6 +1,7 @@
 /*
  * Stand-in for the kernel32.dll INI-file calls that Mono lacks on Linux: reads and writes real INI
- * files (ANSI text, section names matched without regard to case, as Windows does). Built by build.sh
+ * files (ANSI text, section names matched without regard to case, as Windows does); and for the
+ * mailslot calls of 011's csMailSlot (local datagram sockets, see below). Built by build.sh
  * into bin/libkernel32.so, which the test project copies beside the test assemblies, where Mono
  * finds it for kernel32.dll.
  */
@@ -213,4 +214,111 @@ int WritePrivateProfileString(const char *lpAppName, const char *lpKeyName, cons
     }
     free(text);
     return f != NULL;
+}
+
+/* Mailslots (csMailSlot): a mailslot "\\.\mailslot\Name" is a local datagram socket
+   /tmp/mailslot_Name; each message written is one datagram, read whole. Handles are the
+   socket descriptors. */
+#include <sys/socket.h>
+#include <sys/un.h>
+#include <unistd.h>
+
+static void mailslotAddress(const char *name, struct sockaddr_un *addr)
+{
+    const char *slot = strrchr(name, '\\');
+    memset(addr, 0, sizeof *addr);
+    addr->sun_family = AF_UNIX;
+    snprintf(addr->sun_path, sizeof addr->sun_path, "/tmp/mailslot_%s", slot ? slot + 1 : name);
+}
+
+static int isMailslotName(const char *name)
+{
+    return name && strncasecmp(name, "\\\\.\\mailslot\\", 13) == 0;
+}
+
+/* The reading end; returns -1 (INVALID_HANDLE_VALUE) when it cannot be made. */
+long CreateMailslot(const char *lpName, int nMaxMessageSize, int lReadTimeout, void *lpSecurityAttributes)
+{
+    struct sockaddr_un addr;
+    int fd;
+    if (!isMailslotName(lpName))
+        return -1;
+    mailslotAddress(lpName, &addr);
+    fd = socket(AF_UNIX, SOCK_DGRAM, 0);
+    if (fd < 0)
+        return -1;
+    unlink(addr.sun_path);
+    if (bind(fd, (struct sockaddr *)&addr, sizeof addr) != 0)
+    {
+        close(fd);
+        return -1;
+    }
+    return fd;
+}
+
+/* Only mailslot names are opened (the writing end, to an existing mailslot). */
+long CreateFile(const char *fileName, unsigned int desiredAccess, unsigned int shareMode, void *securityAttributes,
+                unsigned int creationDisposition, int flagsAndAttributes, void *hTemplateFile)
+{
+    struct sockaddr_un addr;
+    int fd;
+    if (!isMailslotName(fileName))
+        return -1;
+    mailslotAddress(fileName, &addr);
+    fd = socket(AF_UNIX, SOCK_DGRAM, 0);
+    if (fd < 0)
+        return -1;
+    if (connect(fd, (struct sockaddr *)&addr, sizeof addr) != 0)
+    {
+        close(fd);
+        return -1;
+    }
+    return fd;
+}
+
+/* Size of the next message and 1, or -1 (MAILSLOT_NO_MESSAGE) and 0 when none waits. */
+int GetMailslotInfo(long hMailslot, int *lpMaxMessageSize, int *lpNextSize, int *lpMessageCount, int *lpReadTimeout)
+{
+    char byte;
+    long n = recv((int)hMailslot, &byte, 1, MSG_PEEK | MSG_DONTWAIT | MSG_TRUNC);
+    if (n < 0)
+    {
+        *lpNextSize = -1;
+        *lpMessageCount = 0;
+        return 1;
+    }
+    *lpNextSize = (int)n;
+    *lpMessageCount = 1;
+    return 1;
+}
+
+int ReadFile(long handle, char *bytes, int numBytesToRead, int *numBytesRead, void *overlapped)
+{
+    long n = recv((int)handle, bytes, numBytesToRead, 0);
+    *numBytesRead = n < 0 ? 0 : (int)n;
+    return n >= 0;
+}
+
+int WriteFile(long handle, const char *bytes, int numBytesToWrite, int *numBytesWritten, void *overlapped)
+{
+    long n = send((int)handle, bytes, numBytesToWrite, 0);
+    *numBytesWritten = n < 0 ? 0 : (int)n;
+    return n >= 0;
+}
+
+int CloseHandle(long handle)
+{
+    return close((int)handle) == 0;
+}
+
+/* the names csMailSlot's CharSet.Auto declarations are looked up by */
+long CreateMailslotA(const char *lpName, int nMaxMessageSize, int lReadTimeout, void *lpSecurityAttributes)
+{
+    return CreateMailslot(lpName, nMaxMessageSize, lReadTimeout, lpSecurityAttributes);
+}
+
+long CreateFileA(const char *fileName, unsigned int desiredAccess, unsigned int shareMode, void *securityAttributes,
+                 unsigned int creationDisposition, int flagsAndAttributes, void *hTemplateFile)
+{
+    return CreateFile(fileName, desiredAccess, shareMode, securityAttributes, creationDisposition, flagsAndAttributes, hTemplateFile);
 }

@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 
 using SyroTec;
+using Settings = SyroTec.Settings;
 using SyroTec.Common;
 using SyroTec.Utils;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using SyroTec;
+using Settings = SyroTec.Settings;
 
 namespace MelbeMex.AppClass
 {

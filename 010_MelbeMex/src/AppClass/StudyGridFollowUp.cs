@@ -5,6 +5,7 @@ using System.Windows.Media;
 using SGF = MelbeMex.AppClass.PCLayoutINI.SettingsFromPCLayOutiniFile;
 
 using SyroTec;
+using Settings = SyroTec.Settings;
 using SyroTec.Common;
 using SyroTec.Utils;
 

@@ -1,10 +1,8 @@
 using Infragistics.Controls.Schedules;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
-using MelbeMex.Segment;
 using MelbeMex.User_Control;
 using SyroTec.Common;
-using SyroTec.entities;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,14 +1,16 @@
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
-using Infragistics.Windows.Editors.Events;
-using MelbeMex.DataManager;
+using Infragistics.Controls.Schedules;
 using MelbeMex.PatientStudyCentric;
 using SyroTec;
 using SyroTec.Common;
-using SyroTec.Security;
+using SyroTec.Settings;
+using Settings = SyroTec.Settings;
+using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
@@ -869,5 +871,817 @@ namespace MelbeMex.OrderCentric
             catch { }
         }
         #endregion SearchButtonClicks
+
+        #region UpdateOrDeleteFindPatProc
+        private void UpdatePatProcCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = true;
+            e.Handled = true;
+        }
+
+        /// <summary>
+        /// Writes the order's exam code description, modality and duration to the procedure of
+        /// that code, which must exist.
+        /// </summary>
+        private void UpdatePatProcCmd_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            try
+            {
+                if (!e.Parameter.ToString().Equals("Procedure") || string.IsNullOrEmpty(m_noOrderVM.Order.SchedProcStepID))
+                {
+                    return;
+                }
+                if (!OrdersData.IsDuplicateDBRecordExist("Procedure", m_noOrderVM.Order.SchedProcStepID) || !OrdersData.UpdateProcedure(m_noOrderVM.Order))
+                {
+                    Utils.ShowMessage(string.Format(Functions.GetString("resUpdTblEr"), "Procedures"), System.Windows.MessageBoxImage.Hand);
+                }
+            }
+            catch { }
+        }
+
+        private void DeletePatProcCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = true;
+            e.Handled = true;
+        }
+
+        /// <summary>
+        /// Deletes the procedure of the order's exam code after the user confirms.
+        /// </summary>
+        private void DeletePatProcCmd_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            try
+            {
+                if (!e.Parameter.ToString().Equals("Procedure") || string.IsNullOrEmpty(m_noOrderVM.Order.SchedProcStepID))
+                {
+                    return;
+                }
+                if (Utils.ShowYesNo(Functions.GetString("resDeleteQs") + " " + m_noOrderVM.Order.SchedProcStepID, System.Windows.MessageBoxImage.Question) == MessageBoxResult.Yes)
+                {
+                    OrdersData.DeleteProcedure(m_noOrderVM.Order.SchedProcStepID);
+                }
+            }
+            catch { }
+        }
+        #endregion UpdateOrDeleteFindPatProc
+
+        #region UpdateOrDeleteFindPreDef
+        private void UpdatePreDefsCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = true;
+            e.Handled = true;
+        }
+
+        /// <summary>
+        /// Replaces the predefined entry picked in the grid (old_reason_Diagn / old_Note_Alert)
+        /// with the panel's text, then reloads the list of that type.
+        /// </summary>
+        private void UpdatePreDefsCmd_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            try
+            {
+                string type = m_noOrderVM.Type;
+                string oldText = "";
+                string newText = "";
+                if ((type.Equals("REASON") || type.Equals("DIAG")) && m_noFindReasonORDiagVM != null)
+                {
+                    oldText = old_reason_Diagn;
+                    newText = m_noFindReasonORDiagVM.txtReason_Diagn;
+                }
+                else if ((type.Equals("NOTE") || type.Equals("ALERT")) && m_noFindNoteORAlertVM != null)
+                {
+                    oldText = old_Note_Alert;
+                    newText = m_noFindNoteORAlertVM.txtSearchNote_Alert;
+                }
+                if (string.IsNullOrEmpty(oldText) || string.IsNullOrEmpty(newText))
+                {
+                    return;
+                }
+                if (OrdersData.UpdatePreDefs(type, oldText, newText))
+                {
+                    m_noOrderVM.LoadPreDefList(type, "");
+                    SetPreDefGrid(type);
+                }
+            }
+            catch { }
+        }
+
+        private void DeletePreDefsCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = true;
+            e.Handled = true;
+        }
+
+        /// <summary>
+        /// Deletes the predefined entry picked in the grid, then reloads the list of that type.
+        /// </summary>
+        private void DeletePreDefsCmd_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            try
+            {
+                string type = m_noOrderVM.Type;
+                string oldText = (type.Equals("REASON") || type.Equals("DIAG")) ? old_reason_Diagn : old_Note_Alert;
+                if (string.IsNullOrEmpty(oldText))
+                {
+                    return;
+                }
+                if (OrdersData.DeletePreDefs(type, oldText))
+                {
+                    m_noOrderVM.LoadPreDefList(type, "");
+                    SetPreDefGrid(type);
+                }
+            }
+            catch { }
+        }
+
+        private void SetPreDefGrid(string type)
+        {
+            if (type.Equals("REASON"))
+                this.xamDataGrid_findReasonDiag.DataSource = this.m_noOrderVM.listReason;
+            else if (type.Equals("DIAG"))
+                this.xamDataGrid_findReasonDiag.DataSource = this.m_noOrderVM.listDiagn;
+            else if (type.Equals("NOTE"))
+                this.xamDataGrid_findNoteAlert.DataSource = this.m_noOrderVM.listNote;
+            else if (type.Equals("ALERT"))
+                this.xamDataGrid_findNoteAlert.DataSource = this.m_noOrderVM.listAlert;
+        }
+        #endregion UpdateOrDeleteFindPreDef
+
+        #region Resources
+        private DataGrid HoursGrid(int day)
+        {
+            return new DataGrid[] { grdHoursSun, grdHoursMon, grdHoursTue, grdHoursWed, grdHoursThu, grdHoursFri, grdHoursSat }[day];
+        }
+
+        private void ApplyForWeekdayCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            // A range needs the editor open and a start before its end.
+            e.CanExecute = m_noResEditorVM != null && cboStart.SelectedItem != null && cboEnd.SelectedItem != null
+                && string.CompareOrdinal(cboStart.SelectedItem.ToString(), cboEnd.SelectedItem.ToString()) < 0;
+            e.Handled = true;
+        }
+
+        private void ApplyForWeekdayCmd_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            try
+            {
+                m_noResEditorVM.AddHours(int.Parse(e.Parameter.ToString()), cboStart.SelectedItem.ToString(), cboEnd.SelectedItem.ToString());
+            }
+            catch { }
+        }
+
+        private void RemoveForWeekdayCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = m_noResEditorVM != null;
+            e.Handled = true;
+        }
+
+        /// <summary>
+        /// Removes the range selected in the weekday's list.
+        /// </summary>
+        private void RemoveForWeekdayCmd_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            try
+            {
+                int day = int.Parse(e.Parameter.ToString());
+                if (HoursGrid(day).SelectedItem != null)
+                {
+                    m_noResEditorVM.RemoveHours(day, HoursGrid(day).SelectedItem.ToString());
+                }
+            }
+            catch { }
+        }
+
+        /// <summary>
+        /// Rebuilds the resource list for the order's modality (and owner); with no resource the
+        /// scheduler button is disabled.
+        /// </summary>
+        private void ResetResourceList()
+        {
+            if (m_noOrderVM == null)
+            {
+                return;
+            }
+            m_noOrderVM.listResourceName.Clear();
+            foreach (List<string> row in OrdersData.GetResources(m_noOrderVM.Order.Modality))
+            {
+                m_noOrderVM.listResourceName.Add(row[0]);
+            }
+            comboResource.ItemsSource = m_noOrderVM.listResourceName;
+            if (m_noOrderVM.listResourceName.Count == 0)
+            {
+                btnFindScheduler.IsEnabled = false;
+                btnFindScheduler.Opacity = 0.5;
+            }
+        }
+
+        private void btnFindResource_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                m_noResEditorVM = new ResourceEditorViewModel();
+                dropPanelResError.Content = "";
+                comboPrecision.ItemsSource = m_noResEditorVM.Precisions;
+                cboStart.ItemsSource = m_noResEditorVM.TimeList;
+                cboEnd.ItemsSource = m_noResEditorVM.TimeList;
+                for (int day = 0; day < 7; day++)
+                {
+                    HoursGrid(day).ItemsSource = m_noResEditorVM.Hours[day];
+                }
+                rbtnUpdate.IsChecked = true;
+                rbtnUpdate_Click(rbtnUpdate, e);
+                comboMod.ItemsSource = settings.ORDERMODALITY;
+                comboMod.SelectedItem = m_noOrderVM.Order.Modality;
+            }
+            catch { }
+        }
+
+        private void rbtnNew_Click(object sender, RoutedEventArgs e)
+        {
+            // A new resource is typed into the resource box.
+            comboRes.IsEditable = true;
+            comboRes.SelectedIndex = -1;
+            comboRes.Text = "";
+            if (m_noResEditorVM != null)
+            {
+                m_noResEditorVM.LoadResource("");
+            }
+            txtRescourceDesc.Text = "";
+            btnDeleteRes.IsEnabled = false;
+        }
+
+        private void rbtnUpdate_Click(object sender, RoutedEventArgs e)
+        {
+            // An existing resource is picked from the list.
+            comboRes.IsEditable = false;
+            btnDeleteRes.IsEnabled = true;
+            if (m_noResEditorVM != null)
+            {
+                comboRes.ItemsSource = m_noResEditorVM.ResourceNames;
+            }
+        }
+
+        private void comboMod_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            try
+            {
+                if (m_noResEditorVM == null || comboMod.SelectedItem == null)
+                {
+                    return;
+                }
+                m_noResEditorVM.LoadResources(comboMod.SelectedItem.ToString());
+                comboRes.ItemsSource = m_noResEditorVM.ResourceNames;
+            }
+            catch { }
+        }
+
+        private void comboRes_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            try
+            {
+                if (m_noResEditorVM == null || comboRes.SelectedItem == null)
+                {
+                    return;
+                }
+                m_noResEditorVM.LoadResource(comboRes.SelectedItem.ToString());
+                txtRescourceDesc.Text = m_noResEditorVM.Description;
+                comboPrecision.SelectedItem = m_noResEditorVM.Precision;
+            }
+            catch { }
+        }
+
+        private void comboPrecision_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (m_noResEditorVM != null && comboPrecision.SelectedItem != null)
+            {
+                m_noResEditorVM.SetPrecision(comboPrecision.SelectedItem.ToString());
+            }
+        }
+
+        private void cboStart_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // The end of a range can only be a later time.
+            if (m_noResEditorVM != null && cboStart.SelectedItem != null)
+            {
+                string start = cboStart.SelectedItem.ToString();
+                cboEnd.ItemsSource = m_noResEditorVM.TimeList.Where(t => string.CompareOrdinal(t, start) > 0).ToList();
+            }
+        }
+
+        private void btnChgRes_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                bool isNew = rbtnNew.IsChecked == true;
+                string resource = isNew ? comboRes.Text : (comboRes.SelectedItem == null ? "" : comboRes.SelectedItem.ToString());
+                if (string.IsNullOrEmpty(resource) || comboMod.SelectedItem == null)
+                {
+                    dropPanelResError.Content = Functions.GetString("resEdtOrdrErrResrc");
+                    return;
+                }
+                m_noResEditorVM.Resource = resource.Trim();
+                m_noResEditorVM.Modality = comboMod.SelectedItem.ToString();
+                m_noResEditorVM.Description = txtRescourceDesc.Text;
+                if (!m_noResEditorVM.Save(isNew))
+                {
+                    dropPanelResError.Content = string.Format(Functions.GetString("resUpdTblEr"), "Resources");
+                    return;
+                }
+                dropPanelResError.Content = "";
+                m_noResEditorVM.LoadResources(m_noResEditorVM.Modality);
+                ResetResourceList();
+            }
+            catch { }
+        }
+
+        private void btnDeleteRes_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (m_noResEditorVM == null || comboRes.SelectedItem == null)
+                {
+                    return;
+                }
+                m_noResEditorVM.Resource = comboRes.SelectedItem.ToString();
+                if (Utils.ShowYesNo(Functions.GetString("resDeleteQs") + " " + m_noResEditorVM.Resource, System.Windows.MessageBoxImage.Question) != MessageBoxResult.Yes)
+                {
+                    return;
+                }
+                if (m_noResEditorVM.Delete())
+                {
+                    m_noResEditorVM.LoadResources(m_noResEditorVM.Modality);
+                    ResetResourceList();
+                }
+            }
+            catch { }
+        }
+        #endregion Resources
+
+        #region Scheduler
+        private void comboView_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // 0 shows the day, any other view the week.
+            dayView.WeekDisplayMode = (comboView.SelectedIndex == 0) ? WeekDisplayMode.None : WeekDisplayMode.Week;
+            dayView.RefreshDisplay();
+        }
+
+        private void dateOrderDate_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
+        {
+            try
+            {
+                // Set by btnFindScheduler_Click before its view model exists: nothing to reload.
+                if (m_noScheduleOrderVM == null || dateOrderDate.SelectedDate == null)
+                {
+                    return;
+                }
+                String condition = " AND  (" + "ORDERNUMBER <>" + Functions.AddQuote(m_noOrderVM.Order.OrderNumber) + " AND ACCESSIONNUMBER <>" + Functions.AddQuote(m_noOrderVM.Order.AccessionNumber) + ")";
+                m_noScheduleOrderVM = new ScheduleOrderViewModel(m_noOrderVM.Order.Modality, dateOrderDate.SelectedDate.Value, 1, condition);
+                SetupScheduleOrderDayView(m_noScheduleOrderVM.Resources, m_noScheduleOrderVM.ResourceCalendars,
+                    m_noScheduleOrderVM.Appointments, m_noScheduleOrderVM.TimeSlotInterval);
+            }
+            catch { }
+        }
+
+        /// <summary>
+        /// A double-click on a free slot picks it as the order's scheduled start instead of
+        /// opening the appointment dialog, and closes the scheduler.
+        /// </summary>
+        private void m_noDataManager_ActivityDialogDisplaying(object sender, ActivityDialogDisplayingEventArgs e)
+        {
+            e.Cancel = true;
+            try
+            {
+                m_noOrderVM.Order.DtSchedProcStepStartDate = e.Activity.Start;
+                btnFindScheduler.Content = e.Activity.Start.ToString("g");
+                if (dropPanelFindScheduler.Visibility == System.Windows.Visibility.Visible)
+                {
+                    btnhideHeaderFindScheduler.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
+                }
+            }
+            catch { }
+        }
+        #endregion Scheduler
+
+        #region OtherControls
+        private void btnClose_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        private void comboOwner_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            try
+            {
+                // Numbers, patients and resources belong to the owner.
+                if (m_noOrderVM == null || comboOwner.SelectedItem == null)
+                {
+                    return;
+                }
+                m_noOrderVM.Order.Owner = comboOwner.SelectedItem.ToString();
+                if (m_noIsNewOrder)
+                {
+                    m_noOrderVM.GetAutoNumbers();
+                }
+                ResetResourceList();
+            }
+            catch { }
+        }
+
+        private void comboSource_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (m_noOrderVM != null && comboSource.SelectedItem != null)
+            {
+                m_noOrderVM.Order.Source = comboSource.SelectedItem.ToString().Trim();
+            }
+        }
+
+        private void comboProcedureMOD_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            this.btnSearchFindPat.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
+        }
+
+        private void AddDocument(ObservableCollection<Document> list)
+        {
+            OpenFileDialog dialog = new OpenFileDialog();
+            if (dialog.ShowDialog(this) == true)
+            {
+                list.Add(new Document { Description = System.IO.Path.GetFileName(dialog.FileName), FilePath = dialog.FileName });
+            }
+        }
+
+        private void OpenDocument(ListBox listBox)
+        {
+            Document document = listBox.SelectedItem as Document;
+            if (document != null && System.IO.File.Exists(document.FilePath))
+            {
+                System.Diagnostics.Process.Start(document.FilePath);
+            }
+        }
+
+        private void btnAddPatientDocs_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                AddDocument(m_noOrderVM.listPatientDoc);
+            }
+            catch { }
+        }
+
+        private void btnFindPatientDocs_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                OpenDocument(lbPatientDocs);
+            }
+            catch { }
+        }
+
+        private void btnAddStudyDocs_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                AddDocument(m_noOrderVM.listStudyDoc);
+            }
+            catch { }
+        }
+
+        private void btnFindStudyDocs_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                OpenDocument(lbStudyDocs);
+            }
+            catch { }
+        }
+        #endregion OtherControls
+
+        #region NoteAlertInsurance
+        private void btnSearchPatientNotes_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (m_noFindNoteORAlertVM != null)
+                {
+                    m_noOrderVM.LoadDropPanelList(m_noOrderVM.Type, m_noFindNoteORAlertVM.txtSearchNote_Alert);
+                    SetPreDefGrid(m_noOrderVM.Type);
+                }
+            }
+            catch { }
+        }
+
+        private ObservableCollection<string> PatNoteAlertList()
+        {
+            return m_noOrderVM.Type.Equals("ALERT") ? m_noOrderVM.listPatAlert : m_noOrderVM.listPatNote;
+        }
+
+        private void btnAddPatNoteAlert_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                string text = txtAddPatientNotes.Text;
+                if (!string.IsNullOrEmpty(text) && !PatNoteAlertList().Contains(text))
+                {
+                    PatNoteAlertList().Add(text);
+                }
+            }
+            catch { }
+        }
+
+        private void btnDeletePatNoteAlert_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (lbDropPanelPatNote.SelectedItem != null)
+                {
+                    PatNoteAlertList().Remove(lbDropPanelPatNote.SelectedItem.ToString());
+                }
+            }
+            catch { }
+        }
+
+        private void btnReplacePatNoteAlert_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                int index = lbDropPanelPatNote.SelectedIndex;
+                if (index >= 0 && !string.IsNullOrEmpty(txtAddPatientNotes.Text))
+                {
+                    PatNoteAlertList()[index] = txtAddPatientNotes.Text;
+                }
+            }
+            catch { }
+        }
+
+        private void btnSearchIns_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                m_noOrderVM.LoadDropPanelList("Insurance", this.txtSearchIns.Text);
+                this.xamDataGrid_findInsurance.DataSource = this.m_noOrderVM.listInsurance;
+            }
+            catch { }
+        }
+        #endregion NoteAlertInsurance
+
+        #region GridEvents
+        private object ActiveItem(object sender)
+        {
+            DataRecord record = ((XamDataGrid)sender).ActiveRecord as DataRecord;
+            return record == null ? null : record.DataItem;
+        }
+
+        private void xamDataGrid_findPatProc_Initialized(object sender, FieldLayoutInitializedEventArgs e)
+        {
+            foreach (string name in new string[] { "ProcedureCode", "DurationMins", "Modality", "MRN", "LastName", "FirstName" })
+            {
+                if (e.FieldLayout.Fields[name] != null)
+                    e.FieldLayout.Fields[name].Settings.Width = new FieldLength(150.0);
+            }
+            if (e.FieldLayout.Fields["ProcedureDesc"] != null)
+                e.FieldLayout.Fields["ProcedureDesc"].Settings.Width = new FieldLength(400.0);
+        }
+
+        /// <summary>
+        /// Keeps the sort of the patient or procedure list, saved when the form closes.
+        /// </summary>
+        private void xamDataGrid_findPatProc_Sorted(object sender, SortedEventArgs e)
+        {
+            XamDataGrid grid = (XamDataGrid)sender;
+            if (grid.FieldLayouts.Count == 0 || grid.FieldLayouts[0].SortedFields.Count == 0)
+            {
+                return;
+            }
+            FieldSortDescription sort = grid.FieldLayouts[0].SortedFields[0];
+            if (m_noOrderVM.Type.Equals("Patient"))
+                fsd_pat = new FieldSortDescription { FieldName = sort.FieldName, Direction = sort.Direction };
+            else if (m_noOrderVM.Type.Equals("Procedure"))
+                fsd_proc = new FieldSortDescription { FieldName = sort.FieldName, Direction = sort.Direction };
+        }
+
+        /// <summary>
+        /// A patient puts its demographics on the order; a procedure its exam code, description,
+        /// modality and duration.
+        /// </summary>
+        private void xamDataGrid_findPatProc_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                object item = ActiveItem(sender);
+                if (item is Order)
+                {
+                    Order patient = (Order)item;
+                    foreach (string column in new string[] { "MRN", "LastName", "FirstName", "MiddleInitial", "Birthdate", "Sex", "WeightKg", "HeightCm", "AltPatientID" })
+                    {
+                        m_noOrderVM.Order[column] = patient[column];
+                    }
+                    m_noOrderVM.Order.WeightStr = settings.UnitFormatIndex == 0 ? patient.WeightKg : Functions.ConvertToLbFromKg(patient.WeightKg);
+                    m_noOrderVM.Order.HeightStr = settings.UnitFormatIndex == 0 ? patient.HeightCm : Functions.ConvertFromCMtoInch(patient.HeightCm);
+                }
+                else if (item is Procedure)
+                {
+                    Procedure procedure = (Procedure)item;
+                    int mins = 0;
+                    int.TryParse(procedure.DurationMins, out mins);
+                    m_noOrderVM.Order.SchedProcStepID = procedure.ProcedureCode;
+                    m_noOrderVM.Order.SchedProcStepDescription = procedure.ProcedureDesc;
+                    m_noOrderVM.Order.Modality = procedure.Modality;
+                    m_noOrderVM.Order.Hours = (mins / 60).ToString();
+                    m_noOrderVM.Order.Minutes = (mins % 60).ToString();
+                    comboModality.SelectedItem = procedure.Modality;
+                }
+                else
+                {
+                    return;
+                }
+                if (dropPanelFindPat.Visibility == System.Windows.Visibility.Visible)
+                {
+                    btnhideHeaderFindPat.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
+                }
+            }
+            catch { }
+        }
+
+        private void xamDataGrid_findReasonDiag_FieldLayoutInitialized(object sender, FieldLayoutInitializedEventArgs e)
+        {
+            foreach (Field field in e.FieldLayout.Fields)
+            {
+                field.Settings.Width = new FieldLength(600.0);
+            }
+        }
+
+        private string ReasonDiagText(object item)
+        {
+            if (item is Reason)
+                return ((Reason)item).Exam_Reason;
+            if (item is Diagnosis)
+                return ((Diagnosis)item).Indicating_Diagnosis;
+            return null;
+        }
+
+        private void xamDataGrid_findReasonDiag_RecordActived(object sender, RecordActivatedEventArgs e)
+        {
+            try
+            {
+                // The picked entry is the one the update and delete commands change.
+                string text = ReasonDiagText(ActiveItem(sender));
+                if (text != null && m_noFindReasonORDiagVM != null)
+                {
+                    old_reason_Diagn = text;
+                    m_noFindReasonORDiagVM.txtReason_Diagn = text;
+                }
+            }
+            catch { }
+        }
+
+        private void xamDataGrid_findReasonDiag_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                string text = ReasonDiagText(ActiveItem(sender));
+                if (text == null)
+                {
+                    return;
+                }
+                if (m_noOrderVM.Type.Equals("REASON"))
+                    m_noOrderVM.Order.ReasonForExam = text;
+                else if (m_noOrderVM.Type.Equals("DIAG"))
+                    m_noOrderVM.Order.AdmittingDiagnosis = text;
+                if (dropPanelFindReason.Visibility == System.Windows.Visibility.Visible)
+                {
+                    btnhideHeaderFindReason.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
+                }
+            }
+            catch { }
+        }
+
+        private void xamDataGrid_findRefphy_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            // The button-up of a double-click's second click comes after the double-click: skip it.
+            if (m_noIsDoubleClick)
+            {
+                m_noIsDoubleClick = false;
+                return;
+            }
+            Physician physician = ActiveItem(sender) as Physician;
+            if (physician != null)
+            {
+                m_noOrderVM.RefPhysician = physician;
+                this.dropPanelFindReferring1.DataContext = physician;
+            }
+        }
+
+        private void xamDataGrid_findRefphy_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                m_noIsDoubleClick = true;
+                Physician physician = ActiveItem(sender) as Physician;
+                if (physician == null)
+                {
+                    return;
+                }
+                if (string.IsNullOrEmpty(physician.NPI))
+                {
+                    Utils.ShowMessage(Functions.GetString("resEdtOrdrNeedNPI"), System.Windows.MessageBoxImage.Asterisk);
+                    return;
+                }
+                m_noOrderVM.CopyPhysicianInfo(m_noOrderVM.Type, physician);
+                if (dropPanelFindReferring1.Visibility == System.Windows.Visibility.Visible)
+                {
+                    btnhideHeaderFindReferring1.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
+                }
+            }
+            catch { }
+        }
+
+        private string NoteAlertText(object item)
+        {
+            if (item is Note)
+                return ((Note)item).Patient_Note;
+            if (item is Alert)
+                return ((Alert)item).Patient_Alert;
+            return null;
+        }
+
+        private void xamDataGrid_findNoteAlert_RecordActived(object sender, RecordActivatedEventArgs e)
+        {
+            try
+            {
+                string text = NoteAlertText(ActiveItem(sender));
+                if (text != null && m_noFindNoteORAlertVM != null)
+                {
+                    old_Note_Alert = text;
+                    m_noFindNoteORAlertVM.txtSearchNote_Alert = text;
+                }
+            }
+            catch { }
+        }
+
+        private void xamDataGrid_findNoteAlert_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            if (m_noIsDoubleClick)
+            {
+                m_noIsDoubleClick = false;
+                return;
+            }
+            // A click on the record already active raises no RecordActivated.
+            xamDataGrid_findNoteAlert_RecordActived(sender, null);
+        }
+
+        private void xamDataGrid_findNoteAlert_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                m_noIsDoubleClick = true;
+                string text = NoteAlertText(ActiveItem(sender));
+                if (text != null && !PatNoteAlertList().Contains(text))
+                {
+                    PatNoteAlertList().Add(text);
+                }
+            }
+            catch { }
+        }
+
+        private void xamDataGrid_findInsurance_RecordActived(object sender, RecordActivatedEventArgs e)
+        {
+            try
+            {
+                Insurance insurance = ActiveItem(sender) as Insurance;
+                if (insurance != null)
+                {
+                    m_noOrderVM.Insurance.Copy(insurance);
+                    this.dropPanelFindInsurance.DataContext = null;
+                    this.dropPanelFindInsurance.DataContext = m_noOrderVM.Insurance;
+                }
+            }
+            catch { }
+        }
+
+        private void xamDataGrid_findInsurance_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            if (m_noIsDoubleClick)
+            {
+                m_noIsDoubleClick = false;
+                return;
+            }
+            xamDataGrid_findInsurance_RecordActived(sender, null);
+        }
+
+        private void xamDataGrid_findInsurance_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                m_noIsDoubleClick = true;
+                Insurance insurance = ActiveItem(sender) as Insurance;
+                if (insurance != null && !m_noOrderVM.listOrderIns.Any(x => x.Insurer.Equals(insurance.Insurer)))
+                {
+                    Insurance insu = new Insurance();
+                    insu.Copy(insurance);
+                    m_noOrderVM.listOrderIns.Add(insu);
+                }
+            }
+            catch { }
+        }
+        #endregion GridEvents
     }
 }

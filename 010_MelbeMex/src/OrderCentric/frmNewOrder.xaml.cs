@@ -4,11 +4,8 @@ using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 using Microsoft.Win32;
 using MelbeMex.AppClass;
-using MelbeMex.DialogWindow;
-using MelbeMex.SRDocument;
 using MelbeMex.User_Control;
 using SyroTec.Common;
-using SyroTec.Reporting;
 using SyroTec.Settings;
 using SyroTec.Utils;
 using System;
@@ -310,6 +307,10 @@ namespace MelbeMex.OrderCentric
             {
                 ReadWriteINIfile.SaveSectionValue(ordergrid, procsorting, fsd_proc.FieldName, m_INIpath, false);
                 ReadWriteINIfile.SaveSectionValue(ordergrid, procsortDirc, fsd_proc.Direction.ToString(), m_INIpath, false);
+            }
+            if (fsd_pat != null || fsd_proc != null)
+            {
+                ReadWriteINIfile.Save(m_INIpath);
             }
 
             if (m_noDataManager !=null)

@@ -5,7 +5,6 @@ using System.Text;
 using SyroTec.Common;
 using SyroTec.Settings;
 using SyroTec.Utils;
-using SyroTec.Dicom;
 using MelbeMex.AppClass;
 
 namespace MelbeMex.PatientStudyCentric

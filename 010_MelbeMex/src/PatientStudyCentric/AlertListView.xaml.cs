@@ -10,9 +10,7 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using SyroTec.Common;
 using MelbeMex.User_Control;
-using SyroTec.DB;
 using System.Data.SqlClient;
-using MelbeMex.Model;
 using SyroTec.Utils;
 
 

@@ -4,14 +4,12 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 
-using Infragistics.Windows.DataPresenter;
-using Infragistics.Windows.Editors;
 
 using MelbeMex.AppClass;
-using MelbeMex.ViewerWork;
-using MelbeMex.PatientStudyCentric;
 using SyroTec.Common;
 using SyroTec.Settings;
+using Utils = SyroTec.Utils;
+using Settings = SyroTec.Settings;
 
 namespace MelbeMex.PatientStudyCentric
 {

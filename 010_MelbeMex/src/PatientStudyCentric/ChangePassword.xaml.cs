@@ -41,7 +41,7 @@ namespace MelbeMex.PatientStudyCentric
 
         private void txtpassword2_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 // Enter in the repeat box submits as OK does. The handler does not use sender or
                 // e.

@@ -8,6 +8,8 @@ using System.ComponentModel;
 using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
 using SyroTec;
+using SyroTec.Common;
+using Settings = SyroTec.Settings;
 
 namespace MelbeMex.PatientStudyCentric
 {
@@ -57,7 +59,7 @@ namespace MelbeMex.PatientStudyCentric
       CalledAE = _di.DicomAE;
       CallingAE = _di.LocalAE;
       yearBackTxt = _di.YearsBack;
-      jalmetixCallingAE = _di.JalmetixAE;
+      jalmetixCallingAE = _di.PicomAE;
       retrieveAE = _di.RetrieveAE;
 
       // This gives the default for unrecognised values: remote only when the setting is exactly

@@ -462,7 +462,7 @@ namespace MelbeMex.PatientStudyCentric
                 m_status = SyroTec.Settings.settings.SndStatus.sndUninit;
                 return;
             }
-            m_status = SyroTec.Settings.settings.SndStatus.sndRecording;
+            m_status = m_status == SyroTec.Settings.settings.SndStatus.sndPausedPlaying ? SyroTec.Settings.settings.SndStatus.sndPlaying : SyroTec.Settings.settings.SndStatus.sndRecording;
         }
 
 

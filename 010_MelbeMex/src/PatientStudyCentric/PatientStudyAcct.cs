@@ -7,11 +7,9 @@ using MelbeMex;
 using MelbeMex.AppClass;
 using SyroTec.Settings;
 using SyroTec.Utils;
-using SrExchange;
-using DEF = MelbeMex.StringDef;
 using Structs = SyroTec.Utils.JalmetixQRC.Structs;
 using MethodInvoker = System.Windows.Forms.MethodInvoker;
-using MelbeMex.AppClass.PCLayoutINI;
+using static MelbeMex.AppClass.PCLayoutINI;
 
 
 namespace MelbeMex.PatientStudyCentric
@@ -39,7 +37,7 @@ namespace MelbeMex.PatientStudyCentric
         {
             try
             {
-                List<List<string>> list = SQL.Select_Stmt_Ext(new string[] { "Patient" }, "prdatabase", PatientCols, new string[] { "PatientKey" }, new string[] { patientKey });
+                List<List<string>> list = SQL.Select_Stmt_Ext(new string[] { "Patient" }, "prdatabase", PatientCols, new string[] { "PatientKey" }, new string[] { patientKey }, "", "", "");
 
                 if (list == null || list.Count == 0)
                 {
@@ -122,7 +120,7 @@ namespace MelbeMex.PatientStudyCentric
                 
                 // Counted before anything is written. Zero means a new Patient row is inserted;
                 // any other count means the existing row is updated or the dialog below is shown.
-                int iNumMatch = SQL.Select_Stmt_Count(new string[] { "Patient" }, "prdatabase", new string[] { "PatientKey" }, new string[] { where });
+                int iNumMatch = SQL.Select_Stmt_Count(new string[] { "Patient" }, "prdatabase", new string[] { "PatientKey" }, new string[] { where }, "");
 
                 bool bNeedInsertPatientRec = false;
                 if (patientChanged && string.IsNullOrEmpty(err)) // Only update something that's changed
@@ -358,7 +356,7 @@ namespace MelbeMex.PatientStudyCentric
                     upDatedrecord.iStudyDate = upRecord.iStudyDate;
                     upDatedrecord.iStudyTime = upRecord.iStudyTime;
 
-                    DateTime dt = Functions.GetServerTime();
+                    DateTime dt = Functions.GetServerTime(null);
                     // The modified date and time are server-clock integers. For example, 14:05:09
                     // becomes 140509.
                     upDatedrecord.iModifiedDate = Convert.ToInt32(dt.ToString("yyyyMMdd"));
@@ -532,7 +530,7 @@ namespace MelbeMex.PatientStudyCentric
                 if (bNeedInsertPatientRec)
                 {
                     if (SQL.Select_Stmt_Count(new string[] { "Study" }, "prdatabase", new string[] { "Owner", "MRN" },
-                        new string[] { Functions.AddQuote(ori_Record.Owner), Functions.AddQuote(ori_Record.MRN) }) == 0)
+                        new string[] { Functions.AddQuote(ori_Record.Owner), Functions.AddQuote(ori_Record.MRN) }, "") == 0)
                     {
                         if (JalmetixQRC.ValidatePqrHandle(settings.Hhandle, null, 10))
                         {

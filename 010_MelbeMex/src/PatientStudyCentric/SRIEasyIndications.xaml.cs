@@ -12,7 +12,7 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
-using MelbeMex.AppClass.PCLayoutINI;
+using static MelbeMex.AppClass.PCLayoutINI;
 using MelbeMex.User_Control;
 using SyroTec;
 using SyroTec.Common;
@@ -130,14 +130,14 @@ namespace MelbeMex.PatientStudyCentric
             }
             else if (current.rptSubEntries != null && current.rptSubEntries.Count > 0 && current.selected)
             {
-              if (current.controlType == SRExchange.RptEntry.ControlType.Check)
+              if (current.controlType == SRExchange.RptEntry.ControlType.checkbox)
               {
                 target.Append(current.menuString.Trim() + " ");
               }
               else
               {
                 // Entries with sub-entries that are neither check nor radio add nothing.
-                if (current.controlType != SRExchange.RptEntry.ControlType.Radio)
+                if (current.controlType != SRExchange.RptEntry.ControlType.radiobutton)
                   continue;
                 // A radio entry shows the text of its first selected option.
                 SRExchange.RptSubEntry rptSubEntry = current.rptSubEntries.Where<SRExchange.RptSubEntry>((Func<SRExchange.RptSubEntry, bool>) (x => x.selected)).FirstOrDefault<SRExchange.RptSubEntry>();
@@ -175,7 +175,7 @@ namespace MelbeMex.PatientStudyCentric
             srIselectedFnds.rptSubentry.selected = srIselectedFnds.selected;
           srIselectedFnds.rptentry.selected = srIselectedFnds.selected;
           // A radio entry ends unselected when none of its options is still selected.
-          if (!srIselectedFnds.selected && srIselectedFnds.rptentry.controlType == SRExchange.RptEntry.ControlType.Radio && srIselectedFnds.rptentry.rptSubEntries != null)
+          if (!srIselectedFnds.selected && srIselectedFnds.rptentry.controlType == SRExchange.RptEntry.ControlType.radiobutton && srIselectedFnds.rptentry.rptSubEntries != null)
           {
             IEnumerable<SRExchange.RptSubEntry> source = ((IEnumerable<SRExchange.RptSubEntry>) srIselectedFnds.rptentry.rptSubEntries).Where<SRExchange.RptSubEntry>((Func<SRExchange.RptSubEntry, bool>) (rseS => rseS.selected));
             if (source == null || source.Count<SRExchange.RptSubEntry>() == 0)
@@ -190,7 +190,7 @@ namespace MelbeMex.PatientStudyCentric
           if (rsiSf.rptSubentry != null)
             rsiSf.rptSubentry.selected = false;
           rsiSf.rptentry.selected = false;
-          if (rsiSf.rptentry.controlType == SRExchange.RptEntry.ControlType.Radio && rsiSf.rptentry.rptSubEntries != null)
+          if (rsiSf.rptentry.controlType == SRExchange.RptEntry.ControlType.radiobutton && rsiSf.rptentry.rptSubEntries != null)
           {
             IEnumerable<SRExchange.RptSubEntry> source = ((IEnumerable<SRExchange.RptSubEntry>) rsiSf.rptentry.rptSubEntries).Where<SRExchange.RptSubEntry>((Func<SRExchange.RptSubEntry, bool>) (rseS => rseS.selected));
             if (source == null || source.Count<SRExchange.RptSubEntry>() == 0)
@@ -236,7 +236,7 @@ namespace MelbeMex.PatientStudyCentric
       // Only one option of a radio entry can be chosen, so picking one removes every option of
       // that entry from the list. A check or plain entry removes just the picked row. Only the
       // shown copy is filtered; availableFind is unchanged.
-      if (srIselectedFnds.rptentry.rptSubEntries != null && srIselectedFnds.rptentry.controlType == SRExchange.RptEntry.ControlType.Radio)
+      if (srIselectedFnds.rptentry.rptSubEntries != null && srIselectedFnds.rptentry.controlType == SRExchange.RptEntry.ControlType.radiobutton)
       {
         BindingList<SRIselectedFnds> bindingList = new BindingList<SRIselectedFnds>((IList<SRIselectedFnds>) (this.searchresults.ItemsSource as BindingList<SRIselectedFnds>).Where<SRIselectedFnds>((Func<SRIselectedFnds, bool>) (oef => oef.rptentry != srIselectedFnds.rptentry)).ToList<SRIselectedFnds>());
         this.searchresults.ItemsSource = (IEnumerable) bindingList;
@@ -339,7 +339,7 @@ namespace MelbeMex.PatientStudyCentric
                   }
                   else if (re.rptSubEntries != null && re.rptSubEntries.Count > 0)
                   {
-                    if (re.controlType == SRExchange.RptEntry.ControlType.Check)
+                    if (re.controlType == SRExchange.RptEntry.ControlType.checkbox)
                     {
                       foreach (SRExchange.RptSubEntry rptSubEntry in re.rptSubEntries)
                       {
@@ -363,7 +363,7 @@ namespace MelbeMex.PatientStudyCentric
                         }
                       }
                     }
-                    else if (re.controlType == SRExchange.RptEntry.ControlType.Radio && !rptSelected.Exists((Predicate<Tuple<SRExchange.RptEntry, SRExchange.RptSubEntry>>) (rpt => rpt.Item1 == re)))
+                    else if (re.controlType == SRExchange.RptEntry.ControlType.radiobutton && !rptSelected.Exists((Predicate<Tuple<SRExchange.RptEntry, SRExchange.RptSubEntry>>) (rpt => rpt.Item1 == re)))
                     {
                       IEnumerable<SRExchange.RptSubEntry> source = ((IEnumerable<SRExchange.RptSubEntry>) re.rptSubEntries).Where<SRExchange.RptSubEntry>((Func<SRExchange.RptSubEntry, bool>) (rseS => rseS.selected));
                       // A radio entry with no selected option offers every option on its own. With
@@ -433,7 +433,7 @@ namespace MelbeMex.PatientStudyCentric
           {
             // A cleared radio row puts back all options of its entry, matching how Select took
             // them all away.
-            if (srIselectedFnds.rptentry.controlType == SRExchange.RptEntry.ControlType.Radio)
+            if (srIselectedFnds.rptentry.controlType == SRExchange.RptEntry.ControlType.radiobutton)
             {
               SRIselectedFnds srIselectedFnds1 = (SRIselectedFnds) null;
               foreach (SRExchange.RptSubEntry rptSubEntry in srIselectedFnds.rptentry.rptSubEntries)
@@ -446,7 +446,7 @@ namespace MelbeMex.PatientStudyCentric
                 srIselectedFndsList.Add(srIselectedFnds1);
               }
             }
-            else if (srIselectedFnds.rptentry.controlType == SRExchange.RptEntry.ControlType.Check)
+            else if (srIselectedFnds.rptentry.controlType == SRExchange.RptEntry.ControlType.checkbox)
             {
               SRIselectedFnds srIselectedFnds2 = new SRIselectedFnds();
               srIselectedFnds2.rptText = srIselectedFnds.rptentry.menuString + " - " + srIselectedFnds.rptSubentry.menuString;

@@ -40,6 +40,17 @@ namespace MelbeMex.PatientStudyCentric
             hasChanged = false;
         }
 
+        /// <summary>
+        /// Gives the report the measurement definitions the XYT measuring tools offer: the names
+        /// of the entries of its measurement sections.
+        /// </summary>
+        public void RequestMeasureDefsXYT()
+        {
+            if (srimain == null) return;
+            srimain.srExch.measureDefs = srimain.srExch.rptSections.Where(s => s.secType == RptSection.SectType.measurment)
+                .SelectMany(s => s.rptGroups).SelectMany(g => g.GetMyRptEntries()).Select(re => re.menuString).ToArray();
+        }
+
         private void comboCats_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             xamDataGrid_MS.DataSource = SRIretrieveOutComes.getCatData(comboCats.SelectedItem.ToString());
@@ -72,7 +83,7 @@ namespace MelbeMex.PatientStudyCentric
                     xamDataGrid_MS.DataSource as BindingList<SRImeasuredb>);
                 // Only the first measurement to-do is updated. Marking it done and disabling
                 // signing means the report must be signed again after any value change.
-                var toDo = srimain.srExch.toDos.FirstOrDefault(x => x.secType == RptSection.SectType.Meas);
+                var toDo = srimain.srExch.toDos.FirstOrDefault(x => x.secType == RptSection.SectType.measurment);
                 if (toDo != null)
                 {
                     srimain.preview?.updateSection(toDo.rptSection.report);

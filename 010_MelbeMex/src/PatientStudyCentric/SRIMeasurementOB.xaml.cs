@@ -197,7 +197,7 @@ namespace MelbeMex.PatientStudyCentric
 
                 foreach (RptGroup rptG in observations)
                 {
-                    List<RptEntry> entries = rptG.GetMyRptEntries();
+                    List<RptEntry> entries = rptG.GetMyRptEntries().ToList();
                     foreach (RptEntry re in entries)
                     {
                         re.PropertyChanged += (resender, ree) =>
@@ -329,7 +329,7 @@ namespace MelbeMex.PatientStudyCentric
             if (!String.IsNullOrEmpty(GAStr))
             {
                 String sETD = Common.Functions.GetString("resETD");
-                if (_srExch.ETDtype != OB.GAMethodStrings.ETDType.none)
+                if (_srExch.ETDtype != OB.GAMethodStrings.ETDType.unknown)
                 {
                     // The ETD type's integer value is appended; a type whose value is 3 gives
                     // "<ETD label> Day-3".

@@ -426,7 +426,7 @@ namespace MelbeMex.PatientStudyCentric
                 {
                     fields.Add("ProcedureCode");
                     if (hc.studyID.Length > 16)
-                        values.Add(Functions.AddQuote(hc.studyID.Substring(0, 15)));
+                        values.Add(Functions.AddQuote(hc.studyID.Substring(0, 16)));
                     else
                         values.Add(Functions.AddQuote(hc.studyID));
                 }

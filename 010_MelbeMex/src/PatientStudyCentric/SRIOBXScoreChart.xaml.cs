@@ -1,5 +1,6 @@
 using Infragistics.Controls.Charts;
 using SyroTec;
+using Settings = SyroTec.Settings;
 using System;
 using System.Linq;
 using System.Windows;

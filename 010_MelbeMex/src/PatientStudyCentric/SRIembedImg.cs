@@ -24,7 +24,7 @@ namespace MelbeMex.PatientStudyCentric
   /// View model for one embedded report image file. Its selected flag can only become true while
   /// the file at FilePath exists.
   /// </summary>
-  public sealed class SRIembedImg : BaseViewModel
+  public sealed class SRIembedImg : SyroTec.Common.BaseViewModel
   {
     private bool _selected;
     private string _name;

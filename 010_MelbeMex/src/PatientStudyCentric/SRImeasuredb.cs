@@ -3,7 +3,6 @@
 using System.Collections.Generic;
 using System.Windows;
 using MelbeMex.AppClass;
-using MelbeMex.Generic;
 
 #endregion
 
@@ -14,7 +13,7 @@ namespace MelbeMex.PatientStudyCentric {
   /// Holds one measurement with its z-score and normal range. Each setter raises PropertyChanged
   /// only when the value actually changes, and null compared with null counts as unchanged.
   /// </summary>
-  public sealed class SRImeasuredb : BaseViewModel {
+  public sealed class SRImeasuredb : SyroTec.Common.BaseViewModel {
     private string _dbname;
     private string _measurement;
     private double? _value;

@@ -6,14 +6,13 @@ using System.Windows;
 using System.Windows.Controls;
 using ZTable;
 using SyroTec;
-using SyroTec.CRUD;
+using Settings = SyroTec.Settings;
 using SyroTec.Common;
 using SRExchange;
 using Infragistics;
 using MelbeMex.PatientStudyCentric.ReadingPanelView.SRI;
 using MelbeMex.User_Control;
 using MelbeMex.OrderCentric;
-using SyroTec.Common.Models;
 using static ZTable.OB.GAMethodStrings;
 
 namespace MelbeMex.PatientStudyCentric
@@ -178,19 +177,19 @@ namespace MelbeMex.PatientStudyCentric
                 }
 
                 _srExch.ETD = xamETD.SelectedDate;
-                // With neither radio button checked the type is BLASTOCYST. Window_Loaded checks
+                // With neither radio button checked the type is unknown. Window_Loaded checks
                 // neither for that type, so it round-trips.
                 if (this.rb_ETDDay3.IsChecked.HasValue && this.rb_ETDDay3.IsChecked.Value)
                 {
-                    _srExch.ETDtype = ETDType.DAY_3;
+                    _srExch.ETDtype = ETDType.Day3;
                 }
                 else if (this.rb_ETDDay5.IsChecked.HasValue && this.rb_ETDDay5.IsChecked.Value)
                 {
-                    _srExch.ETDtype = ETDType.DAY_5;
+                    _srExch.ETDtype = ETDType.Day5;
                 }
                 else
                 {
-                    _srExch.ETDtype = ETDType.BLASTOCYST;
+                    _srExch.ETDtype = ETDType.unknown;
                 }
 
                 if (_srExch.EDDbyModality != xamEDD.SelectedDate || !_srExch.GAbyModality.HasValue )
@@ -390,11 +389,11 @@ namespace MelbeMex.PatientStudyCentric
 
             xamLMP.SelectedDate = _srExch.LMP;
             xamETD.SelectedDate = _srExch.ETD;
-            if (_srExch.ETDtype == ETDType.DAY_3)
+            if (_srExch.ETDtype == ETDType.Day3)
             {
                 this.rb_ETDDay3.IsChecked = true;
             }
-            else if (_srExch.ETDtype == ETDType.DAY_5)
+            else if (_srExch.ETDtype == ETDType.Day5)
             {
                 this.rb_ETDDay5.IsChecked = true;
             }

@@ -286,7 +286,7 @@ namespace MelbeMex.PatientStudyCentric
                                                         // current one is a selected Edit control. The
                                                         // destination keeps its own selected flag, and
                                                         // sub-entries follow the same rule as plain entries.
-                                                        if (e_d.controlType != RptEntry.ControlType.Edit || e_d.selected == false)
+                                                        if (e_d.controlType != RptEntry.ControlType.inputbox || e_d.selected == false)
                                                         {
                                                             // get selection from copy
 

@@ -474,7 +474,8 @@ namespace MelbeMex.PatientStudyCentric
                                     filename = "No File Name";
                                     ext = "CPA";
                                 }
-                                ext = Common.Functions.GetFileExtensionFromName(filename, isSigned);
+                                else
+                                    ext = Common.Functions.GetFileExtensionFromName(filename, isSigned);
                                 fileslength = fileslength + 1;
                                 filename = sgHdr.szObjectID + "|" + sgHdr.dwObjectType.ToString() + "|" + filename + "|" + seriesuid;
                                 System.Runtime.InteropServices.ComTypes.FILETIME lastWriteTime = sgEntryA.ftLastWriteTime;

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using MelbeMex.AppClass.PCLayoutINI;
+using static MelbeMex.AppClass.PCLayoutINI;
 using MelbeMex.User_Control;
 using SyroTec.Settings;
 

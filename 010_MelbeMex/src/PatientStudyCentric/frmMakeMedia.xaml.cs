@@ -11,12 +11,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Input;
+using FenviBex.IO;
 using Infragistics.Windows;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
-using Infragistics.Windows.Editors.Events;
 using MelbeMex.AppClass;
-using MelbeMex.AppClass.PCLayoutINI;
+using static MelbeMex.AppClass.PCLayoutINI;
 using MelbeMex.User_Control;
 using SyroTec;
 using SyroTec.Common;
@@ -572,7 +572,7 @@ namespace MelbeMex.PatientStudyCentric
 
                 // The native handle is checked before each batch of native calls; a failed check
                 // ends the build.
-                if (!PicomQRC.ValidatePqrHandle(settings.Hhandle, null, 10))
+                if (!JalmetixQRC.ValidatePqrHandle(settings.Hhandle, null, 10))
                     return;
                 //foreach selected study
                 foreach (DataRow aRow in m_DataSet.Tables[0].Rows)
@@ -609,7 +609,7 @@ namespace MelbeMex.PatientStudyCentric
                             // Downloads the whole study in one call. A result of 0 or more skips
                             // the per-series download below, and for plain DICOM it also skips the
                             // removal of non-DCM files at the end.
-                            nAllStudiesDownloaded = PicomQRC.ExternFunctions.pqr_DownloadVnaDcms(
+                            nAllStudiesDownloaded = JalmetixQRC.ExternFunctions.pqr_DownloadVnaDcms(
                                 settings.Hhandle.GetHandle, StudyOwner, studyUID, StudyDate, studyFolder);
                         }
 
@@ -641,7 +641,7 @@ namespace MelbeMex.PatientStudyCentric
                             // DICOM images.
                             if (isPicom & isDicomwithPicom)
                             {
-                                if (!PicomQRC.ValidatePqrHandle(settings.Hhandle, null, 10))
+                                if (!JalmetixQRC.ValidatePqrHandle(settings.Hhandle, null, 10))
                                     return;
 
                                 var seriesRows = m_DataSet.Tables[1].Select("id=" + id + " AND Selected=TRUE");
@@ -671,7 +671,7 @@ namespace MelbeMex.PatientStudyCentric
 
                                         nint value1 = IntPtr.Zero;
                                         nint value2 = IntPtr.Zero;
-                                        iResult = PicomQRC.ExternFunctions.pqr_DownloadStudyFileWithNewName(
+                                        iResult = JalmetixQRC.ExternFunctions.pqr_DownloadStudyFileWithNewName(
                                             settings.Hhandle.GetHandle, fileName, StudyOwner, studyUID, StudyDate,
                                             strStudyWorkingFolder, fileName, 1, jsonBlob, value1, value2);
 
@@ -732,9 +732,9 @@ namespace MelbeMex.PatientStudyCentric
                                         lblprogress.Refresh();
                                     }));
 
-                                    if (!PicomQRC.ValidatePqrHandle(settings.Hhandle, null, 10))
+                                    if (!JalmetixQRC.ValidatePqrHandle(settings.Hhandle, null, 10))
                                         return;
-                                    iResult = PicomQRC.ExternFunctions.pqr_DownloadStudyFileWithNewName(
+                                    iResult = JalmetixQRC.ExternFunctions.pqr_DownloadStudyFileWithNewName(
                                         settings.Hhandle.GetHandle, fileName, StudyOwner, studyUID, StudyDate,
                                         strStudyWorkingFolder, fileName, 1, jsonBlob, value1, value2);
 
@@ -1125,7 +1125,7 @@ namespace MelbeMex.PatientStudyCentric
                             setControlsProperty(true);
                             try
                             {
-                                PicomQRC.ExternFunctions.BurnMedia(sWorkFolder);
+                                JalmetixQRC.ExternFunctions.BurnMedia(sWorkFolder);
                             }
                             catch (Exception ee)
                             {
@@ -1280,7 +1280,7 @@ namespace MelbeMex.PatientStudyCentric
 
                 // The header is written first with FileMode.Create, replacing any existing POB.
                 // Entries are appended after it.
-                var structFile1 = new StructFile(sPath, typeof(PicomQRC.Structs.calvavexPIF_OBJECTHEADER));
+                var structFile1 = new StructFile(sPath, typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER));
                 structFile1.Open(FileMode.Create, FileAccess.Write, FileShare.None);
                 structFile1.WriteStructure(objHeader);
                 structFile1.Close();
@@ -1298,7 +1298,7 @@ namespace MelbeMex.PatientStudyCentric
                         for (var i = 0; i < (long)objHeader.dwNumEntries; i++)
                             if (objEntries[i].szFileName == fileName)
                             {
-                                var structFile2 = new StructFile(sPath, typeof(PicomQRC.Structs.calvavexPIF_OBJECTENTRY));
+                                var structFile2 = new StructFile(sPath, typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
                                 structFile2.Open(FileMode.Append, FileAccess.Write, FileShare.None);
                                 structFile2.WriteStructure(objEntries[i]);
                                 structFile2.Close();
@@ -1542,7 +1542,7 @@ namespace MelbeMex.PatientStudyCentric
                 // jobFolder was just created empty, so SaveFile's first free folder name ends in
                 // _01.
                 var DICMfolder = Path.Combine(jobFolder,
-                    rdDICOM.IsChecked.Value ? "DICOM_01" : "PICOM_01");
+                    rdDICOM.IsChecked.Value || rdDICOMUSB.IsChecked.GetValueOrDefault() ? "DICOM_01" : "PICOM_01");
                 sb.Append("Data=");
                 sb.AppendLine(DICMfolder);
                 sb.AppendLine("PrintLabel=" + frmPublishDisc.printLabel);

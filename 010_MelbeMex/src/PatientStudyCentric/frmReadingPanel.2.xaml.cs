@@ -1,20 +1,10 @@
 using Infragistics.Windows;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.Editors;
-using Infragistics.Windows.Editors.Events;
-using Infragistics.Windows.Helpers;
-using PdfSharp.Pdf;
-using PdfSharp.Pdf.IO;
 using MelbeMex.AppClass;
-using MelbeMex.AppClass.ClassesNotNeedInUI;
-using MelbeMex.JalmetixServer;
-using MelbeMex.Process_Worklist;
-using MelbeMex.Reporting;
 using MelbeMex.User_Control;
 using SyroTec;
 using SyroTec.Common;
-using SyroTec.DevConfigParams;
-using SyroTec.Logging;
 using SyroTec.Settings;
 using SyroTec.Utils;
 using System;
@@ -34,10 +24,6 @@ using DataTable = System.Data.DataTable;
 using DataView = System.Data.DataView;
 using Image = System.Windows.Controls.Image;
 using RadioButton = System.Windows.Controls.RadioButton;
-using InfragisticsWPF4.Shared.Controls.Services.Print;
-using Infragistics.Collections;
-using MelbeMex.PatientStudyCentric.Shared;
-using Infragistics.Controls.Menus;
 
 namespace MelbeMex.PatientStudyCentric
 {
@@ -139,7 +125,7 @@ namespace MelbeMex.PatientStudyCentric
         {
             Logger.Instance.WriteToLogInformation("btnForward_Click");
             int index = PriorsDropDown.SelectedIndex;
-            if (index <= PriorsDropDown.Items.Count - 1)
+            if (index < PriorsDropDown.Items.Count - 1)
             {
                 PriorsDropDown.SelectedIndex = index + 1;
             }

@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using MelbeMex.AppClass;
-using MelbeMex.PatientCentric;
 using MelbeMex.User_Control;
 using SyroTec;
 using SyroTec.Common;
@@ -73,7 +72,7 @@ namespace MelbeMex.PatientStudyCentric
                 m_docName = "";
 
                 ReportingUCBtnBeforeSign();
-                MelbeMex.PatientCentric.ReportForDisplay newReport = null;
+                ReportForDisplay newReport = null;
                 int newReportSn = -1;   //don't put 0 as the first, because some report may have a serial number as 0
                 int snMax = -1;
                 int preFixLen = Settings.REPORT_CLIENT_PREFIX.Length;   //"222000".Length;
@@ -82,7 +81,7 @@ namespace MelbeMex.PatientStudyCentric
                 // null and the fallback name match below applies.
                 if (m_CurrentStudyReport.Count > 1)
                 {
-                    foreach (MelbeMex.PatientCentric.ReportForDisplay rpt in m_CurrentStudyReport)
+                    foreach (ReportForDisplay rpt in m_CurrentStudyReport)
                     {
                         if (rpt.FileType.Equals("TXT") || rpt.FileType.Equals("RTF"))
                         {
@@ -102,13 +101,13 @@ namespace MelbeMex.PatientStudyCentric
                     }
                 }
 
-                foreach (MelbeMex.PatientCentric.ReportForDisplay rpt in m_CurrentStudyReport)
+                foreach (ReportForDisplay rpt in m_CurrentStudyReport)
                 {
                     if (rpt.FileType.Equals("TXT") || rpt.FileType.Equals("RTF"))
                     {
                         // m_ReportSigned is overwritten for every text report, so it reflects the
                         // last one examined before the loop stops.
-                        if (rpt.FileDesc.ToUpper().Contains("[SIG]") || MelbeMex.PatientCentric.ReadingPanelFunctions.isReportSigned(rpt.sSignedBy, rpt.sSignedAccountID, rpt.sSignedTimeStamp))
+                        if (rpt.FileDesc.ToUpper().Contains("[SIG]") || ReadingPanelFunctions.isReportSigned(rpt.sSignedBy, rpt.sSignedAccountID, rpt.sSignedTimeStamp))
                         {
                             m_ReportSigned = true;
                         }

@@ -5,7 +5,7 @@ using MelbeMex.User_Control;
 using SyroTec;
 using SyroTec.Common;
 using SyroTec.Settings;
-using SyroTec.Utils.JalmetixQRC.Structs;
+using static SyroTec.Utils.JalmetixQRC.Structs;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -16,18 +16,12 @@ using Infragistics.Windows.DataPresenter;
 using MelbeMex.User_Control;
 using MelbeMex.AppClass;
 using SyroTec.Common;
-using SyroTec.ScannerModule;
 using SyroTec.Utils;
 using SyroTec.Settings;
-using Infragistics.Controls.Primitives;
 using DataTable = System.Data.DataTable;
 using Settings = SyroTec.Settings.settings;
 using System.Windows.Threading;
 using System.Diagnostics;
-using SyroTec.Models;
-using SyroTec.Model;
-using SyroTec.Common.Util;
-using SyroTec.NuanceMic;
 
 namespace MelbeMex.PatientStudyCentric
 {

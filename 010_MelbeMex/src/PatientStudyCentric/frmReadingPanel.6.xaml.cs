@@ -10,8 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using SyroTec;
 using SyroTec.Common;
-using SyroTec.DicomRetrieval;
-using SyroTec.PeerReview;
 using SyroTec.Settings;
 using SyroTec.Utils;
 
@@ -144,7 +142,7 @@ namespace MelbeMex.PatientStudyCentric
                                 {
                                     // The handle is re-read from settings on every call, so srExch
                                     // uses the current one before it saves.
-                                    uint qrchd = settings.Hhandle.GetHandle;
+                                    IntPtr qrchd = settings.Hhandle.GetHandle;
                                     srExch.handlerQRC = qrchd;
 
                                     if (srExch.measureDefs == null && m_utSRI != null && m_utSRI.m_utSRIEntry != null)
@@ -322,14 +320,16 @@ namespace MelbeMex.PatientStudyCentric
         private delegate void StartPreviewDelegate(bool createNew);
 
         /// <summary>
-        /// StatusNotify_Task acts only on Self and SRI; None and Dictation do nothing there.
+        /// StatusNotify_Task acts only on Self and SRI; None, Dictation and NotLoad (no report opened
+        /// yet) do nothing there.
         /// </summary>
         private enum rptSelectType
         {
             None,
             Self,
             SRI,
-            Dictation
+            Dictation,
+            NotLoad
         };
 
         public static string _partnerGuid = "";

@@ -17,14 +17,11 @@ using Infragistics.Windows.Editors;
 using Microsoft.Office.Interop.Word;
 using System.Collections.Generic;
 using System.Windows.Input;
-using ExtRichTextBox;
 using Application = System.Windows.Application;
 using Label = System.Windows.Controls.Label;
 using Clipboard = System.Windows.Forms.Clipboard;
 using MenuItem = System.Windows.Controls.MenuItem;
 using SRExchange;
-using PdfSharp.Pdf;
-using PdfSharp.Pdf.IO;
 using Image = System.Windows.Controls.Image;
 using WinWinFormImage = System.Drawing.Image;
 using Orientation = System.Windows.Controls.Orientation;
@@ -36,7 +33,6 @@ using System.Threading.Tasks;
 using System.Windows.Shapes;
 using System.Windows.Markup;
 using DataRow = System.Data.DataRow;
-using SyroTec.Logging;
 using SyroTec.Settings;
 using SyroTec.Common;
 using MelbeMex.AppClass;
@@ -319,7 +315,6 @@ namespace MelbeMex.PatientStudyCentric {
         private rptSelectType rptType;
         private int LastReportBtn_Index;
         private bool initializingPriors;
-        private SyroTec.ReportViewer.ViewPDF lastViewPDF;
 
         private bool bNoAddendumDoNotSave = false;
 
@@ -333,7 +328,6 @@ namespace MelbeMex.PatientStudyCentric {
         private IEnumerable<SRIpobObj> _signedSRIs;
         ZTable.OB currentOB;
         ZTable.OBDataDriven currentOBDD;
-        private scriptIni scriptini;
         public const string defReportInsightsKeyword = "review";
         private bool dontSaveSplitter;
 

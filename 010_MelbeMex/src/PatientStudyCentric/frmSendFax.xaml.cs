@@ -70,7 +70,7 @@ namespace MelbeMex.PatientStudyCentric
 
             List<List<string>> sValues = SQL.Select_Stmt_Ext(sSelect, sTable, sSelCol, sOrdeCol, iLimit, "", "", sWhere);
 
-            if (sValues != null)
+            if (sValues != null && sValues.Count > 0)
             {
                 // With no order columns, the first returned row wins when several names share the
                 // prefix.

@@ -20,6 +20,7 @@ using SyroTec;
 using MelbeMex.User_Control;
 using SyroTec.Common;
 using MelbeMex.AppClass;
+using Settings = SyroTec.Settings;
 using System.Windows.Controls.Primitives;
 
 namespace MelbeMex.PatientStudyCentric
@@ -60,6 +61,7 @@ namespace MelbeMex.PatientStudyCentric
                 if (accountWhere != "")
                 {
                     whereClause = string.IsNullOrEmpty(whereClause) ? accountWhere : whereClause + " AND " + accountWhere;
+                }
 
                     liveTileCount = 0;
 
@@ -101,7 +103,6 @@ namespace MelbeMex.PatientStudyCentric
                             }
                         });
                     }
-                }
             }
             return 0;
         }

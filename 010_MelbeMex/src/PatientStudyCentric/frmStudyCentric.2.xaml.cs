@@ -125,7 +125,7 @@ namespace MelbeMex.PatientStudyCentric
         private void btnSetting_Click(object sender, RoutedEventArgs e)
         {
             SyroTec.Logger.Instance.WriteToLogInformation("btnSetting_Click");
-            var settingsForm = new MelbeMex.PatientStudyCentric.frmSettings(AppClass.Common.ucDragonForReport);
+            var settingsForm = new MelbeMex.frmSettings(AppClass.Common.ucDragonForReport);
             settingsForm.logoffAction = Logoff;
             settingsForm.SettingsChange = () =>
             {
@@ -466,7 +466,7 @@ namespace MelbeMex.PatientStudyCentric
             // The cursor is loaded from the resource once and cached for later drags.
             if (m_allOpsCursor == null)
             {
-                Stream stream = Assembly.GetAssembly(typeof(SyroTec.Log)).GetManifestResourceStream("SyroTec.Images.document.cur");
+                Stream stream = Assembly.GetAssembly(typeof(SyroTec.Logger)).GetManifestResourceStream("SyroTec.Images.document.cur");
                 m_allOpsCursor = new System.Windows.Input.Cursor(stream);
                 stream.Close();
             }

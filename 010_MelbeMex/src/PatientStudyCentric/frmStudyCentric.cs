@@ -181,13 +181,13 @@ namespace MelbeMex.PatientStudyCentric
             // This field is static, so the most recently constructed window replaces any earlier
             // one.
             Instance = this;
-            if (SyroTec.Utils.PicomQRC.ValidatePqrHandle(SyroTec.Settings.settings.Hhandle,
+            if (SyroTec.Utils.JalmetixQRC.ValidatePqrHandle(SyroTec.Settings.settings.Hhandle,
                                                                     null, 10))
             {
                 // Live shortcut counts are on only when the server reports ShortcutButtonSqlCount
                 // as 1. If the handle check fails, the flag stays false and Loaded starts no
                 // live-tile worker.
-                ShortcutButtonSqlCount = (SyroTec.Utils.PicomQRC.ExternFunctions.pqr_GetServerSetting(SyroTec.Settings.settings.Hhandle.GetHandle,
+                ShortcutButtonSqlCount = (SyroTec.Utils.JalmetixQRC.ExternFunctions.pqr_GetServerSetting(SyroTec.Settings.settings.Hhandle.GetHandle,
                                                                  "ShortcutButtonSqlCount") == 1);
             }
 
@@ -215,7 +215,7 @@ namespace MelbeMex.PatientStudyCentric
             SyroTec.Logger.Instance.WriteToLogInformation("current folder: "+System.IO.Directory.GetCurrentDirectory());
         }
         
-        public  frmStudyCentric(bool runMinimized)
+        public  frmStudyCentric(bool isRemoteLaunchupMin)
             : this()
         {
             // The state is set now, and RunMinimized makes the end of Loaded and every launch from
@@ -239,7 +239,7 @@ namespace MelbeMex.PatientStudyCentric
             m_utDashBoardBar.btnStudyView.IsEnabled = false;
 
             m_utDashBoardBar.ComboServer.ItemsSource = SyroTec.Settings.settings.ServerItems;
-            m_utDashBoardBar.ComboServer.SelectedItem = SyroTec.Settings.settings.PicomServerDesc_Bar;
+            m_utDashBoardBar.ComboServer.SelectedItem = SyroTec.Settings.settings.JalmetixServerDesc_Bar;
             m_utDashBoardBar.ComboServer.ToolTip = "Server: " + SyroTec.Settings.settings.PicomServerURL
                                                              + "\r\n" + "Port: " + SyroTec.Settings.settings.PicomServerPort.ToString()
                                                              + "\r\n" + "User Name: " + SyroTec.Settings.settings.UserName;
@@ -275,7 +275,7 @@ namespace MelbeMex.PatientStudyCentric
 
 
             // Show splash screen
-            PicomSplashScreen splashScreen = new PicomSplashScreen(null);
+            JalmetixSplashScreen splashScreen = new JalmetixSplashScreen(null);
             try
             {
                 SyroTec.Logger.Instance.WriteToLogInformation("PatientCentric_Loaded");
@@ -291,7 +291,7 @@ namespace MelbeMex.PatientStudyCentric
                 // When no valid query handle exists, the grid layout is downloaded and a new
                 // handle is obtained. Otherwise the existing handle and the local layout file are
                 // reused.
-                if (!SyroTec.Utils.PicomQRC.ValidatePqrHandle(SyroTec.Settings.settings.Hhandle_Query, null, 0))
+                if (!SyroTec.Utils.JalmetixQRC.ValidatePqrHandle(SyroTec.Settings.settings.Hhandle_Query, null, 0))
                 {
 
                     //Download the layout.xml from picom server
@@ -302,13 +302,13 @@ namespace MelbeMex.PatientStudyCentric
                         SyroTec.Settings.settings.Hhandle_Query.Logout(true);
                     }
                     string sError = string.Empty;
-                    SyroTec.Settings.settings.Hhandle_Query = SyroTec.Utils.PicomQRC.GetQRCHandle( ref sError, 2, null);
+                    SyroTec.Settings.settings.Hhandle_Query = SyroTec.Utils.JalmetixQRC.GetQRCHandle( ref sError, 2, null);
                     if (MelbeMex.AppClass.PCLayoutINI.PriorsSetting.Instance.isPrefetch)
                     {
                         // An empty thread or unpack count means 1. A non-numeric value throws, and
                         // the catch below then skips the rest of this setup. A result of -1 is
                         // only logged and loading continues.
-                        int retVal=SyroTec.Utils.PicomQRC.ExternFunctions.pqr_PrefetchInitEx(SyroTec.Settings.settings.Hhandle_Query.GetHandle,
+                        int retVal=SyroTec.Utils.JalmetixQRC.ExternFunctions.pqr_PrefetchInitEx(SyroTec.Settings.settings.Hhandle_Query.GetHandle,
                                                                              SyroTec.Settings.settings.PREFETCH_NUMBER,
                                                                              MelbeMex.AppClass.PCLayoutINI.PriorsSetting.Instance.PrefetchThreadNum == "" ? 1 : Convert.ToInt32(MelbeMex.AppClass.PCLayoutINI.PriorsSetting.Instance.PrefetchThreadNum),
                                                                              MelbeMex.AppClass.PCLayoutINI.PriorsSetting.Instance.PrefetchUnpackNum == "" ? 1 : Convert.ToInt32(MelbeMex.AppClass.PCLayoutINI.PriorsSetting.Instance.PrefetchUnpackNum),
@@ -505,6 +505,15 @@ namespace MelbeMex.PatientStudyCentric
                             popUp = new IncomingStudyPopup(ownerOrStudyKey, acc);
                         else
                             popUp = new IncomingStudyPopup(ownerOrStudyKey);
+                        // OK closes the open reading panels for the incoming study; while a dialog
+                        // is still open the popup stays.
+                        popUp.onClick = (keyOrOwner, accession) =>
+                        {
+                            if (inModalDialog)
+                                return true;
+                            CloseOpenedReadingPanelByMailSlot("");
+                            return false;
+                        };
 
                         // Setting Topmost and then clearing it brings the popup to the front once
                         // without pinning it above other windows.

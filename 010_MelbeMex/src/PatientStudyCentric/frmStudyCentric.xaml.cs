@@ -8,15 +8,11 @@ namespace MelbeMex.PatientStudyCentric
     using System.Runtime.InteropServices;
     using System.Windows;
     using System.Windows.Controls.Primitives;
-    using MelbeMex.ErrorLog;
-    using MelbeMex.LongOperProgressBar;
     using MelbeMex.User_Control;
     using SyroTec;
     using SyroTec.Common;
-    using SyroTec.Common.Data;
-    using SyroTec.Resources;
     using SyroTec.Utils;
-    using Infragistics.Windows.Controls.Events;
+    using Settings = SyroTec.Settings;
     using Infragistics.Windows.DataPresenter;
     using Infragistics.Windows.DataPresenter.Events;
 
@@ -94,7 +90,7 @@ namespace MelbeMex.PatientStudyCentric
                     // The header is copied from the unmanaged list into a buffer owned here before
                     // it is marshalled. The buffer is freed straight away, so nothing from the
                     // list is held after this point.
-                    JalmetixQRC.ExternFunctions.CopyMemory(ptrObjHeader, (IntPtr)ptrObjHdr.ToInt32(), Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER)));
+                    JalmetixQRC.ExternFunctions.CopyMemory(ptrObjHeader, ptrObjHdr, Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER)));
                     objHeader = (JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER)Marshal.PtrToStructure(ptrObjHeader, typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER));
                     Marshal.FreeHGlobal(ptrObjHeader);
 

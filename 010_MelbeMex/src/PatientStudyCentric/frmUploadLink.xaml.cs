@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
-using MelbeMex.AppClass.PCLayoutINI;
+using static MelbeMex.AppClass.PCLayoutINI;
 using MelbeMex.PatientStudyCentric.StudyDataOp;
 using MelbeMex.User_Control;
 using SyroTec.Common;

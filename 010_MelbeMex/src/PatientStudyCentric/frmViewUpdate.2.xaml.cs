@@ -19,33 +19,19 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using System.Web.Security;
 
 // Infragistics Libraries
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Controls;
-using Infragistics.Windows.Ribbon;
 
 using SyroTec.Common;
-using SyroTec.ClassAttribute;
-using SyroTec.ClassDefinition;
 using SyroTec.Utils;
 using SyroTec.Settings;
-using SyroTec.DataEntryCentric;
-using DICOM;
-using System.ComponentModel.DataAnnotations;
 using System.Web;
-using System.Web.Configuration;
 using System.Windows.Forms.Integration;
-using System.Web.DynamicData;
-using System.Web.Profile;
-using System.Web.UI.WebControls;
 using System.Windows.Forms;
 
-using PdfSharp;
-using PdfSharp.Pdf;
-using PdfSharp.Pdf.Advanced;
 using Image = System.Windows.Controls.Image;
 using DataRow = System.Data.DataRow;
 using cControl = System.Windows.Controls.Control;
@@ -54,7 +40,6 @@ using Point = System.Windows.Point;
 using Label = System.Windows.Controls.Label;
 using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 using ButtonBase = System.Windows.Controls.Primitives.ButtonBase;
-using SyroTec.DBAdaptor;
 
 namespace MelbeMex.PatientStudyCentric
 {

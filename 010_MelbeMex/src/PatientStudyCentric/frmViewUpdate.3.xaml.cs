@@ -1,14 +1,11 @@
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
-using Infragistics.Windows.Helpers;
 using Infragistics.Windows.Selection;
-using Infragistics.Windows.Utilities;
-using JalmetixAPI;
-using MelbeMex.QueryClass;
+using static Infragistics.Windows.Utilities;
+using Infragistics.Windows;
 using SyroTec;
 using SyroTec.Common;
-using SyroTec.Sql;
 using SyroTec.Utils;
 using MelbeMex.AppClass;
 using System;
@@ -20,6 +17,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
+using Common = SyroTec.Common;
+using Settings = SyroTec.Settings;
 
 namespace MelbeMex.PatientStudyCentric
 {

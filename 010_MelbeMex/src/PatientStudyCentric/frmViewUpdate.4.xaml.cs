@@ -18,16 +18,14 @@ using Infragistics.Controls.Menus;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
-using Infragistics.Windows.Editors.Events;
-using Infragistics.Windows.Reporting;
 using MelbeMex.AppClass;
 using MelbeMex.OrderCentric;
 using MelbeMex.PatientStudyCentric;
-using MelbeMex.User_Controls_RIS;
 using SyroTec;
 using SyroTec.Common;
 using SyroTec.Utils;
 using Winforms = System.Windows.Forms;
+using Settings = SyroTec.Settings;
 
 namespace MelbeMex.PatientStudyCentric
 {

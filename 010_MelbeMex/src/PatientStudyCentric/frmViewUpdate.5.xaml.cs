@@ -1,33 +1,12 @@
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
-using PdfSharp.Pdf;
-using PdfSharp.Pdf.IO;
 using MelbeMex.AppClass;
-using MelbeMex.GridWithFilter;
-using MelbeMex.ORMAnalyzerSupport;
-using MelbeMex.ORMAnalyzerSupport.REST;
-using MelbeMex.ORMAnalyzerSupport.SOAP;
-using MelbeMex.PatRefCentric;
-using MelbeMex.RefPhyCentric;
-using MelbeMex.Report;
-using MelbeMex.Report.ReadingManager;
-using MelbeMex.Report.ReadingPane.CustomEditor;
-using MelbeMex.Report.ReadingPane.CustomEditor.dialog;
-using MelbeMex.Report.ReadingPane.CustomTemplate;
 using MelbeMex.User_Control;
 using SyroTec;
-using SyroTec.AeTitles;
-using SyroTec.Analyzer;
 using SyroTec.Common;
-using SyroTec.Data;
 using SyroTec.HelpViewer;
-using SyroTec.ORM;
-using SyroTec.qrinterface;
-using SyroTec.Report;
 using SyroTec.Utils;
-using SyroTec.Utils.ProSearch;
-using SrExchange;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -285,7 +264,7 @@ namespace MelbeMex.PatientStudyCentric
                     }
                     // Counts the studies left for the same owner and MRN, with both values quoted
                     // for the query. Zero triggers the patient-delete prompt.
-                    if (Common.SQL.Select_Stmt_Count(linksid, linkentity, linkwhid, linkwhinfo) == 0)
+                    if (Common.SQL.Select_Stmt_Count(linksid, linkentity, linkwhid, linkwhinfo, "") == 0)
                     {
                         //No Studies available for the patient. so delete patient
                         fd = new frmDialog(Common.Functions.GetString("resDeleteStudyOK") + "\r\nPATIENT ID: " + m_ViewUpdate.MRN +
@@ -739,7 +718,7 @@ namespace MelbeMex.PatientStudyCentric
                 btnReferLock.IsEnabled = true;
                 comboRef1.Opacity = 0.5;
                 btnOrderingLock.IsEnabled = true;
-                comboRef1.Opacity = 0.5;
+                comboRef2.Opacity = 0.5;
             }
             else
             {

@@ -16,20 +16,14 @@ using MelbeMex.OrderCentric;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using MelbeMex.User_Control;
-using Infragistics.Windows.Helpers;
-using pqr_Data;
 using SyroTec;
 using System.Windows.Interop;
 using SyroTec.Common;
 using SyroTec.Settings;
-using MelbeMex.PatientCentric;
 using Infragistics.Windows.Controls;
 using MelbeMex.AppClass;
-using MelbeMex.QuestionNaires;
 using System.Data;
 using System.Windows.Forms;
-using SyroTec.Popup;
-using Slicer.Dicom;
 
 using static System.Diagnostics.Debug;
 using SP = SyroTec.Settings.settings;
@@ -475,6 +469,248 @@ namespace MelbeMex.PatientStudyCentric
 
             ComboModalities.ItemsSource = modlist;
 
+        }
+
+        private const char TILDE = '~';
+
+        private enum ReferEnum
+        {
+            refer1 = 1,
+            refer2 = 2,
+            refer3 = 3,
+            refer4 = 4,
+            refer5 = 5
+        }
+
+        /// <summary>
+        /// Result of VerifyRefer: success, or the first check that failed.
+        /// </summary>
+        public enum ReferringPhysError
+        {
+            success,
+            accountid,
+            name,
+            owner,
+            password,
+            email,
+            npi,
+            dupaccountid,
+            dupnpi
+        }
+
+        private enum activeNavigationLabel
+        {
+            View,
+            Order,
+            Series,
+            Audit,
+            Link,
+            Delete
+        }
+
+        private Dictionary<UIElement, bool> m_EnabledBeforeThread;
+        private bool m_UnlockedBeforeThread;
+
+        /// <summary>
+        /// Shows the dialog modally over this window, then brings this window back to the front.
+        /// </summary>
+        private void ShowThenBringForward(Window dialog)
+        {
+            if (dialog.Owner == null)
+                dialog.Owner = this;
+            dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            dialog.ShowDialog();
+            BringForward();
+        }
+
+        private void BringForward()
+        {
+            this.Topmost = true;
+            this.Topmost = false;
+            this.Activate();
+        }
+
+        /// <summary>
+        /// Locks every control (LockStudy full lock) while the background association runs; the
+        /// states from before are kept for unLockStudyAfterThread.
+        /// </summary>
+        private void lockStudyBeforeThread()
+        {
+            UIElement[] elements = { gridInfo, gridRemarks, txtOrders, lblorder, btnAddSeries, btnSelectAllSeries, btnDeleteSeries, btnAssociateStudy, btnLinkStudy,
+                                     navDelete, btnReset, navAudit, navLink, navOrderRec, navSeries, btnSave, btnSaveClose };
+            m_EnabledBeforeThread = elements.ToDictionary(el => el, el => el.IsEnabled);
+            m_UnlockedBeforeThread = m_IsUnlocked;
+            LockStudy(true);
+        }
+
+        private void unLockStudyAfterThread()
+        {
+            if (m_EnabledBeforeThread == null)
+                return;
+            foreach (KeyValuePair<UIElement, bool> state in m_EnabledBeforeThread)
+                state.Key.IsEnabled = state.Value;
+            m_IsUnlocked = m_UnlockedBeforeThread;
+            m_EnabledBeforeThread = null;
+        }
+
+        /// <summary>
+        /// Loads the study grid of the series tab: the owner's studies from the given number of days
+        /// around this study's date on (negative: before it), this study left out.
+        /// </summary>
+        private void ResetStudyDataSource(int days)
+        {
+            // Grid columns (the names the series tab reads) and the patient / study columns they come from.
+            string[] cols = { "InstanceUID", "Modality", "MRN", "LastName", "FirstName", "MiddleInitial", "Sex", "AccessionNumber", "Birthdate", "ProcedureDesc",
+                              "StudyID", "ReferringPhysician", "StudyDate", "WeightKg", "HeightCM", "Reason", "Priority", "Diagnosis", "Location", "Owner" };
+            string[] dbCols = { "study.InstanceUID", "study.Modality", "study.MRN", "patient.LastName", "patient.FirstName", "patient.MiddleInitial", "patient.Sex",
+                                "study.AccessionNumber", "patient.Birthdate", "study.Description", "study.ExamCode", "study.ReferringPhysician", "study.StudyDate",
+                                "patient.WeightKg", "patient.HeightCm", "study.ReasonForExam", "study.Priority", "study.Diagnosis", "study.Location", "study.Owner" };
+            DataTable dt = new DataTable();
+            foreach (string col in cols)
+                dt.Columns.Add(col, col == "Birthdate" || col == "StudyDate" ? typeof(DateTime) : typeof(string));
+
+            string from = m_ViewUpdate.StudyDateTime.Date.AddDays(days).ToString("yyyy-MM-dd HH:mm:ss");
+            List<List<string>> rows = SQL.Select_Stmt_Ext(new string[] { "patient", "study" }, "prdatabase", dbCols, new string[] { "patient.PatientKey", "study.Owner" },
+                new string[] { "study.PatientKey", Functions.AddQuote(m_ViewUpdate.Owner.Replace("'", "''")) }, "ORDER BY study.StudyDate DESC", "", "study.StudyDate >= '" + from + "'");
+            if (rows != null)
+            {
+                foreach (List<string> row in rows)
+                {
+                    DateTime studyDate;
+                    if (row[0].Trim() == m_ViewUpdate.UID || !DateTime.TryParse(row[12], out studyDate))
+                        continue;
+                    DataRow dr = dt.NewRow();
+                    for (int i = 0; i < cols.Length; i++)
+                    {
+                        if (dt.Columns[i].DataType == typeof(DateTime))
+                        {
+                            DateTime date;
+                            if (DateTime.TryParse(row[i], out date))
+                                dr[i] = date;
+                        }
+                        else if (cols[i] == "Sex")
+                            dr[i] = settings.GetSexLetter(row[i]);
+                        else
+                            dr[i] = cols[i] == "LastName" || cols[i] == "FirstName" || cols[i] == "ProcedureDesc" ? Functions.ConvertToUnicode(row[i]) : row[i];
+                    }
+                    dt.Rows.Add(dr);
+                }
+            }
+            xamDataGrid_Study.DataSource = new DataView(dt, "", "", DataViewRowState.CurrentRows);
+        }
+
+        /// <summary>
+        /// Series tab: the target list of an association shows the orders (navOrders) or the
+        /// studies (navStudies) of the patient.
+        /// </summary>
+        private void navOrders_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            bool showStudies = sender == navStudies;
+            xamDataGrid_OrderList_Associate.Visibility = showStudies ? Visibility.Collapsed : Visibility.Visible;
+            xamDataGrid_Study.Visibility = showStudies ? Visibility.Visible : Visibility.Collapsed;
+            BorderOrders.BorderThickness = showStudies ? new Thickness(0) : new Thickness(0d, 0d, 0d, 2d);
+            BorderStudies.BorderThickness = showStudies ? new Thickness(0d, 0d, 0d, 2d) : new Thickness(0);
+            splitStudy = new StudyRecord();
+        }
+
+        /// <summary>
+        /// Save and Save &amp; Close: writes what changed against the study as loaded (patient,
+        /// study, referring account), re-points a reconciled order at this study, then refreshes
+        /// the study list; IsClosed closes the window after a good save.
+        /// </summary>
+        private void save()
+        {
+            if (!JalmetixQRC.ValidatePqrHandle(settings.Hhandle, null, 10))
+                return;
+            try
+            {
+                // The date pickers are not bound (see frmViewUpdate_Loaded).
+                if (StudyDate.Value is DateTime)
+                    ViewUpdate.SetStudyDateTime((DateTime)StudyDate.Value);
+                ViewUpdate.BirthDate = DOB.SelectedDate ?? DateTime.MinValue;
+                ViewUpdate.FollowupDateTime = Followupdate.SelectedDate ?? DateTime.MinValue;
+                if (settings.IsSupportModalities && ComboModalities.ItemsSource is ObservableNodeList)
+                    ViewUpdate.Modalities = string.Join("|", ((ObservableNodeList)ComboModalities.ItemsSource).Where(n => n.IsSelected).Select(n => n.Title));
+                // Names cleared while their lock was closed are not saved as blanks.
+                if (string.IsNullOrEmpty(ViewUpdate.ReferMD) && !ViewUpdate.allowReferMDBlanks)
+                    ViewUpdate.ReferMD = m_referringMD;
+                if (m_ReferMD2Changed)
+                    ViewUpdate.OrderPhysician = ViewUpdate.Refer2MD;
+                if (string.IsNullOrEmpty(ViewUpdate.OrderPhysician) && !ViewUpdate.allowOrderMDBlanks)
+                    ViewUpdate.OrderPhysician = m_ViewUpdate.OrderPhysician;
+
+                if (m_OrderRec && m_OrderRecUID)
+                {
+                    // The order already points at another stored study: only an unread one may be
+                    // left behind by re-pointing the order at this study.
+                    List<List<string>> linked = StudySeriesManagementOp.OrderHasLinkedStudy(ViewUpdate.UID, ViewUpdate.MRN);
+                    OrderLinkedStudyAndMerge = linked != null;
+                    if (OrderLinkedStudyAndMerge && !JalmetixDataTrans.UnReadStatus(JalmetixDataTrans.GetStatusIdFromString(linked[0][0]), true))
+                    {
+                        ShowThenBringForward(new frmDialog(_currentStatusErr, "", false, false, false, "OK", "", ""));
+                        return;
+                    }
+                    // The study keeps its own UID; the order is re-pointed below.
+                    ViewUpdate.UID = m_ViewUpdate.UID;
+                }
+
+                bpatient = ViewUpdate.PatientChanged(m_ViewUpdate);
+                bstudy = m_OrderRec || ViewUpdate.StudyChanged(m_ViewUpdate) || ViewUpdate.Note1 != m_gPrivate || ViewUpdate.Note2 != m_gPublic;
+                bacct = !string.IsNullOrEmpty(ViewUpdate.refer1AcctID) && (ViewUpdate.ReferMD != m_referringMD || ViewUpdate.ReferrerContactChanged(m_ViewUpdate));
+                if (!bpatient && !bstudy && !bacct)
+                {
+                    if (IsClosed)
+                        this.Close();
+                    return;
+                }
+
+                bool useNewPatient;
+                using (new WaitCursor())
+                {
+                    isSuccessful = PatientStudyAcct.UpdateTables(ViewUpdate, ref bpatient, bstudy, bacct, m_ViewUpdate, m_OrderRec, Dispatcher, this, out useNewPatient);
+                }
+                if (!isSuccessful)
+                    return;
+
+                if (m_OrderRec && !string.IsNullOrEmpty(m_OrderNumber))
+                {
+                    if (m_OrderRecUID)
+                        OrderOp.UpdateOrderUID(m_OrderNumber, m_OrderAcc, m_ViewUpdate.UID, m_orderOwner, Dispatcher);
+                    OrderOp.UpdateOrderStatus(m_OrderNumber, m_OrderAcc, "4", m_orderOwner, Dispatcher);
+                }
+                if (bpatient || bstudy)
+                {
+                    string eventMsg = "Info Changed";
+                    if (ViewUpdate.Modality != m_oriModality)
+                        eventMsg += " Modality " + m_oriModality + ">" + ViewUpdate.Modality;
+                    else if (ViewUpdate.Reason != m_OriReason)
+                        eventMsg += " Reason";
+                    eventMsg = eventMsg.Replace("\"", " ").Replace("'", " ").Replace(";", " ");
+                    AppClass.Common.AuditEvent(8, m_ViewUpdate.UID, ViewUpdate.iStudyDate.ToString(), eventMsg.Length > 49 ? eventMsg.Substring(0, 49) : eventMsg, m_ViewUpdate.Owner);
+                }
+
+                // What was saved is the new starting point of the dialog.
+                m_ViewUpdate = Functions.DeepClone<StudyRecord>(ViewUpdate);
+                m_referringMD = m_ViewUpdate.ReferMD;
+                m_oriModality = m_ViewUpdate.Modality;
+                m_OriReason = m_ViewUpdate.Reason;
+                m_gPublic = m_ViewUpdate.Note2;
+                m_gPrivate = m_ViewUpdate.Note1;
+                m_OrderRec = false;
+                m_OrderRecUID = false;
+                m_OrderRecOwner = false;
+                m_ReferMD2Changed = false;
+
+                if (GridWithConstFilterEvent != null)
+                    GridWithConstFilterEvent(this.ViewUpdate);
+
+                if (IsClosed)
+                    this.Close();
+            }
+            catch (Exception ex)
+            {
+                Logger.Instance.WriteException("frmViewUpdate save error", ex);
+            }
         }
     }
 }

@@ -1,10 +1,6 @@
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.Editors;
 using MelbeMex.PatientStudyCentric;
-using MelbeMex.Peripherals;
-using MelbeMex.PrivatePrinter;
-using MelbeMex.UtilityClasses;
-using JalmetixSpellCheck;
 using SRExchange;
 using System;
 using System.Collections.Generic;
@@ -41,9 +37,9 @@ namespace MelbeMex.PatientStudyCentric
             if (sec.subReports != null && sec.subReports.Count > 0)
             {
                 tempString.Append(previewpage.lineBreak);
-                var added = sec.subReports.Where((x) => x.addendumOp == Report.AddendumOp.Added);
-                var mod = sec.subReports.Where((x) => x.addendumOp == Report.AddendumOp.Modified);
-                var delete = sec.subReports.Where((x) => x.addendumOp == Report.AddendumOp.Deleted);
+                var added = sec.subReports.Where((x) => x.addendumOp == Report.AddendumOp.added);
+                var mod = sec.subReports.Where((x) => x.addendumOp == Report.AddendumOp.modified);
+                var delete = sec.subReports.Where((x) => x.addendumOp == Report.AddendumOp.deleted);
                 var addModified = GetAddModified(added, mod);
 
                 if (addModified != null && addModified.Count() > 0)
@@ -82,7 +78,7 @@ namespace MelbeMex.PatientStudyCentric
 
                     //Verify that the user did not change the addendumn on multiple save
                     //If the user is resaving a report with addendumn any number of times, ignore all other addendumn.
-                    int sriAddSection = rptsecLookup.Keys.Count(k => k.secType == RptSection.SectType.Addendumn);
+                    int sriAddSection = rptsecLookup.Keys.Count(k => k.secType == RptSection.SectType.addendum);
 
                     // The section id is expected to be "addendumn" followed by its number, e.g.
                     // "addendumn2" gives 2; a suffix that is not an integer throws here.
@@ -321,23 +317,23 @@ namespace MelbeMex.PatientStudyCentric
 
             // A disabled section is cleared, unless it is a measurement section or is linked to a
             // table. Those still go through the measurement handling below.
-            if ((!r.rptEnabled && r.secType != RptSection.SectType.Measurements && r.linkedTable == null))
+            if ((!r.rptEnabled && r.secType != RptSection.SectType.measurment && r.linkedTable == null))
             {
                 clearSection(sectionId);
                 return;
             }
 
             // Addendumn
-            if (r.secType == RptSection.SectType.Addendumn && PCLayoutINI.Report.Instance.bExplicitSRIAddendumn)
+            if (r.secType == RptSection.SectType.addendum && PCLayoutINI.Report.Instance.bExplicitSRIAddendumn)
             {
                 loadAddendumnSection(r, sectionId);
                 return;
             }
 
             // Measurements
-            if (r.secType == RptSection.SectType.Measurements)
+            if (r.secType == RptSection.SectType.measurment)
             {
-                if (r.sentenceType == Report.SentenceType.SrExchangeTable || r.linkedTable != null) // RPT table added by #SRExchangeTable
+                if (r.sentenceType == Report.SentenceType.table || r.linkedTable != null) // RPT table added by #SRExchangeTable
                 {
                     string mTag = "<a id='" + r.text + "' href='#' onclick='todoclick(this.id); return false;' class='skipme'>[ " + r.text + "] </a>";
 
@@ -408,14 +404,14 @@ namespace MelbeMex.PatientStudyCentric
             }
 
             //Gestation age
-            if (r.secType == RptSection.SectType.Gestation)
+            if (r.secType == RptSection.SectType.ga)
             {
                 PrintGestationAgeWrapper(sectionId);
                 return;
             }
 
             //Priors
-            if (r.secType == RptSection.SectType.Priors)
+            if (r.secType == RptSection.SectType.priors)
             {
                 PrintPriorsWrapper(sectionId);
                 return;

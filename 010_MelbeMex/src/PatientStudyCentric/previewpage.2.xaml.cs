@@ -960,11 +960,11 @@ namespace MelbeMex.PatientStudyCentric
             sbBill.Append("<b>CC:</b>&nbsp;&nbsp;");
             if (!string.IsNullOrEmpty(cc))
             {
-                // OBJS and third-signed reports, and EditMode_Save, show the CC as static text.
+                // OBJS and third-signed reports, and TextToLabel, show the CC as static text.
                 // Any other case gets an editable text box.
                 if (_iReportEnum == SyroTec.Settings.settings.ReportEnum.OBJSRpt 
                     || _iReportEnum == SyroTec.Settings.settings.ReportEnum.ThirdSignedRpt 
-                    || iCCmode == CCmode.EditMode_Save ) 
+                    || iCCmode == CCmode.TextToLabel ) 
                 {
                     sbBill.Append(topStart+encodeText(cc)+topEnd);
                 }
@@ -1078,14 +1078,5 @@ namespace MelbeMex.PatientStudyCentric
             }
         }
         #endregion
-        /// <summary>
-        /// EditMode_Save makes setCC render the CC as static text. EditMode_Read leaves it editable
-        /// unless the report type is read-only.
-        /// </summary>
-        public enum CCmode
-        {
-            EditMode_Save,
-            EditMode_Read            
-        }
     }
 }

@@ -1,8 +1,7 @@
 using mshtml;
-using MelbeMex.IMG;
 using MelbeMex.User_Control;
-using MelbeMex.Utilities;
 using SRExchange;
+using SyroTec.Common;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -29,10 +28,10 @@ namespace MelbeMex.PatientStudyCentric
             }
             // The section is cleared before any early return. The Indication and optional-empty
             // cases therefore leave it blank in the page.
-            webBrowserInvoke("clearSection", sectionid);
+            webBrowserInvoke("clearSection", new object[] { sectionid });
 
             StringBuilder script_sec = new StringBuilder();
-            if (rptSec.secType == RptSection.SectType.Indication)
+            if (rptSec.secType == RptSection.SectType.indication)
             { //para for now
                 // Returns before the page update, so an Indication section stays cleared.
                 return script_sec;
@@ -64,12 +63,12 @@ namespace MelbeMex.PatientStudyCentric
             }
             script_sec.Append("</a>");
             //only show the reorder findings for findings and
-            if (rptSec.secType == RptSection.SectType.Conclusion)
+            if (rptSec.secType == RptSection.SectType.conclusion)
             {
                 script_sec.Append("&nbsp;<a id='idConlText' href='#' onclick='conclTextclick(); return false;' class='skipme' >[Conclusions to Text]</a>");
                 script_sec.Append("&nbsp;<a id='idReconc' class='skipme' href='javascript:void(0)' onclick='Reorders(1); return false;'>[Reorder Conclusions]</a>");
             }
-            else if (rptSec.secType == RptSection.SectType.Findings && !srexchange.SPSettings.obFlatMode && !srexchange.PPSettings.flatFNDG)
+            else if (rptSec.secType == RptSection.SectType.finding && !srexchange.SPSettings.obFlatMode && !srexchange.PPSettings.flatFNDG)
             {
                 script_sec.Append("&nbsp;<a id='idReorders' class='skipme' href='javascript:void(0)' onclick='Reorders(0); return false;'>[Reorder Findings]</a>");
             }
@@ -104,11 +103,11 @@ namespace MelbeMex.PatientStudyCentric
                 {
                     // Gestation and Priors groups are printed by their own routines, whatever
                     // their entries hold.
-                    if (grp.secType == RptSection.SectType.Gestation)
+                    if (grp.secType == RptSection.SectType.ga)
                     {
                         PrintGestationAge(script_sec);
                     }
-                    else if (grp.secType == RptSection.SectType.Priors)
+                    else if (grp.secType == RptSection.SectType.priors)
                     {
                         PrintPriors(script_sec);
                     }
@@ -116,7 +115,7 @@ namespace MelbeMex.PatientStudyCentric
                     {
                         // There is no continue here. After the table script is issued, the group
                         // also goes through the rendering below.
-                        if (grp.sentenceType == Report.SentenceType.TABLE)
+                        if (grp.sentenceType == Report.SentenceType.table)
                         {
                             List<Report> SubReports = new List<Report> { grp };
                             SetScriptForRptTable(sectionid, SubReports.AsEnumerable(), "");
@@ -147,7 +146,7 @@ namespace MelbeMex.PatientStudyCentric
 
                             if (hasG)
                             {
-                                if (rptSec.secType == RptSection.SectType.Procedure && srexchange.PPSettings.IndentedProcedures)
+                                if (rptSec.secType == RptSection.SectType.procedure && srexchange.PPSettings.IndentedProcedures)
                                 {
                                     script_sec.Append("<ul class='ulist'><li class='list'>");
                                     script_sec.Append("<b>" + grp.text + ": </b></li>");
@@ -189,7 +188,7 @@ namespace MelbeMex.PatientStudyCentric
                                 }
                                 else
                                 {
-                                    if (rptSec.secType == RptSection.SectType.Findings && 
+                                    if (rptSec.secType == RptSection.SectType.finding && 
                                         (srexchange.findingFormats.Contains(grp.text) ||
                                         (grp.tabifySection && grp.linkedGroup != null && 
                                          srexchange.tabifyFindings.Exists(t => t.findingRptSection == grp.linkedGroup.groupSection))))
@@ -311,7 +310,7 @@ namespace MelbeMex.PatientStudyCentric
                             // Technique with _2UnknownSentence, Reason always, and Conclusion with
                             // ParagraphConclusions.
                             if (grp.subReports.Count > 0 && ((rptSec.secType == RptSection.SectType.Clinical && _UnknownSentence) || (rptSec.secType == RptSection.SectType.Technique && _2UnknownSentence) ||
-                                (rptSec.secType == RptSection.SectType.Reason || (rptSec.secType == RptSection.SectType.Conclusion && srexchange.PPSettings.ParagraphConclusions))))
+                                (rptSec.secType == RptSection.SectType.Reason || (rptSec.secType == RptSection.SectType.conclusion && srexchange.PPSettings.ParagraphConclusions))))
                             {
                                 //unknown sentence space is different than other suspect so lets complete the tag
                                 script_sec.Append("<ul class='nonulletlist'>");
@@ -363,7 +362,7 @@ namespace MelbeMex.PatientStudyCentric
                                     }
                                 }
 
-                                if (rptSec.secType == RptSection.SectType.Conclusion)
+                                if (rptSec.secType == RptSection.SectType.conclusion)
                                 {
                                     script_sec.Append("<b>" + gSentence + "</b>");
                                 }
@@ -376,7 +375,7 @@ namespace MelbeMex.PatientStudyCentric
                                 // Paragraph conclusions get an extra break only when full line
                                 // breaks are off.
                                 if (!srexchange.PPSettings.fullLineBreaks &&
-                                    rptSec.secType == RptSection.SectType.Conclusion &&
+                                    rptSec.secType == RptSection.SectType.conclusion &&
                                     srexchange.PPSettings.ParagraphConclusions)
                                 {
                                     script_sec.Append(lineBreak);
@@ -385,7 +384,7 @@ namespace MelbeMex.PatientStudyCentric
                             else
                             {
                                 script_sec.Append("<ul class='ulist'>");
-                                if (rptSec.secType == RptSection.SectType.Conclusion)
+                                if (rptSec.secType == RptSection.SectType.conclusion)
                                 {
                                     script_sec.Append("<li>");
                                     int cnt = 0;
@@ -531,7 +530,7 @@ namespace MelbeMex.PatientStudyCentric
             }
             // This is the only place the page receives the new HTML. Every early return above
             // leaves the section as cleared at the start.
-            webBrowserInvoke("updateSection", sectionid, script_sec.ToString());
+            webBrowserInvoke("updateSection", new object[] { sectionid, script_sec.ToString() });
             return script_sec;
         }
 

@@ -6,7 +6,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using SyroTec.Common;
-using SyroTec.OB;
 using SyroTec.Settings;
 using SyroTec;
 
@@ -304,9 +303,9 @@ namespace MelbeMex.PatientStudyCentric
 		}
 		public void ConclusionFreeText()
 		{
-			var report = _rpts.FirstOrDefault(x => x.secType == SRExchange.RptSection.SectType.Conclusion);
+			var report = _rpts.FirstOrDefault(x => x.secType == SRExchange.RptSection.SectType.conclusion);
 			// A Conclusion section with at least one group must exist, or this throws.
-			var group = srexchange.rptSections.FirstOrDefault(x => x.secType == SRExchange.RptSection.SectType.Conclusion).rptGroups[0];
+			var group = srexchange.rptSections.FirstOrDefault(x => x.secType == SRExchange.RptSection.SectType.conclusion).rptGroups[0];
 
 			editfreetext = new SRIconclEditFreeText(report, group);
 			editfreetext.Owner = Window.GetWindow(this);
@@ -328,7 +327,7 @@ namespace MelbeMex.PatientStudyCentric
 			// The editor reference is kept when the user closed without saving.
 			if (editfreetext.isSaved)
 			{
-				var report = _rpts.FirstOrDefault(x => x.secType == SRExchange.RptSection.SectType.Conclusion);
+				var report = _rpts.FirstOrDefault(x => x.secType == SRExchange.RptSection.SectType.conclusion);
 				string sectionId = rptsecLookup[report];
 
 				SetScriptForSection(sectionId, report);

@@ -13,6 +13,7 @@ using System.Windows.Media;
 using System.Windows.Navigation;
 using MelbeMex.AppClass;
 using SyroTec.Common;
+using Settings = SyroTec.Settings;
 using SRExchange;
 
 namespace MelbeMex.PatientStudyCentric
@@ -83,6 +84,7 @@ namespace MelbeMex.PatientStudyCentric
         private void InitializeComponent()
         {
             var layoutRoot = new Grid();
+            this.Unloaded += previewpage_Unloaded;
             wbPreview = new WebBrowser();
             wbPreview.LoadCompleted += wbPreview_LoadCompleted;
             layoutRoot.Children.Add(wbPreview);
@@ -501,7 +503,7 @@ namespace MelbeMex.PatientStudyCentric
                         sourcehtml = sourcehtml.Substring(0, mindex) + s + sourcehtml.Substring(mindex);
                     }
                 }
-                var lstconSection = srexchange.rptSections.FirstOrDefault(sc => sc.secType == RptSection.SectType.Conclusion);
+                var lstconSection = srexchange.rptSections.FirstOrDefault(sc => sc.secType == RptSection.SectType.conclusion);
                 if (srexchange.PPSettings.embedImages && lstconSection != null)
                 {
                     var rptsec = lstconSection;
@@ -547,9 +549,15 @@ namespace MelbeMex.PatientStudyCentric
 
         #region HTML Utility Methods
 
+        /// <summary>
+        /// Loads the template again and redraws it once it has loaded; until then the script calls
+        /// of StartHTML return false instead of reaching the page being replaced.
+        /// </summary>
         public void ResetPage(Dictionary<Report, string> rptsecLookup_in)
         {
             rptsecLookup = rptsecLookup_in;
+            _pageLoadCompleted = false;
+            previewLoadCompleted = false;
             NavigateToSource();
             StartHTML();
         }

@@ -1,9 +1,8 @@
-using SyroTec.Dicom;
 using SyroTec.Common;
 
 namespace MelbeMex.PatientStudyCentric
 {
-    public class weblinkModel: MelbeMex.AppClass.BaseViewModel
+    public class weblinkModel: BaseViewModel
     {
         bool m_excludePriors = false;
 

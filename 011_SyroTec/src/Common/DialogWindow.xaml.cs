@@ -38,7 +38,7 @@ namespace SyroTec.Common
                 btnYes.Visibility = Visibility.Visible;
         }
 
-        public frmDialog(string info, string checkboxContent, bool bShowCheckbox, bool bShowCancel, bool bShowNo, string textYes, string  textNo, string textCancel) : this()
+        public frmDialog(string info, string checkboxContent, bool bShowCheckbox, bool bShowCancel, bool bShowNo, string textYes, string  textNo = "", string textCancel = "") : this()
         {
             this.SetLabel(info);
             inputBox.Visibility = System.Windows.Visibility.Collapsed;

@@ -31,7 +31,10 @@ namespace SRExchange {
             MOB,        //manual input box by Observation (GA) required for calculation < == BOTH OBSERVED AND EXPECTED MEASUREMENT
             CAL,        //calculation box //calculated manual entry
             IGN,        //entries that take no ID
-            UNKNOWN     //line that could not be parsed
+            UNKNOWN,    //line that could not be parsed
+            // Entry kinds the reading panel's SR pane and preview (010) test for; no template line
+            // is parsed as one of them here.
+            FreeText, Label, measurement, MMR_ks, RiskScore, MultiSelect, Progression, MorphomometricProfiling
         }
 
         public enum HistoricStatus

@@ -31,7 +31,11 @@ namespace SRExchange {
             formatting = 15,
             user = 16,
             priorimage = 17,
-            ENDOFREPORT = 18
+            ENDOFREPORT = 18,
+            // Section kinds the reading panel's SR pane and preview (010) test for; no template
+            // prefix maps to them here.
+            Images, SRICount, Clinical, Technique, Reason, Exam, BP, Message, Amended, DbgnoseSection,
+            OBFlatReport, OBMacrosomiaRpt, CNC, RECREAT, REASON, FINIDND, INDPROC, MEDREC
         }
 
         internal SectType _secType;

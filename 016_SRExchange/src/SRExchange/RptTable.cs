@@ -625,6 +625,13 @@ namespace SRExchange
 				dTable.columnHeaders.Add("Four");
 				dTable.columnHeaders.Add("2.One");
 				dTable.columnHeaders.Add("2.Two");
+				// The two column groups of the header, as a loaded BIO table has them.
+				RptTableGrpCol grpCol = new RptTableGrpCol();
+				grpCol.LabelsForDesigner = "One~Two~Three~Four";
+				dTable.groupCols.Add(grpCol);
+				grpCol = new RptTableGrpCol();
+				grpCol.LabelsForDesigner = "2.One~2.Two";
+				dTable.groupCols.Add(grpCol);
 				Dictionary<uint, RptTableCell> dict = new Dictionary<uint, RptTableCell>();
 				RptTableCell cell = new RptTableCell();
 				cell.format = "$L$";

@@ -3,5 +3,8 @@ namespace Infragistics.Controls.Schedules
 {
     public class ResourceCalendar
     {
+        public string Id { get; set; }
+
+        public string OwningResourceId { get; set; }
     }
 }

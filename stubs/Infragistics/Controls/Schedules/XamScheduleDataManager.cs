@@ -40,11 +40,11 @@ namespace Infragistics.Controls.Schedules
             }
         }
 
-        internal void RaiseActivityDialogDisplaying()
+        internal void RaiseActivityDialogDisplaying(Appointment activity)
         {
             if (ActivityDialogDisplaying != null)
             {
-                ActivityDialogDisplaying(this, new ActivityDialogDisplayingEventArgs());
+                ActivityDialogDisplaying(this, new ActivityDialogDisplayingEventArgs(activity));
             }
         }
     }

@@ -56,7 +56,7 @@ namespace Infragistics.Windows.DataPresenter
                 Style = style;
             }
             _row = grid.CreateRowGrid(layout);
-            if (layout.HasExpandableFields && record.HasChildren)
+            if (layout.HasExpandableFields && (record.HasChildren || grid.LoadsChildrenOnExpand))
             {
                 _expander = new ToggleButton { Width = 16, Height = 16, Padding = new Thickness(0), Focusable = false, VerticalAlignment = VerticalAlignment.Center };
                 _expander.Click += (s, e) => Record.IsExpanded = _expander.IsChecked == true;

@@ -4,7 +4,7 @@ using System.Windows;
 
 namespace Infragistics.Windows.DataPresenter
 {
-    public class Field
+    public class Field : FieldItem
     {
         private string _name;
 
@@ -25,7 +25,7 @@ namespace Infragistics.Windows.DataPresenter
             _width = FieldLength.Auto;
         }
 
-        public string Name
+        public override string Name
         {
             get { return _name; }
             set { _name = value; Changed(); }

@@ -116,6 +116,11 @@ namespace Infragistics.Windows.DataPresenter
                 if (value)
                 {
                     Grid.RaiseRecordExpanding(new RecordExpandingEventArgs(this));
+                    if (Grid.LoadsChildrenOnExpand)
+                    {
+                        // the handler may just have filled the child lists
+                        _childRecords = null;
+                    }
                 }
                 _isExpanded = value;
                 if (Presenter != null)

@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows;
 using SyroTec;
 using System.IO;
-using SrExchange;
 using System.Reflection;
 using System.Drawing;
 using SyroTec.Utils;

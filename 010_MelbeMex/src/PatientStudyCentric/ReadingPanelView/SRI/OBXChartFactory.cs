@@ -255,9 +255,9 @@ namespace MelbeMex.PatientStudyCentric.ReadingPanelView.SRI
                 CreateDataViaDef(graphDef, curVal, weeks);
                 // Only fetal graphs receive the group name. Other graphs get an empty string.
                 if (graphDef.IsFetalGraph)
-                    chart = new SRIOBXChart(graphDef.graphTitle, graphDef.units, efwOBX, ((RptBase)(rpte)).menuString, rpte.groupName, invisibleMode);
+                    chart = new SRIOBXChart(graphDef.graphTitle, graphDef.units, efwOBX, ((RptBase)(rpte)).menuString, rpte.groupName, invisibleMode, false);
                 else
-                    chart = new SRIOBXChart(graphDef.graphTitle, graphDef.units, efwOBX, ((RptBase)(rpte)).menuString, "", invisibleMode);
+                    chart = new SRIOBXChart(graphDef.graphTitle, graphDef.units, efwOBX, ((RptBase)(rpte)).menuString, "", invisibleMode, false);
                 chart.SetWeeksAxisStart(graphDef.startWeeks);
                 chart.SetYAxisMax(graphDef.YAxisMax, graphDef.YAxisStep);
                 // The legends are stored as bare numbers, so "%" is appended here: "10" is shown

@@ -5,11 +5,9 @@ using SyroTec.Common;
 using SyroTec.Settings;
 using SyroTec.Utils;
 using SRExchange;
-using SyroTec.Forms;
 using System.Windows;
 using System.IO;
 using MelbeMex.AppClass;
-using SyroTec.PlugInTypes;
 
 
 namespace MelbeMex.PatientStudyCentric.ReadingPanelView.SRI
@@ -57,7 +55,7 @@ namespace MelbeMex.PatientStudyCentric.ReadingPanelView.SRI
 
             SRExch = new SrExchange();
             // Only "F" and "M" map to a gender; any other value is Unknown.
-            SRExch.gender = sc.Sex == "F" ? SrExchange.GenderType.Female : (sc.Sex == "M" ? SrExchange.GenderType.Male : SrExchange.GenderType.Unknown);
+            SRExch.gender = sc.Sex == "F" ? SrExchange.GenderType.female : (sc.Sex == "M" ? SrExchange.GenderType.male : SrExchange.GenderType.unknown);
             SRExch.dob = sc.BirthDate;
             SRExch.handlerQRC = settings.Hhandle.GetHandle;
             SRExch.MRN = sc.MRN;

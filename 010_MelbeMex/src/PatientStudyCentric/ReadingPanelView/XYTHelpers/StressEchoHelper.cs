@@ -1,4 +1,3 @@
-using SyroTec.DocManager;
 using System.Data.SqlTypes;
 using System.Windows;
 using SRExchange;

@@ -10,6 +10,6 @@ namespace Infragistics.Windows.DataPresenter.Events
             Record = record;
         }
 
-        internal Record Record { get; private set; }
+        public Record Record { get; private set; }
     }
 }

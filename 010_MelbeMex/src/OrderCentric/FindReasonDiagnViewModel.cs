@@ -1,0 +1,37 @@
+using System.ComponentModel;
+
+namespace MelbeMex.OrderCentric
+{
+    /// <summary>
+    /// Texts of the reason/diagnosis panel (search or new text); Type is what the panel was opened for.
+    /// </summary>
+    public class FindReasonDiagnViewModel : INotifyPropertyChanged
+    {
+        private string _txtReason_Diagn = string.Empty;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public FindReasonDiagnViewModel(string type)
+        {
+            Type = type;
+        }
+
+        public string Type { get; private set; }
+
+        public string txtReason_Diagn
+        {
+            get { return _txtReason_Diagn; }
+            set
+            {
+                _txtReason_Diagn = value;
+                OnPropertyChanged("txtReason_Diagn");
+            }
+        }
+
+        private void OnPropertyChanged(string name)
+        {
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs(name));
+        }
+    }
+}

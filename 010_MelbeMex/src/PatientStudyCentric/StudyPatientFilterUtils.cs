@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+
+using SyroTec.Common;
+
+using MelbeMex.AppClass;
+
+namespace MelbeMex.PatientStudyCentric
+{
+    /// <summary>
+    /// Builds the where clause of a study list search (patient and study tables) from the search
+    /// fields of a custom search. Values are quoted with their quotes doubled, so a value is
+    /// always taken as text.
+    /// </summary>
+    public class StudyPatientFilterUtils
+    {
+        private int m_statusCount;
+
+        /// <summary>
+        /// statusCount is the number of entries of the status list the status flags refer to.
+        /// </summary>
+        public StudyPatientFilterUtils(int statusCount)
+        {
+            m_statusCount = statusCount;
+        }
+
+        /// <summary>
+        /// The status list of the study search, in the order of the status flags.
+        /// </summary>
+        public static List<string> StatusList
+        {
+            get { return StatusDescription.Instance.AllStatusList; }
+        }
+
+        /// <summary>
+        /// Appends the conditions of the search to where (joined with AND). Returns 0, or -1 when
+        /// a date, age or day count of the search is no number or date; where then holds nothing.
+        /// </summary>
+        public int GetSQL(CustomButtonSettings search, StringBuilder where)
+        {
+            List<string> conds = new List<string>();
+            try
+            {
+                string[] owners = (search.owner ?? "").Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+                if (owners.Length > 0)
+                    conds.Add("study.Owner in (" + string.Join(", ", owners.Select(o => Quote(o))) + ")");
+                addLike(conds, "study.MRN", search.MRN, false);
+                addLike(conds, "study.AccessionNumber", search.acct, false);
+                addLike(conds, "patient.LastName", search.last, false);
+                addLike(conds, "patient.FirstName", search.first, false);
+                addLike(conds, "patient.OtherPatientName", search.othername, true);
+                addLike(conds, "patient.OtherPatientID", search.AltID, false);
+                addLike(conds, "study.Description", search.description, true);
+                addLike(conds, "study.Diagnosis", search.diagnosis, true);
+                addLike(conds, "study.Technologist", search.tech, true);
+                addLike(conds, "study.Location", search.location, true);
+                addLike(conds, "study.LinkedOrders", search.order, true);
+                addLike(conds, "study.ReadingPhysician", search.readingphysician, true);
+                addLike(conds, "study.ReasonForExam", search.reason, true);
+                addLike(conds, "study.ReferringPhysician", search.referring, true);
+                addLike(conds, "study.Remarks", search.remarks, true);
+                addLike(conds, "study.Source", search.source, true);
+                if (!string.IsNullOrEmpty(search.notes))
+                    conds.Add("(study.Notes1 LIKE " + Quote("%" + search.notes + "%") + " OR study.Notes2 LIKE " + Quote("%" + search.notes + "%") + ")");
+                if (!string.IsNullOrEmpty(search.sex))
+                    conds.Add("patient.Sex = " + Quote(search.sex));
+                if (!string.IsNullOrEmpty(search.followup))
+                    conds.Add("study.FollowUp = " + Quote(search.followup));
+                if (!string.IsNullOrEmpty(search.priority))
+                    conds.Add("study.Priority = " + Quote(search.priority));
+                if (!string.IsNullOrEmpty(search.examcode))
+                    conds.Add("study.ExamCode = " + Quote(search.examcode));
+
+                if (!string.IsNullOrEmpty(search.DOB))
+                {
+                    DateTime dob = DateTime.Parse(search.DOB, CultureInfo.InvariantCulture).Date;
+                    conds.Add("patient.Birthdate >= " + Quote(dbDate(dob)) + " AND patient.Birthdate < " + Quote(dbDate(dob.AddDays(1))));
+                }
+                // age in whole years: from N born on or before today N years ago, to M born after
+                // today M + 1 years ago
+                if (!string.IsNullOrEmpty(search.fromAge))
+                    conds.Add("patient.Birthdate <= " + Quote(dbDate(DateTime.Today.AddYears(-int.Parse(search.fromAge)))));
+                if (!string.IsNullOrEmpty(search.toAge))
+                    conds.Add("patient.Birthdate > " + Quote(dbDate(DateTime.Today.AddYears(-int.Parse(search.toAge) - 1))));
+
+                // the last days and hours, or the checked date range
+                if (!string.IsNullOrEmpty(search.days) || !string.IsNullOrEmpty(search.hours))
+                {
+                    int days = string.IsNullOrEmpty(search.days) ? 0 : int.Parse(search.days);
+                    int hours = string.IsNullOrEmpty(search.hours) ? 0 : int.Parse(search.hours);
+                    if (days != 0 || hours != 0)
+                        conds.Add("study.StudyDate >= " + Quote(DateTime.Now.AddDays(-days).AddHours(-hours).ToString("yyyy-MM-dd HH:mm:ss")));
+                }
+                if (search.isfromdatechecked && !string.IsNullOrEmpty(search.fromdate))
+                    conds.Add("study.StudyDate >= " + Quote(dbDate(DateTime.Parse(search.fromdate, CultureInfo.InvariantCulture).Date)));
+                if (search.istodatechecked && !string.IsNullOrEmpty(search.todate))
+                    conds.Add("study.StudyDate < " + Quote(dbDate(DateTime.Parse(search.todate, CultureInfo.InvariantCulture).Date.AddDays(1))));
+            }
+            catch (FormatException)
+            {
+                return -1;
+            }
+            catch (OverflowException)
+            {
+                return -1;
+            }
+
+            string[] modalities = (search.modality ?? "").Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+            if (modalities.Length > 0)
+                conds.Add("study.Modality in (" + string.Join(", ", modalities.Select(m => Quote(m))) + ")");
+
+            // a status is searched when its flag is "1"; all or none checked search every status
+            string flags = search.status ?? "";
+            List<string> statusIDs = new List<string>();
+            for (int i = 0; i < m_statusCount && i < flags.Length; i++)
+            {
+                if (flags[i] == '1')
+                    statusIDs.Add(((int)JalmetixDataTrans.GetStatusIDAsInt(StatusList[i])).ToString());
+            }
+            if (statusIDs.Count > 0 && statusIDs.Count < m_statusCount)
+                conds.Add("study.StatusID in (" + string.Join(", ", statusIDs) + ")");
+
+            if (conds.Count > 0)
+                where.Append(string.Join(" AND ", conds));
+            return 0;
+        }
+
+        private static void addLike(List<string> conds, string col, string value, bool contains)
+        {
+            if (string.IsNullOrEmpty(value))
+                return;
+            conds.Add(col + " LIKE " + Quote((contains ? "%" : "") + value + "%"));
+        }
+
+        private static string dbDate(DateTime date)
+        {
+            return date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+        }
+
+        private static string Quote(string value)
+        {
+            return "'" + value.Replace("'", "''") + "'";
+        }
+    }
+}

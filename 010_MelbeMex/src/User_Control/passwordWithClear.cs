@@ -1,0 +1,4 @@
+namespace MelbeMex.User_Control
+{
+    public class passwordWithClear : SyroTec.User_Control.passwordWithClear { }
+}

@@ -1,0 +1,10 @@
+namespace SyroTec.Settings
+{
+    /// <summary>
+    /// The views of settings.SelectedViewIndex.
+    /// </summary>
+    public enum SelectedCameraViewIndex
+    {
+        StudyListing = 0
+    }
+}
