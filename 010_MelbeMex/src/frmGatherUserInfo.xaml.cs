@@ -22,9 +22,8 @@ namespace MelbeMex
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
-            // Description, host and a numeric port are required, as in the server setup panel.
-            int port;
-            if (string.IsNullOrEmpty(txtServerDesc.Text.Trim()) || string.IsNullOrEmpty(txthost.Text.Trim()) || !int.TryParse(txtport.Text.Trim(), out port))
+            // Description, host and port are required, as in the server setup panel.
+            if (string.IsNullOrEmpty(txtServerDesc.Text.Trim()) || string.IsNullOrEmpty(txthost.Text.Trim()) || string.IsNullOrEmpty(txtport.Text.Trim()))
             {
                 lblerror.Visibility = Visibility.Visible;
                 lblerror.Content = SyroTec.Common.Functions.GetString(235);

@@ -316,10 +316,6 @@ namespace MelbeMex
             objdragon.Show();
         }
 
-        /// <summary>
-        /// The codes, mandatory modalities and mode the dialog sets are saved with the reporting
-        /// tab.
-        /// </summary>
         private void btnJalmetixDocTemplate_Click(object sender, RoutedEventArgs e)
         {
             try

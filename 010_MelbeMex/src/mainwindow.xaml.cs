@@ -426,7 +426,6 @@ namespace MelbeMex
                     bool IsSetTopmost = false;
 
                     frmDialog fd = new frmDialog(SyroTec.Common.Functions.GetString("resDashboardRunSameUser"), "", false, true, false, "OK", "", "Debug");
-                    fd.Topmost = IsSetTopmost;
                     fd.ShowDialog();
                     if (fd.IsOK)
                     {

@@ -90,11 +90,7 @@ namespace ObleRix
 
         public object Clone()
         {
-            Preference copy = (Preference)MemberwiseClone();
-            copy.PropertyChanged = null;
-            copy.logoCollection = new List<string>(logoCollection);
-            copy.bsaCollection = new List<string>(bsaCollection);
-            return copy;
+            return MemberwiseClone();
         }
 
         /// <summary>

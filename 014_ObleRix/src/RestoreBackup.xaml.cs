@@ -45,8 +45,6 @@ namespace ObleRix
         public static List<string> GetFilesFromServer(string pattern)
         {
             List<string> files = new List<string>();
-            if (settings.Hhandle == null)
-                return files;
             string extension = Path.GetExtension(pattern).TrimStart('.');
             Regex match = new Regex("^" + Regex.Escape(pattern).Replace("\\*", ".*").Replace("\\?", ".") + "$", RegexOptions.IgnoreCase);
             try

@@ -17,8 +17,6 @@ namespace ObleRix
 
         private SrExchange srExch;
 
-        public bool isDirty = false;
-
         public SRIEditItem(RptEntry entry, SrExchange srExch)
         {
             InitializeComponent();
@@ -64,7 +62,6 @@ namespace ObleRix
                 entry._listItems = listItems;
                 entry._listItemsCache = null;
                 entry.RaiseEvent("listItems");
-                isDirty = true;
             }
             Close();
         }

@@ -12,16 +12,11 @@ using SRExchange;
 namespace ObleRix
 {
     /// <summary>
-    /// The entry grid of the editor: the groups of the current section with their entries. A
-    /// double click on an entry opens the item editor; any change is reported through
-    /// setDirtyCallback.
+    /// The entry grid of the editor: the groups of the current section with their entries. Any
+    /// change is reported through setDirtyCallback.
     /// </summary>
     public partial class SRIEntry : Page
     {
-        private Dictionary<string, RptSection.SectType> secTypeName;
-
-        private SrExchange srExch;
-
         private RptSection _currentSection;
 
         /// <summary>
@@ -36,8 +31,6 @@ namespace ObleRix
         public SRIEntry(Dictionary<string, RptSection.SectType> secTypeName, SrExchange srExch)
         {
             InitializeComponent();
-            this.secTypeName = secTypeName;
-            this.srExch = srExch;
         }
 
         public RptSection currentSection

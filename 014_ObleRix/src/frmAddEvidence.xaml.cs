@@ -85,7 +85,7 @@ namespace ObleRix
                 dlg.ShowDialog();
                 return;
             }
-            if (this.newRule.operand == Rule.OperandType.ANY)
+            if (this.newRule.operand == Rule.OperandType.EXCLUSIVE)
             {
                 CreateEvidences();
                 this.isOK = true;
@@ -124,7 +124,7 @@ namespace ObleRix
             this.newRule.MALE_RuleEvidences.Add(rule1);
             string strRanges = "";
             System.Collections.Generic.List<System.Tuple<double, double>> myTuple = null;
-            if (this.newRule.operand != Rule.OperandType.ANY)
+            if (this.newRule.operand != Rule.OperandType.EXCLUSIVE)
             {
                 strRanges = this.txtEdit1.Text;
                
@@ -147,7 +147,7 @@ namespace ObleRix
             }
             RuleEvidence rule2 = new RuleEvidence(SrExchange.GenderType.female, this.newRule.FEMALE_RuleEvidences.Count() + 1, rew.re);
             this.newRule.FEMALE_RuleEvidences.Add(rule2);
-            if (this.newRule.operand != Rule.OperandType.ANY)
+            if (this.newRule.operand != Rule.OperandType.EXCLUSIVE)
             {
                 if (this.cb1.IsChecked.HasValue)
                 {

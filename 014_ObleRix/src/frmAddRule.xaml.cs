@@ -82,7 +82,7 @@ namespace ObleRix
             // and returns before the target check.
             if (rbEX.IsChecked == true)
             {
-                newRule.operand = Rule.OperandType.OR;
+                newRule.operand = Rule.OperandType.EXCLUSIVE;
                 RuleEvidence male = new RuleEvidence(SRExchange.SrExchange.GenderType.male, 1, mRptE);
                 newRule.MALE_RuleEvidences.Add(male);
                 RuleEvidence female = new RuleEvidence(SRExchange.SrExchange.GenderType.female, 1, mRptE);
@@ -189,7 +189,7 @@ namespace ObleRix
             }
             else if (rbEX.IsChecked == true)
             {
-                newRule.operand = Rule.OperandType.OR;
+                newRule.operand = Rule.OperandType.EXCLUSIVE;
             }
             else if (rbNXAND.IsChecked == true)
             {

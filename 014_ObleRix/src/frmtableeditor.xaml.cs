@@ -272,7 +272,7 @@ namespace ObleRix
             // In build mode the table exists only once a style is picked.
             if (currentTable == null)
             {
-                MessageBox.Show("Please select a table style first.", "Table Editor");
+                DataEntryUtilities.NothingSelected();
                 return;
             }
             // isOK is set before any record is written.

@@ -12,12 +12,6 @@ namespace Microsoft.Office.Interop.Word
 
     public interface Documents
     {
-        int Count { get; }
-
-        Document Open(object FileName);
-    }
-
-    public interface Document
-    {
+        object Open(object FileName);
     }
 }

@@ -10,9 +10,12 @@ namespace MelbeMex.AppClass
     public class AutoLogOff
     {
         /// <summary>
-        /// Idle minutes before the log-off (server setting "AutoLogoffMinutes"); 0 is off.
+        /// Idle minutes before the log-off (PCLayout.ini [Power List] InactivityTimeLimit, set in
+        /// the settings window); 0 is off.
         /// </summary>
         public int Minutes { get; private set; }
+
+        private bool m_renewLogin;
 
         private Window m_window;
 
@@ -22,15 +25,21 @@ namespace MelbeMex.AppClass
         {
             m_window = window;
             m_logoff = logoff;
-            if (SyroTec.Utils.JalmetixQRC.ValidatePqrHandle(SyroTec.Settings.settings.Hhandle, null, 10))
-                Minutes = Math.Max(0, SyroTec.Utils.JalmetixQRC.ExternFunctions.pqr_GetServerSetting(SyroTec.Settings.settings.Hhandle.GetHandle, "AutoLogoffMinutes"));
+            Minutes = Math.Max(0, PCLayoutINI.ReadInt("Power List", "InactivityTimeLimit", PCLayoutINI.INIFile, 0));
+            m_renewLogin = PCLayoutINI.ReadBool("Power List", "AutoLogin", PCLayoutINI.INIFile, true);
         }
 
         /// <summary>
-        /// Asks for the login again; returns true when the user logged in.
+        /// Asks for the login again (AutoLogin "0": logs off at once); returns true when the user
+        /// logged in.
         /// </summary>
         public bool Run()
         {
+            if (!m_renewLogin)
+            {
+                m_logoff?.Invoke();
+                return false;
+            }
             m_window.Hide();
             MainWindow login = new MainWindow(SyroTec.Settings.settings.JalmetixServerDesc_Bar, false, true);
             login.ShowDialog();

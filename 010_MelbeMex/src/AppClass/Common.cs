@@ -152,7 +152,7 @@ namespace MelbeMex.AppClass
         private static string ReadSourceLock(string username)
         {
             List<List<string>> rows = SQL.Select_Stmt_Ext(new string[] { "Acct_Mgr" }, "AcctMgr", new string[] { "SourceLock" },
-                new string[] { "AccountID" }, new string[] { Functions.AddQuote(username.Replace("'", "''")) }, "", "", "");
+                new string[] { "AccountID" }, new string[] { SQL.SqlValue(username) }, "", "", "");
             if (rows == null || rows.Count == 0 || rows[0].Count == 0)
                 return string.Empty;
             return rows[0][0].Trim();
@@ -213,7 +213,7 @@ namespace MelbeMex.AppClass
             string where = SQL.OwnerString(tableName, settings.OWNER, "Owner", ownersList);
             if (m_SourceLock == string.Empty)
                 return where;
-            string source = (string.IsNullOrEmpty(tableName) ? "" : tableName + ".") + "Source in (" + string.Join(",", m_SourceLock.Split('|').Select(s => Functions.AddQuote(s.Replace("'", "''")))) + ")";
+            string source = (string.IsNullOrEmpty(tableName) ? "" : tableName + ".") + "Source in (" + string.Join(",", m_SourceLock.Split('|').Select(s => SQL.SqlValue(s))) + ")";
             return string.IsNullOrEmpty(where) ? source : where + " AND " + source;
         }
 

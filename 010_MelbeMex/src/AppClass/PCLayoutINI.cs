@@ -77,6 +77,7 @@ namespace MelbeMex.AppClass
             string ini = INIFile;
             SyroTec.Settings.settings.Priors = ReadInt("Power List", "NumPrior", ini, 0);
             SyroTec.Settings.settings.MaxSTATFixed = ReadInt("Power List", "STAT Topmost Max", ini, SyroTec.Settings.settings.MaxSTATFixed);
+            SyroTec.Settings.settings.Polling_Interval = ReadInt("Power List", "PollingDuration", ini, SyroTec.Settings.settings.Polling_Interval);
             // The dashboard font size name scales the standard 12 like the report preview does:
             // Small 0.9, Large 1.1, Very Large 1.3, anything else 1.
             switch (ReadWriteINIfile.ReadString("Power List", "Font Size in Dashboard", ini))

@@ -3,7 +3,7 @@ using System.ComponentModel;
 namespace MelbeMex.OrderCentric
 {
     /// <summary>
-    /// Texts of the patient note/alert panel (search or new text); Type is what the panel was opened for.
+    /// Texts of the patient note/alert panel (search or new text).
     /// </summary>
     public class FindPatNoteAlertViewModel : INotifyPropertyChanged
     {
@@ -13,10 +13,7 @@ namespace MelbeMex.OrderCentric
 
         public FindPatNoteAlertViewModel(string type)
         {
-            Type = type;
         }
-
-        public string Type { get; private set; }
 
         public string txtSearchNote_Alert
         {

@@ -3,7 +3,7 @@ using System.ComponentModel;
 namespace MelbeMex.OrderCentric
 {
     /// <summary>
-    /// Texts of the patient/procedure search panel (last name or code, first name or description, modality, MRN); Type is what the panel was opened for.
+    /// Texts of the patient/procedure search panel (last name or code, first name or description, modality, MRN).
     /// </summary>
     public class FindPatProcViewModel : INotifyPropertyChanged
     {
@@ -16,10 +16,7 @@ namespace MelbeMex.OrderCentric
 
         public FindPatProcViewModel(string type)
         {
-            Type = type;
         }
-
-        public string Type { get; private set; }
 
         public string txtLast_Code
         {

@@ -11,10 +11,6 @@ namespace MelbeMex.OrderCentric
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public ICD9()
-        {
-        }
-
         public ICD9(string code, string desc, bool isChecked)
         {
             Code = code;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Windows;
-using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
 using SyroTec.Common;
 using SyroTec.Settings;
@@ -11,9 +10,9 @@ namespace MelbeMex.OrderCentric
 {
     /// <summary>
     /// The order list, opened after login with the order view: the orders of the user's owners,
-    /// New opens frmNewOrder for a new order, Edit (or a double-click) frmEditOrder for the
-    /// selected one. Its statics hold the order statuses and order settings the order forms read.
-    /// Closing it ends the program, it being the main window.
+    /// New opens frmNewOrder for a new order, Edit frmEditOrder for the selected one. Its
+    /// statics hold the order statuses and order settings the order forms read. Closing it ends
+    /// the program, it being the main window.
     /// </summary>
     public partial class OrderView : Window
     {
@@ -66,11 +65,6 @@ namespace MelbeMex.OrderCentric
             xamDataGrid_Orders.DataSource = (IEnumerable)m_orders;
         }
 
-        private void RefreshOrder(Order order)
-        {
-            LoadOrders();
-        }
-
         private void btnNewOrder_Click(object sender, RoutedEventArgs e)
         {
             if (m_odConfig.OwnerList.Count > 0)
@@ -86,13 +80,8 @@ namespace MelbeMex.OrderCentric
             if (record == null || !(record.DataItem is Order))
                 return;
             frmEditOrder editOrder = new frmEditOrder((Order)record.DataItem, false, false);
-            editOrder.RefreshOrderList = RefreshOrder;
+            editOrder.OnSearch = LoadOrders;
             editOrder.ShowDialog();
-        }
-
-        private void xamDataGrid_Orders_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
-        {
-            btnEditOrder_Click(sender, e);
         }
     }
 }

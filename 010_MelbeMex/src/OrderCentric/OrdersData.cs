@@ -12,7 +12,7 @@ namespace MelbeMex.OrderCentric
     /// Reads and writes the order database (patient data source) through the server handle and
     /// the SQL helpers: orders, patients, procedures, physicians, ICD codes, insurers, the
     /// predefined reason/diagnosis/note/alert lists, resources and the order number counters.
-    /// Values go to the helpers as quoted parameters (SqlValue), never pasted into a clause.
+    /// Values go to the helpers as quoted parameters (SQL.SqlValue), never pasted into a clause.
     /// </summary>
     public static class OrdersData
     {
@@ -41,18 +41,9 @@ namespace MelbeMex.OrderCentric
             { "ALERT", new string[] { "PatientAlerts", "Patient_Alert" } }
         };
 
-        /// <summary>
-        /// A value as an SQL text parameter: quotes doubled and the whole quoted, so O'Neil goes
-        /// in as 'O''Neil'.
-        /// </summary>
-        internal static string SqlValue(string value)
-        {
-            return Functions.AddQuote((value ?? string.Empty).Replace("'", "''"));
-        }
-
         private static string Like(string value)
         {
-            return SqlValue("%" + (value ?? string.Empty) + "%");
+            return SQL.SqlValue("%" + (value ?? string.Empty) + "%");
         }
 
         private static List<List<string>> Select(string table, string[] cols, string[] whereCols, string[] whereVals, string where = "", string orderBy = "", string top = "")
@@ -94,7 +85,7 @@ namespace MelbeMex.OrderCentric
         /// <summary>
         /// An order from one row read with Order.Columns; the change flags are cleared.
         /// </summary>
-        internal static Order ToOrder(List<string> row)
+        public static Order ToOrder(List<string> row)
         {
             Order order = new Order();
             for (int i = 0; i < Order.Columns.Length && i < row.Count; i++)
@@ -108,15 +99,15 @@ namespace MelbeMex.OrderCentric
         /// <summary>
         /// The order's values of the given columns as SQL parameters (numbers unquoted).
         /// </summary>
-        internal static string[] OrderValues(Order order, string[] cols)
+        public static string[] OrderValues(Order order, string[] cols)
         {
-            return cols.Select(c => Array.IndexOf(Order.NumericColumns, c) >= 0 ? SqlNumber(order[c]) : SqlValue(order[c])).ToArray();
+            return cols.Select(c => Array.IndexOf(Order.NumericColumns, c) >= 0 ? SqlNumber(order[c]) : SQL.SqlValue(order[c])).ToArray();
         }
 
         /// <summary>
         /// Column names as the statements name them (Priority bracketed).
         /// </summary>
-        internal static string[] SqlColumns(string[] cols)
+        public static string[] SqlColumns(string[] cols)
         {
             return cols.Select(c => c == "Priority" ? "[Priority]" : c).ToArray();
         }
@@ -163,8 +154,8 @@ namespace MelbeMex.OrderCentric
 
         public static bool IsDuplicateOrderExist(string owner, string orderNumber, string accessionNumber)
         {
-            return Count(ORDERS, new string[] { "Owner" }, new string[] { SqlValue(owner) },
-                "(OrderNumber = " + SqlValue(orderNumber) + " OR AccessionNumber = " + SqlValue(accessionNumber) + ")") > 0;
+            return Count(ORDERS, new string[] { "Owner" }, new string[] { SQL.SqlValue(owner) },
+                "(OrderNumber = " + SQL.SqlValue(orderNumber) + " OR AccessionNumber = " + SQL.SqlValue(accessionNumber) + ")") > 0;
         }
 
         public static bool InsertNewOrder(Order order)
@@ -179,7 +170,7 @@ namespace MelbeMex.OrderCentric
         public static bool UpdateEditOrder(Order order, string orderNumber, string accessionNumber, string owner)
         {
             return Update(ORDERS, SqlColumns(Order.Columns), OrderValues(order, Order.Columns), OrderKeyCols,
-                new string[] { SqlValue(owner), SqlValue(orderNumber), SqlValue(accessionNumber) });
+                new string[] { SQL.SqlValue(owner), SQL.SqlValue(orderNumber), SQL.SqlValue(accessionNumber) });
         }
 
         /// <summary>
@@ -190,7 +181,7 @@ namespace MelbeMex.OrderCentric
         {
             string[] cols = Order.Columns.Where(c => Array.IndexOf(OrderKeyCols, c) < 0).ToArray();
             return Update(ORDERS, SqlColumns(cols), OrderValues(order, cols), OrderKeyCols,
-                new string[] { SqlValue(order.Owner), SqlValue(order.OrderNumber), SqlValue(order.AccessionNumber) });
+                new string[] { SQL.SqlValue(order.Owner), SQL.SqlValue(order.OrderNumber), SQL.SqlValue(order.AccessionNumber) });
         }
 
         /// <summary>
@@ -199,8 +190,8 @@ namespace MelbeMex.OrderCentric
         /// </summary>
         public static bool OrderScheduleTimeConflict(string owner, string mrn, DateTime start, DateTime end, ref string accessions)
         {
-            List<List<string>> rows = Select(ORDERS, new string[] { "AccessionNumber" }, new string[] { "Owner", "MRN" }, new string[] { SqlValue(owner), SqlValue(mrn) },
-                "SchedProcStepStartDate < " + SqlValue(end.ToString("yyyy-MM-dd HH:mm:ss")) + " AND SchedProcStepEndDate > " + SqlValue(start.ToString("yyyy-MM-dd HH:mm:ss")));
+            List<List<string>> rows = Select(ORDERS, new string[] { "AccessionNumber" }, new string[] { "Owner", "MRN" }, new string[] { SQL.SqlValue(owner), SQL.SqlValue(mrn) },
+                "SchedProcStepStartDate < " + SQL.SqlValue(end.ToString("yyyy-MM-dd HH:mm:ss")) + " AND SchedProcStepEndDate > " + SQL.SqlValue(start.ToString("yyyy-MM-dd HH:mm:ss")));
             accessions = string.Join(", ", rows.Select(r => r[0]).ToArray());
             return rows.Count > 0;
         }
@@ -211,14 +202,14 @@ namespace MelbeMex.OrderCentric
         /// </summary>
         public static bool UpdateCountsLastDateNumbers(string lastOrderNum, string lastAcctNum, string date)
         {
-            return SaveCounts(m_Owner, new string[] { "LastOrderNum", "LastAcctNum", "LastDate" }, new string[] { SqlValue(lastOrderNum), SqlValue(lastAcctNum), SqlValue(date) });
+            return SaveCounts(m_Owner, new string[] { "LastOrderNum", "LastAcctNum", "LastDate" }, new string[] { SQL.SqlValue(lastOrderNum), SQL.SqlValue(lastAcctNum), SQL.SqlValue(date) });
         }
 
         private static bool SaveCounts(string owner, string[] cols, string[] vals)
         {
-            if (Count("Counts", new string[] { "Owner" }, new string[] { SqlValue(owner) }) > 0)
-                return Update("Counts", cols, vals, new string[] { "Owner" }, new string[] { SqlValue(owner) });
-            return Insert("Counts", cols.Concat(new string[] { "Owner" }).ToArray(), vals.Concat(new string[] { SqlValue(owner) }).ToArray());
+            if (Count("Counts", new string[] { "Owner" }, new string[] { SQL.SqlValue(owner) }) > 0)
+                return Update("Counts", cols, vals, new string[] { "Owner" }, new string[] { SQL.SqlValue(owner) });
+            return Insert("Counts", cols.Concat(new string[] { "Owner" }).ToArray(), vals.Concat(new string[] { SQL.SqlValue(owner) }).ToArray());
         }
 
         /// <summary>
@@ -227,13 +218,13 @@ namespace MelbeMex.OrderCentric
         /// </summary>
         public static List<string> GetCounts(string owner)
         {
-            List<List<string>> rows = Select("Counts", new string[] { "LastOrderNum", "LastAcctNum", "LastDate", "LastMRN" }, new string[] { "Owner" }, new string[] { SqlValue(owner) });
+            List<List<string>> rows = Select("Counts", new string[] { "LastOrderNum", "LastAcctNum", "LastDate", "LastMRN" }, new string[] { "Owner" }, new string[] { SQL.SqlValue(owner) });
             return rows.Count > 0 ? rows[0] : null;
         }
 
         public static bool UpdateCountsLastMRN(string owner, string lastMRN)
         {
-            return SaveCounts(owner, new string[] { "LastMRN" }, new string[] { SqlValue(lastMRN) });
+            return SaveCounts(owner, new string[] { "LastMRN" }, new string[] { SQL.SqlValue(lastMRN) });
         }
 
         /// <summary>
@@ -250,7 +241,7 @@ namespace MelbeMex.OrderCentric
 
         private static string PatientKey(string owner, string mrn)
         {
-            return SqlValue(owner + "~" + mrn);
+            return SQL.SqlValue(owner + "~" + mrn);
         }
 
         private static string[] PatientValues(Order order)
@@ -259,10 +250,10 @@ namespace MelbeMex.OrderCentric
             int sex = settings.GetSexInt(order.Sex);
             return new string[]
             {
-                SqlValue(order.MRN), SqlValue(order.LastName), SqlValue(order.FirstName), SqlValue(order.MiddleInitial), SqlValue(order.Birthdate),
-                sex == -99 ? "NULL" : sex.ToString(), SqlNumber(order.WeightKg), SqlNumber(order.HeightCm), SqlValue(order.AltPatientID),
-                SqlValue(order.LastName + ", " + order.FirstName + (order.MiddleInitial == "" ? "" : ", " + order.MiddleInitial)),
-                SqlValue(order.OtherName.Replace('^', ','))
+                SQL.SqlValue(order.MRN), SQL.SqlValue(order.LastName), SQL.SqlValue(order.FirstName), SQL.SqlValue(order.MiddleInitial), SQL.SqlValue(order.Birthdate),
+                sex == -99 ? "NULL" : sex.ToString(), SqlNumber(order.WeightKg), SqlNumber(order.HeightCm), SQL.SqlValue(order.AltPatientID),
+                SQL.SqlValue(order.LastName + ", " + order.FirstName + (order.MiddleInitial == "" ? "" : ", " + order.MiddleInitial)),
+                SQL.SqlValue(order.OtherName.Replace('^', ','))
             };
         }
 
@@ -278,9 +269,9 @@ namespace MelbeMex.OrderCentric
         public static bool IsDuplicateDBRecordExist(string type, string value)
         {
             if (type.Equals("Patient"))
-                return Count("Patient", new string[] { "Owner", "MRN" }, new string[] { SqlValue(m_Owner), SqlValue(value) }) > 0;
+                return Count("Patient", new string[] { "Owner", "MRN" }, new string[] { SQL.SqlValue(m_Owner), SQL.SqlValue(value) }) > 0;
             if (type.Equals("Procedure"))
-                return Count("Procedures", new string[] { "ProcedureCode" }, new string[] { SqlValue(value) }) > 0;
+                return Count("Procedures", new string[] { "ProcedureCode" }, new string[] { SQL.SqlValue(value) }) > 0;
             return false;
         }
 
@@ -290,7 +281,7 @@ namespace MelbeMex.OrderCentric
         /// </summary>
         public static OrderView.PatientExistStatus IsDuplicatePatientRecordExist(string type, string mrn, string sex, DateTime birthdate)
         {
-            List<List<string>> rows = Select(type, new string[] { "Sex", "Birthdate" }, new string[] { "Owner", "MRN" }, new string[] { SqlValue(m_Owner), SqlValue(mrn) });
+            List<List<string>> rows = Select(type, new string[] { "Sex", "Birthdate" }, new string[] { "Owner", "MRN" }, new string[] { SQL.SqlValue(m_Owner), SQL.SqlValue(mrn) });
             if (rows.Count == 0)
                 return OrderView.PatientExistStatus.NOT_EXIST;
             DateTime dob;
@@ -304,7 +295,7 @@ namespace MelbeMex.OrderCentric
             List<string> cols = new List<string>(PatientCols);
             List<string> vals = new List<string>(PatientValues(order));
             cols.AddRange(new string[] { "Owner", "PatientKey", "RegistrationDate" });
-            vals.AddRange(new string[] { SqlValue(order.Owner), PatientKey(order.Owner, order.MRN), SqlValue(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")) });
+            vals.AddRange(new string[] { SQL.SqlValue(order.Owner), PatientKey(order.Owner, order.MRN), SQL.SqlValue(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")) });
             return Insert("Patient", cols.ToArray(), vals.ToArray());
         }
 
@@ -323,7 +314,7 @@ namespace MelbeMex.OrderCentric
         public static ObservableCollection<Order> GetPatients(string mrn, string lastName, string firstName)
         {
             List<List<string>> rows = Select("Patient", PatientCols, new string[] { "Owner", "MRN", "LastName", "FirstName" },
-                new string[] { SqlValue(m_Owner), SqlValue((mrn ?? "") + "%"), SqlValue((lastName ?? "") + "%"), SqlValue((firstName ?? "") + "%") }, "", "ORDER BY LastName");
+                new string[] { SQL.SqlValue(m_Owner), SQL.SqlValue((mrn ?? "") + "%"), SQL.SqlValue((lastName ?? "") + "%"), SQL.SqlValue((firstName ?? "") + "%") }, "", "ORDER BY LastName");
             ObservableCollection<Order> patients = new ObservableCollection<Order>();
             foreach (List<string> row in rows)
             {
@@ -334,7 +325,6 @@ namespace MelbeMex.OrderCentric
                 patient.MiddleInitial = row[3];
                 patient.Birthdate = row[4];
                 patient.Sex = settings.GetSexLetter(row[5]);
-                patient.IsOrderChanged = false;
                 patient.WeightKg = row[6];
                 patient.HeightCm = row[7];
                 patient.AltPatientID = row[8];
@@ -345,7 +335,7 @@ namespace MelbeMex.OrderCentric
 
         public static bool StudiesExistForPatient(string mrn, string owner)
         {
-            return Count("Study", new string[] { "Owner", "MRN" }, new string[] { SqlValue(owner), SqlValue(mrn) }) > 0;
+            return Count("Study", new string[] { "Owner", "MRN" }, new string[] { SQL.SqlValue(owner), SQL.SqlValue(mrn) }) > 0;
         }
 
         /// <summary>
@@ -357,10 +347,10 @@ namespace MelbeMex.OrderCentric
             string[] cols = new string[] { "InstanceUID", "Owner", "MRN", "PatientKey", "AccessionNumber", "LinkedOrders", "StudyDate", "Modality", "ExamCode", "StudyDescription", "ActionStatus", "Source", "ModifiedDate" };
             string[] vals = new string[]
             {
-                SqlValue(order.StudyInstanceUID), SqlValue(owner), SqlValue(order.MRN), PatientKey(owner, order.MRN), SqlValue(order.AccessionNumber),
-                SqlValue(order.AccessionNumber), SqlValue(order.DtSchedProcStepStartDate.ToString("yyyy-MM-dd HH:mm:ss")), SqlValue(order.Modality),
-                SqlValue(order.SchedProcStepID), SqlValue(order.SchedProcStepDescription), status.ToString(), SqlValue(source),
-                SqlValue(DateTime.Now.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss.fff"))
+                SQL.SqlValue(order.StudyInstanceUID), SQL.SqlValue(owner), SQL.SqlValue(order.MRN), PatientKey(owner, order.MRN), SQL.SqlValue(order.AccessionNumber),
+                SQL.SqlValue(order.AccessionNumber), SQL.SqlValue(order.DtSchedProcStepStartDate.ToString("yyyy-MM-dd HH:mm:ss")), SQL.SqlValue(order.Modality),
+                SQL.SqlValue(order.SchedProcStepID), SQL.SqlValue(order.SchedProcStepDescription), status.ToString(), SQL.SqlValue(source),
+                SQL.SqlValue(DateTime.Now.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss.fff"))
             };
             return Insert("Study", cols, vals);
         }
@@ -376,7 +366,7 @@ namespace MelbeMex.OrderCentric
             if (!string.IsNullOrEmpty(modality))
             {
                 whereCols.Add("Modality");
-                whereVals.Add(SqlValue(modality));
+                whereVals.Add(SQL.SqlValue(modality));
             }
             ObservableCollection<Procedure> list = new ObservableCollection<Procedure>();
             foreach (List<string> row in Select("Procedures", ProcedureCols, whereCols.ToArray(), whereVals.ToArray(), "", "ORDER BY ProcedureCode"))
@@ -390,7 +380,7 @@ namespace MelbeMex.OrderCentric
             int mins = 0;
             int.TryParse(order.Hours, out hours);
             int.TryParse(order.Minutes, out mins);
-            return Insert("Procedures", ProcedureCols, new string[] { SqlValue(order.SchedProcStepID), SqlValue(order.SchedProcStepDescription), (hours * 60 + mins).ToString(), SqlValue(order.Modality) });
+            return Insert("Procedures", ProcedureCols, new string[] { SQL.SqlValue(order.SchedProcStepID), SQL.SqlValue(order.SchedProcStepDescription), (hours * 60 + mins).ToString(), SQL.SqlValue(order.Modality) });
         }
 
         /// <summary>
@@ -403,13 +393,13 @@ namespace MelbeMex.OrderCentric
             int mins = 0;
             int.TryParse(order.Hours, out hours);
             int.TryParse(order.Minutes, out mins);
-            return Update("Procedures", new string[] { "ProcedureDesc", "DurationMins", "Modality" }, new string[] { SqlValue(order.SchedProcStepDescription), (hours * 60 + mins).ToString(), SqlValue(order.Modality) },
-                new string[] { "ProcedureCode" }, new string[] { SqlValue(order.SchedProcStepID) });
+            return Update("Procedures", new string[] { "ProcedureDesc", "DurationMins", "Modality" }, new string[] { SQL.SqlValue(order.SchedProcStepDescription), (hours * 60 + mins).ToString(), SQL.SqlValue(order.Modality) },
+                new string[] { "ProcedureCode" }, new string[] { SQL.SqlValue(order.SchedProcStepID) });
         }
 
         public static bool DeleteProcedure(string code)
         {
-            return Delete("Procedures", new string[] { "ProcedureCode" }, new string[] { SqlValue(code) });
+            return Delete("Procedures", new string[] { "ProcedureCode" }, new string[] { SQL.SqlValue(code) });
         }
 
         #endregion
@@ -429,7 +419,7 @@ namespace MelbeMex.OrderCentric
         {
             Physician name = new Physician(search);
             ObservableCollection<Physician> list = new ObservableCollection<Physician>();
-            foreach (List<string> row in Select("Physician", PhysicianCols, new string[] { "Owner", "LastName" }, new string[] { SqlValue(m_Owner), SqlValue(name.LastName + "%") }, "", "ORDER BY LastName"))
+            foreach (List<string> row in Select("Physician", PhysicianCols, new string[] { "Owner", "LastName" }, new string[] { SQL.SqlValue(m_Owner), SQL.SqlValue(name.LastName + "%") }, "", "ORDER BY LastName"))
                 list.Add(ToPhysician(row));
             return list;
         }
@@ -441,7 +431,7 @@ namespace MelbeMex.OrderCentric
         {
             if (string.IsNullOrEmpty(npi))
                 return string.Empty;
-            List<List<string>> rows = Select("Physician", PhysicianCols, new string[] { "Owner", "NPI" }, new string[] { SqlValue(m_Owner), SqlValue(npi) });
+            List<List<string>> rows = Select("Physician", PhysicianCols, new string[] { "Owner", "NPI" }, new string[] { SQL.SqlValue(m_Owner), SQL.SqlValue(npi) });
             return rows.Count > 0 ? ToPhysician(rows[0]).Name : string.Empty;
         }
 
@@ -451,8 +441,8 @@ namespace MelbeMex.OrderCentric
         public static bool UpdateSecondRef(string name, string npi)
         {
             Physician physician = new Physician(name);
-            return Update("Physician", new string[] { "LastName", "FirstName", "MiddleInitial" }, new string[] { SqlValue(physician.LastName), SqlValue(physician.FirstName), SqlValue(physician.MI) },
-                new string[] { "Owner", "NPI" }, new string[] { SqlValue(m_Owner), SqlValue(npi) });
+            return Update("Physician", new string[] { "LastName", "FirstName", "MiddleInitial" }, new string[] { SQL.SqlValue(physician.LastName), SQL.SqlValue(physician.FirstName), SQL.SqlValue(physician.MI) },
+                new string[] { "Owner", "NPI" }, new string[] { SQL.SqlValue(m_Owner), SQL.SqlValue(npi) });
         }
 
         /// <summary>
@@ -461,7 +451,7 @@ namespace MelbeMex.OrderCentric
         /// </summary>
         public static bool IsDuplicateRefPhyExist(string npi, string owner, ref string name)
         {
-            List<List<string>> rows = Select("Physician", PhysicianCols, new string[] { "Owner", "NPI" }, new string[] { SqlValue(owner), SqlValue(npi) });
+            List<List<string>> rows = Select("Physician", PhysicianCols, new string[] { "Owner", "NPI" }, new string[] { SQL.SqlValue(owner), SQL.SqlValue(npi) });
             if (rows.Count == 0)
                 return false;
             name = ToPhysician(rows[0]).Name;
@@ -474,8 +464,8 @@ namespace MelbeMex.OrderCentric
             cols.Add("Owner");
             return Insert("Physician", cols.ToArray(), new string[]
             {
-                SqlValue(physician.LastName), SqlValue(physician.FirstName), SqlValue(physician.MI), SqlValue(physician.NPI), SqlValue(physician.Specialty),
-                SqlValue(physician.Phone), SqlValue(physician.Fax), SqlValue(physician.Email), SqlValue(m_Owner)
+                SQL.SqlValue(physician.LastName), SQL.SqlValue(physician.FirstName), SQL.SqlValue(physician.MI), SQL.SqlValue(physician.NPI), SQL.SqlValue(physician.Specialty),
+                SQL.SqlValue(physician.Phone), SQL.SqlValue(physician.Fax), SQL.SqlValue(physician.Email), SQL.SqlValue(m_Owner)
             });
         }
 
@@ -486,35 +476,35 @@ namespace MelbeMex.OrderCentric
         public static ObservableCollection<ICD9> GetICD9s(string code, string desc)
         {
             ObservableCollection<ICD9> list = new ObservableCollection<ICD9>();
-            foreach (List<string> row in Select("ICD9", new string[] { "Code", "Description" }, new string[] { "Code", "Description" }, new string[] { SqlValue((code ?? "") + "%"), Like(desc) }, "", "ORDER BY Code"))
+            foreach (List<string> row in Select("ICD9", new string[] { "Code", "Description" }, new string[] { "Code", "Description" }, new string[] { SQL.SqlValue((code ?? "") + "%"), Like(desc) }, "", "ORDER BY Code"))
                 list.Add(new ICD9(row[0], row[1], false));
             return list;
         }
 
         public static string GetICD9DescByCode(string code)
         {
-            List<List<string>> rows = Select("ICD9", new string[] { "Description" }, new string[] { "Code" }, new string[] { SqlValue(code) });
+            List<List<string>> rows = Select("ICD9", new string[] { "Description" }, new string[] { "Code" }, new string[] { SQL.SqlValue(code) });
             return rows.Count > 0 ? rows[0][0] : string.Empty;
         }
 
         public static bool IsDuplicateICD9CodeExist(string code)
         {
-            return Count("ICD9", new string[] { "Code" }, new string[] { SqlValue(code.Trim()) }) > 0;
+            return Count("ICD9", new string[] { "Code" }, new string[] { SQL.SqlValue(code.Trim()) }) > 0;
         }
 
         public static bool InsertNewICD9(string code, string desc)
         {
-            return Insert("ICD9", new string[] { "Code", "Description" }, new string[] { SqlValue(code), SqlValue(desc) });
+            return Insert("ICD9", new string[] { "Code", "Description" }, new string[] { SQL.SqlValue(code), SQL.SqlValue(desc) });
         }
 
         public static bool UpdateICD9(string code, string desc)
         {
-            return Update("ICD9", new string[] { "Description" }, new string[] { SqlValue(desc) }, new string[] { "Code" }, new string[] { SqlValue(code) });
+            return Update("ICD9", new string[] { "Description" }, new string[] { SQL.SqlValue(desc) }, new string[] { "Code" }, new string[] { SQL.SqlValue(code) });
         }
 
         public static bool DeleteICD9(string code)
         {
-            return Delete("ICD9", new string[] { "Code" }, new string[] { SqlValue(code) });
+            return Delete("ICD9", new string[] { "Code" }, new string[] { SQL.SqlValue(code) });
         }
 
         #endregion
@@ -533,19 +523,19 @@ namespace MelbeMex.OrderCentric
         public static bool InsertNewPreDefs(string type, string text)
         {
             string[] table = PreDefTables[type];
-            return Insert(table[0], new string[] { table[1] }, new string[] { SqlValue(text) });
+            return Insert(table[0], new string[] { table[1] }, new string[] { SQL.SqlValue(text) });
         }
 
         public static bool UpdatePreDefs(string type, string oldText, string text)
         {
             string[] table = PreDefTables[type];
-            return Update(table[0], new string[] { table[1] }, new string[] { SqlValue(text) }, new string[] { table[1] }, new string[] { SqlValue(oldText) });
+            return Update(table[0], new string[] { table[1] }, new string[] { SQL.SqlValue(text) }, new string[] { table[1] }, new string[] { SQL.SqlValue(oldText) });
         }
 
         public static bool DeletePreDefs(string type, string text)
         {
             string[] table = PreDefTables[type];
-            return Delete(table[0], new string[] { table[1] }, new string[] { SqlValue(text) });
+            return Delete(table[0], new string[] { table[1] }, new string[] { SQL.SqlValue(text) });
         }
 
         #endregion
@@ -555,14 +545,14 @@ namespace MelbeMex.OrderCentric
         public static ObservableCollection<Insurance> GetInsurances(string search)
         {
             ObservableCollection<Insurance> list = new ObservableCollection<Insurance>();
-            foreach (List<string> row in Select("Insurance", InsuranceCols, new string[] { "Owner", "Insurer" }, new string[] { SqlValue(m_Owner), Like(search) }, "", "ORDER BY Insurer"))
+            foreach (List<string> row in Select("Insurance", InsuranceCols, new string[] { "Owner", "Insurer" }, new string[] { SQL.SqlValue(m_Owner), Like(search) }, "", "ORDER BY Insurer"))
                 list.Add(new Insurance { InsuranceKey = row[0], Insurer = row[1], Address = row[2], City = row[3], State = row[4], Zip = row[5], Phone = row[6], Authorization = row[7] });
             return list;
         }
 
         private static string[] InsuranceValues(Insurance insurance)
         {
-            return new string[] { SqlValue(insurance.InsuranceKey), SqlValue(insurance.Insurer), SqlValue(insurance.Address), SqlValue(insurance.City), SqlValue(insurance.State), SqlValue(insurance.Zip), SqlValue(insurance.Phone), SqlValue(insurance.Authorization) };
+            return new string[] { SQL.SqlValue(insurance.InsuranceKey), SQL.SqlValue(insurance.Insurer), SQL.SqlValue(insurance.Address), SQL.SqlValue(insurance.City), SQL.SqlValue(insurance.State), SQL.SqlValue(insurance.Zip), SQL.SqlValue(insurance.Phone), SQL.SqlValue(insurance.Authorization) };
         }
 
         /// <summary>
@@ -574,19 +564,19 @@ namespace MelbeMex.OrderCentric
             List<string> cols = new List<string>(InsuranceCols);
             List<string> vals = new List<string>(InsuranceValues(insurance));
             cols.Add("Owner");
-            vals.Add(SqlValue(m_Owner));
+            vals.Add(SQL.SqlValue(m_Owner));
             return Insert("Insurance", cols.ToArray(), vals.ToArray());
         }
 
         public static bool UpdateInsurance(Insurance insurance)
         {
             string[] cols = InsuranceCols.Skip(1).ToArray();
-            return Update("Insurance", cols, InsuranceValues(insurance).Skip(1).ToArray(), new string[] { "InsuranceKey" }, new string[] { SqlValue(insurance.InsuranceKey) });
+            return Update("Insurance", cols, InsuranceValues(insurance).Skip(1).ToArray(), new string[] { "InsuranceKey" }, new string[] { SQL.SqlValue(insurance.InsuranceKey) });
         }
 
         public static bool DeleteInsurance(Insurance insurance)
         {
-            return Delete("Insurance", new string[] { "InsuranceKey" }, new string[] { SqlValue(insurance.InsuranceKey) });
+            return Delete("Insurance", new string[] { "InsuranceKey" }, new string[] { SQL.SqlValue(insurance.InsuranceKey) });
         }
 
         #endregion
@@ -605,11 +595,11 @@ namespace MelbeMex.OrderCentric
             List<string> cols = new List<string> { "Resource", "Modality", "Description", "Precision" };
             cols.AddRange(Weekdays);
             List<string> whereCols = new List<string> { "Owner" };
-            List<string> whereVals = new List<string> { SqlValue(m_Owner) };
+            List<string> whereVals = new List<string> { SQL.SqlValue(m_Owner) };
             if (!string.IsNullOrEmpty(modality))
             {
                 whereCols.Add("Modality");
-                whereVals.Add(SqlValue(modality));
+                whereVals.Add(SQL.SqlValue(modality));
             }
             return Select("Resources", cols.ToArray(), whereCols.ToArray(), whereVals.ToArray(), "", "ORDER BY Resource");
         }
@@ -620,7 +610,7 @@ namespace MelbeMex.OrderCentric
         /// </summary>
         public static string GetWorkHourFromResource(string resource, string owner, string dayOfWeek)
         {
-            List<List<string>> rows = Select("Resources", new string[] { dayOfWeek }, new string[] { "Owner", "Resource" }, new string[] { SqlValue(owner), SqlValue(resource) });
+            List<List<string>> rows = Select("Resources", new string[] { dayOfWeek }, new string[] { "Owner", "Resource" }, new string[] { SQL.SqlValue(owner), SQL.SqlValue(resource) });
             return rows.Count > 0 ? rows[0][0] : string.Empty;
         }
 
@@ -632,18 +622,18 @@ namespace MelbeMex.OrderCentric
         {
             List<string> cols = new List<string> { "Modality", "Description", "Precision" };
             cols.AddRange(Weekdays);
-            List<string> vals = new List<string> { SqlValue(modality), SqlValue(description), SqlValue(precision) };
-            vals.AddRange(hours.Select(h => SqlValue(h)));
+            List<string> vals = new List<string> { SQL.SqlValue(modality), SQL.SqlValue(description), SQL.SqlValue(precision) };
+            vals.AddRange(hours.Select(h => SQL.SqlValue(h)));
             if (!isNew)
-                return Update("Resources", cols.ToArray(), vals.ToArray(), new string[] { "Owner", "Resource" }, new string[] { SqlValue(m_Owner), SqlValue(resource) });
+                return Update("Resources", cols.ToArray(), vals.ToArray(), new string[] { "Owner", "Resource" }, new string[] { SQL.SqlValue(m_Owner), SQL.SqlValue(resource) });
             cols.AddRange(new string[] { "Owner", "Resource" });
-            vals.AddRange(new string[] { SqlValue(m_Owner), SqlValue(resource) });
+            vals.AddRange(new string[] { SQL.SqlValue(m_Owner), SQL.SqlValue(resource) });
             return Insert("Resources", cols.ToArray(), vals.ToArray());
         }
 
         public static bool DeleteResource(string resource)
         {
-            return Delete("Resources", new string[] { "Owner", "Resource" }, new string[] { SqlValue(m_Owner), SqlValue(resource) });
+            return Delete("Resources", new string[] { "Owner", "Resource" }, new string[] { SQL.SqlValue(m_Owner), SQL.SqlValue(resource) });
         }
 
         /// <summary>
@@ -660,9 +650,9 @@ namespace MelbeMex.OrderCentric
         /// </summary>
         public static List<Order> GetScheduledOrders(string modality, DateTime date, int days, string condition)
         {
-            string where = "Modality = " + SqlValue(modality) + " AND SchedProcStepStartDate >= " + SqlValue(date.Date.ToString("yyyy-MM-dd HH:mm:ss"))
-                + " AND SchedProcStepStartDate < " + SqlValue(date.Date.AddDays(days).ToString("yyyy-MM-dd HH:mm:ss")) + (condition ?? "");
-            return Select(ORDERS, SqlColumns(Order.Columns), new string[] { "Owner" }, new string[] { SqlValue(m_Owner) }, where).Select(r => ToOrder(r)).ToList();
+            string where = "Modality = " + SQL.SqlValue(modality) + " AND SchedProcStepStartDate >= " + SQL.SqlValue(date.Date.ToString("yyyy-MM-dd HH:mm:ss"))
+                + " AND SchedProcStepStartDate < " + SQL.SqlValue(date.Date.AddDays(days).ToString("yyyy-MM-dd HH:mm:ss")) + (condition ?? "");
+            return Select(ORDERS, SqlColumns(Order.Columns), new string[] { "Owner" }, new string[] { SQL.SqlValue(m_Owner) }, where).Select(r => ToOrder(r)).ToList();
         }
 
         #endregion

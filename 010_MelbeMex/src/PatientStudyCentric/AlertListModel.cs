@@ -19,14 +19,14 @@ namespace MelbeMex.PatientStudyCentric
         {
             List<string> where = new List<string>();
             if (!string.IsNullOrEmpty(from))
-                where.Add("CreatedDate >= " + PatientStudyModel.SqlValue(from));
+                where.Add("CreatedDate >= " + SQL.SqlValue(from));
             if (!string.IsNullOrEmpty(to))
-                where.Add("CreatedDate <= " + PatientStudyModel.SqlValue(to));
+                where.Add("CreatedDate <= " + SQL.SqlValue(to));
             if (openOnly)
                 where.Add("Status <> 'Cleared'");
             string errMsg = string.Empty;
             List<List<string>> rows = SQL.Select_Stmt_Ext_Handle(handle, new string[] { "ResultWorkflow" }, "prdatabase", cols,
-                new string[] { "Owner" }, new string[] { PatientStudyModel.SqlValue(owner) }, "ORDER BY CreatedDate DESC", "", string.Join(" AND ", where), ref errMsg);
+                new string[] { "Owner" }, new string[] { SQL.SqlValue(owner) }, "ORDER BY CreatedDate DESC", "", string.Join(" AND ", where), ref errMsg);
             if (rows == null)
                 return;
             foreach (List<string> row in rows)

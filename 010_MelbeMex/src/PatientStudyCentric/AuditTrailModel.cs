@@ -25,11 +25,11 @@ namespace MelbeMex.PatientStudyCentric
         public AuditTrailModel(string owner, string uid, bool allOwners)
         {
             List<string> whereCols = new List<string> { "StudyIUID" };
-            List<string> whereVals = new List<string> { Functions.AddQuote((uid ?? "").Replace("'", "''")) };
+            List<string> whereVals = new List<string> { SQL.SqlValue(uid) };
             if (!allOwners)
             {
                 whereCols.Add("Owner");
-                whereVals.Add(Functions.AddQuote((owner ?? "").Replace("'", "''")));
+                whereVals.Add(SQL.SqlValue(owner));
             }
             List<List<string>> rows = SQL.Select_Stmt_Ext(new string[] { "AuditTrail" }, "audit", dbCols, whereCols.ToArray(), whereVals.ToArray(), "ORDER BY AccessDate DESC", "", "");
             m_dv = new DataView(CreateTable(rows), "", "", DataViewRowState.CurrentRows);

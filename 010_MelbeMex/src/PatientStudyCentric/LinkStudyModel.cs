@@ -30,7 +30,7 @@ namespace MelbeMex.PatientStudyCentric
         {
             string[] cols = { "InstanceUID", "StudyDate", "MRN", "AccessionNumber", "LinkedOrders", "Modality", "Description", "Owner" };
             List<List<string>> rows = SQL.Select_Stmt_Ext(new string[] { "Study" }, "prdatabase", cols, new string[] { "Owner", "MRN" },
-                new string[] { SqlValue(m_Owner), SqlValue(m_MRN) }, "ORDER BY StudyDate", "", DateRange("StudyDate"));
+                new string[] { SQL.SqlValue(m_Owner), SQL.SqlValue(m_MRN) }, "ORDER BY StudyDate", "", DateRange("StudyDate"));
             DataTable dt = CreateTable();
             if (rows != null)
             {
@@ -46,7 +46,7 @@ namespace MelbeMex.PatientStudyCentric
         {
             string[] cols = { "OrderNumber", "StudyInstanceUID", "SchedProcStepStartDate", "MRN", "AccessionNumber", "Modality", "SchedProcStepDescription", "Owner" };
             List<List<string>> rows = SQL.Select_Stmt_Ext(new string[] { "Orders" }, "prdatabase", cols, new string[] { "Owner", "MRN" },
-                new string[] { SqlValue(m_Owner), SqlValue(m_MRN) }, "ORDER BY SchedProcStepStartDate", "", DateRange("SchedProcStepStartDate"));
+                new string[] { SQL.SqlValue(m_Owner), SQL.SqlValue(m_MRN) }, "ORDER BY SchedProcStepStartDate", "", DateRange("SchedProcStepStartDate"));
             DataTable dt = CreateTable();
             if (rows != null)
             {
@@ -60,7 +60,7 @@ namespace MelbeMex.PatientStudyCentric
 
         private string DateRange(string col)
         {
-            return col + " >= '" + m_fromDate.ToString("yyyy-MM-dd HH:mm:ss") + "' AND " + col + " <= '" + m_toDate.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+            return col + " >= " + SQL.SqlValue(m_fromDate.ToString("yyyy-MM-dd HH:mm:ss")) + " AND " + col + " <= " + SQL.SqlValue(m_toDate.ToString("yyyy-MM-dd HH:mm:ss"));
         }
 
         private static DataTable CreateTable()
@@ -84,11 +84,6 @@ namespace MelbeMex.PatientStudyCentric
             if (!DateTime.TryParse(date, out dateValue))
                 return;
             dt.Rows.Add(linked, order, uid, dateValue, mrn, accession, modality, Functions.ConvertToUnicode(desc), owner);
-        }
-
-        private static string SqlValue(string value)
-        {
-            return Functions.AddQuote((value ?? "").Replace("'", "''"));
         }
     }
 }

@@ -89,7 +89,7 @@ namespace MelbeMex.PatientStudyCentric
             // The patient's studies of this owner, newest first.
             string[] cols = new string[] { "InstanceUID", "Owner", "StudyDate", "AccessionNumber", "Modality", "Description", "ReferringPhysician" };
             List<List<string>> studies = SQL.Select_Stmt_Ext(new string[] { "study" }, "prdatabase", cols, new string[] { "MRN", "Owner" },
-                new string[] { Functions.AddQuote(m_MRN.Replace("'", "''")), Functions.AddQuote(m_Owner.Replace("'", "''")) }, "ORDER BY StudyDate DESC", "", "");
+                new string[] { SQL.SqlValue(m_MRN), SQL.SqlValue(m_Owner) }, "ORDER BY StudyDate DESC", "", "");
             if (studies == null)
                 return m_DataSet;
 

@@ -22,11 +22,6 @@ namespace MelbeMex.PatientStudyCentric
             this.mExternalWPF = w;
         }
 
-        public bool IsReadOnlyMode()
-        {
-            return inReadOnlyMode;
-        }
-
         public void ReturnLogoIndex(int logoindex)
         {
             mExternalWPF._selectedLogo = logoindex;

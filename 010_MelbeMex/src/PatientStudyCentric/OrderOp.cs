@@ -13,7 +13,7 @@ namespace MelbeMex.PatientStudyCentric
     {
         public static bool UpdateOrderUID(string orderNumber, string accession, string uid, string owner, Dispatcher dispatcher)
         {
-            return UpdateOrder(new string[] { "StudyInstanceUID" }, new string[] { SqlValue(uid) }, orderNumber, accession, owner, dispatcher);
+            return UpdateOrder(new string[] { "StudyInstanceUID" }, new string[] { SQL.SqlValue(uid) }, orderNumber, accession, owner, dispatcher);
         }
 
         public static bool UpdateOrderStatus(string orderNumber, string accession, string status, string owner, Dispatcher dispatcher)
@@ -28,7 +28,7 @@ namespace MelbeMex.PatientStudyCentric
         {
             string err;
             bool ok = SQL.Update_Stmt("Orders", "prdatabase", cols, vals, new string[] { "OrderNumber", "AccessionNumber", "Owner" },
-                new string[] { SqlValue(orderNumber), SqlValue(accession), SqlValue(owner) }, out err);
+                new string[] { SQL.SqlValue(orderNumber), SQL.SqlValue(accession), SQL.SqlValue(owner) }, out err);
             if (!ok && dispatcher != null)
             {
                 dispatcher.Invoke(new MethodInvoker(() =>
@@ -38,11 +38,6 @@ namespace MelbeMex.PatientStudyCentric
                 }), null);
             }
             return ok;
-        }
-
-        private static string SqlValue(string value)
-        {
-            return Functions.AddQuote((value ?? "").Replace("'", "''"));
         }
     }
 }

@@ -35,26 +35,26 @@ namespace MelbeMex.PatientStudyCentric
         public OrderOpModel(string owner, int filterIndex, string mrn, string accession, string lastName, bool openOnly, string fromDate)
         {
             List<string> whereCols = new List<string> { "Owner" };
-            List<string> whereVals = new List<string> { SqlValue(owner) };
+            List<string> whereVals = new List<string> { SQL.SqlValue(owner) };
             if (filterIndex == 0 && !string.IsNullOrEmpty(mrn))
             {
                 whereCols.Add("MRN");
-                whereVals.Add(SqlValue(mrn));
+                whereVals.Add(SQL.SqlValue(mrn));
             }
             else if (filterIndex == 1 && !string.IsNullOrEmpty(accession))
             {
                 whereCols.Add("AccessionNumber");
-                whereVals.Add(SqlValue(accession));
+                whereVals.Add(SQL.SqlValue(accession));
             }
             else if (filterIndex == 2 && !string.IsNullOrEmpty(lastName))
             {
                 whereCols.Add("LastName");
-                whereVals.Add(Functions.AddQuote(lastName.Replace("'", "''").Replace("%", "") + "%"));
+                whereVals.Add(SQL.SqlValue(lastName.Replace("%", "") + "%"));
             }
             DateTime from;
             string whereClause = "";
             if (DateTime.TryParse(fromDate, out from))
-                whereClause = "SchedProcStepStartDate >= '" + from.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+                whereClause = "SchedProcStepStartDate >= " + SQL.SqlValue(from.ToString("yyyy-MM-dd HH:mm:ss"));
             if (openOnly)
                 whereClause += (whereClause == "" ? "" : " AND ") + "StatusID <> 4";
 
@@ -89,11 +89,6 @@ namespace MelbeMex.PatientStudyCentric
                 dt.Rows.Add(dr);
             }
             return dt;
-        }
-
-        private static string SqlValue(string value)
-        {
-            return Functions.AddQuote((value ?? "").Replace("'", "''"));
         }
     }
 }

@@ -74,14 +74,6 @@ namespace MelbeMex.PatientStudyCentric
         }
 
         /// <summary>
-        /// A value as an SQL string literal, quotes doubled.
-        /// </summary>
-        public static string SqlValue(string value)
-        {
-            return Functions.AddQuote((value ?? string.Empty).Replace("'", "''"));
-        }
-
-        /// <summary>
         /// The saved searches of PCLayout.ini by name: each name of "CustomSearchOptions" plus
         /// the manual search.
         /// </summary>
@@ -188,7 +180,7 @@ namespace MelbeMex.PatientStudyCentric
         /// </summary>
         public void QueryOneStudyByOwnerAcc(string owner, string accession)
         {
-            DataTable dt = QueryStudies(new string[] { "study.Owner", "study.AccessionNumber" }, new string[] { SqlValue(owner), SqlValue(accession) },
+            DataTable dt = QueryStudies(new string[] { "study.Owner", "study.AccessionNumber" }, new string[] { SQL.SqlValue(owner), SQL.SqlValue(accession) },
                 AppClass.Common.AccountWhere(null), "ORDER BY study.StudyDate DESC", "");
             m_oneStudy = (dt != null && dt.Rows.Count > 0) ? dt.Rows[0] : null;
         }
@@ -200,7 +192,7 @@ namespace MelbeMex.PatientStudyCentric
         {
             set
             {
-                DataTable dt = string.IsNullOrEmpty(value) ? null : QueryStudies(new string[] { "study.StudyKey" }, new string[] { SqlValue(value) }, "", "", "");
+                DataTable dt = string.IsNullOrEmpty(value) ? null : QueryStudies(new string[] { "study.StudyKey" }, new string[] { SQL.SqlValue(value) }, "", "", "");
                 m_oneStudy = (dt != null && dt.Rows.Count > 0) ? dt.Rows[0] : null;
             }
         }
@@ -223,7 +215,7 @@ namespace MelbeMex.PatientStudyCentric
         /// </summary>
         public string QueryForStatusChange(string studyKey)
         {
-            DataTable dt = QueryStudies(new string[] { "study.StudyKey" }, new string[] { SqlValue(studyKey) }, "", "", "");
+            DataTable dt = QueryStudies(new string[] { "study.StudyKey" }, new string[] { SQL.SqlValue(studyKey) }, "", "", "");
             if (dt == null || dt.Rows.Count == 0)
                 return string.Empty;
             return Convert.ToString(dt.Rows[0]["Status"]);
@@ -301,7 +293,7 @@ namespace MelbeMex.PatientStudyCentric
 
         private static void RemoveStudy(DataTable dt, string key)
         {
-            foreach (DataRow old in dt.Select("StudyKey=" + Functions.AddQuote(key.Replace("'", "''"))))
+            foreach (DataRow old in dt.Select("StudyKey=" + SQL.SqlValue(key)))
                 dt.Rows.Remove(old);
         }
 

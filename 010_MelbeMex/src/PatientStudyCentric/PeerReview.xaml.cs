@@ -35,9 +35,9 @@ namespace MelbeMex.PatientStudyCentric
             string strError = string.Empty;
             string text = txtReview.Text.Trim();
             if (SQL.Update_Stmt("Study", "prdatabase", new string[] { "Review", "ModifiedDate" },
-                    new string[] { Functions.AddQuote(Functions.ConvertUnicodeToANSI(text.Replace("'", "''"))),
-                        Functions.AddQuote(Functions.GetServerTime(null).ToString("yyyy-MM-dd HH:mm:ss.fff")) },
-                    new string[] { "StudyKey" }, new string[] { Functions.AddQuote(hc.StudyKey) }, out strError))
+                    new string[] { SQL.SqlValue(Functions.ConvertUnicodeToANSI(text)),
+                        SQL.SqlValue(Functions.GetServerTime(null).ToString("yyyy-MM-dd HH:mm:ss.fff")) },
+                    new string[] { "StudyKey" }, new string[] { SQL.SqlValue(hc.StudyKey) }, out strError))
             {
                 review = text;
                 Close();

@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 
 using MelbeMex.AppClass;
+using SyroTec.Common;
 using SyroTec.Utils;
 
 namespace MelbeMex.PatientStudyCentric
@@ -21,8 +22,8 @@ namespace MelbeMex.PatientStudyCentric
         {
             DataTable dt = PatientStudyModel.QueryStudies(
                 new string[] { "study.MRN", "study.Owner" },
-                new string[] { PatientStudyModel.SqlValue(mrn), PatientStudyModel.SqlValue(owner) },
-                "study.StudyKey <> " + PatientStudyModel.SqlValue(studyKey), "ORDER BY study.StudyDate DESC", "");
+                new string[] { SQL.SqlValue(mrn), SQL.SqlValue(owner) },
+                "study.StudyKey <> " + SQL.SqlValue(studyKey), "ORDER BY study.StudyDate DESC", "");
             if (dt == null)
                 return null;
             dt.Columns.Add("Selected", typeof(bool));
@@ -41,7 +42,7 @@ namespace MelbeMex.PatientStudyCentric
             List<string> mods = RelevantModalities(modality);
             if (mods.Count == 0)
                 return string.Empty;
-            return "Modality IN (" + string.Join(",", mods.Select(m => "'" + m + "'")) + ")";
+            return "Modality IN (" + string.Join(",", mods.Select(m => SQL.SqlValue(m))) + ")";
         }
 
         /// <summary>

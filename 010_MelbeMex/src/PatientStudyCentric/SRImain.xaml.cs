@@ -51,11 +51,6 @@ namespace MelbeMex.PatientStudyCentric
         private string cachePath;
 
         /// <summary>
-        /// Called with false when a change means the report has to be signed again.
-        /// </summary>
-        public Action<bool> EnableSign;
-
-        /// <summary>
         /// Called when the patient header changed the number of fetuses (the panel rebuilds the
         /// sections and the preview).
         /// </summary>
@@ -151,9 +146,12 @@ namespace MelbeMex.PatientStudyCentric
             reports.ListChanged -= Reports_ListChanged;
         }
 
+        /// <summary>
+        /// Shows or hides the preview's sign link (the pane's sign control).
+        /// </summary>
         public void enableSignBtn(bool enable)
         {
-            EnableSign?.Invoke(enable);
+            preview?.UpdateSignSec(true, true, DateTime.MinValue, enable ? "" : "disable");
         }
 
         /// <summary>

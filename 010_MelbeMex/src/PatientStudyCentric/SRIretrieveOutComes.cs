@@ -25,7 +25,7 @@ namespace MelbeMex.PatientStudyCentric
             BindingList<SRImeasuredb> rows = new BindingList<SRImeasuredb>();
             var results = SQL.Select_Stmt_Ext(new string[] { MeasureDefsTable }, "Outcomes",
                 new string[] { "ID", "DbName", "Description", "Units", "Equation", "ZScore_Equation" },
-                new string[] { "Category" }, new string[] { category }, "", "", "");
+                new string[] { "Category" }, new string[] { SQL.SqlValue(category) }, "", "", "");
             if (results == null)
             {
                 return rows;
@@ -101,8 +101,8 @@ namespace MelbeMex.PatientStudyCentric
             List<string> priors = new List<string>();
             var results = SQL.Select_Stmt_Ext(new string[] { examTable }, "Outcomes",
                 new string[] { "StudyDate", dbname },
-                new string[] { "MRN", "Owner" }, new string[] { hc.MRN, hc.Owner }, " ORDER BY StudyDate DESC", "",
-                " StudyInstanceUID != " + Functions.AddQuote(hc.UID));
+                new string[] { "MRN", "Owner" }, new string[] { SQL.SqlValue(hc.MRN), SQL.SqlValue(hc.Owner) }, " ORDER BY StudyDate DESC", "",
+                " StudyInstanceUID != " + SQL.SqlValue(hc.UID));
             if (results == null)
             {
                 return priors;

@@ -40,17 +40,17 @@ namespace MelbeMex.PatientStudyCentric
             {
                 int chars;
                 if (int.TryParse(PCLayoutINI.PriorsSetting.Instance.MatchBodyPartStart, out chars) && chars > 0 && chars < bodypart.Length)
-                    clauses.Add("BodyPart LIKE '" + EscapeLike(bodypart.Substring(0, chars)) + "*'");
+                    clauses.Add("BodyPart LIKE " + SQL.SqlValue(EscapeLike(bodypart.Substring(0, chars)) + "*"));
                 else
-                    clauses.Add("BodyPart = '" + bodypart.Replace("'", "''") + "'");
+                    clauses.Add("BodyPart = " + SQL.SqlValue(bodypart));
             }
             if (isExamCode && !string.IsNullOrEmpty(examcode))
             {
-                clauses.Add("ExamCode = '" + examcode.Replace("'", "''") + "'");
+                clauses.Add("ExamCode = " + SQL.SqlValue(examcode));
             }
             if (isMatchMod && !string.IsNullOrEmpty(modality) && string.IsNullOrEmpty(PriorsData.FilterDataFromReleventModList(modality)))
             {
-                clauses.Add("Modality = '" + modality.Replace("'", "''") + "'");
+                clauses.Add("Modality = " + SQL.SqlValue(modality));
             }
             if (!string.IsNullOrEmpty(additionalWhere))
             {
@@ -61,11 +61,11 @@ namespace MelbeMex.PatientStudyCentric
 
         /// <summary>
         /// A LIKE pattern of a DataView filter matches text literally once '*', '%' and '[' are
-        /// bracketed and quotes doubled.
+        /// bracketed.
         /// </summary>
         private static string EscapeLike(string value)
         {
-            return value.Replace("[", "[[]").Replace("*", "[*]").Replace("%", "[%]").Replace("'", "''");
+            return value.Replace("[", "[[]").Replace("*", "[*]").Replace("%", "[%]");
         }
 
         /// <summary>
@@ -117,10 +117,10 @@ namespace MelbeMex.PatientStudyCentric
         /// </summary>
         public static List<List<string>> GetStudiesForOrder(string orderNumber, string studyInstanceUID, string owner)
         {
-            string where = "(study.LinkedOrders LIKE " + PatientStudyModel.SqlValue("%" + orderNumber + "%") +
-                " OR study.InstanceUID = " + PatientStudyModel.SqlValue(studyInstanceUID) + ")";
+            string where = "(study.LinkedOrders LIKE " + SQL.SqlValue("%" + orderNumber + "%") +
+                " OR study.InstanceUID = " + SQL.SqlValue(studyInstanceUID) + ")";
             List<List<string>> rows = SQL.Select_Stmt_Ext(new string[] { "study" }, "prdatabase", new string[] { "InstanceUID", "actionstatus", "StudyKey" },
-                new string[] { "study.Owner" }, new string[] { PatientStudyModel.SqlValue(owner) }, "", "", where);
+                new string[] { "study.Owner" }, new string[] { SQL.SqlValue(owner) }, "", "", where);
             return rows ?? new List<List<string>>();
         }
 
@@ -133,9 +133,9 @@ namespace MelbeMex.PatientStudyCentric
             strErr = string.Empty;
             if (quotedUIDs == null || quotedUIDs.Count == 0)
                 return true;
-            string where = "Owner = " + PatientStudyModel.SqlValue(owner) + " AND InstanceUID IN (" + string.Join(",", quotedUIDs) + ")";
+            string where = "Owner = " + SQL.SqlValue(owner) + " AND InstanceUID IN (" + string.Join(",", quotedUIDs) + ")";
             if (studyKeys != null && studyKeys.Count > 0)
-                where += " AND StudyKey IN (" + string.Join(",", studyKeys.Select(k => PatientStudyModel.SqlValue(k))) + ")";
+                where += " AND StudyKey IN (" + string.Join(",", studyKeys.Select(k => SQL.SqlValue(k))) + ")";
             return SQL.Update_Stmt("Study", "prdatabase", "ExamCode = " + quotedExamCode, where, out strErr);
         }
 
@@ -157,7 +157,7 @@ namespace MelbeMex.PatientStudyCentric
         {
             string err;
             bool ok = SQL.Update_Stmt("Study", "prdatabase", "actionstatus = " + status.ToString(),
-                "Owner = " + PatientStudyModel.SqlValue(study.Owner) + " AND InstanceUID = " + PatientStudyModel.SqlValue(study.UID), out err);
+                "Owner = " + SQL.SqlValue(study.Owner) + " AND InstanceUID = " + SQL.SqlValue(study.UID), out err);
             if (!ok)
                 Logger.Instance.WriteToLogInformation("UpdateStatusBySQL failed: " + err);
             return ok;
@@ -170,8 +170,8 @@ namespace MelbeMex.PatientStudyCentric
         {
             string err;
             bool ok = SQL.Update_Stmt("Study", "prdatabase", new string[] { "Notes1", "Notes2" },
-                new string[] { PatientStudyModel.SqlValue(Functions.ConvertUnicodeToANSI(note1)), PatientStudyModel.SqlValue(Functions.ConvertUnicodeToANSI(note2)) },
-                new string[] { "Owner", "InstanceUID" }, new string[] { PatientStudyModel.SqlValue(record.Owner), PatientStudyModel.SqlValue(record.UID) }, out err);
+                new string[] { SQL.SqlValue(Functions.ConvertUnicodeToANSI(note1)), SQL.SqlValue(Functions.ConvertUnicodeToANSI(note2)) },
+                new string[] { "Owner", "InstanceUID" }, new string[] { SQL.SqlValue(record.Owner), SQL.SqlValue(record.UID) }, out err);
             if (!ok)
                 Logger.Instance.WriteToLogInformation("UpdateNotes failed: " + err);
             return ok;

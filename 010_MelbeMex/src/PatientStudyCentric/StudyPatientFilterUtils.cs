@@ -46,7 +46,7 @@ namespace MelbeMex.PatientStudyCentric
             {
                 string[] owners = (search.owner ?? "").Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
                 if (owners.Length > 0)
-                    conds.Add("study.Owner in (" + string.Join(", ", owners.Select(o => Quote(o))) + ")");
+                    conds.Add("study.Owner in (" + string.Join(", ", owners.Select(o => SQL.SqlValue(o))) + ")");
                 addLike(conds, "study.MRN", search.MRN, false);
                 addLike(conds, "study.AccessionNumber", search.acct, false);
                 addLike(conds, "patient.LastName", search.last, false);
@@ -64,27 +64,27 @@ namespace MelbeMex.PatientStudyCentric
                 addLike(conds, "study.Remarks", search.remarks, true);
                 addLike(conds, "study.Source", search.source, true);
                 if (!string.IsNullOrEmpty(search.notes))
-                    conds.Add("(study.Notes1 LIKE " + Quote("%" + search.notes + "%") + " OR study.Notes2 LIKE " + Quote("%" + search.notes + "%") + ")");
+                    conds.Add("(study.Notes1 LIKE " + SQL.SqlValue("%" + search.notes + "%") + " OR study.Notes2 LIKE " + SQL.SqlValue("%" + search.notes + "%") + ")");
                 if (!string.IsNullOrEmpty(search.sex))
-                    conds.Add("patient.Sex = " + Quote(search.sex));
+                    conds.Add("patient.Sex = " + SQL.SqlValue(search.sex));
                 if (!string.IsNullOrEmpty(search.followup))
-                    conds.Add("study.FollowUp = " + Quote(search.followup));
+                    conds.Add("study.FollowUp = " + SQL.SqlValue(search.followup));
                 if (!string.IsNullOrEmpty(search.priority))
-                    conds.Add("study.Priority = " + Quote(search.priority));
+                    conds.Add("study.Priority = " + SQL.SqlValue(search.priority));
                 if (!string.IsNullOrEmpty(search.examcode))
-                    conds.Add("study.ExamCode = " + Quote(search.examcode));
+                    conds.Add("study.ExamCode = " + SQL.SqlValue(search.examcode));
 
                 if (!string.IsNullOrEmpty(search.DOB))
                 {
                     DateTime dob = DateTime.Parse(search.DOB, CultureInfo.InvariantCulture).Date;
-                    conds.Add("patient.Birthdate >= " + Quote(dbDate(dob)) + " AND patient.Birthdate < " + Quote(dbDate(dob.AddDays(1))));
+                    conds.Add("patient.Birthdate >= " + SQL.SqlValue(dbDate(dob)) + " AND patient.Birthdate < " + SQL.SqlValue(dbDate(dob.AddDays(1))));
                 }
                 // age in whole years: from N born on or before today N years ago, to M born after
                 // today M + 1 years ago
                 if (!string.IsNullOrEmpty(search.fromAge))
-                    conds.Add("patient.Birthdate <= " + Quote(dbDate(DateTime.Today.AddYears(-int.Parse(search.fromAge)))));
+                    conds.Add("patient.Birthdate <= " + SQL.SqlValue(dbDate(DateTime.Today.AddYears(-int.Parse(search.fromAge)))));
                 if (!string.IsNullOrEmpty(search.toAge))
-                    conds.Add("patient.Birthdate > " + Quote(dbDate(DateTime.Today.AddYears(-int.Parse(search.toAge) - 1))));
+                    conds.Add("patient.Birthdate > " + SQL.SqlValue(dbDate(DateTime.Today.AddYears(-int.Parse(search.toAge) - 1))));
 
                 // the last days and hours, or the checked date range
                 if (!string.IsNullOrEmpty(search.days) || !string.IsNullOrEmpty(search.hours))
@@ -92,12 +92,12 @@ namespace MelbeMex.PatientStudyCentric
                     int days = string.IsNullOrEmpty(search.days) ? 0 : int.Parse(search.days);
                     int hours = string.IsNullOrEmpty(search.hours) ? 0 : int.Parse(search.hours);
                     if (days != 0 || hours != 0)
-                        conds.Add("study.StudyDate >= " + Quote(DateTime.Now.AddDays(-days).AddHours(-hours).ToString("yyyy-MM-dd HH:mm:ss")));
+                        conds.Add("study.StudyDate >= " + SQL.SqlValue(DateTime.Now.AddDays(-days).AddHours(-hours).ToString("yyyy-MM-dd HH:mm:ss")));
                 }
                 if (search.isfromdatechecked && !string.IsNullOrEmpty(search.fromdate))
-                    conds.Add("study.StudyDate >= " + Quote(dbDate(DateTime.Parse(search.fromdate, CultureInfo.InvariantCulture).Date)));
+                    conds.Add("study.StudyDate >= " + SQL.SqlValue(dbDate(DateTime.Parse(search.fromdate, CultureInfo.InvariantCulture).Date)));
                 if (search.istodatechecked && !string.IsNullOrEmpty(search.todate))
-                    conds.Add("study.StudyDate < " + Quote(dbDate(DateTime.Parse(search.todate, CultureInfo.InvariantCulture).Date.AddDays(1))));
+                    conds.Add("study.StudyDate < " + SQL.SqlValue(dbDate(DateTime.Parse(search.todate, CultureInfo.InvariantCulture).Date.AddDays(1))));
             }
             catch (FormatException)
             {
@@ -110,7 +110,7 @@ namespace MelbeMex.PatientStudyCentric
 
             string[] modalities = (search.modality ?? "").Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
             if (modalities.Length > 0)
-                conds.Add("study.Modality in (" + string.Join(", ", modalities.Select(m => Quote(m))) + ")");
+                conds.Add("study.Modality in (" + string.Join(", ", modalities.Select(m => SQL.SqlValue(m))) + ")");
 
             // a status is searched when its flag is "1"; all or none checked search every status
             string flags = search.status ?? "";
@@ -132,17 +132,12 @@ namespace MelbeMex.PatientStudyCentric
         {
             if (string.IsNullOrEmpty(value))
                 return;
-            conds.Add(col + " LIKE " + Quote((contains ? "%" : "") + value + "%"));
+            conds.Add(col + " LIKE " + SQL.SqlValue((contains ? "%" : "") + value + "%"));
         }
 
         private static string dbDate(DateTime date)
         {
             return date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
-        }
-
-        private static string Quote(string value)
-        {
-            return "'" + value.Replace("'", "''") + "'";
         }
     }
 }

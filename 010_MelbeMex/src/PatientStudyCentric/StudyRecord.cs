@@ -176,7 +176,7 @@ namespace MelbeMex.PatientStudyCentric
             LoadStudy();
             try
             {
-                PatientStudyAcct.GetPatient(SqlValue(Owner + "~" + MRN), this);
+                PatientStudyAcct.GetPatient(SQL.SqlValue(Owner + "~" + MRN), this);
             }
             catch (Exception ex)
             {
@@ -196,7 +196,7 @@ namespace MelbeMex.PatientStudyCentric
         private void LoadStudy()
         {
             List<List<string>> rows = SQL.Select_Stmt_Ext(new string[] { "Study" }, "prdatabase", StudyCols, new string[] { "Owner", "InstanceUID" },
-                new string[] { SqlValue(Owner), SqlValue(UID) }, "", "", "");
+                new string[] { SQL.SqlValue(Owner), SQL.SqlValue(UID) }, "", "", "");
             if (rows == null || rows.Count == 0)
                 return;
             List<string> r = rows[0];
@@ -225,7 +225,7 @@ namespace MelbeMex.PatientStudyCentric
         private void LoadPatientContact()
         {
             List<List<string>> rows = SQL.Select_Stmt_Ext(new string[] { "Patient" }, "prdatabase", new string[] { "Email", "HomePhone" }, new string[] { "PatientKey" },
-                new string[] { SqlValue(Owner + "~" + MRN) }, "", "", "");
+                new string[] { SQL.SqlValue(Owner + "~" + MRN) }, "", "", "");
             if (rows == null || rows.Count == 0)
                 return;
             m_patientEmail = rows[0][0];
@@ -379,11 +379,6 @@ namespace MelbeMex.PatientStudyCentric
             PropertyChangedEventHandler handler = PropertyChanged;
             if (handler != null)
                 handler(this, new PropertyChangedEventArgs(string.Empty));
-        }
-
-        private static string SqlValue(string value)
-        {
-            return Functions.AddQuote((value ?? "").Replace("'", "''"));
         }
     }
 }

@@ -53,7 +53,7 @@ namespace MelbeMex.PatientStudyCentric
         public static List<List<string>> OrderHasLinkedStudy(string uid, string mrn)
         {
             List<List<string>> rows = SQL.Select_Stmt_Ext(new string[] { "Study" }, "prdatabase", new string[] { "StatusID" },
-                new string[] { "InstanceUID", "MRN" }, new string[] { SqlValue(uid), SqlValue(mrn) }, "", "", "");
+                new string[] { "InstanceUID", "MRN" }, new string[] { SQL.SqlValue(uid), SQL.SqlValue(mrn) }, "", "", "");
             if (rows == null || rows.Count == 0)
                 return null;
             return rows;
@@ -100,7 +100,7 @@ namespace MelbeMex.PatientStudyCentric
             if (string.IsNullOrEmpty(target.Owner))
                 target.Owner = owner;
             List<List<string>> rows = SQL.Select_Stmt_Ext(new string[] { "Study" }, "prdatabase", new string[] { "StudyDate", "Owner", "AccessionNumber" },
-                new string[] { "InstanceUID" }, new string[] { SqlValue(target.UID) }, "", "", "");
+                new string[] { "InstanceUID" }, new string[] { SQL.SqlValue(target.UID) }, "", "", "");
             if (rows != null && rows.Count > 0)
             {
                 DateTime date;
@@ -224,15 +224,10 @@ namespace MelbeMex.PatientStudyCentric
                 return;
             }
             Common.AuditEvent(10, source.UID, source.iStudyDate.ToString(), "Study Delete after merge", source.Owner);
-            if (SQL.Select_Stmt_Count(new string[] { "Study" }, "prdatabase", new string[] { "Owner", "MRN" }, new string[] { SqlValue(source.Owner), SqlValue(source.MRN) }, "") == 0)
+            if (SQL.Select_Stmt_Count(new string[] { "Study" }, "prdatabase", new string[] { "Owner", "MRN" }, new string[] { SQL.SqlValue(source.Owner), SQL.SqlValue(source.MRN) }, "") == 0)
                 ExternFunctions.pqr_smgdb_DeletePatient(Settings.settings.Hhandle.GetHandle, source.Owner, source.MRN);
             edited.MRN = "";
             edited.Fullname = "";
-        }
-
-        private static string SqlValue(string value)
-        {
-            return Functions.AddQuote((value ?? "").Replace("'", "''"));
         }
     }
 }

@@ -15,7 +15,7 @@ namespace MelbeMex.PatientStudyCentric
         public extendedAcctAccount(string accountID)
         {
             List<List<string>> rows = SQL.Select_Stmt_Ext(new string[] { "Acct_Mgr" }, "AcctMgr", new string[] { "LicensePack1", "LicensePack2" },
-                new string[] { "AccountID" }, new string[] { Functions.AddQuote((accountID ?? "").Replace("'", "''")) }, "", "", "");
+                new string[] { "AccountID" }, new string[] { SQL.SqlValue(accountID) }, "", "", "");
             if (rows == null || rows.Count == 0)
                 return;
             int value;

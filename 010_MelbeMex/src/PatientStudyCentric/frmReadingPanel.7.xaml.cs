@@ -764,19 +764,23 @@ namespace MelbeMex.PatientStudyCentric
         }
 
         /// <summary>
-        /// Report review: when the saved report text holds the review keyword, the user is asked
-        /// whether to go on. Returns -1 when the user stops, 1 when the keyword was found and the
-        /// user goes on, 0 when it is not in the text.
+        /// Report review: the server's insights of the study (pqr_ReportInsights) are shown when
+        /// they hold the review keyword, and the user is asked whether to go on. Returns -1 when
+        /// the user stops, 1 when the keyword was found and the user goes on, 0 otherwise.
         /// </summary>
         private int AnalyzeReport(StudyClass study, string keyword)
         {
             Logger.Instance.WriteToLogInformation("AnalyzeReport");
             if (string.IsNullOrEmpty(keyword))
                 keyword = defReportInsightsKeyword;
-            string text = uc.RichTextHeader.Text + "\n" + uc.RichTextControl.Text;
+            byte[] results = new byte[65536];
+            if (!Functions.QRC_DLL_Has_Method("pqr_ReportInsights") ||
+                JalmetixQRC.ExternFunctions.pqr_ReportInsights(settings.Hhandle.GetHandle, study.Owner, study.UID, study.iStudyDate, "", results, results.Length) < 0)
+                return 0;
+            string text = Encoding.Default.GetString(results).Split('\0')[0];
             if (text.IndexOf(keyword, StringComparison.OrdinalIgnoreCase) < 0)
                 return 0;
-            frmDialog dlg = new frmDialog("The report of " + study.Fullname + " contains \"" + keyword + "\". Sign it anyway?", "", false, false, true, "Yes", "No", "");
+            frmDialog dlg = new frmDialog(text, "", false, false, true, "Yes", "No", "");
             dlg.ShowDialog();
             return dlg.IsOK ? 1 : -1;
         }

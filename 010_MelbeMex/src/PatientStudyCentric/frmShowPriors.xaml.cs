@@ -14,11 +14,6 @@ namespace MelbeMex.PatientStudyCentric
     /// </summary>
     public partial class frmShowPriors : Window
     {
-        /// <summary>
-        /// How the window was opened ("DoubleClick" from a study row or the panel).
-        /// </summary>
-        public string LaunchMode;
-
         public bool bLaunchReadingPanel = true;
 
         public DataView dv;
@@ -39,7 +34,6 @@ namespace MelbeMex.PatientStudyCentric
         public frmShowPriors(string mode)
         {
             InitializeComponent();
-            LaunchMode = mode;
         }
 
         private void frmShowPriors_Loaded(object sender, RoutedEventArgs e)

@@ -340,7 +340,7 @@ namespace MelbeMex.PatientStudyCentric
         {
             if (m_studydatasource == null)
                 return;
-            DataRow row = m_studydatasource.Table.Select("StudyKey=" + Functions.AddQuote(studyKey.Replace("'", "''"))).FirstOrDefault();
+            DataRow row = m_studydatasource.Table.Select("StudyKey=" + SQL.SqlValue(studyKey)).FirstOrDefault();
             if (row == null)
                 return;
             DateTime studyDate;

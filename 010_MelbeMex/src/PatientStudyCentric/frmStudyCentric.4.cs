@@ -68,7 +68,7 @@ namespace MelbeMex.PatientStudyCentric
             {
                 foreach (DataRow row in dtStat.Rows)
                 {
-                    if (studies.Select("StudyKey=" + SyroTec.Common.Functions.AddQuote(Convert.ToString(row["StudyKey"]).Replace("'", "''"))).Length == 0)
+                    if (studies.Select("StudyKey=" + SyroTec.Common.SQL.SqlValue(Convert.ToString(row["StudyKey"]))).Length == 0)
                         studies.ImportRow(row);
                 }
             }
@@ -96,7 +96,7 @@ namespace MelbeMex.PatientStudyCentric
                 DataTable current = m_dsPowerConsole.Tables[0];
                 foreach (DataRow row in current.Rows.Cast<DataRow>().ToList())
                 {
-                    if (row.RowState != DataRowState.Deleted && studies.Select("StudyKey=" + SyroTec.Common.Functions.AddQuote(Convert.ToString(row["StudyKey"]).Replace("'", "''"))).Length == 0)
+                    if (row.RowState != DataRowState.Deleted && studies.Select("StudyKey=" + SyroTec.Common.SQL.SqlValue(Convert.ToString(row["StudyKey"]))).Length == 0)
                         row.Delete();
                 }
                 current.Merge(studies, false, MissingSchemaAction.Ignore);

@@ -215,7 +215,7 @@ namespace MelbeMex.PatientStudyCentric
             SyroTec.Logger.Instance.WriteToLogInformation("current folder: "+System.IO.Directory.GetCurrentDirectory());
         }
         
-        public  frmStudyCentric(bool isRemoteLaunchupMin)
+        public  frmStudyCentric(bool runMinimized)
             : this()
         {
             // The state is set now, and RunMinimized makes the end of Loaded and every launch from

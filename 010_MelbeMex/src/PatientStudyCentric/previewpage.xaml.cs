@@ -549,15 +549,9 @@ namespace MelbeMex.PatientStudyCentric
 
         #region HTML Utility Methods
 
-        /// <summary>
-        /// Loads the template again and redraws it once it has loaded; until then the script calls
-        /// of StartHTML return false instead of reaching the page being replaced.
-        /// </summary>
         public void ResetPage(Dictionary<Report, string> rptsecLookup_in)
         {
             rptsecLookup = rptsecLookup_in;
-            _pageLoadCompleted = false;
-            previewLoadCompleted = false;
             NavigateToSource();
             StartHTML();
         }

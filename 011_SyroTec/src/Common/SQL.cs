@@ -516,6 +516,14 @@ namespace SyroTec.Common
             return value;
         }
 
+        /// <summary>
+        /// A value as an SQL string literal, quotes doubled: O'Neil goes in as 'O''Neil'.
+        /// </summary>
+        public static string SqlValue(string value)
+        {
+            return "'" + Quote(value) + "'";
+        }
+
         #endregion "CommonFunctions"
 
         public static string OwnerString(string TableName, string passedowner, string field, List<string> ownersList = null)

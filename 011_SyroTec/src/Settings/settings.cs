@@ -182,7 +182,7 @@ namespace SyroTec.Settings
         public static string HelpURLChecking = string.Empty;
 
         // Kept as its number, so that this class also loads where WPF is not (the tests under Mono).
-        private static int showManPage = (int)System.Windows.Visibility.Collapsed;
+        private static int showManPage = (int)System.Windows.Visibility.Visible;
 
         public static System.Windows.Visibility ShowManPage
         {

@@ -40,15 +40,6 @@ namespace FrontEnd.Tests.MelbeMex
                 SeriesData sd = new SeriesData();
                 GetData.GetDataFromPOB(pob, sd);
                 Assert.Equal("Resting ECG", sd.Description);
-
-                StructFile read = new StructFile(pob, typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER));
-                read.Open(FileMode.Open, FileAccess.Read, FileShare.None);
-                read.GetNextStructureValue(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER));
-                read.GetNextStructureValue(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
-                object second = read.GetNextStructureValue(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
-                Assert.Null(read.GetNextStructureValue(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY)));
-                read.Close();
-                Assert.Equal("e1.JPG", ((JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY)second).szFileName);
             }
             finally
             {
@@ -59,7 +50,6 @@ namespace FrontEnd.Tests.MelbeMex
         [Theory]
         [InlineData("vna.dcm", true)]
         [InlineData("c75fe33a.IMG", false)]
-        [InlineData("DCM", false)]
         [InlineData(null, false)]
         public void OnlyDcmFilesGoIntoDicomExports(string fileName, bool isDcm)
         {

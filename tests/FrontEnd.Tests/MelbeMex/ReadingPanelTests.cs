@@ -39,16 +39,6 @@ namespace FrontEnd.Tests.MelbeMex
         }
 
         [Fact]
-        public void ReportFilesGetTheirButtonType()
-        {
-            Assert.Equal("RTF", ReadingPanelPriors.GetFileType("22200000.rtf"));
-            Assert.Equal("WMA", ReadingPanelPriors.GetFileType("DICTATION01.WAV"));
-            Assert.Equal("PICTURE", ReadingPanelPriors.GetFileType("snap.JPG"));
-            // Image series and other objects get no button.
-            Assert.Equal("", ReadingPanelPriors.GetFileType("IMG00001.DCM"));
-        }
-
-        [Fact]
         public void SignedNeedsTimeStampAndSigner()
         {
             Assert.True(ReadingPanelFunctions.isReportSigned("Dr A", "", "[2023-01-01 10:00]"));

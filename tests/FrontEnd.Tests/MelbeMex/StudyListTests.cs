@@ -10,6 +10,7 @@ using Xunit;
 
 namespace FrontEnd.Tests.MelbeMex
 {
+    [Collection("PCLayout.ini")]
     public class StudyListTests
     {
         [Fact]

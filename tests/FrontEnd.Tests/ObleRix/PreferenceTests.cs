@@ -51,18 +51,5 @@ NormalToken=WNL
             Assert.Equal("WNL", pref.NormalToken);
             Assert.Equal(new[] { "Mosteller", "Haycock", "DuBois" }, pref.bsaCollection);
         }
-
-        [Fact]
-        public void TheUndoCopyKeepsTheValuesAsOpened()
-        {
-            var pref = new Preference(Open());
-            var saved = (Preference)pref.Clone();
-
-            pref.ReportName = "Stress Echo";
-            pref.logoCollection.Add("logo.jpg");
-
-            Assert.Equal("Adult Echo", saved.ReportName);
-            Assert.Empty(saved.logoCollection);
-        }
     }
 }

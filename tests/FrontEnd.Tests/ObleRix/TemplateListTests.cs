@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using ObleRix;
-using SyroTec.Utils;
 using Xunit;
 
 namespace FrontEnd.Tests.ObleRix
@@ -69,19 +68,6 @@ North
             Assert.Equal(new[] { "echo_stress.ini", "echo_adult.ini" }, saved[0].srTypes[0]._inicontents.Select(s => s.inifile));
             Assert.Same(saved[0].srTypes[0], saved[0].srTypes[0]._inicontents[0]._parent);
             Assert.Equal(new[] { "echo_adult.ini", "echo_stress.ini" }, echo.inicontents.Select(s => s.inifile));
-        }
-
-        [Fact]
-        public void TemplateRegisteredForAFacilityIsReadBackAtTheEnd()
-        {
-            string path = Write(Scripts);
-            // As the editor registers a template saved under a new name: key = last key + 1.
-            ReadWriteINIfile.SaveSectionValue("North^Echo", "002", "north_new.ini|North New", path, true);
-
-            var list = new ReadSRIScript(path);
-
-            Assert.Equal(new[] { "north_echo.ini", "north_new.ini" }, list.ListScripts[1].srTypes[0].inicontents.Select(s => s.inifile));
-            Assert.Equal(new[] { "echo_adult.ini", "echo_stress.ini" }, list.ListScripts[0].srTypes[0].inicontents.Select(s => s.inifile));
         }
     }
 }

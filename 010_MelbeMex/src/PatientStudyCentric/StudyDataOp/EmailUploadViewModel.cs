@@ -26,7 +26,7 @@ namespace MelbeMex.PatientStudyCentric.StudyDataOp
         /// </summary>
         public bool Search(EmailUploadModel model)
         {
-            return SQL.Select_Stmt_Count(tableName, dsn, new string[] { "Owner", "Email" }, new string[] { SqlValue(model.Owner), SqlValue(model.Email) }, "") > 0;
+            return SQL.Select_Stmt_Count(tableName, dsn, new string[] { "Owner", "Email" }, new string[] { SQL.SqlValue(model.Owner), SQL.SqlValue(model.Email) }, "") > 0;
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace MelbeMex.PatientStudyCentric.StudyDataOp
         public void Search(string owner, string email, string name, string phone, string institution)
         {
             List<string> whereCols = new List<string> { "Owner" };
-            List<string> whereVals = new List<string> { SqlValue(owner) };
+            List<string> whereVals = new List<string> { SQL.SqlValue(owner) };
             string[] fields = { "Email", "Name", "Phone", "Institution" };
             string[] values = { email, name, phone, institution };
             for (int i = 0; i < fields.Length; i++)
@@ -44,7 +44,7 @@ namespace MelbeMex.PatientStudyCentric.StudyDataOp
                 if (string.IsNullOrEmpty(values[i]))
                     continue;
                 whereCols.Add(fields[i]);
-                whereVals.Add(Functions.AddQuote(values[i].Replace("'", "''") + "%"));
+                whereVals.Add(SQL.SqlValue(values[i] + "%"));
             }
             emailUploads.Clear();
             List<List<string>> rows = SQL.Select_Stmt_Ext(tableName, dsn, cols, whereCols.ToArray(), whereVals.ToArray(), "ORDER BY Name ASC", "", "");
@@ -82,13 +82,8 @@ namespace MelbeMex.PatientStudyCentric.StudyDataOp
 
         private static string[] Values(EmailUploadModel model)
         {
-            return new string[] { SqlValue(model.Owner), SqlValue(model.Email), SqlValue(model.Name), SqlValue(model.Phone), SqlValue(model.Source),
-                                  SqlValue(model.Prefix), SqlValue(model.Reason), SqlValue(model.Institution) };
-        }
-
-        private static string SqlValue(string value)
-        {
-            return Functions.AddQuote((value ?? "").Replace("'", "''"));
+            return new string[] { SQL.SqlValue(model.Owner), SQL.SqlValue(model.Email), SQL.SqlValue(model.Name), SQL.SqlValue(model.Phone), SQL.SqlValue(model.Source),
+                                  SQL.SqlValue(model.Prefix), SQL.SqlValue(model.Reason), SQL.SqlValue(model.Institution) };
         }
     }
 }

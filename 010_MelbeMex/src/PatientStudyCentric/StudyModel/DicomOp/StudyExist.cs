@@ -15,10 +15,10 @@ namespace MelbeMex.PatientStudyCentric.StudyModel.DicomOp
         public static bool isAllowDicomRetrieve(string studyInstanceUID, string accession, string patientID, string studyDateTime)
         {
             if (SQL.Select_Stmt_Count(new string[] { "Study" }, "prdatabase", new string[] { "InstanceUID" },
-                    new string[] { Functions.AddQuote(studyInstanceUID) }, "") > 0)
+                    new string[] { SQL.SqlValue(studyInstanceUID) }, "") > 0)
                 return false;
             return SQL.Select_Stmt_Count(new string[] { "Study" }, "prdatabase", new string[] { "AccessionNumber", "MRN", "StudyDate" },
-                    new string[] { Functions.AddQuote(accession), Functions.AddQuote(patientID), Functions.AddQuote(studyDateTime) }, "") == 0;
+                    new string[] { SQL.SqlValue(accession), SQL.SqlValue(patientID), SQL.SqlValue(studyDateTime) }, "") == 0;
         }
     }
 }
