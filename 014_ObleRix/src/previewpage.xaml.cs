@@ -22,7 +22,7 @@ namespace ObleRix
     /// replacement); the page calls back through ObjectForScriptingHelper. The page is also kept
     /// beside the template as "&lt;template&gt;_SRD.html", the file "Save as RTF" converts.
     /// </summary>
-    public partial class previewpage : Page
+    public partial class previewpage : Page, IPreviewPage
     {
         enum TableDirection
         {
@@ -38,15 +38,15 @@ namespace ObleRix
         private const string lineBreak = "<br>";
         private const string space = "&nbsp;";
 
-        internal SrExchange srexchange;
+        public SrExchange srexchange { get; private set; }
 
-        internal Dictionary<Report, string> rptsecLookup;
+        public Dictionary<Report, string> rptsecLookup { get; private set; }
 
-        internal int? _selectedLogo;
+        public int _selectedLogo { get; set; }
 
-        internal List<string> igNoreList = new List<string>();
+        public List<string> igNoreList { get; } = new List<string>();
 
-        internal bool _isSpellCheck;
+        public bool _isSpellCheck { get; set; }
 
         /// <summary>
         /// 1 for the original style sheet, 2 for "osis" (or none), 3 for "v3"; the tables drop
@@ -77,7 +77,7 @@ namespace ObleRix
             logos = logos_in ?? new List<string>();
             previewOpt = previewOpt_in;
             _isSpellCheck = srexchange.designerSpellCheckMode;
-            _selectedLogo = srexchange.selectedLogo;
+            _selectedLogo = srexchange.selectedLogo ?? 0;
             dateFormat = Functions.GetDateFormatMask(SyroTec.Settings.settings.DateFormatIndex);
 
             if (string.IsNullOrEmpty(srexchange.styleSheet) || srexchange.styleSheet.Equals("osis", StringComparison.CurrentCultureIgnoreCase))
@@ -125,8 +125,9 @@ namespace ObleRix
         /// <summary>
         /// Draws the section of this report again, with every report that shares its label.
         /// </summary>
-        public void updateSection(Report rpt)
+        public void updateSection(RptBase rptBase)
         {
+            Report rpt = rptBase as Report;
             string sectionid;
             if (rpt == null || !rptsecLookup.TryGetValue(rpt, out sectionid))
                 return;
@@ -151,7 +152,7 @@ namespace ObleRix
             // The style of the report: the selected logo heads the page.
             if (previewOpt.rbSRIStyle.IsChecked == true && logos.Count > 0)
             {
-                int logo = _selectedLogo.HasValue && _selectedLogo.Value >= 0 && _selectedLogo.Value < logos.Count ? _selectedLogo.Value : 0;
+                int logo = _selectedLogo >= 0 && _selectedLogo < logos.Count ? _selectedLogo : 0;
                 sb.Append("<img src='" + new Uri(logos[logo]).AbsoluteUri + "'/>");
             }
             if (previewOpt.chkShowHeader.IsChecked == true)
@@ -275,7 +276,7 @@ namespace ObleRix
                 srexchange.PPSettings.borderlessTable, srexchange.measurementTableFontSize, srexchange.tabifyFindings != null);
             if (!provider.VerifyServerSupport(htmlfile, rtffile))
                 return false;
-            string logo = logos.Count > 0 ? logos[_selectedLogo.HasValue && _selectedLogo.Value >= 0 && _selectedLogo.Value < logos.Count ? _selectedLogo.Value : 0] : string.Empty;
+            string logo = logos.Count > 0 ? logos[_selectedLogo >= 0 && _selectedLogo < logos.Count ? _selectedLogo : 0] : string.Empty;
             provider.ConvertHTMtoRTF(htmlfile, rtffile, logo);
             provider.SimplifyRTF(rtffile);
             return File.Exists(rtffile);

@@ -130,7 +130,7 @@ namespace MelbeMex.PatientStudyCentric
             }
             else if (current.rptSubEntries != null && current.rptSubEntries.Count > 0 && current.selected)
             {
-              if (current.controlType == SRExchange.RptEntry.ControlType.checkbox)
+              if (current.controlType == SRExchange.RptEntry.ControlType.multiselection)
               {
                 target.Append(current.menuString.Trim() + " ");
               }
@@ -339,7 +339,7 @@ namespace MelbeMex.PatientStudyCentric
                   }
                   else if (re.rptSubEntries != null && re.rptSubEntries.Count > 0)
                   {
-                    if (re.controlType == SRExchange.RptEntry.ControlType.checkbox)
+                    if (re.controlType == SRExchange.RptEntry.ControlType.multiselection)
                     {
                       foreach (SRExchange.RptSubEntry rptSubEntry in re.rptSubEntries)
                       {
@@ -446,7 +446,7 @@ namespace MelbeMex.PatientStudyCentric
                 srIselectedFndsList.Add(srIselectedFnds1);
               }
             }
-            else if (srIselectedFnds.rptentry.controlType == SRExchange.RptEntry.ControlType.checkbox)
+            else if (srIselectedFnds.rptentry.controlType == SRExchange.RptEntry.ControlType.multiselection)
             {
               SRIselectedFnds srIselectedFnds2 = new SRIselectedFnds();
               srIselectedFnds2.rptText = srIselectedFnds.rptentry.menuString + " - " + srIselectedFnds.rptSubentry.menuString;

@@ -672,7 +672,7 @@ namespace MelbeMex.PatientStudyCentric
                     fields.Add(obv.Column + "_" + fetus);
                     values.Add(ToSqlNumber(sVal));
 
-                    if (e.entryType == RptEntry.EntryType.measurement)
+                    if (e.entryType == RptEntry.EntryType.MOB)
                     {
                         // In this branch the GA and percentile columns are always written, with
                         // null when absent. The fixed-name branch below leaves them out instead.

@@ -63,8 +63,8 @@ namespace MelbeMex.PatientStudyCentric
                 // Only to-do sections of these six types are offered, and all start ticked.
                 foreach (var item in curSrExch.rptSections.Where(s => s.SupportsToDo()))
                 {
-                    if (item.secType == RptSection.SectType.FINIDND || item.secType == RptSection.SectType.CNC || item.secType == RptSection.SectType.RECREAT || item.secType == RptSection.SectType.REASON
-                        || item.secType == RptSection.SectType.INDPROC || item.secType == RptSection.SectType.MEDREC)
+                    if (item.secType == RptSection.SectType.finding || item.secType == RptSection.SectType.conclusion || item.secType == RptSection.SectType.recommendation || item.secType == RptSection.SectType.Reason
+                        || item.secType == RptSection.SectType.indication || item.secType == RptSection.SectType.MEDREC)
                     {
                         SRIpriorSection sths = new SRIpriorSection();
                         sths.secType = item.secType;
@@ -322,7 +322,7 @@ namespace MelbeMex.PatientStudyCentric
                 }
                 // For the indication section, free text is copied when prior group 0 owns a
                 // free-text entry; otherwise the report orders are copied.
-                if (sxn_prior.secType == RptSection.SectType.INDPROC)
+                if (sxn_prior.secType == RptSection.SectType.indication)
                 {
                     if (sxn_prior.rptGroups[0].freeTextEntry != null && sxn_current.rptGroups[0] != null) //this is freetext owner 
                     {

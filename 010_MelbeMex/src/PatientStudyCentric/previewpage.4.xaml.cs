@@ -360,7 +360,7 @@ namespace MelbeMex.PatientStudyCentric
 				var todo = srexchange.toDos.FirstOrDefault(t => t.menuString == name);
 				if (todo == null && name == "Findings") // exam findings maps to findings
 				{
-					todo = srexchange.toDos.FirstOrDefault(t => t.secType == SRExchange.RptSection.SectType.Exam);
+					todo = srexchange.toDos.FirstOrDefault(t => t.secType == SRExchange.RptSection.SectType.finding);
 				}
 				LaunchSection(todo, forceRefresh);
 			}

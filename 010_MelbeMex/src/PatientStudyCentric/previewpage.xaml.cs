@@ -18,7 +18,7 @@ using SRExchange;
 
 namespace MelbeMex.PatientStudyCentric
 {
-    public partial class previewpage : Page, IDisposable, ILockableInterface
+    public partial class previewpage : Page, IDisposable, ILockableInterface, IReadingPreviewPage
     {
         MeasurementTableOutputMode tableOutputMode; 
         Dictionary<string, string> measurementTag = new Dictionary<string, string>();
@@ -57,7 +57,7 @@ namespace MelbeMex.PatientStudyCentric
         private string orderVisitID;
 
         public string CurStudy_PCachePath = "";
-        public List<string> igNoreList = new List<string>();
+        public List<string> igNoreList { get; } = new List<string>();
 
         private string measurementTableCellStart = "<td>";
         private string measurementTableCellColumn = "<td>";
@@ -232,7 +232,7 @@ namespace MelbeMex.PatientStudyCentric
 
         public StudyClass hc { get; private set; }
         public SRExchange.SrExchange srexchange { get; private set; }
-        public int _selectedLogo;
+        public int _selectedLogo { get; set; }
 
         public Action<SRExchange.ToDo, bool> LaunchSection;
         public Action<bool> ConclHasFreeText;
@@ -417,7 +417,7 @@ namespace MelbeMex.PatientStudyCentric
         const string sepStrEntry = "[!!]";
         const string sepStrTable = "[*!*!]";
         SRIconclEditFreeText editfreetext;
-        public bool _isSpellCheck;
+        public bool _isSpellCheck { get; set; }
         public bool launchSectionFromPreview;
         void NavigateToSource()
         {
@@ -473,7 +473,7 @@ namespace MelbeMex.PatientStudyCentric
 
 
                 var lstecSection = from sc in srexchange.rptSections
-                                   where sc.secType == RptSection.SectType.Exam
+                                   where sc.secType == RptSection.SectType.finding
                                    select sc;
 
                 string sourcehtml = "";

@@ -34,7 +34,7 @@ namespace SRExchange {
             UNKNOWN,    //line that could not be parsed
             // Entry kinds the reading panel's SR pane and preview (010) test for; no template line
             // is parsed as one of them here.
-            FreeText, Label, measurement, MMR_ks, RiskScore, MultiSelect, Progression, MorphomometricProfiling
+            FreeText, Label, MMR_ks, RiskScore, MultiSelect, Progression, MorphomometricProfiling
         }
 
         public enum HistoricStatus

@@ -34,8 +34,8 @@ namespace SRExchange {
             ENDOFREPORT = 18,
             // Section kinds the reading panel's SR pane and preview (010) test for; no template
             // prefix maps to them here.
-            Images, SRICount, Clinical, Technique, Reason, Exam, BP, Message, Amended, DbgnoseSection,
-            OBFlatReport, OBMacrosomiaRpt, CNC, RECREAT, REASON, FINIDND, INDPROC, MEDREC
+            Images, SRICount, Clinical, Technique, Reason, BP, Message, Amended, DbgnoseSection,
+            OBFlatReport, OBMacrosomiaRpt, MEDREC
         }
 
         internal SectType _secType;

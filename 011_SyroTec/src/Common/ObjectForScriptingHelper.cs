@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using System.Windows;
 
-namespace ObleRix
+namespace SyroTec.Common
 {
     /// <summary>
     /// Visible to COM so the preview page's script can call the public members; every public member
@@ -15,13 +15,18 @@ namespace ObleRix
     [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
     public class ObjectForScriptingHelper
     {
-        private previewpage mExternalWPF;
+        private IPreviewPage mExternalWPF;
+
+        /// <summary>
+        /// Set by the reading panel's preview while its report is read-only.
+        /// </summary>
+        public bool inReadOnlyMode;
 
         /// <summary>
         /// Every call writes into this preview page and its srexchange, so the page must stay alive
         /// while its script can still call back.
         /// </summary>
-        public ObjectForScriptingHelper(previewpage w)
+        public ObjectForScriptingHelper(IPreviewPage w)
         {
             this.mExternalWPF = w;
         }
@@ -72,7 +77,7 @@ namespace ObleRix
         /// </summary>
         public void Spell_Check(string badword)
         {
-            SyroTec.Common.SpellCheckFunc.SRICheckSpelling(badword, ReplaceWord, Window.GetWindow(mExternalWPF));
+            SyroTec.Common.SpellCheckFunc.SRICheckSpelling(badword, ReplaceWord, Window.GetWindow((DependencyObject)mExternalWPF));
         }
 
         /// <summary>
@@ -182,6 +187,52 @@ namespace ObleRix
                 // remain.
                 MessageBox.Show("Error in SRI ReplaceWord:" + e.Message);
             }
+        }
+
+        /// <summary>
+        /// The reading panel's preview only (the designer's page has no such links); nothing
+        /// happens while its report is read-only.
+        /// </summary>
+        public void LaunchSection(string name)
+        {
+            IReadingPreviewPage page = mExternalWPF as IReadingPreviewPage;
+            if (page == null || inReadOnlyMode) return;
+            page.LaunchSectionEx(name);
+        }
+
+        public void ConclusionText()
+        {
+            IReadingPreviewPage page = mExternalWPF as IReadingPreviewPage;
+            if (page == null || inReadOnlyMode) return;
+            page.ConclusionFreeText();
+        }
+
+        /// <summary>
+        /// The text typed in CC box 1, 2 or 3.
+        /// </summary>
+        public void SetCC(int index, string value)
+        {
+            IReadingPreviewPage page = mExternalWPF as IReadingPreviewPage;
+            if (page == null || inReadOnlyMode) return;
+            switch (index)
+            {
+                case 1: page.CC1 = value; break;
+                case 2: page.CC2 = value; break;
+                case 3: page.CC3 = value; break;
+            }
+        }
+
+        public void SignReport()
+        {
+            IReadingPreviewPage page = mExternalWPF as IReadingPreviewPage;
+            if (page == null || inReadOnlyMode) return;
+            page.SignReport();
+        }
+
+        public void CollapseSection()
+        {
+            IReadingPreviewPage page = mExternalWPF as IReadingPreviewPage;
+            if (page != null) page.collapseSection();
         }
     }
 }
