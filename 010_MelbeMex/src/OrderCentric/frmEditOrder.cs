@@ -132,15 +132,15 @@ namespace MelbeMex.OrderCentric
         this.lbICD9.DisplayMemberPath = "Title";
         if (settings.UnitFormatIndex == 0)
         {
-          this.lblWeight.Content = (object) Functions.GetString(326);
-          this.lblHeight.Content = (object) Functions.GetString(330);
+          this.lblWeight.Content = (object) Functions.GetString("326");
+          this.lblHeight.Content = (object) Functions.GetString("330");
           this.m_eoOriginalOrder.WeightStr = this.m_eoOriginalOrder.WeightKg;
           this.m_eoOriginalOrder.HeightStr = this.m_eoOriginalOrder.HeightCm;
         }
         else
         {
-          this.lblWeight.Content = (object) Functions.GetString(327);
-          this.lblHeight.Content = (object) Functions.GetString(331);
+          this.lblWeight.Content = (object) Functions.GetString("327");
+          this.lblHeight.Content = (object) Functions.GetString("331");
           this.m_eoOriginalOrder.WeightStr = Functions.ConvertToLbFromKg((object) this.m_eoOriginalOrder.WeightKg);
           this.m_eoOriginalOrder.HeightStr = Functions.ConvertFromCMtoInch((object) this.m_eoOriginalOrder.HeightCm);
         }

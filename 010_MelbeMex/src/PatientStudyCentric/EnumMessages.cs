@@ -5,7 +5,7 @@ namespace MelbeMex.PatientStudyCentric
     /// </summary>
     public static class EnumMessages
     {
-        /// <summary>"{0} is required."</summary>
+        /// <summary>{0}: the name of the field left empty.</summary>
         public const int REQUIRED = 17;
     }
 }

@@ -439,15 +439,15 @@ namespace SyroTec.Common
 
         /// <summary>
         /// The string resource of that key from the resources the program has loaded (its
-        /// localization dictionary); empty when there is none.
+        /// localization dictionary); the key itself when none holds it.
         /// </summary>
         public static string GetString(string key)
         {
             Application app = Application.Current;
             if (app == null || string.IsNullOrEmpty(key))
-                return string.Empty;
+                return key ?? string.Empty;
             object value = app.Dispatcher.CheckAccess() ? app.TryFindResource(key) : app.Dispatcher.Invoke(() => app.TryFindResource(key));
-            return value as string ?? string.Empty;
+            return value as string ?? key;
         }
 
         /// <summary>
