@@ -22,6 +22,17 @@ static char *trim(char *s)
     return s;
 }
 
+/* Opens the file named, its \ taken as / (Windows takes either in a path). */
+static FILE *openFile(const char *name, const char *mode)
+{
+    char path[4096], *c;
+    snprintf(path, sizeof path, "%s", name);
+    for (c = path; *c; c++)
+        if (*c == '\\')
+            *c = '/';
+    return fopen(path, mode);
+}
+
 /* Appends s and its \0 to the list at *n; one that does not fit is cut, the list closed with
    two \0 at nSize - 2 (the count returned then) and 0 returned. */
 static int add(char *list, int *n, int nSize, const char *s)
@@ -51,7 +62,7 @@ int GetPrivateProfileSection(const char *lpAppName, char *lpReturnedString, int 
     if (nSize < 2)
         return 0;
     lpReturnedString[0] = lpReturnedString[1] = 0;
-    f = fopen(lpFileName, "r");
+    f = openFile(lpFileName, "r");
     if (!f)
         return 0;
     while (fgets(line, sizeof line, f))
@@ -89,7 +100,7 @@ int GetPrivateProfileString(const char *lpAppName, const char *lpKeyName, const 
     int in = 0, n;
     if (nSize < 1)
         return 0;
-    f = fopen(lpFileName, "r");
+    f = openFile(lpFileName, "r");
     while (f && fgets(line, sizeof line, f))
     {
         char *s = trim(line), *eq;
@@ -130,7 +141,7 @@ int GetPrivateProfileSectionNames(char *lpszReturnBuffer, int nSize, const char 
     if (nSize < 2)
         return 0;
     lpszReturnBuffer[0] = lpszReturnBuffer[1] = 0;
-    f = fopen(lpFileName, "r");
+    f = openFile(lpFileName, "r");
     if (!f)
         return 0;
     while (fgets(line, sizeof line, f))
@@ -154,7 +165,7 @@ int GetPrivateProfileSectionNames(char *lpszReturnBuffer, int nSize, const char 
 int WritePrivateProfileString(const char *lpAppName, const char *lpKeyName, const char *lpString,
                               const char *lpFileName)
 {
-    FILE *f = fopen(lpFileName, "r");
+    FILE *f = openFile(lpFileName, "r");
     char *text = NULL, line[4096];
     size_t size = 0, used = 0;
     int in = 0, found = 0, done = 0;
@@ -206,7 +217,7 @@ int WritePrivateProfileString(const char *lpAppName, const char *lpKeyName, cons
         PUT("]\n");
         PUTKEY();
     }
-    f = fopen(lpFileName, "w");
+    f = openFile(lpFileName, "w");
     if (f)
     {
         fputs(text, f);

@@ -10,6 +10,7 @@ using DalsaTro.AppClass;
 using Dicom;
 using FenviBex.Common;
 using FenviBex.Utils;
+using ICSharpCode.SharpZipLib.Zip;
 using SharedLibraries;
 using Xunit;
 
@@ -102,6 +103,24 @@ namespace FrontEnd.Tests.DalsaTro
                          requests.Select(r => r.Key).ToArray());
             Assert.Equal(zipBytes.Length - 65535, requests[1].Value.Length);
             Assert.Equal(zipBytes, requests.SelectMany(r => r.Value).ToArray());
+        }
+
+        [Fact]
+        public void DescriptorLandsInItsStudyFolderAndTheZip()
+        {
+            // writeTXT names the descriptor with '\', as on Windows.
+            string process = Path.Combine(work, "upload");
+            string study = Path.Combine(process, "S1");
+            Directory.CreateDirectory(study);
+            ShareTypes.settings.UserName = "user";
+            ShareTypes.settings.OWNER = "ADMIN|7";
+            ProcessData.writeTXT(study, "M1", "", "", "", false, "F1.zip", "S1", "DOE^JOHN", "19800215", "M", "ACC1", true);
+            string descriptor = Assert.Single(Directory.GetFiles(study, "*.INBOX"));
+            Assert.Contains("MRN=M1", File.ReadAllLines(descriptor));
+            string zip = Path.Combine(work, "upload.zip");
+            ProcessData.DoCompress(zip, process);
+            using (ZipFile zipped = new ZipFile(zip))
+                Assert.NotNull(zipped.GetEntry("S1/" + Path.GetFileName(descriptor)));
         }
 
         [Fact]
