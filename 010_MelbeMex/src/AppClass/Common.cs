@@ -213,7 +213,7 @@ namespace MelbeMex.AppClass
             string where = SQL.OwnerString(tableName, settings.OWNER, "Owner", ownersList);
             if (m_SourceLock == string.Empty)
                 return where;
-            string source = (string.IsNullOrEmpty(tableName) ? "" : tableName + ".") + "Source in (" + string.Join(",", m_SourceLock.Split('|').Select(s => SQL.SqlValue(s))) + ")";
+            string source = SQL.Clause((string.IsNullOrEmpty(tableName) ? "" : tableName + ".") + "Source in ({0})", (object)m_SourceLock.Split('|'));
             return string.IsNullOrEmpty(where) ? source : where + " AND " + source;
         }
 

@@ -101,7 +101,7 @@ namespace MelbeMex.OrderCentric
         /// </summary>
         public static string[] OrderValues(Order order, string[] cols)
         {
-            return cols.Select(c => Array.IndexOf(Order.NumericColumns, c) >= 0 ? SqlNumber(order[c]) : SQL.SqlValue(order[c])).ToArray();
+            return cols.Select(c => Array.IndexOf(Order.NumericColumns, c) >= 0 ? SQL.SqlNumber(order[c]) : SQL.SqlValue(order[c])).ToArray();
         }
 
         /// <summary>
@@ -155,7 +155,7 @@ namespace MelbeMex.OrderCentric
         public static bool IsDuplicateOrderExist(string owner, string orderNumber, string accessionNumber)
         {
             return Count(ORDERS, new string[] { "Owner" }, new string[] { SQL.SqlValue(owner) },
-                "(OrderNumber = " + SQL.SqlValue(orderNumber) + " OR AccessionNumber = " + SQL.SqlValue(accessionNumber) + ")") > 0;
+                SQL.Clause("(OrderNumber = {0} OR AccessionNumber = {1})", orderNumber, accessionNumber)) > 0;
         }
 
         public static bool InsertNewOrder(Order order)
@@ -191,7 +191,7 @@ namespace MelbeMex.OrderCentric
         public static bool OrderScheduleTimeConflict(string owner, string mrn, DateTime start, DateTime end, ref string accessions)
         {
             List<List<string>> rows = Select(ORDERS, new string[] { "AccessionNumber" }, new string[] { "Owner", "MRN" }, new string[] { SQL.SqlValue(owner), SQL.SqlValue(mrn) },
-                "SchedProcStepStartDate < " + SQL.SqlValue(end.ToString("yyyy-MM-dd HH:mm:ss")) + " AND SchedProcStepEndDate > " + SQL.SqlValue(start.ToString("yyyy-MM-dd HH:mm:ss")));
+                SQL.Clause("SchedProcStepStartDate < {0} AND SchedProcStepEndDate > {1}", end.ToString("yyyy-MM-dd HH:mm:ss"), start.ToString("yyyy-MM-dd HH:mm:ss")));
             accessions = string.Join(", ", rows.Select(r => r[0]).ToArray());
             return rows.Count > 0;
         }
@@ -251,16 +251,10 @@ namespace MelbeMex.OrderCentric
             return new string[]
             {
                 SQL.SqlValue(order.MRN), SQL.SqlValue(order.LastName), SQL.SqlValue(order.FirstName), SQL.SqlValue(order.MiddleInitial), SQL.SqlValue(order.Birthdate),
-                sex == -99 ? "NULL" : sex.ToString(), SqlNumber(order.WeightKg), SqlNumber(order.HeightCm), SQL.SqlValue(order.AltPatientID),
+                sex == -99 ? "NULL" : sex.ToString(), SQL.SqlNumber(order.WeightKg), SQL.SqlNumber(order.HeightCm), SQL.SqlValue(order.AltPatientID),
                 SQL.SqlValue(order.LastName + ", " + order.FirstName + (order.MiddleInitial == "" ? "" : ", " + order.MiddleInitial)),
                 SQL.SqlValue(order.OtherName.Replace('^', ','))
             };
-        }
-
-        internal static string SqlNumber(string value)
-        {
-            double number;
-            return double.TryParse(value, out number) ? number.ToString(System.Globalization.CultureInfo.InvariantCulture) : "NULL";
         }
 
         /// <summary>
@@ -344,11 +338,11 @@ namespace MelbeMex.OrderCentric
         /// </summary>
         public static bool AddStudy(Order order, string owner, uint status, string source)
         {
-            string[] cols = new string[] { "InstanceUID", "Owner", "MRN", "PatientKey", "AccessionNumber", "LinkedOrders", "StudyDate", "Modality", "ExamCode", "StudyDescription", "ActionStatus", "Source", "ModifiedDate" };
+            string[] cols = new string[] { "InstanceUID", "Owner", "MRN", "PatientKey", "AccessionNumber", "LinkedOrders", "StudyDate", "Modality", "ExamCode", "Description", "StatusID", "Source", "ModifiedDate" };
             string[] vals = new string[]
             {
                 SQL.SqlValue(order.StudyInstanceUID), SQL.SqlValue(owner), SQL.SqlValue(order.MRN), PatientKey(owner, order.MRN), SQL.SqlValue(order.AccessionNumber),
-                SQL.SqlValue(order.AccessionNumber), SQL.SqlValue(order.DtSchedProcStepStartDate.ToString("yyyy-MM-dd HH:mm:ss")), SQL.SqlValue(order.Modality),
+                SQL.SqlValue(order.OrderNumber), SQL.SqlValue(order.DtSchedProcStepStartDate.ToString("yyyy-MM-dd HH:mm:ss")), SQL.SqlValue(order.Modality),
                 SQL.SqlValue(order.SchedProcStepID), SQL.SqlValue(order.SchedProcStepDescription), status.ToString(), SQL.SqlValue(source),
                 SQL.SqlValue(DateTime.Now.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss.fff"))
             };
@@ -650,8 +644,8 @@ namespace MelbeMex.OrderCentric
         /// </summary>
         public static List<Order> GetScheduledOrders(string modality, DateTime date, int days, string condition)
         {
-            string where = "Modality = " + SQL.SqlValue(modality) + " AND SchedProcStepStartDate >= " + SQL.SqlValue(date.Date.ToString("yyyy-MM-dd HH:mm:ss"))
-                + " AND SchedProcStepStartDate < " + SQL.SqlValue(date.Date.AddDays(days).ToString("yyyy-MM-dd HH:mm:ss")) + (condition ?? "");
+            string where = SQL.Clause("Modality = {0} AND SchedProcStepStartDate >= {1} AND SchedProcStepStartDate < {2}",
+                modality, date.Date.ToString("yyyy-MM-dd HH:mm:ss"), date.Date.AddDays(days).ToString("yyyy-MM-dd HH:mm:ss")) + (condition ?? "");
             return Select(ORDERS, SqlColumns(Order.Columns), new string[] { "Owner" }, new string[] { SQL.SqlValue(m_Owner) }, where).Select(r => ToOrder(r)).ToList();
         }
 

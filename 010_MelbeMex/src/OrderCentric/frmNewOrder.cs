@@ -1234,7 +1234,7 @@ namespace MelbeMex.OrderCentric
                 {
                     return;
                 }
-                String condition = " AND  (" + "ORDERNUMBER <>" + SQL.SqlValue(m_noOrderVM.Order.OrderNumber) + " AND ACCESSIONNUMBER <>" + SQL.SqlValue(m_noOrderVM.Order.AccessionNumber) + ")";
+                String condition = SQL.Clause(" AND  (ORDERNUMBER <>{0} AND ACCESSIONNUMBER <>{1})", m_noOrderVM.Order.OrderNumber, m_noOrderVM.Order.AccessionNumber);
                 m_noScheduleOrderVM = new ScheduleOrderViewModel(m_noOrderVM.Order.Modality, dateOrderDate.SelectedDate.Value, 1, condition);
                 SetupScheduleOrderDayView(m_noScheduleOrderVM.Resources, m_noScheduleOrderVM.ResourceCalendars,
                     m_noScheduleOrderVM.Appointments, m_noScheduleOrderVM.TimeSlotInterval);

@@ -19,9 +19,9 @@ namespace MelbeMex.PatientStudyCentric
         {
             List<string> where = new List<string>();
             if (!string.IsNullOrEmpty(from))
-                where.Add("CreatedDate >= " + SQL.SqlValue(from));
+                where.Add(SQL.Clause("CreatedDate >= {0}", from));
             if (!string.IsNullOrEmpty(to))
-                where.Add("CreatedDate <= " + SQL.SqlValue(to));
+                where.Add(SQL.Clause("CreatedDate <= {0}", to));
             if (openOnly)
                 where.Add("Status <> 'Cleared'");
             string errMsg = string.Empty;

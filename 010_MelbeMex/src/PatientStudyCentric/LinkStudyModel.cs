@@ -60,7 +60,7 @@ namespace MelbeMex.PatientStudyCentric
 
         private string DateRange(string col)
         {
-            return col + " >= " + SQL.SqlValue(m_fromDate.ToString("yyyy-MM-dd HH:mm:ss")) + " AND " + col + " <= " + SQL.SqlValue(m_toDate.ToString("yyyy-MM-dd HH:mm:ss"));
+            return SQL.Clause(col + " >= {0} AND " + col + " <= {1}", m_fromDate.ToString("yyyy-MM-dd HH:mm:ss"), m_toDate.ToString("yyyy-MM-dd HH:mm:ss"));
         }
 
         private static DataTable CreateTable()

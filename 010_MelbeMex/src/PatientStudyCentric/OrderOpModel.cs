@@ -54,7 +54,7 @@ namespace MelbeMex.PatientStudyCentric
             DateTime from;
             string whereClause = "";
             if (DateTime.TryParse(fromDate, out from))
-                whereClause = "SchedProcStepStartDate >= " + SQL.SqlValue(from.ToString("yyyy-MM-dd HH:mm:ss"));
+                whereClause = SQL.Clause("SchedProcStepStartDate >= {0}", from.ToString("yyyy-MM-dd HH:mm:ss"));
             if (openOnly)
                 whereClause += (whereClause == "" ? "" : " AND ") + "StatusID <> 4";
 

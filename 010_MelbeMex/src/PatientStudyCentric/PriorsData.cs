@@ -23,7 +23,7 @@ namespace MelbeMex.PatientStudyCentric
             DataTable dt = PatientStudyModel.QueryStudies(
                 new string[] { "study.MRN", "study.Owner" },
                 new string[] { SQL.SqlValue(mrn), SQL.SqlValue(owner) },
-                "study.StudyKey <> " + SQL.SqlValue(studyKey), "ORDER BY study.StudyDate DESC", "");
+                SQL.Clause("study.StudyKey <> {0}", studyKey), "ORDER BY study.StudyDate DESC", "");
             if (dt == null)
                 return null;
             dt.Columns.Add("Selected", typeof(bool));
@@ -42,7 +42,7 @@ namespace MelbeMex.PatientStudyCentric
             List<string> mods = RelevantModalities(modality);
             if (mods.Count == 0)
                 return string.Empty;
-            return "Modality IN (" + string.Join(",", mods.Select(m => SQL.SqlValue(m))) + ")";
+            return SQL.Clause("Modality IN ({0})", mods);
         }
 
         /// <summary>

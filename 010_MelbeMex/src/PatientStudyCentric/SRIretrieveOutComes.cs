@@ -102,7 +102,7 @@ namespace MelbeMex.PatientStudyCentric
             var results = SQL.Select_Stmt_Ext(new string[] { examTable }, "Outcomes",
                 new string[] { "StudyDate", dbname },
                 new string[] { "MRN", "Owner" }, new string[] { SQL.SqlValue(hc.MRN), SQL.SqlValue(hc.Owner) }, " ORDER BY StudyDate DESC", "",
-                " StudyInstanceUID != " + SQL.SqlValue(hc.UID));
+                SQL.Clause(" StudyInstanceUID != {0}", hc.UID));
             if (results == null)
             {
                 return priors;

@@ -117,26 +117,33 @@ namespace MelbeMex.PatientStudyCentric
         /// </summary>
         public static List<List<string>> GetStudiesForOrder(string orderNumber, string studyInstanceUID, string owner)
         {
-            string where = "(study.LinkedOrders LIKE " + SQL.SqlValue("%" + orderNumber + "%") +
-                " OR study.InstanceUID = " + SQL.SqlValue(studyInstanceUID) + ")";
+            string where = SQL.Clause("(study.LinkedOrders LIKE {0} OR study.InstanceUID = {1})", "%" + orderNumber + "%", studyInstanceUID);
             List<List<string>> rows = SQL.Select_Stmt_Ext(new string[] { "study" }, "prdatabase", new string[] { "InstanceUID", "actionstatus", "StudyKey" },
                 new string[] { "study.Owner" }, new string[] { SQL.SqlValue(owner) }, "", "", where);
             return rows ?? new List<List<string>>();
         }
 
         /// <summary>
-        /// Sets the exam code (given quoted) of the studies whose quoted UIDs and keys are given,
-        /// for this owner.
+        /// Sets the exam code (given quoted) of the studies whose quoted UIDs and keys are given
+        /// (the same index is one study), for this owner: one statement a study, the values in the
+        /// helper's value arrays.
         /// </summary>
         public static bool UpdateExamCodes(List<string> quotedUIDs, string quotedExamCode, string owner, List<string> studyKeys, out string strErr)
         {
             strErr = string.Empty;
-            if (quotedUIDs == null || quotedUIDs.Count == 0)
-                return true;
-            string where = "Owner = " + SQL.SqlValue(owner) + " AND InstanceUID IN (" + string.Join(",", quotedUIDs) + ")";
-            if (studyKeys != null && studyKeys.Count > 0)
-                where += " AND StudyKey IN (" + string.Join(",", studyKeys.Select(k => SQL.SqlValue(k))) + ")";
-            return SQL.Update_Stmt("Study", "prdatabase", "ExamCode = " + quotedExamCode, where, out strErr);
+            for (int i = 0; quotedUIDs != null && i < quotedUIDs.Count; i++)
+            {
+                List<string> whereCols = new List<string> { "Owner", "InstanceUID" };
+                List<string> whereVals = new List<string> { SQL.SqlValue(owner), quotedUIDs[i] };
+                if (studyKeys != null && i < studyKeys.Count)
+                {
+                    whereCols.Add("StudyKey");
+                    whereVals.Add(SQL.SqlValue(studyKeys[i]));
+                }
+                if (!SQL.Update_Stmt("Study", "prdatabase", new string[] { "ExamCode" }, new string[] { quotedExamCode }, whereCols.ToArray(), whereVals.ToArray(), out strErr))
+                    return false;
+            }
+            return true;
         }
 
         /// <summary>
@@ -156,8 +163,8 @@ namespace MelbeMex.PatientStudyCentric
         public static bool UpdateStatusBySQL(StudyClass study, uint status)
         {
             string err;
-            bool ok = SQL.Update_Stmt("Study", "prdatabase", "actionstatus = " + status.ToString(),
-                "Owner = " + SQL.SqlValue(study.Owner) + " AND InstanceUID = " + SQL.SqlValue(study.UID), out err);
+            bool ok = SQL.Update_Stmt("Study", "prdatabase", new string[] { "actionstatus" }, new string[] { status.ToString() },
+                new string[] { "Owner", "InstanceUID" }, new string[] { SQL.SqlValue(study.Owner), SQL.SqlValue(study.UID) }, out err);
             if (!ok)
                 Logger.Instance.WriteToLogInformation("UpdateStatusBySQL failed: " + err);
             return ok;

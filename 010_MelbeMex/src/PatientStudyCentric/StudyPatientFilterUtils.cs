@@ -46,7 +46,7 @@ namespace MelbeMex.PatientStudyCentric
             {
                 string[] owners = (search.owner ?? "").Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
                 if (owners.Length > 0)
-                    conds.Add("study.Owner in (" + string.Join(", ", owners.Select(o => SQL.SqlValue(o))) + ")");
+                    conds.Add(SQL.Clause("study.Owner in ({0})", (object)owners));
                 addLike(conds, "study.MRN", search.MRN, false);
                 addLike(conds, "study.AccessionNumber", search.acct, false);
                 addLike(conds, "patient.LastName", search.last, false);
@@ -64,27 +64,27 @@ namespace MelbeMex.PatientStudyCentric
                 addLike(conds, "study.Remarks", search.remarks, true);
                 addLike(conds, "study.Source", search.source, true);
                 if (!string.IsNullOrEmpty(search.notes))
-                    conds.Add("(study.Notes1 LIKE " + SQL.SqlValue("%" + search.notes + "%") + " OR study.Notes2 LIKE " + SQL.SqlValue("%" + search.notes + "%") + ")");
+                    conds.Add(SQL.Clause("(study.Notes1 LIKE {0} OR study.Notes2 LIKE {0})", "%" + search.notes + "%"));
                 if (!string.IsNullOrEmpty(search.sex))
-                    conds.Add("patient.Sex = " + SQL.SqlValue(search.sex));
+                    conds.Add(SQL.Clause("patient.Sex = {0}", search.sex));
                 if (!string.IsNullOrEmpty(search.followup))
-                    conds.Add("study.FollowUp = " + SQL.SqlValue(search.followup));
+                    conds.Add(SQL.Clause("study.FollowUp = {0}", search.followup));
                 if (!string.IsNullOrEmpty(search.priority))
-                    conds.Add("study.Priority = " + SQL.SqlValue(search.priority));
+                    conds.Add(SQL.Clause("study.Priority = {0}", search.priority));
                 if (!string.IsNullOrEmpty(search.examcode))
-                    conds.Add("study.ExamCode = " + SQL.SqlValue(search.examcode));
+                    conds.Add(SQL.Clause("study.ExamCode = {0}", search.examcode));
 
                 if (!string.IsNullOrEmpty(search.DOB))
                 {
                     DateTime dob = DateTime.Parse(search.DOB, CultureInfo.InvariantCulture).Date;
-                    conds.Add("patient.Birthdate >= " + SQL.SqlValue(dbDate(dob)) + " AND patient.Birthdate < " + SQL.SqlValue(dbDate(dob.AddDays(1))));
+                    conds.Add(SQL.Clause("patient.Birthdate >= {0} AND patient.Birthdate < {1}", dbDate(dob), dbDate(dob.AddDays(1))));
                 }
                 // age in whole years: from N born on or before today N years ago, to M born after
                 // today M + 1 years ago
                 if (!string.IsNullOrEmpty(search.fromAge))
-                    conds.Add("patient.Birthdate <= " + SQL.SqlValue(dbDate(DateTime.Today.AddYears(-int.Parse(search.fromAge)))));
+                    conds.Add(SQL.Clause("patient.Birthdate <= {0}", dbDate(DateTime.Today.AddYears(-int.Parse(search.fromAge)))));
                 if (!string.IsNullOrEmpty(search.toAge))
-                    conds.Add("patient.Birthdate > " + SQL.SqlValue(dbDate(DateTime.Today.AddYears(-int.Parse(search.toAge) - 1))));
+                    conds.Add(SQL.Clause("patient.Birthdate > {0}", dbDate(DateTime.Today.AddYears(-int.Parse(search.toAge) - 1))));
 
                 // the last days and hours, or the checked date range
                 if (!string.IsNullOrEmpty(search.days) || !string.IsNullOrEmpty(search.hours))
@@ -92,12 +92,12 @@ namespace MelbeMex.PatientStudyCentric
                     int days = string.IsNullOrEmpty(search.days) ? 0 : int.Parse(search.days);
                     int hours = string.IsNullOrEmpty(search.hours) ? 0 : int.Parse(search.hours);
                     if (days != 0 || hours != 0)
-                        conds.Add("study.StudyDate >= " + SQL.SqlValue(DateTime.Now.AddDays(-days).AddHours(-hours).ToString("yyyy-MM-dd HH:mm:ss")));
+                        conds.Add(SQL.Clause("study.StudyDate >= {0}", DateTime.Now.AddDays(-days).AddHours(-hours).ToString("yyyy-MM-dd HH:mm:ss")));
                 }
                 if (search.isfromdatechecked && !string.IsNullOrEmpty(search.fromdate))
-                    conds.Add("study.StudyDate >= " + SQL.SqlValue(dbDate(DateTime.Parse(search.fromdate, CultureInfo.InvariantCulture).Date)));
+                    conds.Add(SQL.Clause("study.StudyDate >= {0}", dbDate(DateTime.Parse(search.fromdate, CultureInfo.InvariantCulture).Date)));
                 if (search.istodatechecked && !string.IsNullOrEmpty(search.todate))
-                    conds.Add("study.StudyDate < " + SQL.SqlValue(dbDate(DateTime.Parse(search.todate, CultureInfo.InvariantCulture).Date.AddDays(1))));
+                    conds.Add(SQL.Clause("study.StudyDate < {0}", dbDate(DateTime.Parse(search.todate, CultureInfo.InvariantCulture).Date.AddDays(1))));
             }
             catch (FormatException)
             {
@@ -110,18 +110,18 @@ namespace MelbeMex.PatientStudyCentric
 
             string[] modalities = (search.modality ?? "").Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
             if (modalities.Length > 0)
-                conds.Add("study.Modality in (" + string.Join(", ", modalities.Select(m => SQL.SqlValue(m))) + ")");
+                conds.Add(SQL.Clause("study.Modality in ({0})", (object)modalities));
 
             // a status is searched when its flag is "1"; all or none checked search every status
             string flags = search.status ?? "";
-            List<string> statusIDs = new List<string>();
+            List<int> statusIDs = new List<int>();
             for (int i = 0; i < m_statusCount && i < flags.Length; i++)
             {
                 if (flags[i] == '1')
-                    statusIDs.Add(((int)JalmetixDataTrans.GetStatusIDAsInt(StatusList[i])).ToString());
+                    statusIDs.Add((int)JalmetixDataTrans.GetStatusIDAsInt(StatusList[i]));
             }
             if (statusIDs.Count > 0 && statusIDs.Count < m_statusCount)
-                conds.Add("study.StatusID in (" + string.Join(", ", statusIDs) + ")");
+                conds.Add(SQL.Clause("study.StatusID in ({0})", statusIDs));
 
             if (conds.Count > 0)
                 where.Append(string.Join(" AND ", conds));
@@ -132,7 +132,7 @@ namespace MelbeMex.PatientStudyCentric
         {
             if (string.IsNullOrEmpty(value))
                 return;
-            conds.Add(col + " LIKE " + SQL.SqlValue((contains ? "%" : "") + value + "%"));
+            conds.Add(SQL.Clause(col + " LIKE {0}", (contains ? "%" : "") + value + "%"));
         }
 
         private static string dbDate(DateTime date)

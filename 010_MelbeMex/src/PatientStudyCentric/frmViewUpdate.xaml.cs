@@ -571,7 +571,7 @@ namespace MelbeMex.PatientStudyCentric
 
             string from = m_ViewUpdate.StudyDateTime.Date.AddDays(days).ToString("yyyy-MM-dd HH:mm:ss");
             List<List<string>> rows = SQL.Select_Stmt_Ext(new string[] { "patient", "study" }, "prdatabase", dbCols, new string[] { "patient.PatientKey", "study.Owner" },
-                new string[] { "study.PatientKey", SQL.SqlValue(m_ViewUpdate.Owner) }, "ORDER BY study.StudyDate DESC", "", "study.StudyDate >= " + SQL.SqlValue(from));
+                new string[] { "study.PatientKey", SQL.SqlValue(m_ViewUpdate.Owner) }, "ORDER BY study.StudyDate DESC", "", SQL.Clause("study.StudyDate >= {0}", from));
             if (rows != null)
             {
                 foreach (List<string> row in rows)

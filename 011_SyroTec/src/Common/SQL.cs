@@ -524,6 +524,36 @@ namespace SyroTec.Common
             return "'" + Quote(value) + "'";
         }
 
+        /// <summary>
+        /// A number for an unquoted column, written invariant ("72,5" typed in a German culture
+        /// goes in as 72.5); NULL when the text is no number.
+        /// </summary>
+        public static string SqlNumber(string value)
+        {
+            double number;
+            return double.TryParse(value, out number) ? number.ToString(System.Globalization.CultureInfo.InvariantCulture) : "NULL";
+        }
+
+        /// <summary>
+        /// A clause the value arrays can't express (ranges, IN, LIKE, OR) with its values kept
+        /// apart from its text: each {0}, {1}, ... takes its value through SqlValue (text) or
+        /// SqlNumber (numbers); a list of values goes in comma separated, for IN (an array that is
+        /// the only value is passed as (object)array).
+        /// </summary>
+        public static string Clause(string clause, params object[] values)
+        {
+            return string.Format(clause, values.Select(v => (object)SqlLiteral(v)).ToArray());
+        }
+
+        private static string SqlLiteral(object value)
+        {
+            if (value == null || value is string)
+                return SqlValue((string)value);
+            if (value is System.Collections.IEnumerable)
+                return string.Join(", ", ((System.Collections.IEnumerable)value).Cast<object>().Select(SqlLiteral));
+            return SqlNumber(Convert.ToString(value));
+        }
+
         #endregion "CommonFunctions"
 
         public static string OwnerString(string TableName, string passedowner, string field, List<string> ownersList = null)
@@ -551,8 +581,7 @@ namespace SyroTec.Common
                             }
                         }
                     }
-                    // With every owner filtered out, the list holds only '', which matches no owner.
-                    strbWhere.Append((strbIn.Length > 0 ? strbIn.ToString(0, strbIn.Length - 1) : Functions.AddQuote(String.Empty)) + ")");
+                    strbWhere.Append(strbIn.ToString().Substring(0, strbIn.ToString().Length - 1) + ")");
                 }
                 else
                 {

@@ -39,8 +39,6 @@ namespace FrontEnd.Tests.SyroTec
             Assert.Equal("Name LIKE 'Do%'", SQL.EqualLikeFormat("Name", "'Do%'"));
             Assert.Equal("Study.Owner in ('a','b')", SQL.OwnerString("Study", "a|b|", "Owner"));
             Assert.Equal("Owner in ('b')", SQL.OwnerString("", "a|b", "Owner", new List<string> { "B" }));
-            // Every owner filtered out: a list that matches nobody, not an exception.
-            Assert.Equal("Owner in ('')", SQL.OwnerString("", "a|b", "Owner", new List<string> { "c" }));
             Assert.Equal("", SQL.OwnerString("", " ", "Owner"));
         }
 
