@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
@@ -7,21 +6,11 @@ using System.Text;
 namespace FenviBex.Common
 {
     /// <summary>
-    /// Small helpers of the uploader: temp path, message texts, date display, CD drive, emptying
+    /// Small helpers of the uploader: temp path, messages, date display, CD drive, emptying
     /// a folder.
     /// </summary>
     public static class Functions
     {
-        private static readonly Dictionary<int, string> messages = new Dictionary<int, string>
-        {
-            { 4, "Server" },
-            { 11, "User name" },
-            { 12, "Password" },
-            { 17, "{0} is required." },
-            { 18, "Sign in failed. Check the server, user name and password." },
-            { 25, "Caps Lock is on." },
-        };
-
         private static readonly string[] dateFormats = { "MM/dd/yyyy", "dd/MM/yyyy", "yyyy-MM-dd", "dd.MM.yyyy" };
 
         private static readonly string[] timeFormats = { "", "HH:mm", "hh:mm tt", "HH:mm:ss" };
@@ -35,10 +24,10 @@ namespace FenviBex.Common
             return path;
         }
 
+        // The program's loaded message of that number (011's lookup: the number when none holds it).
         public static string GetString(int id)
         {
-            string text;
-            return messages.TryGetValue(id, out text) ? text : string.Empty;
+            return SyroTec.Common.Functions.GetString(id);
         }
 
         // Shows a date/time text in the chosen date and time formats; text that is no date

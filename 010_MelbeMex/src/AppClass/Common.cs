@@ -260,13 +260,13 @@ namespace MelbeMex.AppClass
         public static string ValidatePasswords(bool enforceStrong, string oldPassword, string newPassword, string newPasswordRepeated)
         {
             if (string.IsNullOrEmpty(newPassword))
-                return "The new password is required.";
+                return GetString("resPasswordBlank");
             if (newPassword != newPasswordRepeated)
-                return "The new passwords do not match.";
+                return GetString("resPasswordMismatch");
             if (oldPassword != null && oldPassword == newPassword)
-                return "The new password must differ from the old one.";
+                return GetString("resPasswordSameAsOld");
             if (enforceStrong && (newPassword.Length < 8 || !newPassword.Any(char.IsUpper) || !newPassword.Any(char.IsLower) || !newPassword.Any(char.IsDigit) || newPassword.All(char.IsLetterOrDigit)))
-                return "The password must have at least 8 characters, with upper and lower case letters, a digit and a symbol.";
+                return GetString("resPasswordNotStrong");
             return string.Empty;
         }
 
