@@ -175,6 +175,20 @@ namespace MelbeMex
             set
             {
                 m_selectedserver = value;
+                // A saved server fills the fields the login and the server setup read from its
+                // entry, desc;host;port;user;view[;imgStreamHost].
+                string entry;
+                if (value != null && m_serverinfo != null && m_serverinfo.TryGetValue(value, out entry))
+                {
+                    string[] infos = entry.Split(new char[] { ';' }, 6);
+                    int view;
+                    serverdesc = value;
+                    host = infos.Length > 1 ? infos[1] : string.Empty;
+                    port = infos.Length > 2 ? infos[2] : string.Empty;
+                    username = infos.Length > 3 ? infos[3] : string.Empty;
+                    DefaultViewIndex = infos.Length > 4 && int.TryParse(infos[4], out view) ? view : 0;
+                    imageStreamHost = infos.Length > 5 ? infos[5] : string.Empty;
+                }
                 this.OnPropertyChanged("selectedserver");
             }
         }

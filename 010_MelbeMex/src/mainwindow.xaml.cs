@@ -425,7 +425,7 @@ namespace MelbeMex
                 {
                     bool IsSetTopmost = false;
 
-                    frmDialog fd = new frmDialog(SyroTec.Common.Functions.GetString("resDashboardRunSameUser"), "", false, true, false, "OK", "", "Debug");
+                    frmDialog fd = new frmDialog(SyroTec.Common.Functions.GetString("resDashboardRunSameUser"), "", false, IsSetTopmost, false, "OK", "", "Debug");
                     fd.ShowDialog();
                     if (fd.IsOK)
                     {

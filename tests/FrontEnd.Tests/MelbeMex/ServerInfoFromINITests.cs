@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using MelbeMex;
 using MelbeMex.AppClass;
 using SyroTec.Settings;
 using SyroTec.Utils;
@@ -47,6 +48,22 @@ namespace FrontEnd.Tests.MelbeMex
             ReadWriteINIfile.DeleteSectionValue("Power List", "Server1", ini);
             ServerInfoFromINI.RefreshServersInfo();
             Assert.Equal(new[] { "Main", "Lab" }, settings.ServerItems);
+        }
+
+        [Fact]
+        public void ChoosingASavedServerFillsTheLoginFields()
+        {
+            string ini = NewSettingsFolder();
+            File.WriteAllText(ini, "[Power List]\r\nServer0=Main;pacs1.example;8080;jdoe;1\r\nServer1=Lab;lab.host;9000;amy;0;ishost;9001\r\n");
+
+            Login login = new Login(ini);
+            login.selectedserver = "Main";
+            Assert.Equal(new object[] { "Main", "pacs1.example", "8080", "jdoe", 1, "" },
+                new object[] { login.serverdesc, login.host, login.port, login.username, login.DefaultViewIndex, login.imageStreamHost });
+            // The image-stream host keeps its own ';'.
+            login.selectedserver = "Lab";
+            Assert.Equal(new object[] { "Lab", "lab.host", "9000", "amy", 0, "ishost;9001" },
+                new object[] { login.serverdesc, login.host, login.port, login.username, login.DefaultViewIndex, login.imageStreamHost });
         }
 
         [Fact]
