@@ -88,10 +88,17 @@ namespace MelbeMex.PatientStudyCentric
             SaveShortCutsInLayout();
             m_isSwitchOtherView = true;
             DisableBGThreads();
-            OrderCentric.OrderView pOrderView = new OrderCentric.OrderView();
-            Application.Current.MainWindow = pOrderView;
-            pOrderView.Show();
-            this.Close();
+            SwitchTo(this, new OrderCentric.OrderView());
+        }
+
+        /// <summary>
+        /// Puts the next window (the other list or the login window) in place of the list window.
+        /// </summary>
+        internal static void SwitchTo(Window window, Window next)
+        {
+            Application.Current.MainWindow = next;
+            next.Show();
+            window.Close();
         }
 
         /// <summary>
@@ -126,22 +133,32 @@ namespace MelbeMex.PatientStudyCentric
             if (!noSave)
                 SaveShortCutsInLayout();
             m_LogOff = true;
-            Settings.settings.InLogout = true;
-            try
+            LogOut(() =>
             {
                 CloseOpenedReadingPanelByMailSlot("");
                 DisableBGThreads();
-                // uploads the profile first when set to, then logs both handles out
+            });
+            SwitchTo(this, new MainWindow(server, false, false));
+        }
+
+        /// <summary>
+        /// Log off of the study list and the order list (and closing the order list): after the
+        /// window's own work stops, removes this dashboard's sign-in record, uploads the profile
+        /// first when set to, then logs both handles out.
+        /// </summary>
+        internal static void LogOut(Action stop)
+        {
+            Settings.settings.InLogout = true;
+            try
+            {
+                stop?.Invoke();
+                ServerInfoFromINI.SignOut();
                 AppClass.Common.ClearLicenseHandle(AppClass.PCLayoutINI.GeneralSetting.Instance.bAutoUploadProfile, true);
             }
             finally
             {
                 Settings.settings.InLogout = false;
             }
-            MainWindow login = new MainWindow(server, false, false);
-            Application.Current.MainWindow = login;
-            login.Show();
-            this.Close();
         }
 
         private void LaunchAlertForm()
