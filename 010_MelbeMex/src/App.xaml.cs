@@ -321,7 +321,7 @@ namespace MelbeMex
 						bMinimizeModuleSent = true;
 						{
 							string mRN = clf.activeModule.getMRN();
-							if (!string.IsNullOrEmpty(mRN) && !string.Equals(mRN, "sciblank", StringComparison.OrdinalIgnoreCase))
+							if (!string.IsNullOrEmpty(mRN))
 							{
 								SendStudyToExistingDashboard(mRN, clf.activeCommand);
 							}
@@ -492,6 +492,13 @@ namespace MelbeMex
 					{
 						Current.Shutdown(-1);
 					});
+					return;
+				}
+				// A study key that matches no study opens no window.
+				if (OneStudy == null && clf.activeModule is StudyKeyCommandModule)
+				{
+					Console.Error.WriteLine("Command line error " + clf.commandErrors.ToString() + " : " + clf.activeCommand.ToString());
+					Current.Shutdown();
 					return;
 				}
 				if (clf.activeCommand == CommandModule.makemedia)
@@ -688,7 +695,7 @@ namespace MelbeMex
 				SendToDashboardMailSlot(owner + "|" + accnoORmrn + "|gotoreportingMIN");
 				return;
 			}
-			if (activeCommand == CommandModule.list)
+			if (activeCommand == CommandModule.list || activeCommand == CommandModule.listandminimize)
 			{
 				SendToDashboardMailSlot(owner + "|" + accnoORmrn + "|gotoLIST_M_O");
 				return;
