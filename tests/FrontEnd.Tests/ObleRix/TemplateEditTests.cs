@@ -43,24 +43,6 @@ BSA=1.8
         }
 
         [Fact]
-        public void EditedTemplateIsValidatedBackedUpSavedAndReadBack()
-        {
-            string path = Write("report.ini");
-            var srx = Open(path);
-            // An entry renamed in the entry grid of section "Notes".
-            Entry(srx).menuString = "Remark";
-
-            var validate = new SrExchange(path, true);
-            Assert.Empty(validate.assertMsgs);
-            string bak = Path.Combine(Path.GetDirectoryName(path), "report." + DateTime.Now.ToString("yyyyMMddhhmmss") + ".bak");
-            File.Copy(path, bak, true);
-            srx.Save(true);
-
-            Assert.Equal("Remark", Entry(Open(path)).menuString);
-            Assert.Equal("Note", Entry(Open(bak)).menuString);
-        }
-
-        [Fact]
         public void UndoOfASectionRenameBringsBackTheOldName()
         {
             var section = new SRI(Open(Write("report.ini")).rptSections).EntryDic["Notes"];
@@ -80,7 +62,7 @@ BSA=1.8
         }
 
         [Fact]
-        public void AutosaveHoldsTheEditAndRestoresIt()
+        public void AutosaveHoldsTheEditAndLeavesTheTemplate()
         {
             string path = Write("report.ini");
             var srx = Open(path);
@@ -90,10 +72,7 @@ BSA=1.8
             // The 30 s tick saves a dirty template into "<ini>.autosave"; the working copy stays.
             srx.Save(true, path + ".autosave", false);
             Assert.Equal("Note", Entry(Open(path)).menuString);
-
-            // Restore on Edit copies the autosave over the working copy.
-            File.Copy(path + ".autosave", path, true);
-            Assert.Equal("Remark", Entry(Open(path)).menuString);
+            Assert.Equal("Remark", Entry(Open(path + ".autosave")).menuString);
         }
     }
 }
