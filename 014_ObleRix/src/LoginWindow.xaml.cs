@@ -319,8 +319,10 @@ namespace ObleRix
             ReadWriteINIfile.SaveSectionValue(SrDesigner, LOGIN, usernameandurl, m_INIpath);
 
             onHelpSuccess = OnHelpSuccess;
-            // Reset before each launch; only OnHelpSuccess sets it back to true.
+            // Reset before each launch; only OnHelpSuccess sets it back to true, when the server's
+            // help answers (checked in the background, as the main program does).
             Picom.settings.IsHelpSupported = false;
+            DiscoverServerSupportedFeatures.EnableHelpCheckServer(signin.ServerIP, Picom.settings.HelpURL, Picom.settings.HelpURLChecking, onHelpSuccess);
 
             // Check Source lock
             string sources = string.Empty;

@@ -67,10 +67,11 @@ namespace ObleRix
         private void Read(string iniFile)
         {
             ReadWriteINIfile.Clear();
+            Dictionary<string, List<KeyValuePair<string, string>>> lines = ReadLines(iniFile);
             List<string> facilities = new List<string> { General };
-            facilities.AddRange(ReadKeys("Facilities", iniFile).Where(f => !string.IsNullOrEmpty(f) && f != General));
+            facilities.AddRange(ReadSectionLines("Facilities", lines).Select(l => l.Key).Where(f => !string.IsNullOrEmpty(f) && f != General));
 
-            List<string> types = ReadSectionLines("ReportType", iniFile).Select(l => l.Value).Where(t => !string.IsNullOrEmpty(t)).ToList();
+            List<string> types = ReadSectionLines("ReportType", lines).Select(l => l.Value).Where(t => !string.IsNullOrEmpty(t)).ToList();
 
             foreach (string facility in facilities)
             {
@@ -79,7 +80,7 @@ namespace ObleRix
                 {
                     string section = facility == General ? type : facility + "^" + type;
                     SRIScript script = new SRIScript { section = type };
-                    foreach (KeyValuePair<string, string> line in ReadSectionLines(section, iniFile))
+                    foreach (KeyValuePair<string, string> line in ReadSectionLines(section, lines))
                     {
                         if (string.IsNullOrEmpty(line.Value))
                             continue;
@@ -123,20 +124,57 @@ namespace ObleRix
                 facScript.srTypes.Add(script);
         }
 
-        private static IEnumerable<string> ReadKeys(string section, string iniFile)
+        private static IEnumerable<KeyValuePair<string, string>> ReadSectionLines(string section, Dictionary<string, List<KeyValuePair<string, string>>> lines)
         {
-            return ReadSectionLines(section, iniFile).Select(l => l.Key);
+            List<KeyValuePair<string, string>> sectionLines;
+            return lines.TryGetValue(section, out sectionLines) ? sectionLines : new List<KeyValuePair<string, string>>();
         }
 
-        private static IEnumerable<KeyValuePair<string, string>> ReadSectionLines(string section, string iniFile)
+        /// <summary>
+        /// The list's lines by section, each split at its first '=' only: a description keeps a
+        /// '#' or "//", which the INI reader would cut off as a remark. Blank lines and comment
+        /// lines (';' or '#' first) are skipped.
+        /// </summary>
+        private static Dictionary<string, List<KeyValuePair<string, string>>> ReadLines(string iniFile)
         {
-            foreach (string line in ReadWriteINIfile.ReadSection(section, iniFile))
+            Dictionary<string, List<KeyValuePair<string, string>>> lines = new Dictionary<string, List<KeyValuePair<string, string>>>(StringComparer.InvariantCultureIgnoreCase);
+            List<KeyValuePair<string, string>> sectionLines = new List<KeyValuePair<string, string>>();
+            foreach (string text in File.Exists(iniFile) ? File.ReadAllLines(iniFile) : new string[0])
             {
+                string line = text.Trim();
+                if (line.Length == 0 || line.StartsWith(";") || line.StartsWith("#"))
+                    continue;
+                if (line.StartsWith("[") && line.Contains("]"))
+                {
+                    string section = line.Substring(1, line.IndexOf(']') - 1);
+                    if (!lines.TryGetValue(section, out sectionLines))
+                        lines[section] = sectionLines = new List<KeyValuePair<string, string>>();
+                    continue;
+                }
                 int idx = line.IndexOf('=');
                 if (idx < 0)
-                    yield return new KeyValuePair<string, string>(line.Trim(), string.Empty);
+                    sectionLines.Add(new KeyValuePair<string, string>(line, string.Empty));
                 else
-                    yield return new KeyValuePair<string, string>(line.Substring(0, idx).Trim(), line.Substring(idx + 1).Trim());
+                    sectionLines.Add(new KeyValuePair<string, string>(line.Substring(0, idx).Trim(), line.Substring(idx + 1).Trim()));
+            }
+            return lines;
+        }
+
+        /// <summary>
+        /// After a reorder the list file is written anew, each report type's templates numbered
+        /// from 001 in list order (SRIselectionPage.SaveToString): the listed templates take those
+        /// keys, and the report type they were dropped into, so a later save of one of them
+        /// writes its own line.
+        /// </summary>
+        public void SetKeysInListOrder()
+        {
+            foreach (SRIScript script in ListScripts.SelectMany(f => f.srTypes))
+            {
+                for (int i = 0; i < script._inicontents.Count; i++)
+                {
+                    script._inicontents[i].key = string.Format("{0:D3}", i + 1);
+                    script._inicontents[i].section = script.section;
+                }
             }
         }
 

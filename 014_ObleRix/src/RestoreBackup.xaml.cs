@@ -10,17 +10,17 @@ using SyroTec.Utils;
 namespace ObleRix
 {
     /// <summary>
-    /// Lists the template's backups on the server ("name.yyyyMMddhhmmss.bak", newest first) and
-    /// returns the one picked, without its ".bak", in SelectedFile.
+    /// Lists the template's backups in its server folder ("name.yyyyMMddHHmmss.bak", newest first)
+    /// and returns the one picked, without its ".bak", in SelectedFile.
     /// </summary>
     public partial class RestoreBackup : Window
     {
         public string SelectedFile { get; private set; }
 
-        public RestoreBackup(string pattern)
+        public RestoreBackup(string pattern, string folder)
         {
             InitializeComponent();
-            lbBackups.ItemsSource = GetFilesFromServer(pattern).OrderByDescending(f => f).ToList();
+            lbBackups.ItemsSource = GetFilesFromServer(pattern, folder).OrderByDescending(f => f).ToList();
         }
 
         private void btnRestore_Click(object sender, RoutedEventArgs e)
@@ -38,11 +38,11 @@ namespace ObleRix
         }
 
         /// <summary>
-        /// Names of the files in the owner's template folder on the server that match a pattern
-        /// such as "report.*.bak" or "*.jpg"; an empty list when there are none or the server
-        /// can't be asked.
+        /// Names of the files in a template folder on the server (the owner's when none is given)
+        /// that match a pattern such as "report.*.bak" or "*.jpg"; an empty list when there are
+        /// none or the server can't be asked.
         /// </summary>
-        public static List<string> GetFilesFromServer(string pattern)
+        public static List<string> GetFilesFromServer(string pattern, string folder = null)
         {
             List<string> files = new List<string>();
             string extension = Path.GetExtension(pattern).TrimStart('.');
@@ -51,7 +51,7 @@ namespace ObleRix
             {
                 byte[] buffer = new byte[64 * 1024];
                 int count = 0;
-                if (JalmetixQRC.ExternFunctions.pqr_ListFilesFromProfileOrVirtualFolder(settings.Hhandle.GetHandle, GetSetSettingfile.PicomSRIvirtualFolder, settings.OWNER, extension, 1000, ref count, buffer, buffer.Length) < 0)
+                if (JalmetixQRC.ExternFunctions.pqr_ListFilesFromProfileOrVirtualFolder(settings.Hhandle.GetHandle, GetSetSettingfile.PicomSRIvirtualFolder, folder ?? settings.OWNER, extension, 1000, ref count, buffer, buffer.Length) < 0)
                     return files;
                 // The names come back one after another, each ended by a NUL (or split by '|').
                 string names = JalmetixQRC.ConvertBytesToString(buffer);

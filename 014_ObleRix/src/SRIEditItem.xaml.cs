@@ -1,13 +1,14 @@
 using System.Linq;
 using System.Windows;
+using SyroTec.Common;
 using SRExchange;
 
 namespace ObleRix
 {
     /// <summary>
-    /// The item editor of one entry: the macro ([Macro_STRING]) its list items come from, kept in
-    /// the entry as "$name$". The macros themselves are edited in SRIMacroEdit, opened with this
-    /// window as owner.
+    /// The item editor of one entry: its name and the macro ([Macro_STRING]) its list items come
+    /// from, kept in the entry as "$name$". The macros themselves are edited in SRIMacroEdit,
+    /// opened with this window as owner. Opened on a group, OK adds the entry to it.
     /// </summary>
     public partial class SRIEditItem : Window
     {
@@ -15,14 +16,32 @@ namespace ObleRix
 
         private RptEntry entry;
 
+        private RptGroup group;
+
         private SrExchange srExch;
+
+        /// <summary>
+        /// Set when OK saved the entry.
+        /// </summary>
+        public bool isSaved = false;
 
         public SRIEditItem(RptEntry entry, SrExchange srExch)
         {
             InitializeComponent();
             this.entry = entry;
             this.srExch = srExch;
-            lblEntry.Content = entry.menuString;
+            txtEntry.Text = entry.menuString;
+            LoadMacros();
+        }
+
+        /// <summary>
+        /// A new entry of the group, a check box entry as 016 adds them.
+        /// </summary>
+        public SRIEditItem(RptGroup group, SrExchange srExch)
+        {
+            InitializeComponent();
+            this.group = group;
+            this.srExch = srExch;
             LoadMacros();
         }
 
@@ -34,7 +53,7 @@ namespace ObleRix
             {
                 comboMacroStr.Items.Add(str);
             }
-            string current = entry._listItems;
+            string current = entry?._listItems;
             if (!string.IsNullOrEmpty(current) && current.StartsWith("$") && current.EndsWith("$") && current.Length > 1)
                 current = current.Trim('$');
             else
@@ -55,6 +74,15 @@ namespace ObleRix
 
         private void btnsave_Click(object sender, RoutedEventArgs e)
         {
+            if (string.IsNullOrWhiteSpace(txtEntry.Text))
+            {
+                MessageBox.Show(string.Format(Functions.GetString(17), "Entry"));
+                return;
+            }
+            if (entry == null)
+                entry = group.AddEntry(RptEntry.EntryType.BRM);
+            if (entry.menuString != txtEntry.Text)
+                entry.menuString = txtEntry.Text;
             string macro = comboMacroStr.SelectedItem as string;
             string listItems = string.IsNullOrEmpty(macro) ? null : "$" + macro + "$";
             if (listItems != entry._listItems)
@@ -63,6 +91,7 @@ namespace ObleRix
                 entry._listItemsCache = null;
                 entry.RaiseEvent("listItems");
             }
+            isSaved = true;
             Close();
         }
 

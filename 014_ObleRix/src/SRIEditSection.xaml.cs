@@ -113,8 +113,13 @@ namespace ObleRix
         // Check section not empty. close when clicked save button.
         private void btnsave_Click(object sender, RoutedEventArgs e)
         {
-            // A caret in either the name or the title keeps the dialog open and leaves every
-            // property unchanged.
+            // An empty name, or a caret in either the name or the title, keeps the dialog open
+            // and leaves every property unchanged.
+            if (string.IsNullOrWhiteSpace(txtsection.Text))
+            {
+                System.Windows.MessageBox.Show(string.Format(SyroTec.Common.Functions.GetString(17), lablename.TrimEnd(':')));
+                return;
+            }
             if (txtsection.Text.Contains("^") || txtTitle.Text.Contains("^"))
             {
                 System.Windows.MessageBox.Show("Label or Value cannot be ^ !");

@@ -66,6 +66,8 @@ namespace ObleRix
             : this()
         {
             srExch = _srexch;
+            // The undo records belong to one template: one opened or restored starts with none.
+            UndoManager.Instance.Clear();
 
             // The preset toggle is hidden and presets are switched on, so entry presets are always
             // active in this designer.
@@ -98,7 +100,7 @@ namespace ObleRix
             this.setSections();
             // The Restore button appears only when the server holds backups named
             // "<template>.*.bak", the pattern CreateBackupFile writes.
-            List<string> backupFile = RestoreBackup.GetFilesFromServer(Path.GetFileNameWithoutExtension(sini.inifile) + ".*.bak");
+            List<string> backupFile = RestoreBackup.GetFilesFromServer(Path.GetFileNameWithoutExtension(sini.inifile) + ".*.bak", BackupFolder);
 
             tbrRestore.Visibility = backupFile != null && backupFile.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
             btnHelp.Visibility = settings.IsHelpSupported ? Visibility.Visible : Visibility.Collapsed;
@@ -371,17 +373,19 @@ namespace ObleRix
             {
                 dirty=true;
 
-                // The section itself does not count as a duplicate, so an unchanged name passes.
-                if (srExch.rptSections.Where(x => x != section && x.menuString.Equals(editsec.sectionname)).FirstOrDefault() != null)        // Check duplicate section
-                {
-                    frmDialog instance = new frmDialog("Section " + editsec.sectionname + " already existed.",
-                                                                   "", false, false, false, "OK", "", "");
-                    instance.ShowDialog();
-                    return;
-                }
+                // When the optional flag changed, the duplicate-name check is skipped. It runs
+                // only when the flag is unchanged; the section itself does not count as a
+                // duplicate, so an unchanged name passes.
                 if (section.optional != editsec.optional)
                 {
                     section.optional = editsec.optional;
+                }
+                else if (srExch.rptSections.Where(x => x != section && x.menuString.Equals(editsec.sectionname)).FirstOrDefault() != null)        // Check duplicate section
+                {
+                    frmDialog instance = new frmDialog("Section " + section.menuString + " already existed.",
+                                                                   "", false, false, false, "OK", "", "");
+                    instance.ShowDialog();
+                    return;
                 }
 
                 if (!String.Equals(section.menuString , editsec.sectionname ))
@@ -820,9 +824,9 @@ namespace ObleRix
 
         private void CreateBackupFile()
         {
-            // For report.ini this gives report.<yyyyMMdd><hhmmss>.bak, using the 12-hour hh field.
+            // For report.ini this gives report.<yyyyMMdd><HHmmss>.bak, using the 24-hour HH field.
             // It matches the report.*.bak pattern that the Restore list searches.
-            string bakFile = Path.GetFileNameWithoutExtension(sini.inifile) + "." + DateTime.Now.ToString("yyyyMMddhhmmss") + ".bak";
+            string bakFile = Path.GetFileNameWithoutExtension(sini.inifile) + "." + DateTime.Now.ToString("yyyyMMddHHmmss") + ".bak";
             try
             {
                 File.Copy(settings.TEMPPATH + sini.inifile, settings.TEMPPATH + bakFile, true);
@@ -839,9 +843,18 @@ namespace ObleRix
             catch { }
         }
 
+        /// <summary>
+        /// The server folder CreateBackupFile uploads the backups to: OWNER, or OWNER\facility for
+        /// a facility other than "General".
+        /// </summary>
+        private string BackupFolder
+        {
+            get { return !string.IsNullOrEmpty(sini.facility) && sini.facility != "General" ? settings.OWNER + "\\" + sini.facility : settings.OWNER; }
+        }
+
         public void btnRestoreSRI_click(object sender, RoutedEventArgs e)
         {
-            RestoreBackup restoreBackupWindow = new RestoreBackup(Path.GetFileNameWithoutExtension(sini.inifile) + ".*.bak");
+            RestoreBackup restoreBackupWindow = new RestoreBackup(Path.GetFileNameWithoutExtension(sini.inifile) + ".*.bak", BackupFolder);
             restoreBackupWindow.ShowDialog();
             if (!string.IsNullOrEmpty(restoreBackupWindow.SelectedFile))
             {

@@ -298,6 +298,7 @@ namespace ObleRix
             // The snapshot is taken before SaveToString so that the file holds the current order
             // and a later Cancel returns to it.
             listSave = SRIscripts.SaveCopy();
+            SRIscripts.SetKeysInListOrder();
 
             string savedata = SaveToString();
             try
@@ -363,15 +364,15 @@ namespace ObleRix
 
             foreach (var scriptlist in SRIscripts.ListScripts)
             {
-                // Templates are matched by section name and file name in each facility in turn.
-                // The loop stops at the first facility that holds both.
-                var typelist = scriptlist.srTypes.FirstOrDefault(t => { return t.section == sini.section; });
+                // The chosen template itself is looked for in each facility in turn, so a file of
+                // the same name and type in another facility stays.
+                var typelist = scriptlist.srTypes.FirstOrDefault(t => { return t.inicontents.Contains(sini); });
                 if (typelist == null)
                 {
                     continue;
                 }
 
-                var scriptini = typelist.inicontents.FirstOrDefault(s => { return s.inifile == sini.inifile; });
+                var scriptini = typelist.inicontents.FirstOrDefault(s => { return s == sini; });
                 if (scriptini == null)
                 {
                     continue;

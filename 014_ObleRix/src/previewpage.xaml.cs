@@ -131,6 +131,17 @@ namespace ObleRix
             string sectionid;
             if (rpt == null || !rptsecLookup.TryGetValue(rpt, out sectionid))
                 return;
+            // Gestational age and priors are drawn again by their own wrappers.
+            if (rpt.secType == RptSection.SectType.ga)
+            {
+                PrintGestationAgeWrapper(sectionid);
+                return;
+            }
+            if (rpt.secType == RptSection.SectType.priors)
+            {
+                PrintPriorsWrapper(sectionid);
+                return;
+            }
             StringBuilder sb = new StringBuilder();
             foreach (KeyValuePair<Report, string> kv in rptsecLookup.Where(kv => kv.Value == sectionid))
             {

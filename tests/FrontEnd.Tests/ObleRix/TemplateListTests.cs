@@ -19,7 +19,7 @@ North
 
 [Echo]
 001=echo_adult.ini|Adult Echo
-002=echo_stress.ini|Stress Echo
+002=echo_stress.ini|Stress Echo #2 // treadmill
 
 [Vascular]
 001=carotid.ini|Carotid
@@ -46,6 +46,8 @@ North
             var general = list.ListScripts[0];
             Assert.Equal(new[] { "Echo", "Vascular" }, general.srTypes.Select(t => t.section));
             Assert.Equal(new[] { "echo_adult.ini", "echo_stress.ini" }, general.srTypes[0].inicontents.Select(s => s.inifile));
+            // Read whole: an INI reader would take "#2 ..." for a remark.
+            Assert.Equal("Stress Echo #2 // treadmill", general.srTypes[0].inicontents[1].description);
             var north = list.ListScripts[1].srTypes.Single().inicontents.Single();
             Assert.Equal("North Echo", north.description);
             Assert.Equal("North", north.facility);
@@ -68,6 +70,28 @@ North
             Assert.Equal(new[] { "echo_stress.ini", "echo_adult.ini" }, saved[0].srTypes[0]._inicontents.Select(s => s.inifile));
             Assert.Same(saved[0].srTypes[0], saved[0].srTypes[0]._inicontents[0]._parent);
             Assert.Equal(new[] { "echo_adult.ini", "echo_stress.ini" }, echo.inicontents.Select(s => s.inifile));
+        }
+
+        [Fact]
+        public void KeysFollowTheListOrderAfterAReorder()
+        {
+            var list = new ReadSRIScript(Write(Scripts));
+            var echo = list.ListScripts[0].srTypes[0];
+            var vascular = list.ListScripts[0].srTypes[1];
+            var stress = echo.inicontents[1];
+
+            // Stress Echo dropped first, Adult Echo dropped into Vascular, then the list is saved:
+            // its file numbers each type's lines from 001.
+            echo.inicontents.Move(1, 0);
+            var adult = echo.inicontents[1];
+            echo.inicontents.Remove(adult);
+            vascular.inicontents.Add(adult);
+            list.SetKeysInListOrder();
+
+            Assert.Equal("001", stress.key);
+            Assert.Equal("002", adult.key);
+            Assert.Equal("Vascular", adult.section);
+            Assert.Equal("001", list.ListScripts[1].srTypes[0].inicontents[0].key);
         }
     }
 }

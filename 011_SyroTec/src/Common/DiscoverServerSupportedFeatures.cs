@@ -3,7 +3,7 @@ using System.Net;
 using System.Threading.Tasks;
 using SyroTec;
 
-namespace MelbeMex
+namespace SyroTec.Common
 {
     /// <summary>
     /// What the server offers beside the imaging service, found at login: the web help. Help is on
