@@ -38,9 +38,9 @@ namespace DalsaTro
                 bCancel = true;
             }
             if (bCancel)
-                MessageBox.Show("The DICOM listener could not be started.", "DICOM Listener", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(SyroTec.Common.Functions.GetString("resDicomListenerErr"), Title, MessageBoxButton.OK, MessageBoxImage.Warning);
             else
-                txtStatus.Text = "Listening as " + ServerAE + " on port 104";
+                txtStatus.Text = ServerAE + " : 104";
         }
 
         private bool Received(Structs.DTXINFO info)

@@ -44,7 +44,7 @@ namespace MelbeMex.PatientStudyCentric
             }
             else
             {
-                new frmDialog("Saving the review failed: " + strError).ShowDialog();
+                new frmDialog(String.Format(Functions.GetString("resUpdTblEr"), "Study") + strError).ShowDialog();
             }
         }
 

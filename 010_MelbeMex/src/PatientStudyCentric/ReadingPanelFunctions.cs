@@ -84,7 +84,7 @@ namespace MelbeMex.PatientStudyCentric
         public static void ContinueWithUnread(string uid, string mrn, string desc, string studyDate, string accession)
         {
             SyroTec.Logger.Instance.WriteToLogInformation("ContinueWithUnread " + uid);
-            frmDialog dlg = new frmDialog("The images of this study have not been viewed." + Environment.NewLine + mrn + "  " + accession + "  " + studyDate + "  " + desc,
+            frmDialog dlg = new frmDialog(Functions.GetString("resImagesNotViewed") + Environment.NewLine + mrn + "  " + accession + "  " + studyDate + "  " + desc,
                 "", false, false, false, "OK", "", "");
             dlg.ShowDialog();
         }

@@ -52,7 +52,7 @@ namespace MelbeMex.PatientStudyCentric
             if (title.Length == 0 || file.Length == 0 || title.IndexOfAny(new char[] { ';', '=' }) >= 0 || file.Contains(";") || desc.Contains(";")
                 || (!title.Equals(m_template.title) && TemplateTitles != null && TemplateTitles.Any(x => x.title.Equals(title))))
             {
-                new SyroTec.Common.frmDialog("Please enter a template name that is not used yet and a file name, without ';'.").ShowDialog();
+                new SyroTec.Common.frmDialog(SyroTec.Common.Functions.GetString("resTemplateNameErr")).ShowDialog();
                 return;
             }
 

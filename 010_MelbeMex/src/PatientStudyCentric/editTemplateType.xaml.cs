@@ -42,7 +42,7 @@ namespace MelbeMex.PatientStudyCentric
             if (name.Length == 0 || name.IndexOfAny(new char[] { '[', ']' }) >= 0 || name == "SelectedReportTypeandTemplate" || name == "SelectedTemplate"
                 || TemplateTypes.Any(x => x.title.Equals(name)))
             {
-                new SyroTec.Common.frmDialog("Please enter a report type name that is not used yet.").ShowDialog();
+                new SyroTec.Common.frmDialog(SyroTec.Common.Functions.GetString("resReportTypeNameErr")).ShowDialog();
                 return;
             }
             outType = name;

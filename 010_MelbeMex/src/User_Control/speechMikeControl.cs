@@ -137,7 +137,7 @@ namespace MelbeMex.User_Control
                 }
             }
             bSetInitial = true;
-            lblStatus.Content = settings.SpeechMikeInitial ? "SpeechMike ready" : "SpeechMike not connected";
+            lblStatus.Content = Functions.GetString(settings.SpeechMikeInitial ? "resSpeechMikeReady" : "resSpeechMikeNotReady");
         }
 
         /// <summary>
@@ -161,7 +161,7 @@ namespace MelbeMex.User_Control
         {
             if (hc == null || string.IsNullOrEmpty(sFileName) || !File.Exists(sFileName))
                 return;
-            frmDialog dlg = new frmDialog("Save the dictation audio with the study?", "", false, false, true, "Yes", "No", "");
+            frmDialog dlg = new frmDialog(Functions.GetString("resSaveDictAudio"), "", false, false, true, "Yes", "No", "");
             dlg.ShowDialog();
             if (!dlg.IsOK)
                 return;
@@ -192,7 +192,7 @@ namespace MelbeMex.User_Control
                 SetOthersAfterSaveWMA?.Invoke(sFileName, sReportName, "WMA", m_description, "", "", "");
                 return true;
             }
-            new frmDialog(string.IsNullOrEmpty(result) ? "Saving the dictation audio failed" : "Error:" + result).ShowDialog();
+            new frmDialog(Functions.GetString("resDictationErr") + result).ShowDialog();
             return false;
         }
     }

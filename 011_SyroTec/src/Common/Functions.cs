@@ -189,7 +189,7 @@ namespace SyroTec.Common
                 return false;
             Settings.settings.lastCheckVersion = assigned;
             Utils.ReadWriteRegKey.Write("SOFTWARE\\NorreDor\\TokClient", "LastVersionCheck", assigned.ToString(), Registry.LocalMachine, RegistryValueKind.String);
-            return MessageBox.Show(GetOwnerWindow(), "A newer version (" + assigned + ") of this program is available on the server. Close the program now to update it?", "Update", MessageBoxButton.YesNo, MessageBoxImage.Information) == MessageBoxResult.Yes;
+            return MessageBox.Show(GetOwnerWindow(), String.Format(GetString("resNewVersion"), assigned), GetString("resUpdate"), MessageBoxButton.YesNo, MessageBoxImage.Information) == MessageBoxResult.Yes;
         }
 
         /// <summary>
