@@ -208,24 +208,18 @@ namespace MelbeMex.PatientStudyCentric
 
         private StringBuilder SetScriptForRptTableColumns(IEnumerable<Report> reportTables)
         {
-            StringBuilder a = new StringBuilder();
-            if (srexchange.PPSettings.fullLineBreaks)
-            {
-                a.Append(lineBreak);
-            }
-
-            foreach (var item in reportTables)
-            {
-                DataTable itemTable = RptTable.CreateTableV3(item.linkedTable);
-                if (itemTable.Rows.Count > 0)
-                {
-                    a = GenerateHTMLTable(a, itemTable);
-                }
-            }
-            return a;
+            return SetScriptForRptTables(reportTables, RptTable.CreateTableV3);
         }
 
         private StringBuilder SetScriptForRptTableRptSection(IEnumerable<Report> reportTables)
+        {
+            return SetScriptForRptTables(reportTables, RptTable.CreateTableV2);
+        }
+
+        /// <summary>
+        /// The HTML of each table that createTable builds with rows from the reports' tables.
+        /// </summary>
+        private StringBuilder SetScriptForRptTables(IEnumerable<Report> reportTables, Func<RptTable, DataTable> createTable)
         {
             StringBuilder a = new StringBuilder();
             if (srexchange.PPSettings.fullLineBreaks)
@@ -235,7 +229,7 @@ namespace MelbeMex.PatientStudyCentric
 
             foreach (var item in reportTables)
             {
-                DataTable itemTable = RptTable.CreateTableV2(item.linkedTable);
+                DataTable itemTable = createTable(item.linkedTable);
                 if (itemTable.Rows.Count > 0)
                 {
                     a = GenerateHTMLTable(a, itemTable);

@@ -16,6 +16,11 @@ using SyroTec.Common;
 using Settings = SyroTec.Settings;
 using SRExchange;
 
+// The V2 and V3 templates are SRIpreview.htm shipped under their names (the csproj's links); the
+// build lists a content file under its own name only.
+[assembly: System.Windows.Resources.AssemblyAssociatedContentFile("patientstudycentric/readingpanelview/sri/sripreviewv2.htm")]
+[assembly: System.Windows.Resources.AssemblyAssociatedContentFile("patientstudycentric/readingpanelview/sri/sripreviewv3.htm")]
+
 namespace MelbeMex.PatientStudyCentric
 {
     public partial class previewpage : Page, IDisposable, ILockableInterface, IReadingPreviewPage
