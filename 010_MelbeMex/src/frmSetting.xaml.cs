@@ -506,9 +506,10 @@ namespace MelbeMex
         /// Saves every tab except the one just selected, because callers set curPressTab before
         /// calling this. The order matters: a failed VerifyStatusText or SavePriors returns early
         /// and skips every save after it (DICOM, follow-up, reporting). Reporting is saved only
-        /// once Dictation is set, and SaveDictation must succeed before SaveReport runs.
+        /// once Dictation is set, and SaveDictation must succeed before SaveReport runs. False when
+        /// a check failed.
         /// </summary>
-        private void SaveTag()
+        private bool SaveTag()
         {
             //save setting here
             if (curPressTab != pressTab.General)
@@ -518,14 +519,14 @@ namespace MelbeMex
             if (curPressTab != pressTab.Appearance)
             {
                 if (!this.VerifyStatusText())
-                    return;
+                    return false;
 
                 this.SaveAppearance();
             }
             if (curPressTab != pressTab.RelevantStudies)
             {
                 if (!this.SavePriors())
-                    return;
+                    return false;
             }
             if (curPressTab != pressTab.DICOMRetrieve)
             {
@@ -540,11 +541,12 @@ namespace MelbeMex
                 if (this.Dictation != null)
                 {
                     if (!this.SaveDictation())
-                        return;
+                        return false;
 
                     this.SaveReport();
                 }
             }
+            return true;
         }
 
         private void setVisibility()
@@ -933,6 +935,7 @@ namespace MelbeMex
             chkReportPanelClose.IsChecked = report.bCloseReportPanel;
             rbVRNone.IsChecked = report.SaveVRstatus == "0";
             rbVRreportCreate.IsChecked = report.SaveVRstatus == "1";
+            rbVRRead.IsChecked = report.SaveVRstatus == "2";
             chkDeleteVR.IsChecked = report.bDeleteVR;
             xamColorReport.SelectedColor = report.rptBKColor;
             // Without Dragon installed the stored choice is the global one (see SaveSettingsInINIFile).

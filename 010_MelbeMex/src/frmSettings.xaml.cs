@@ -332,6 +332,11 @@ namespace MelbeMex
             }
         }
 
+        private void btnHelp_Click(object sender, RoutedEventArgs e)
+        {
+            SyroTec.HelpViewer.HelpMediator.ShowHelp("Settings", Settings.settings.HelpURL);
+        }
+
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
             // When verification fails, nothing is saved and the window stays open.
@@ -340,7 +345,9 @@ namespace MelbeMex
                 using (new WaitCursor())
                 {
                     curPressTab = pressTab.Default;
-                    SaveTag();
+                    // A failed check has shown its message: nothing is written and the window stays.
+                    if (!SaveTag())
+                        return;
                     SaveSettingsInINIFile();
                     // Save Third party related setings like PACS Connection & pacs Api Settings.
                     if(Settings.settings.Account_Type != 3)

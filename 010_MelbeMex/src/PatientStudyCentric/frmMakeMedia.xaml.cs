@@ -649,16 +649,13 @@ namespace MelbeMex.PatientStudyCentric
                                 if (iTotalFileNum > 0)
                                 {
                                     var iFile = 1;
-                                    var iSeries = 1;
                                     foreach (var seriesRow in seriesRows)
                                     {
                                         bexport_Data = true;
                                         var strSeriesWorkingFolder = Path.Combine(studyWorkFolder, dirName);
-                                        // Series subfolders are numbered "000", "001", and so on.
-                                        // The counter advances after totalSeries files, so the
-                                        // selected rows of one series must be consecutive.
-                                        // Example: with totalSeries 3, files 1 to 3 go into "000"
-                                        // and its POB is written; file 4 starts "001".
+                                        // Series subfolders are numbered "000", "001", and so on;
+                                        // the next series id starts the next one. The selected
+                                        // rows of one series are consecutive.
                                         var subDir = string.Format("{0:D3}", insertStudyId);
                                         strStudyWorkingFolder = Path.Combine(strSeriesWorkingFolder, subDir);
                                         if (!Directory.Exists(strStudyWorkingFolder))
@@ -688,16 +685,15 @@ namespace MelbeMex.PatientStudyCentric
                                         if (!CreatePVSFile(fileName, strStudyWorkingFolder))
                                             return;
                                         iFile++;
-                                        if (iResult >= 0)
-                                            if (Convert.ToInt32(seriesRow["totalSeries"]) == iSeries)
-                                            {
+                                        // After the last ticked file of the series: its POB (when
+                                        // that file downloaded), and the next folder.
+                                        if (iFile > iTotalFileNum || !seriesRows[iFile - 1]["seriesid"].Equals(seriesRow["seriesid"]))
+                                        {
+                                            if (iResult >= 0)
                                                 CreatePOBFile(id, Convert.ToInt32(seriesRow["seriesid"]),
                                                     strStudyWorkingFolder);
-                                                insertStudyId++;
-                                                iSeries = 0;
-                                            }
-
-                                        iSeries++;
+                                            insertStudyId++;
+                                        }
                                     }
                                 }
                             }
@@ -709,7 +705,6 @@ namespace MelbeMex.PatientStudyCentric
                             if (iTotalFileNum > 0)
                             {
                                 var iFile = 1;
-                                var iSeries = 1;
                                 foreach (var seriesRow in seriesRows)
                                 {
                                     bexport_Data = true;
@@ -808,30 +803,24 @@ namespace MelbeMex.PatientStudyCentric
                                     }
 
                                     iFile++;
-                                    // A series' POB file is written only when its last file
-                                    // (iSeries equals totalSeries) downloaded successfully.
-                                    // iSeries is reset to 0 so that the increment below makes it 1
-                                    // for the next series.
-                                    if (iResult >= 0)
-                                        if (Convert.ToInt32(seriesRow["totalSeries"]) == iSeries)
+                                    // After the last ticked file of the series: its POB (when that
+                                    // file downloaded), and the next folder.
+                                    if (iFile > iTotalFileNum || !seriesRows[iFile - 1]["seriesid"].Equals(seriesRow["seriesid"]))
+                                    {
+                                        //build POB file
+                                        if (iResult >= 0 && (isPicom | isDicomwithPicom))
                                         {
-                                            //build POB file
-                                            if (isPicom | isDicomwithPicom)
+                                            Dispatcher.Invoke((Action)(() =>
                                             {
-                                                Dispatcher.Invoke((Action)(() =>
-                                                {
-                                                    lblprogress.Content = string.Format("Create POB Files");
-                                                    lblprogress.Refresh();
-                                                }));
-                                                CreatePOBFile(id, Convert.ToInt32(seriesRow["seriesid"]),
-                                                    strStudyWorkingFolder);
-                                            }
-
-                                            insertStudyId++;
-                                            iSeries = 0;
+                                                lblprogress.Content = string.Format("Create POB Files");
+                                                lblprogress.Refresh();
+                                            }));
+                                            CreatePOBFile(id, Convert.ToInt32(seriesRow["seriesid"]),
+                                                strStudyWorkingFolder);
                                         }
 
-                                    iSeries++;
+                                        insertStudyId++;
+                                    }
                                 }
                                 //next series
                             }

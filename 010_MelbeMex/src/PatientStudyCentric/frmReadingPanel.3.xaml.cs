@@ -38,7 +38,6 @@ namespace MelbeMex.PatientStudyCentric
                     return;
                 }
 
-                rptType = rptSelectType.Self;
                 setupReportControls();
                 // The draft files are owner~UID~1.RTF for the header and ~2.RTF for the body, kept
                 // in the settings folder.
@@ -56,6 +55,7 @@ namespace MelbeMex.PatientStudyCentric
                     }
                 }
 
+                rptType = rptSelectType.Self;
                 // Both boxes and their undo stacks are cleared so the previous study's text cannot
                 // be brought back by undo.
                 setEditUCVisibility(true);

@@ -167,7 +167,7 @@ namespace MelbeMex.PatientStudyCentric
         /// Mail slot "closereadingpanel": the panel closes (saving an open report without asking)
         /// and the study list is not brought back. A request for another study is ignored.
         /// </summary>
-        private void GoBackNotShowStudyList(string msg)
+        internal void GoBackNotShowStudyList(string msg)
         {
             Logger.Instance.WriteToLogInformation("GoBackNotShowStudyList");
             var msgStras = msg.Split('|');
@@ -665,11 +665,18 @@ namespace MelbeMex.PatientStudyCentric
             }
         }
 
+        /// <summary>
+        /// Shows or hides the editor; the SR pane and the dictation strip show only while their
+        /// report type is the chosen one.
+        /// </summary>
         private void setEditUCVisibility(bool bVisible)
         {
             windowsFormsHost1.Visibility = bVisible ? Visibility.Visible : Visibility.Hidden;
             if (uc != null)
                 uc.Visible = bVisible;
+            if (m_utSRI != null)
+                m_utSRI.Visibility = rptType == rptSelectType.SRI ? Visibility.Visible : Visibility.Collapsed;
+            m_utSpeechMike.Visibility = rptType == rptSelectType.Dictation ? Visibility.Visible : Visibility.Collapsed;
         }
 
         /// <summary>
@@ -807,7 +814,6 @@ namespace MelbeMex.PatientStudyCentric
             }
             rptType = rptSelectType.Dictation;
             setEditUCVisibility(false);
-            m_utSpeechMike.Visibility = Visibility.Visible;
             m_utSpeechMike.hc = hc;
             m_utSpeechMike.SetOthersAfterSaveWMA = SetPriorsAfterUpdateReport;
             m_utSpeechMike.ActiveSpeechMike();

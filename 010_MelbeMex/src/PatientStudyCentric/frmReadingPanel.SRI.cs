@@ -84,9 +84,10 @@ namespace MelbeMex.PatientStudyCentric
         /// Creates the structured-report pane once (below the report-type buttons) and a new
         /// preview of the loaded report; the pane shows the preview in the left frame while its
         /// Preview button is on. With no report loaded (srExch null) nothing is made. With bReload
-        /// false an existing preview is kept.
+        /// false an existing preview is kept. The preview's sign link stays off: the panel has no
+        /// routine that signs a structured report.
         /// </summary>
-        internal void ReloadSRIpreview(bool bReload, List<SRIimage> images, settings.ReportEnum reportEnum, bool enableSignLink = true)
+        internal void ReloadSRIpreview(bool bReload, List<SRIimage> images, settings.ReportEnum reportEnum, bool enableSignLink = false)
         {
             if (srExch == null)
             {

@@ -487,7 +487,7 @@ namespace MelbeMex.PatientStudyCentric
                     }
                     if (m_studydatasource != null)
                     {
-                        m_sModel.dt_NONESTAT = m_studydatasource.Table.Copy();
+                        m_sModel.dt_NONESTAT = CopyNonStatRows();
                     }
                     if (m_studydatasource_STAT != null)
                     {
@@ -663,7 +663,7 @@ namespace MelbeMex.PatientStudyCentric
                         try
                         {
                             dt = m_studydatasource.Table;
-                            m_sModel.dt_NONESTAT = m_studydatasource.Table.Copy();
+                            m_sModel.dt_NONESTAT = CopyNonStatRows();
                             m_sModel.dt_STAT = m_studydatasource_STAT.Table.Copy();
                             m_sModel.SetPrefetchDataSource(dt);
                         }

@@ -124,6 +124,24 @@ namespace MelbeMex.PatientStudyCentric
         }
 
         /// <summary>
+        /// The grid table holds the STAT rows as well: the model gets it without them, as they
+        /// are in its dt_STAT, so each study is counted once.
+        /// </summary>
+        private DataTable CopyNonStatRows()
+        {
+            DataTable nonStat = m_studydatasource.Table.Copy();
+            if (m_studydatasource_STAT != null && nonStat.Columns.Contains("StudyKey"))
+            {
+                foreach (DataRow stat in m_studydatasource_STAT.Table.Rows)
+                {
+                    foreach (DataRow row in nonStat.Select("StudyKey=" + SyroTec.Common.SQL.SqlValue(Convert.ToString(stat["StudyKey"]))))
+                        nonStat.Rows.Remove(row);
+                }
+            }
+            return nonStat;
+        }
+
+        /// <summary>
         /// The object rows of expanded studies: StudyKey, then type, description, file name and
         /// extension of six objects (filled by AddImageRecordsToChildTable).
         /// </summary>

@@ -653,6 +653,22 @@ namespace MelbeMex.PatientStudyCentric
         }
 
         /// <summary>
+        /// The grid layout Loaded downloaded and loaded is saved, and uploaded for the next log in.
+        /// </summary>
+        private void frmStudyCentric_Closed(object sender, EventArgs e)
+        {
+            try
+            {
+                SaveGridLayout(Settings.settings.INIPath + "StudyCentric.DataGrid.xml");
+                MelbeMex.AppClass.GetSetSettingfile.UploadLayoutFile("StudyCentric.DataGrid.xml");
+            }
+            catch (Exception ex)
+            {
+                Logger.Instance.WriteException("frmStudyCentric_Closed", ex);
+            }
+        }
+
+        /// <summary>
         /// The field value is encoded as "1|value" when set and "0|" when empty, zero or false. A
         /// string "abc" gives "1|abc", 5 gives "1|5" and true gives "1|1". Null or any other type,
         /// such as a long, gives an empty string.
