@@ -2,9 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using DalsaTro.AppClass;
 using Dicom;
-using Dicom.Media;
 using DicomImport;
+using SharedLibraries;
 using Xunit;
 using E = FrontEnd.Tests.DicomImport.DcmWriter.E;
 
@@ -13,7 +14,7 @@ namespace FrontEnd.Tests.DicomImport
     /// <summary>
     /// 001's jobs without its window: files read into the Patient/Study/Series/Image tree, a header
     /// edit applied to a group of files, saved and read back; the header lines 009 and 012 parse;
-    /// a DICOMDIR walked as 001 and 012 walk it.
+    /// a DICOMDIR walked for 012's upload.
     /// </summary>
     public class DicomImportTests : IDisposable
     {
@@ -101,36 +102,35 @@ namespace FrontEnd.Tests.DicomImport
         }
 
         [Fact]
-        public void DicomDirRecordsAreWalkedByTheirOffsets()
+        public void DicomDirGivesTheStudyAndSeriesToUpload()
         {
+            const string us = "1.2.840.10008.5.1.4.1.1.6.1";
             uint[] offsets = new uint[5];
             Func<List<E>> build = () => new List<E>
             {
                 DcmWriter.UL(0x0004, 0x1200, offsets[0]),
                 DcmWriter.Seq(0x0004, 0x1220,
-                    Record(offsets[4], offsets[1], "PATIENT", DcmWriter.Str(0x0010, 0x0020, "LO", "P1")),
+                    Record(0, offsets[1], "PATIENT", DcmWriter.Str(0x0010, 0x0010, "PN", "DOE^JOHN"), DcmWriter.Str(0x0010, 0x0020, "LO", "P1")),
                     Record(0, offsets[2], "STUDY", DcmWriter.Str(0x0020, 0x000D, "UI", "1.2.3")),
-                    Record(0, offsets[3], "SERIES", DcmWriter.Str(0x0020, 0x000E, "UI", "1.2.3.4")),
-                    Record(0, 0, "IMAGE", DcmWriter.Str(0x0004, 0x1500, "CS", "IMAGES\\IMG1"), DcmWriter.Str(0x0004, 0x1510, "UI", "1.2.840.10008.5.1.4.1.1.6.1")),
-                    Record(0, 0, "PATIENT", DcmWriter.Str(0x0010, 0x0020, "LO", "P2"))),
+                    Record(0, offsets[3], "SERIES", DcmWriter.Str(0x0008, 0x103E, "LO", "CHEST"), DcmWriter.Str(0x0020, 0x000E, "UI", "1.2.3.4")),
+                    Record(offsets[4], 0, "IMAGE", DcmWriter.Str(0x0004, 0x1510, "UI", us)),
+                    Record(0, 0, "IMAGE", DcmWriter.Str(0x0004, 0x1510, "UI", us))),
             };
             DcmWriter writer = new DcmWriter();
             writer.Write(true, build());
             for (int i = 0; i < offsets.Length; i++)
                 offsets[i] = (uint)writer.ItemPositions[i];
-            string path = WriteFile("DICOMDIR", true, build());
+            WriteFile("DICOMDIR", true, build());
+            ShareTypes.settings.OWNER = "ADMIN|7";
+            ShareTypes.settings.ProcessTempFolder = dir;
+            Dictionary<string, string> study = new Dictionary<string, string>(), series = new Dictionary<string, string>(), seriesMap = new Dictionary<string, string>();
 
-            DicomDirectory dicomDir = DicomDirectory.Open(path);
+            // As 012's upload panel does for a source folder that holds a DICOMDIR.
+            ProcessData.ProcessDicomDir(dir + Path.DirectorySeparatorChar, ref study, ref series, ref seriesMap);
 
-            Assert.Equal(new[] { "P1", "P2" }, dicomDir.RootDirectoryRecordCollection.Select(r => r.Get<string>(DicomTag.PatientID, 0)));
-            DicomDirectoryRecord study = dicomDir.RootDirectoryRecordCollection[0].LowerLevelDirectoryRecordCollection.Single();
-            Assert.Equal("1.2.3", study.Get<string>(DicomTag.StudyInstanceUID, 0));
-            DicomDirectoryRecord image = study.LowerLevelDirectoryRecordCollection.Single().LowerLevelDirectoryRecordCollection.Single();
-            Assert.Equal("1.2.840.10008.5.1.4.1.1.6.1", image.Get<string>(DicomTag.ReferencedSOPClassUIDInFile, 0));
-            Assert.Empty(dicomDir.RootDirectoryRecordCollection[1].LowerLevelDirectoryRecordCollection);
-            // 001 reads the records in file order and takes those with a Referenced File ID.
-            DicomSequence seq = dicomDir.Dataset.Get<DicomSequence>(DicomTag.DirectoryRecordSequence, 0);
-            Assert.Equal(new[] { "IMAGES\\IMG1" }, seq.Items.Select(ds => ds.Get<DicomCodeString>(DicomTag.ReferencedFileID, 0)).Where(cs => cs != null).Select(cs => cs.Get<string>(-1)));
+            Assert.Equal("P1|DOE^JOHN||||||", study.Single(kv => kv.Key == "ADMIN~1.2.3").Value);
+            Assert.Equal("CHEST|2|" + us, series.Single(kv => kv.Key == "ADMIN~1.2.3|1.2.3.4\\00").Value);
+            Assert.True(Directory.Exists(Path.Combine(dir, "ADMIN~1.2.3")));
         }
 
         private static List<E> Record(uint next, uint lower, string type, params E[] more)

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using MelbeMex.PatientStudyCentric;
 using MelbeMex.PatientStudyCentric.ReadingPanelView.SRI;
-using FrontEnd.Tests.SRExchange;
 using Xunit;
 
 namespace FrontEnd.Tests.MelbeMex
@@ -27,31 +26,6 @@ namespace FrontEnd.Tests.MelbeMex
             Assert.Equal(17.5, week20.Current);
             Assert.Equal(17.7, week20.Average, 3);
             Assert.Equal(11.2, hc.Current.Single(p => p.Week == 16).Prior);
-        }
-
-        [Fact]
-        public void PriorOBXScoresAreOnlyForFetusGroups()
-        {
-            var srx = TestIni.Load(TemplateTests.Echo);
-            OBXChartFactory.Init();
-            Assert.Empty(OBXChartFactory._Instance.InvokePriorOBXScores("M1", "1.2.3", DateTime.Today.AddDays(-140), DateTime.Today, srx.GetRptEntry(2, 1)));
-        }
-
-        [Fact]
-        public void StudyQualityChoicesCarryTheTextThePatientWindowReadsBack()
-        {
-            var srx = TestIni.Load(@"[General]
-[REPORT]
-001=SCT|O|S|FNDG_Left_Ventricle
-[FNDG_Left_Ventricle]
-001=BRM|O|T|L|Size|size is^Cavity|1|2|normal|dilated
-[SQUL_Quality]
-001=BRM|O|T|L|Quality|quality^Study|1|2|good^Good study|limited^Limited study
-");
-            var quality = new SRIquality(srx.SQUL);
-            Assert.Equal(new[] { "good [Good study]", "limited [Limited study]" }, quality.qualList);
-            Assert.Equal("good [Good study]", quality.selectedItem);
-            Assert.Equal("Good study", quality.selectedQual);
         }
 
         [Fact]

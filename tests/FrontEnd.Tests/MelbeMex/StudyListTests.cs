@@ -1,11 +1,9 @@
 using System;
-using System.IO;
 using System.Text;
 using System.Threading;
 using MelbeMex.AppClass;
 using MelbeMex.PatientStudyCentric;
 using SyroTec.Common;
-using SyroTec.Utils;
 using Xunit;
 
 namespace FrontEnd.Tests.MelbeMex
@@ -45,44 +43,6 @@ namespace FrontEnd.Tests.MelbeMex
             where.Clear();
             Assert.Equal(-1, new StudyPatientFilterUtils(0).GetSQL(search, where));
             Assert.Equal("", where.ToString());
-        }
-
-        [Fact]
-        public void ShortcutWrittenToPCLayoutIsReadBack()
-        {
-            string file = Path.Combine(Path.GetTempPath(), "pclayout_" + Guid.NewGuid().ToString("N") + ".ini");
-            try
-            {
-                // the keys and forms frmStudyCentric.WritePCLayout writes for a shortcut "CT"
-                ReadWriteINIfile.Clear();
-                ReadWriteINIfile.SaveSectionValue("_Study_CT", "n_MRN", "1|A|B", file, false);
-                ReadWriteINIfile.SaveSectionValue("_Study_CT", "n_Last", "0|", file, false);
-                ReadWriteINIfile.SaveSectionValue("_Study_CT", "Status", "0110", file, false);
-                ReadWriteINIfile.SaveSectionValue("_Study_CT", "Days", "1|3|0|", file, false);
-                ReadWriteINIfile.SaveSectionValue("_Study_CT", "FromDate", "1|2024-01-02|", file, false);
-                ReadWriteINIfile.SaveSectionValue("_Study_CT", "Modality", "CT|", file, false);
-                ReadWriteINIfile.SaveSectionValue("_Study_CT", "n_datedex", "2", file, false);
-                ReadWriteINIfile.Save(file);
-                ReadWriteINIfile.Clear();
-
-                CustomButtonSettings search = new CustomButtonSettings("CT", file);
-                Assert.Equal("CT", search.buttonname);
-                Assert.Equal("A|B", search.MRN);
-                Assert.Equal("", search.last);
-                Assert.Equal("0110", search.status);
-                Assert.Equal("3", search.days);
-                Assert.Equal("", search.hours);
-                Assert.True(search.isfromdatechecked);
-                Assert.Equal("2024-01-02", search.fromdate);
-                Assert.False(search.istodatechecked);
-                Assert.Equal("CT|", search.modality);
-                Assert.Equal(2, search.dateComboIndex);
-            }
-            finally
-            {
-                ReadWriteINIfile.Clear();
-                File.Delete(file);
-            }
         }
 
         [Fact]

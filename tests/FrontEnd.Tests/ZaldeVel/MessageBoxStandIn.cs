@@ -1,3 +1,4 @@
+// Stand-in for WPF's MessageBox (System.Windows.MessageBox of PresentationFramework) in the tests of 009's GetData under Mono.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
