@@ -13,7 +13,7 @@ using System.Windows.Threading;
 
 namespace Infragistics.Controls.Charts
 {
-    public class XamDataChart : Control
+    public class XamDataChart : SingleChildControl
     {
         private const double LeftMargin = 60.0;
 
@@ -46,7 +46,7 @@ namespace Infragistics.Controls.Charts
             Grid.SetRow(_canvas, 1);
             _root.Children.Add(_title);
             _root.Children.Add(_canvas);
-            AddVisualChild(_root);
+            SetChild(_root);
         }
 
         public AxisCollection Axes { get; }
@@ -66,28 +66,6 @@ namespace Infragistics.Controls.Charts
         protected override IEnumerator LogicalChildren
         {
             get { return Axes.Cast<object>().Concat(Series).GetEnumerator(); }
-        }
-
-        protected override int VisualChildrenCount
-        {
-            get { return 1; }
-        }
-
-        protected override Visual GetVisualChild(int index)
-        {
-            return _root;
-        }
-
-        protected override Size MeasureOverride(Size constraint)
-        {
-            _root.Measure(constraint);
-            return _root.DesiredSize;
-        }
-
-        protected override Size ArrangeOverride(Size arrangeBounds)
-        {
-            _root.Arrange(new Rect(arrangeBounds));
-            return arrangeBounds;
         }
 
         internal void Redraw()

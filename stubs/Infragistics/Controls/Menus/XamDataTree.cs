@@ -6,12 +6,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 using Infragistics.DragDrop;
 
 namespace Infragistics.Controls.Menus
 {
-    public class XamDataTree : Control
+    public class XamDataTree : SingleChildControl
     {
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(XamDataTree),
             new PropertyMetadata(null, (d, e) => ((XamDataTree)d).OnItemsSourceChanged((IEnumerable)e.OldValue, (IEnumerable)e.NewValue)));
@@ -38,7 +37,7 @@ namespace Infragistics.Controls.Menus
             _nodes = new XamDataTreeNodesCollection(new List<XamDataTreeNode>());
             _treeView = new TreeView();
             _treeView.SelectedItemChanged += TreeView_SelectedItemChanged;
-            AddVisualChild(_treeView);
+            SetChild(_treeView);
         }
 
         public IEnumerable ItemsSource
@@ -89,28 +88,6 @@ namespace Infragistics.Controls.Menus
                     }
                 }
             }
-        }
-
-        protected override int VisualChildrenCount
-        {
-            get { return 1; }
-        }
-
-        protected override Visual GetVisualChild(int index)
-        {
-            return _treeView;
-        }
-
-        protected override Size MeasureOverride(Size constraint)
-        {
-            _treeView.Measure(constraint);
-            return _treeView.DesiredSize;
-        }
-
-        protected override Size ArrangeOverride(Size arrangeBounds)
-        {
-            _treeView.Arrange(new Rect(arrangeBounds));
-            return arrangeBounds;
         }
 
         /// <summary>Makes the node active (and selected), raising ActiveNodeChanged.</summary>
