@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Windows;
 using System.Windows.Input;
 using Dicom;
@@ -8,8 +7,8 @@ using Dicom;
 namespace DicomImport
 {
     /// <summary>
-    /// Saves every loaded file with its edits, over the file or into a chosen folder. The tree then
-    /// points at the saved files and shows no pending change.
+    /// Saves every loaded file with its edits over the file. The tree then points at the saved
+    /// files and shows no pending change.
     /// </summary>
     public partial class SaveDCMWindow : Window
     {
@@ -18,30 +17,17 @@ namespace DicomImport
             InitializeComponent();
         }
 
-        private void browseFolder_Click(object sender, RoutedEventArgs e)
-        {
-            using (System.Windows.Forms.FolderBrowserDialog fbd = new System.Windows.Forms.FolderBrowserDialog())
-            {
-                fbd.SelectedPath = saveFolder.Text;
-                if (fbd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-                    saveFolder.Text = fbd.SelectedPath;
-            }
-        }
-
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
             MainWindow mw = (MainWindow)this.Owner;
             List<DcmHdr> items = mw.dcmTree.ItemsSource as List<DcmHdr>;
-            string folder = saveFolder.Text.Trim();
             Mouse.OverrideCursor = Cursors.Wait;
             try
             {
-                if (folder != "" && !Directory.Exists(folder))
-                    Directory.CreateDirectory(folder);
                 for (int i = 0; i < mw.dcmFiles.Count; i++)
                 {
                     DicomFile dcmFile = mw.dcmFiles[i];
-                    string target = folder == "" ? dcmFile.File.Name : Path.Combine(folder, Path.GetFileName(dcmFile.File.Name));
+                    string target = dcmFile.File.Name;
                     dcmFile.Save(target);
                     // The saved file is read back, so the tree and later reloads use what is on disk.
                     DicomFile savedFile = DicomFile.Open(target);
