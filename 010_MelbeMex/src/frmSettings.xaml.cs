@@ -188,12 +188,12 @@ namespace MelbeMex
                 {
                     if (string.IsNullOrWhiteSpace(status.Value))
                     {
-                        new frmDialog("The status text of " + status.Key + " is empty.").ShowDialog();
+                        new frmDialog(Functions.GetString("resStatusTextEmpty") + status.Key).ShowDialog();
                         return false;
                     }
                     if (!texts.Add(status.Value))
                     {
-                        new frmDialog("The status text " + status.Value + " is used more than once.").ShowDialog();
+                        new frmDialog(Functions.GetString("resStatusTextUsed") + status.Value).ShowDialog();
                         return false;
                     }
                 }
@@ -248,7 +248,7 @@ namespace MelbeMex
             int number;
             if (!int.TryParse(textPriorNumber.Text, out number) || number < 0)
             {
-                new frmDialog("The number of relevant studies must be a whole number.").ShowDialog();
+                new frmDialog(Functions.GetString("resSettingsRelevantTabError") + textPriorNumber.Text).ShowDialog();
                 return false;
             }
             priors.PriorNumber = number.ToString();
@@ -294,7 +294,7 @@ namespace MelbeMex
             int port;
             if (textAccessionPort.Text != "" && (!int.TryParse(textAccessionPort.Text, out port) || port < 0 || port > 65535))
             {
-                new frmDialog("The port to send the accession number to must be a number from 0 to 65535.").ShowDialog();
+                new frmDialog(Functions.GetString("resSettingsReportTabError") + textAccessionPort.Text).ShowDialog();
                 return false;
             }
             Dictation.sDictStatus = comboDictStatus.Text;

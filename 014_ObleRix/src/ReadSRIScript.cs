@@ -52,7 +52,7 @@ namespace ObleRix
             if (!GetSetSettingfile.DownloadFile(owner, JalmetixSRIScripts, settings.TEMPPATH, ref err, source))
             {
                 if (string.IsNullOrEmpty(err))
-                    err = "Unable to download " + JalmetixSRIScripts;
+                    err = SyroTec.Common.Functions.GetString("resDownloadEr") + JalmetixSRIScripts;
                 return;
             }
             Read(settings.TEMPPATH + JalmetixSRIScripts);

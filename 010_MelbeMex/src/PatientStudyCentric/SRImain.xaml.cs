@@ -109,6 +109,7 @@ namespace MelbeMex.PatientStudyCentric
                     ((ILockableInterface)_preview).UnsetReadOnly += Preview_UnsetReadOnly;
                     if (isPreviewOn && previewFrame != null)
                     {
+                        _preview.LaunchSection = LaunchSection;
                         previewFrame.Navigate(_preview);
                     }
                 }
@@ -179,6 +180,8 @@ namespace MelbeMex.PatientStudyCentric
         {
             if (preview != null && previewFrame != null)
             {
+                // The page lets go of LaunchSection when it unloads.
+                preview.LaunchSection = LaunchSection;
                 previewFrame.Navigate(preview);
                 LeftSideReportLoaded = true;
             }
@@ -193,6 +196,26 @@ namespace MelbeMex.PatientStudyCentric
                 previewFrame.Content = null;
             }
             LeftSideReportLoaded = false;
+        }
+
+        /// <summary>
+        /// A [To Do] link of the preview: opens this pane's editor of the section (indications,
+        /// priors); the other sections are edited in the measurement grid.
+        /// </summary>
+        public void LaunchSection(ToDo todo, bool forceRefresh)
+        {
+            if (todo == null)
+            {
+                return;
+            }
+            if (todo.secType == RptSection.SectType.indication)
+            {
+                tbrIndications_Click(this, null);
+            }
+            else if (todo.secType == RptSection.SectType.priors)
+            {
+                tbrPriors_Click(this, null);
+            }
         }
 
         private void tbrPatientInfo_Click(object sender, RoutedEventArgs e)
