@@ -161,6 +161,33 @@ namespace ObleRix
         }
 
         /// <summary>
+        /// Writes one line of the list whole, as ReadLines reads it: the key's line in the section
+        /// is replaced, so a '#' in the new description stays in it, where the INI writer would
+        /// keep the old line's '#...' as a remark after the new value. A key the section lacks is
+        /// added by the INI writer.
+        /// </summary>
+        public static void SaveLine(string section, string key, string value, string iniFile)
+        {
+            List<string> lines = File.Exists(iniFile) ? File.ReadAllLines(iniFile).ToList() : new List<string>();
+            string current = null;
+            for (int i = 0; i < lines.Count; i++)
+            {
+                string line = lines[i].Trim();
+                int idx = line.IndexOf('=');
+                if (line.StartsWith("[") && line.Contains("]"))
+                    current = line.Substring(1, line.IndexOf(']') - 1);
+                else if (idx > 0 && line.Substring(0, idx).Trim() == key && string.Equals(current, section, StringComparison.InvariantCultureIgnoreCase))
+                {
+                    lines[i] = key + "=" + value;
+                    File.WriteAllLines(iniFile, lines);
+                    ReadWriteINIfile.Clear();
+                    return;
+                }
+            }
+            ReadWriteINIfile.SaveSectionValue(section, key, value, iniFile, true);
+        }
+
+        /// <summary>
         /// After a reorder the list file is written anew, each report type's templates numbered
         /// from 001 in list order (SRIselectionPage.SaveToString): the listed templates take those
         /// keys, and the report type they were dropped into, so a later save of one of them

@@ -6,8 +6,8 @@ using SRExchange;
 namespace ObleRix
 {
     /// <summary>
-    /// The item editor of one entry: its name and the macro ([Macro_STRING]) its list items come
-    /// from, kept in the entry as "$name$". The macros themselves are edited in SRIMacroEdit,
+    /// The item editor of one entry: its name and, on an input entry, the macro ([Macro_STRING]) its
+    /// list items come from, kept in the entry as "$name$". The macros themselves are edited in SRIMacroEdit,
     /// opened with this window as owner. Opened on a group, OK adds the entry to it.
     /// </summary>
     public partial class SRIEditItem : Window
@@ -32,6 +32,10 @@ namespace ObleRix
             this.srExch = srExch;
             txtEntry.Text = entry.menuString;
             LoadMacros();
+            // 016 reads and writes the list items of the input entries only (a CAL entry's field
+            // holds its mode), so the macro is offered on those alone.
+            if (!new[] { RptEntry.EntryType.BDR, RptEntry.EntryType.BMS, RptEntry.EntryType.MOB, RptEntry.EntryType.MMR }.Contains(entry.entryType))
+                macroRow.Visibility = Visibility.Collapsed;
         }
 
         /// <summary>
@@ -43,6 +47,7 @@ namespace ObleRix
             this.group = group;
             this.srExch = srExch;
             LoadMacros();
+            macroRow.Visibility = Visibility.Collapsed;
         }
 
         private void LoadMacros()

@@ -916,7 +916,7 @@ namespace ObleRix
 
             if (newname.Equals(sini.inifile) && !sini.description.Equals(newdesc))
             {
-                ReadWriteINIfile.SaveSectionValue(SRIsection, sini.key, sini.inifile + "|" + newdesc, settings.TEMPPATH + SRIfilename, true);
+                ReadSRIScript.SaveLine(SRIsection, sini.key, sini.inifile + "|" + newdesc, settings.TEMPPATH + SRIfilename);
             }
             else if (!newname.Equals(sini.inifile))
             {

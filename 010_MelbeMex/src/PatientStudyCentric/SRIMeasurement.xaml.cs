@@ -38,6 +38,8 @@ namespace MelbeMex.PatientStudyCentric
             // Read once here; a later change to the report mode does not unlock or lock the grid.
             _bDisabled = srimain._iReportEnum == settings.ReportEnum.Viewing;
             hasChanged = false;
+            comboCats.ItemsSource = SRIretrieveOutComes.getCategories();
+            comboCats.SelectedIndex = 0;
         }
 
         /// <summary>

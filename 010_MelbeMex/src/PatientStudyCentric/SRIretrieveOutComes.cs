@@ -18,6 +18,17 @@ namespace MelbeMex.PatientStudyCentric
         private const string MeasureDefsTable = "PedEchoMeasureDefs";
 
         /// <summary>
+        /// The categories of the measurement definitions, in order: the choices of the SR pane's
+        /// measurement grid.
+        /// </summary>
+        public static List<string> getCategories()
+        {
+            var results = SQL.Select_Stmt_Ext(new string[] { MeasureDefsTable }, "Outcomes",
+                new string[] { "Category" }, new string[0], new string[0], " ORDER BY Category", "", "");
+            return results == null ? new List<string>() : results.Select(r => r[0]).ToList();
+        }
+
+        /// <summary>
         /// One row per measurement defined for the category, with no value yet.
         /// </summary>
         public static BindingList<SRImeasuredb> getCatData(string category)

@@ -108,12 +108,6 @@ namespace MelbeMex.PatientStudyCentric
             panel.MailSlot = mailSlot;
             panel.MailSlot_ECG = mailSlotECG;
             panel.GetRecordRptCreated = getRecordRptCreated;
-            if (mailSlot != null)
-            {
-                // the list's "closereadingpanel" requests reach the panel while it is open
-                mailSlot.GoBackNotShowStudyListMsg += panel.GoBackNotShowStudyList;
-                panel.Closed += (sender, e) => mailSlot.GoBackNotShowStudyListMsg -= panel.GoBackNotShowStudyList;
-            }
             panel.Display();
         }
 

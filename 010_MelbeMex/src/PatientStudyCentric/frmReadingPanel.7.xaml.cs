@@ -148,7 +148,9 @@ namespace MelbeMex.PatientStudyCentric
                 return;
             StatusChangeNotifyTimer_Stop();
             logoutBtnClickEvent?.Invoke(sender, e);
-            Close();
+            // the list's log off may have closed this panel already
+            if (Application.Current.Windows.OfType<frmReadingPanel>().Contains(this))
+                Close();
         }
 
         private void btnSetting_Click(object sender, RoutedEventArgs e)

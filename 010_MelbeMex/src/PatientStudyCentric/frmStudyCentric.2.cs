@@ -234,12 +234,14 @@ namespace MelbeMex.PatientStudyCentric
                 foreach (string one in Settings.settings.StudyKeyforReadingPanel)
                 {
                     this.m_mailslot.WriteMailslot("closereadingpanel|" + one);
+                    CloseReadingPanels("closereadingpanel|" + one);
                 }
                 Settings.settings.StudyKeyforReadingPanel.Clear();
             }
             else
             {
                 this.m_mailslot.WriteMailslot("closereadingpanel|" + studyKeyExact);
+                CloseReadingPanels("closereadingpanel|" + studyKeyExact);
                 // The close message carries the key exactly as passed, but the list entry is
                 // removed lowercased to match how RestoreReadingPanel adds it.
                 Settings.settings.StudyKeyforReadingPanel.Remove(studyKeyExact.ToLower());

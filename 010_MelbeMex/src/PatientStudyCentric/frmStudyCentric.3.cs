@@ -137,8 +137,23 @@ namespace MelbeMex.PatientStudyCentric
             {
                 CloseOpenedReadingPanelByMailSlot("");
                 DisableBGThreads();
+                SaveAndUploadGridLayout();
             });
             SwitchTo(this, new MainWindow(server, false, false));
+        }
+
+        /// <summary>
+        /// Hands a close request to the reading panels open now. Read back from the mail slot it
+        /// would come too late: after the list closed its slot at log off, or after the panel
+        /// reopened by "resume" subscribed, which it would close too.
+        /// </summary>
+        private void CloseReadingPanels(string request)
+        {
+            Dispatcher.Invoke(new System.Windows.Forms.MethodInvoker(delegate ()
+            {
+                foreach (frmReadingPanel panel in Application.Current.Windows.OfType<frmReadingPanel>().ToList())
+                    panel.GoBackNotShowStudyList(request);
+            }));
         }
 
         /// <summary>

@@ -653,9 +653,16 @@ namespace MelbeMex.PatientStudyCentric
         }
 
         /// <summary>
-        /// The grid layout Loaded downloaded and loaded is saved, and uploaded for the next log in.
+        /// The grid layout Loaded downloaded and loaded is saved, and uploaded for the next log in;
+        /// at log off that is done before the login ends.
         /// </summary>
         private void frmStudyCentric_Closed(object sender, EventArgs e)
+        {
+            if (!m_LogOff)
+                SaveAndUploadGridLayout();
+        }
+
+        private void SaveAndUploadGridLayout()
         {
             try
             {

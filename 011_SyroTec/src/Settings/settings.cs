@@ -177,9 +177,12 @@ namespace SyroTec.Settings
         // What the server supports, found at login.
         public static bool IsHelpSupported = false;
 
-        public static string HelpURL = string.Empty;
+        // Paths on the login host (DiscoverServerSupportedFeatures puts them there): the help
+        // address that HelpMediator.ShowHelp appends the key to, and the page under it that the
+        // check at login asks for.
+        public static string HelpURL = "help/";
 
-        public static string HelpURLChecking = string.Empty;
+        public static string HelpURLChecking = "help/check.htm";
 
         // Kept as its number, so that this class also loads where WPF is not (the tests under Mono).
         private static int showManPage = (int)System.Windows.Visibility.Visible;
