@@ -6,9 +6,10 @@ using SRExchange;
 namespace ObleRix
 {
     /// <summary>
-    /// The item editor of one entry: its name and, on an input entry, the macro ([Macro_STRING]) its
-    /// list items come from, kept in the entry as "$name$". The macros themselves are edited in SRIMacroEdit,
-    /// opened with this window as owner. Opened on a group, OK adds the entry to it.
+    /// The item editor of one entry: its name and, on an input entry, the macro ([Macro_STRING])
+    /// its list items come from, kept in the entry as "$name$". The macros themselves are edited
+    /// in SRIMacroEdit, opened with this window as owner. Opened on a group, OK adds the entry to
+    /// it.
     /// </summary>
     public partial class SRIEditItem : Window
     {
