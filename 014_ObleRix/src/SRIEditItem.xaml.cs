@@ -21,6 +21,9 @@ namespace ObleRix
 
         private SrExchange srExch;
 
+        // The macro the entry held when the list was loaded ("" for none or an own list).
+        private string shownMacro;
+
         /// <summary>
         /// Set when OK saved the entry.
         /// </summary>
@@ -65,6 +68,7 @@ namespace ObleRix
             else
                 current = string.Empty;
             comboMacroStr.SelectedItem = comboMacroStr.Items.Cast<string>().FirstOrDefault(s => s == current) ?? string.Empty;
+            shownMacro = current;
         }
 
         private void btnMacro_Click(object sender, RoutedEventArgs e)
@@ -89,9 +93,11 @@ namespace ObleRix
                 entry = group.AddEntry(RptEntry.EntryType.BRM);
             if (entry.menuString != txtEntry.Text)
                 entry.menuString = txtEntry.Text;
-            string macro = comboMacroStr.SelectedItem as string;
+            // The list changes only when a macro is picked or the entry's macro cleared; an own
+            // list stays.
+            string macro = comboMacroStr.SelectedItem as string ?? string.Empty;
             string listItems = string.IsNullOrEmpty(macro) ? null : "$" + macro + "$";
-            if (listItems != entry._listItems)
+            if (macro != shownMacro && listItems != entry._listItems)
             {
                 entry._listItems = listItems;
                 entry._listItemsCache = null;

@@ -111,6 +111,7 @@ namespace ObleRix
                     {
                         RptEntry newE = currentGroup.AddEntry(wrapper.rptE.entryType, false);
                         newE.CopyEntry(wrapper.rptE);
+                        newE.menuString = wrapper.rptE.menuString;
                         Rule newRule = new Rule(wrapper.rptE, newE, srxIn);
                         srxIn.rules.Add(newRule);
                     }

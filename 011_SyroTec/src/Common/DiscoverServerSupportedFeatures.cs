@@ -8,8 +8,9 @@ namespace SyroTec.Common
     /// <summary>
     /// What the server offers beside the imaging service, found at login: the web help. Help is on
     /// when the checking address answers; the help address then goes to onHelpSuccess. An address
-    /// without a scheme lies on the server host ("help/check.htm" on host "pacs1" is
-    /// "http://pacs1/help/check.htm"). With no checking address help stays off.
+    /// lies on the host of the login being made ("help/check.htm" on host "pacs1" is
+    /// "http://pacs1/help/check.htm"; a full address keeps its scheme and path, so one found at an
+    /// earlier login moves to the new host). With no checking address help stays off.
     /// </summary>
     public static class DiscoverServerSupportedFeatures
     {
@@ -74,8 +75,10 @@ namespace SyroTec.Common
 
         private static string OnHost(string url)
         {
-            if (string.IsNullOrEmpty(url) || url.Contains("://") || string.IsNullOrEmpty(m_host))
+            if (string.IsNullOrEmpty(url) || string.IsNullOrEmpty(m_host))
                 return url;
+            if (url.Contains("://") && Uri.TryCreate(url, UriKind.Absolute, out Uri uri))
+                return uri.Scheme + "://" + m_host + uri.PathAndQuery;
             return "http://" + m_host + "/" + url.TrimStart('/');
         }
     }

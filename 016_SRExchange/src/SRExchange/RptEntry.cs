@@ -2843,16 +2843,17 @@ namespace SRExchange {
                     temp = _rptText;
                 }
             }
-            // Field 10 is written, possibly empty, whenever list items follow, so the list always
-            // lands at field 11.
-            if (!string.IsNullOrEmpty(temp) || !string.IsNullOrEmpty(_listItems))
+            // Field 11 holds a CAL entry's mode or an input entry's list items. Field 10 is
+            // written, possibly empty, whenever field 11 follows, so it always lands at field 11.
+            string field11 = (entryType == EntryType.CAL && calMode != 0) ? Convert.ToString(calMode) : _listItems;
+            if (!string.IsNullOrEmpty(temp) || !string.IsNullOrEmpty(field11))
             {
                 values.Add(temp);
             }
 
-            if (!string.IsNullOrEmpty(_listItems))
+            if (!string.IsNullOrEmpty(field11))
             {
-                values.Add(_listItems);//#11
+                values.Add(field11);//#11
             }
         }
 

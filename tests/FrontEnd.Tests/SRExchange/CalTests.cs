@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Xunit;
@@ -46,6 +47,17 @@ namespace FrontEnd.Tests.SRExchange
         {
             var srx = TestIni.Load(TemplateTests.Echo.Replace("ZSCORE([001])", "[001]+[009]"));
             Assert.True(string.IsNullOrEmpty(srx.GetRptEntry(1, 3).inputValue));
+        }
+
+        [Fact]
+        public void CalModeOneSurvivesSave()
+        {
+            // Mode 1 (field 11) counts the missing [009] as 0.
+            var srx = TestIni.Load(TemplateTests.Echo.Replace("ZSCORE([001])|||2||LVIDd Z", "[001]+[009]|||2||LVIDd Z|1"));
+            string saved = Path.Combine(Path.GetDirectoryName(srx.iniFilePath), "saved.ini");
+            srx.Save(true, saved);
+            var back = new SrX(saved, false);
+            Assert.Equal("4.20", back.GetRptEntry(1, 3).inputValue);
         }
     }
 }
