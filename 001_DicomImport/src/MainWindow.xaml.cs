@@ -204,10 +204,10 @@ namespace DicomImport
 
 			this.dcmTree.DataContext = items;
 			SortTreeView(this.dcmTree);
-			if (firstLoad == true)
+			if (firstLoad == true && this.dcmTree.Items.Count > 0)
 			{
-				// This assumes at least one root item; a first load where every file failed leaves
-				// Items empty.
+				// Only done when there is at least one root item; a first load where every file
+				// failed leaves Items empty.
 				DcmHdr selectItem = (DcmHdr)this.dcmTree.Items[0];
 				ExpandAndSelectItem(this.dcmTree, selectItem);
 			}
@@ -832,6 +832,10 @@ namespace DicomImport
 						UpdateGridItems(dhParent, value.ToString(), dt, itemFound);
 					}
 				}
+				else
+				{
+					UpdateGridItems(dhTreeItem, value.ToString(), dt, itemFound);
+				}
 			}
 		}
 
@@ -933,6 +937,8 @@ namespace DicomImport
 
 		private static DcmHdr GetHdrParent (ItemsControl parentContainer, object child)
         {
+			if (parentContainer == null)
+				return null;
 			foreach (object item in parentContainer.Items)
 			{
 				if (item == child)
@@ -1168,6 +1174,8 @@ namespace DicomImport
 				// The file is reopened from disk, so unsaved edits to it are dropped; a read
 				// failure here is not caught.
 				dcmFileNew = DicomFile.Open(dcmFile.File.Name, FileReadOption.Default);
+				int fileIndex = this.dcmFiles.IndexOf(dcmFile);
+				if (fileIndex >= 0) this.dcmFiles[fileIndex] = dcmFileNew;
 				FindTreeItem(items, dcmFile, true);
 				// Only the last reloaded file is selected afterwards.
 				DcmHdr.InsertNode(dcmFileNew, items);
@@ -1217,6 +1225,7 @@ namespace DicomImport
 			foreach (DicomFile dcmFile in deleteDcmFiles)
 			{
 				dhResult = FindTreeItem(items, dcmFile, true);
+				this.dcmFiles.Remove(dcmFile);
 			}
 
 			this.dcmTree.DataContext = items;
