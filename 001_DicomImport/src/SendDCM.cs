@@ -56,7 +56,7 @@ namespace DicomImport
                  dsCStoreResponse = rsp;
                  // The response dataset is cloned so the stored copy stays separate from the
                  // response object; the dataset overload below keeps the reference as-is.
-                 dsResponse = rsp.Dataset.Clone();               
+                 dsResponse = rsp.Dataset?.Clone();               
             };
             dcmClient.AddRequest(request);
         }
