@@ -28,9 +28,9 @@ namespace FenviBex.Utils
                 // The port goes through a ushort cast before it widens back to the int parameter,
                 // so values above 65535 wrap. For example, 70000 becomes 4464.
                 IntPtr temp = JalmetixQRC.ExternFunctions.pqr_JalmetixWebConnect(JalmetixServerURL, (ushort)JalmetixServerPort, username, password, feedback);
-                // Only a non-zero handle whose value is positive as a 32-bit int is wrapped.
+                // Only a non-zero handle whose value is positive is wrapped.
                 // Anything else counts as a failed login and yields null.
-                if (temp != IntPtr.Zero && temp.ToInt32() > 0)
+                if (temp != IntPtr.Zero && temp.ToInt64() > 0)
                     return new JalmetixQRC.Handle(temp);
                 else
                     return null;
@@ -48,7 +48,7 @@ namespace FenviBex.Utils
                 // This is the same wrap-or-null rule as Login, but through the alternate-login
                 // entry point, which takes the port as UInt16 directly.
                 IntPtr temp = JalmetixQRC.ExternFunctions.pqr_SystemConnectAltLogin(JalmetixServerURL, (ushort)JalmetixServerPort, username, password);
-                if (temp != IntPtr.Zero && temp.ToInt32() > 0)
+                if (temp != IntPtr.Zero && temp.ToInt64() > 0)
                     return new JalmetixQRC.Handle(temp);
                 else
                     return null;
