@@ -50,7 +50,7 @@ namespace FenviBex.Utils
    try
    {
     // Setting
-    RegistryKey rk = baseRegistryKey.CreateSubKey(subKey);
+    RegistryKey rk = baseRegistryKey.OpenSubKey(subKey, true);
     // If the RegistrySubKey doesn't exist . then return true
     if (rk == null) return true;
     // If the RegistryKey exists I delete it

@@ -135,9 +135,9 @@ namespace SyroTec.Utils
                 // Setting
                 try
                 {
-                    // CreateSubKey creates a missing key before the delete; any error, including a
-                    // missing value, returns false.
-                    RegistryKey rk = baseRegistryKey.CreateSubKey(subKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    // A missing key counts as deleted; any other error, including a missing
+                    // value, returns false.
+                    RegistryKey rk = baseRegistryKey.OpenSubKey(subKey, true);
                     if (rk == null) return true;
                     rk.DeleteValue(KeyName.ToUpper());
                     return true;

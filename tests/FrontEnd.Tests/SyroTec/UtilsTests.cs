@@ -52,6 +52,9 @@ namespace FrontEnd.Tests.SyroTec
             Assert.True(ReadWriteRegKey.DeleteKey(subKey, "LastUser", Registry.CurrentUser));
             Assert.Equal("", ReadWriteRegKey.Read(subKey, "LastUser", Registry.CurrentUser));
             Assert.Null(ReadWriteRegKey.Read(@"Software\FrontEndTests\None", "LastUser", Registry.CurrentUser));
+            // Deleting under a missing key succeeds without creating the key.
+            Assert.True(ReadWriteRegKey.DeleteKey(@"Software\FrontEndTests\None", "LastUser", Registry.CurrentUser));
+            Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\FrontEndTests\None"));
         }
     }
 }
