@@ -452,7 +452,21 @@ namespace POWERMICCTRLLib
 
         public void Dispose()
         {
-            Finalize();
+            lock (this)
+            {
+                if (m_ConnectionPoint != null)
+                {
+                    int count = m_aEventSinkHelpers.Count;
+                    for (int index = 0; index < count; index++)
+                    {
+                        _IUSBDeviceMgrEvents_SinkHelper sinkHelper = (_IUSBDeviceMgrEvents_SinkHelper)m_aEventSinkHelpers[index];
+                        m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                    }
+                    Marshal.ReleaseComObject(m_ConnectionPoint);
+                    m_ConnectionPoint = null;
+                    m_aEventSinkHelpers = null;
+                }
+            }
             GC.SuppressFinalize(this);
         }
     }

@@ -344,12 +344,25 @@ namespace POWERMICCTRLLib
         }
 
         /// <summary>
-        /// Runs the finalizer's cleanup now, then suppresses the later finalizer run so it isn't
-        /// repeated.
+        /// Unadvises every sink and releases the connection point; a second call does nothing.
         /// </summary>
         public void Dispose()
         {
-            Finalize();
+            lock (this)
+            {
+                if (m_ConnectionPoint != null)
+                {
+                    int count = m_aEventSinkHelpers.Count;
+                    for (int index = 0; index < count; index++)
+                    {
+                        _IVecFootPedalEvents_SinkHelper sinkHelper = (_IVecFootPedalEvents_SinkHelper)m_aEventSinkHelpers[index];
+                        m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                    }
+                    Marshal.ReleaseComObject(m_ConnectionPoint);
+                    m_ConnectionPoint = null;
+                    m_aEventSinkHelpers = null;
+                }
+            }
             GC.SuppressFinalize(this);
         }
     }
