@@ -179,6 +179,7 @@ namespace PcmAnnotate
         public void Initialize()
         {
             img = null;
+            imgScreen = null;
 
             SaveButton.Hide();
 
@@ -1423,8 +1424,7 @@ namespace PcmAnnotate
 
         private void VascularForm_Resize(object sender, EventArgs e)
         {
-            // Records the client size at entry.
-            prevSize = ClientSize;
+            // prevSize holds the client size from the previous call and is updated on exit.
 
             if (imgScreen != null && (imgScreen.Size != ClientSize || isTabletMode))
             {
@@ -1468,6 +1468,8 @@ namespace PcmAnnotate
             }
             else
                 imgOffset = Point.Empty;
+
+            prevSize = ClientSize;
         }
 
         /// <summary>
@@ -1517,7 +1519,7 @@ namespace PcmAnnotate
             DateTime dtMax = DateTime.MinValue;
             // The newest matching settings file in the image's folder wins, judged by last write
             // time.
-            foreach (string iniFile in Directory.GetFiles(Path.GetDirectoryName(imgFile),
+            foreach (string iniFile in Directory.GetFiles(Path.GetDirectoryName(Path.GetFullPath(imgFile)),
                                      "3330000?.ini", SearchOption.TopDirectoryOnly))
             {
                 DateTime dt = File.GetLastWriteTime(iniFile);

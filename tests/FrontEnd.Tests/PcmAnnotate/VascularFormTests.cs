@@ -124,6 +124,33 @@ namespace FrontEnd.Tests.PcmAnnotate
         }
 
         [Fact]
+        public void BareFileNameInTheCurrentFolderLoads()
+        {
+            string png = NewImage("diagram.png", 600, 400, ImageFormat.Png);
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Path.GetDirectoryName(png);
+            try
+            {
+                AsCommandLine("diagram.png", f => Assert.Equal(new Size(600, 400), Get<Bitmap>(f, "imgScreen").Size));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+            }
+        }
+
+        [Fact]
+        public void DraggingOneEdgeKeepsTheAspectRatio()
+        {
+            string png = NewImage("diagram.png", 600, 400, ImageFormat.Png);
+            AsCommandLine(png, f =>
+            {
+                f.ClientSize = new Size(600, 500);
+                Assert.Equal(new Size(750, 500), Get<Bitmap>(f, "imgScreen").Size);
+            });
+        }
+
+        [Fact]
         public void NewestLegendFileGivesTheStripUpToTheFirstMissingKey()
         {
             string png = NewImage("diagram.png", 600, 400, ImageFormat.Png);
