@@ -144,7 +144,7 @@ namespace ZaldeVel
                         { dt= s; break; }
                 }
                 }
-                if (string.IsNullOrEmpty(dt)) return;
+                if (string.IsNullOrEmpty(dt)) { sed = new BindingList<SeriesData>(); return; }
                dt = Path.Combine(_CurrentDirectory, dt);
                 // Kept in sed so that a double-click on the study grid opens this list.
                 sed = GetData.GetSeriesData(dt);
