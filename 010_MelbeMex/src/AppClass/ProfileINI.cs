@@ -117,7 +117,7 @@ namespace MelbeMex.AppClass
                         continue;
                     }
 
-                    JalmetixQRC.ExternFunctions.CopyMemory(tmpBuffer, (IntPtr)(ptr.ToInt32()), structSize);
+                    JalmetixQRC.ExternFunctions.CopyMemory(tmpBuffer, ptr, structSize);
 
                     pqrPQR_CLIENT_CONFIG_ENTRY profile = (pqrPQR_CLIENT_CONFIG_ENTRY)Marshal.PtrToStructure(tmpBuffer, typeof(pqrPQR_CLIENT_CONFIG_ENTRY));
                     // Only entries whose object type text is empty up to the first NUL are listed,
