@@ -43,6 +43,10 @@ namespace MelbeMex.OrderCentric
                 else
                 {
                     itemSource.Add(source);
+                    if ((!string.IsNullOrEmpty(existingValue))&&( string.Compare(source, existingValue, true) == 0))
+                    {
+                        src=source;
+                    }
                 }
 
                 comboSource.DataContext = itemSource;
