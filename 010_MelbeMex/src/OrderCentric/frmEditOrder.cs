@@ -315,8 +315,12 @@ namespace MelbeMex.OrderCentric
           this.Close();
         }
       }
-      catch
+      catch (Exception ex)
       {
+        Logger.Instance.WriteToLogInformation("edit order update failed: " + ex.ToString());
+        this.mainWindowError.Content = (object) Functions.GetString("resEdtOrdrFailed");
+        this.mainWindowError.Visibility = Visibility.Visible;
+        Utils.ShowMessage(Functions.GetString("resEdtOrdrFailed"), MessageBoxImage.Hand);
       }
     }
 
