@@ -415,7 +415,11 @@ namespace MelbeMex.OrderCentric
                     Close();    // Done with proper database updates
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                mainWindowError.Content = ex.Message;
+                mainWindowError.Visibility = Visibility.Visible;
+            }
         }
 
         private void btnOrderLock_Click(object sender, RoutedEventArgs e)
