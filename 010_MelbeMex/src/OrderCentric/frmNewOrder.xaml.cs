@@ -221,9 +221,9 @@ namespace MelbeMex.OrderCentric
                 OrderHelper.SetSourceLock(comboSource, defaultSource);
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                System.Windows.MessageBox.Show(ex.Message);
             }
         }
 
