@@ -67,8 +67,8 @@ namespace MelbeMex.PatientStudyCentric
 
 			try
 			{
-                string tOwner = m_Owner.Replace("'", "''");
-                string where = "AccountType = 3  AND  (Owner LIKE '" + tOwner + "' OR Owner LIKE '%|" + tOwner + "' OR Owner LIKE '" + tOwner + "|%' OR Owner LIKE '%|" + tOwner + "%')";
+                string tOwner = m_Owner;
+                string where = "AccountType = 3  AND  (Owner LIKE '" + tOwner + "' OR Owner LIKE '%|" + tOwner + "' OR Owner LIKE '" + tOwner + "|%' OR Owner LIKE '%|" + tOwner + "|%')";
                 string relCriteria = "";
                 if (!string.IsNullOrEmpty(m_Current))
                 {
@@ -191,7 +191,7 @@ namespace MelbeMex.PatientStudyCentric
             Wherestr.Append(" AND Password=" + Functions.AddQuote(pw.Trim()));
 
             string tOwner = owner.Replace("'", "''");
-            Wherestr.Append(" AND (Owner LIKE '" + tOwner + "' OR Owner LIKE '%|" + tOwner + "' OR Owner LIKE '" + tOwner + "|%'  OR Owner LIKE '%|" + tOwner + "%')");
+            Wherestr.Append(" AND (Owner LIKE '" + tOwner + "' OR Owner LIKE '%|" + tOwner + "' OR Owner LIKE '" + tOwner + "|%'  OR Owner LIKE '%|" + tOwner + "|%')");
 
 
             return SQL.Select_Stmt_Count(tableName, dsn, whereCols, whereVals, Wherestr.ToString()); // need 2 timess, 1 for encrypted pw, 1 for plain text pw
@@ -209,7 +209,7 @@ namespace MelbeMex.PatientStudyCentric
                 string tgtUsers = " ( ";
                 foreach (string u in users)
                 {
-                    tgtUsers += " owner = '" + u + "' OR ( OWNER LIKE '%|" + u + "') or (OWNER LIKE '" + u + "|%') OR ";
+                    tgtUsers += " owner = '" + u + "' OR ( OWNER LIKE '%|" + u + "') or (OWNER LIKE '" + u + "|%') or (OWNER LIKE '%|" + u + "|%') OR ";
                 }
                 query += tgtUsers.Substring(0, tgtUsers.Length - 3) + " ) ";
             }
