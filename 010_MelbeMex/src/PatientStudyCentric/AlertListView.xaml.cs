@@ -79,14 +79,14 @@ namespace MelbeMex.PatientStudyCentric
                 {
                     // From is truncated to 00:00:00 and To is set to 23:59:59, so the whole To day
                     // falls inside the range. An empty picker leaves its bound as "".
-                    DateTime tmpDate = Convert.ToDateTime(xamdtFrom.SelectedDate).ToUniversalTime();
-                    DateTime tmpdt = new DateTime(tmpDate.Year, tmpDate.Month, tmpDate.Day, 0,0,0);
+                    DateTime tmpDate = Convert.ToDateTime(xamdtFrom.SelectedDate);
+                    DateTime tmpdt = new DateTime(tmpDate.Year, tmpDate.Month, tmpDate.Day, 0,0,0, DateTimeKind.Local).ToUniversalTime();
                     vFrom = tmpdt.ToString("yyyy-MM-dd HH:mm:ss");
                 }
                 if (xamdtTo.SelectedDate.HasValue)
                 {
-                    DateTime tmpDate = Convert.ToDateTime(xamdtTo.SelectedDate).ToUniversalTime();
-                    DateTime tmpdt = new DateTime(tmpDate.Year, tmpDate.Month, tmpDate.Day, 23, 59, 59);
+                    DateTime tmpDate = Convert.ToDateTime(xamdtTo.SelectedDate);
+                    DateTime tmpdt = new DateTime(tmpDate.Year, tmpDate.Month, tmpDate.Day, 23, 59, 59, DateTimeKind.Local).ToUniversalTime();
                     vTo = tmpdt.ToString("yyyy-MM-dd HH:mm:ss");
                 }
                 
