@@ -93,7 +93,7 @@ namespace MelbeMex.PatientStudyCentric
                 return "null";
             }
             decimal number;
-            if (value == null || decimal.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number))
+            if (value != null && decimal.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number))
             {
                 return value;
             }
