@@ -416,7 +416,7 @@ namespace ObleRix
 
                                     // These replacements act on the whole body, so every cell edge
                                     // with the same value moves.
-                                    sMeasPara = sMeasPara.Replace(strcellx, "cellx10500");
+                                    if (strcellx != "") { sMeasPara = sMeasPara.Replace(strcellx, "cellx10500"); }
                                     if (changesecondtolast)
                                     {
                                         sMeasPara = sMeasPara.Replace(strcellx2, "cellx7500");

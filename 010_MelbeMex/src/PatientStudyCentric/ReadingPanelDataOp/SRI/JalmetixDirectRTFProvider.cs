@@ -980,9 +980,9 @@ namespace MelbeMex.PatientStudyCentric.ReadingPanelDataOp.SRI
                                         // Changes are made only when a fourth boundary exists, so
                                         // rows with fewer cells are left alone. The replacements
                                         // run over the whole body, so every boundary with the same
-                                        // value elsewhere moves too. The last boundary always
-                                        // becomes 10500.
-                                        sOut = sOut.Replace(cellxval, "cellx10500");
+                                        // value elsewhere moves too. The last boundary becomes
+                                        // 10500 when its value was read.
+                                        if (cellxval != "") { sOut = sOut.Replace(cellxval, "cellx10500"); }
                                         if (lastFoundNull) { sOut = sOut.Replace(cellx2val, "cellx7500"); }
                                         if (thirdFoundNull) { sOut = sOut.Replace(oCut, "cellx6500"); }
                                         if (fourFoundNull) { sOut = sOut.Replace(fCut, "cellx4800"); }
@@ -1022,9 +1022,9 @@ namespace MelbeMex.PatientStudyCentric.ReadingPanelDataOp.SRI
                 // concatenate and remove tail borders
                 int tPos = temp.LastIndexOf("\\trowd");
                 // Steps back to the second-to-last \trowd, so the last two row definitions in the
-                // span get solid bottom borders. The span needs at least two \trowd, or Substring
-                // is given -1 and throws.
-                tPos = temp.Substring(0, tPos).LastIndexOf("\\trowd");
+                // span get solid bottom borders. With a single \trowd the whole span is used.
+                int prevPos = temp.Substring(0, tPos).LastIndexOf("\\trowd");
+                if (prevPos >= 0) tPos = prevPos;
                 string bottomStr = temp.Substring(tPos);
                 bottomStr = bottomStr.Replace("trbrdrb\\brdrtbl", "trbrdrb\\brdrs");
                 bottomStr = bottomStr.Replace("clbrdrb\\brdrtbl", "clbrdrb\\brdrs");
@@ -1181,11 +1181,11 @@ namespace MelbeMex.PatientStudyCentric.ReadingPanelDataOp.SRI
 						pich = (int) (pich * 0.68f);
 						picw = (int) (picw * 0.51f);
 					} else {
-						// Without a stored ratio, height is the clamped width divided by the pixel
-						// ratio; with one, it is the clamped height divided by it. Both are then
+						// Height is the clamped width divided by the stored ratio, or by the pixel
+						// ratio when none is stored. Both are then
 						// cut to 70%. Example: 1000x500 px with no ratio gives width 10800, height
 						// 10800/2 = 5400, then 7560 x 3780 twips.
-						pich = widthHeightRatio == 0 ? (int)((float)((float)picw / widthHeightRatioPlaceholder)) : (int)((float)((float)pich / (float)widthHeightRatio));
+						pich = widthHeightRatio == 0 ? (int)((float)((float)picw / widthHeightRatioPlaceholder)) : (int)((float)((float)picw / (float)widthHeightRatio));
 						pich = (int)(pich * 0.7f);
 						picw = (int)(picw * 0.7f);					
 					}
