@@ -228,7 +228,8 @@ namespace MelbeMex.PatientStudyCentric.ReadingPanelView.SRI
             // Hashtable.Add throws on a duplicate key. The early return above for a cached fetus
             // keeps this to one add per fetus.
             priorsCache.Add(fetus, cachedFetalValues);
-            return scoresPriors;
+            OBXPriorCacheItem requested = (OBXPriorCacheItem)cachedFetalValues[((RptBase)re).menuString + "_" + fetus];
+            return requested != null ? requested.priors : new List<Tuple<double, double>>();
         }
 
         /// <summary>
