@@ -60,8 +60,8 @@ namespace MelbeMex.PatientStudyCentric
 
         private void DRP_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // Captured on preview mouse-down so EditModeStarted can find the record being edited;
-            // its own event args are not used for that.
+            // Captured on preview mouse-down; EditModeStarted takes the record being edited
+            // from its own event args.
             m_drp = sender as DataRecordPresenter;
         }
 
@@ -97,7 +97,7 @@ namespace MelbeMex.PatientStudyCentric
 
         private void xamDataGrid_MS_EditModeStarted(object sender, EditModeStartedEventArgs e)
         {
-            var dr = m_drp.DataRecord;
+            var dr = e.Cell.Record;
             if (dr.DataItem is SRImeasuredb)
             {
                 var smdb = (SRImeasuredb)dr.DataItem;

@@ -10,6 +10,6 @@ namespace Infragistics.Windows.DataPresenter.Events
             Cell = cell;
         }
 
-        internal Cell Cell { get; private set; }
+        public Cell Cell { get; private set; }
     }
 }
