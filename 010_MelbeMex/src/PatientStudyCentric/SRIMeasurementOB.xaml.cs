@@ -142,14 +142,14 @@ namespace MelbeMex.PatientStudyCentric
                             break;
 
                         case "HC":
-                            sPlotToUpdate = SRIOBDraw.HC;
                             // HC/AC depends on both HC and AC, so the ratio chart is redrawn
-                            // before the measurement's own chart.
+                            // after the measurement's own chart.
+                            UpdateGAPlots(SRIOBDraw.HC);
                             UpdateGAPlots(SRIOBDraw.HCAC);
                             break;
 
                         case "AC":
-                            sPlotToUpdate = SRIOBDraw.AC;
+                            UpdateGAPlots(SRIOBDraw.AC);
                             UpdateGAPlots(SRIOBDraw.HCAC); //also has to be updated
                             break;
 
