@@ -207,8 +207,8 @@ namespace MelbeMex.PatientStudyCentric
                     for (int i = 0; i < results[0].Count; i++)
                     {
                         string val = results[0][i];
-                        // An empty database value becomes 0. A non-empty value is parsed with the
-                        // current culture.
+                        // An empty database value leaves the current value as it is. A non-empty
+                        // value is parsed with the current culture.
                         float v = 0;
                         if (!string.IsNullOrEmpty(val))
                             v = (float)Convert.ToDouble(val);
@@ -221,7 +221,8 @@ namespace MelbeMex.PatientStudyCentric
                         {
                             throw new Exception("coding error");
                         }
-                        obcol.SetValue(v);
+                        if (!string.IsNullOrEmpty(val))
+                            obcol.SetValue(v);
                     }
                 }
             }
