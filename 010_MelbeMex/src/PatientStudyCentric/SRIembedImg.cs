@@ -151,7 +151,7 @@ namespace MelbeMex.PatientStudyCentric
         // makes the bitmap usable from other threads.
         bitmap.DecodePixelWidth = 640;
         bitmap.CacheOption = BitmapCacheOption.OnLoad;
-        bitmap.UriSource = new Uri(FilePath, UriKind.Relative);
+        bitmap.UriSource = new Uri(FilePath, UriKind.RelativeOrAbsolute);
         bitmap.EndInit();
         bitmap.Freeze();
         // The ratio is width over height, so 640x480 gives 1.333. A zero height gives 0 instead of
