@@ -314,6 +314,11 @@ namespace MelbeMex.PatientStudyCentric
                             {
                                 subEntry_qua.selected = true;
                             }
+                            foreach (RptSubEntry other_qua in entry_qua.rptSubEntries)
+                            {
+                                if (other_qua != subEntry_qua && other_qua.selected)
+                                    other_qua.selected = false;
+                            }
 
 
                             this.comboQualityChanged = true;
@@ -506,7 +511,9 @@ namespace MelbeMex.PatientStudyCentric
         private void BSA_ValueChangedEvent(object sender, RoutedPropertyChangedEventArgs<object> args)
         {
             this.triggerBSAOverride = true;
-
+            double bsaVal = 0;
+            if (double.TryParse(txtBSA.maskedText.Text, out bsaVal))
+                this.BSA = bsaVal;
         }
 
         /// <summary>
