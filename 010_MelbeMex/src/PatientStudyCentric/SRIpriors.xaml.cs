@@ -195,6 +195,9 @@ namespace MelbeMex.PatientStudyCentric
                 return;
             }
 
+            if (srExchPrior == null)
+                return;
+
             // Coronary tree images are copied only when both reports have one, and the tree is
             // then rebuilt.
             if (curSrExch.CopyPriors.HasCoreTreeImage() && srExchPrior.CopyPriors.HasCoreTreeImage())
