@@ -90,6 +90,18 @@ namespace MelbeMex.PatientStudyCentric
                 m_schema.Columns.Add(cname, typeof(string));
             }
         }
+        private static int CountEntries(IntPtr ptr_files, int number_of_files)
+        {
+            IntPtr[] ptr = new IntPtr[number_of_files];
+            Marshal.Copy(ptr_files, ptr, 0, number_of_files);
+            long total = 0;
+            foreach (IntPtr p in ptr)
+            {
+                Structs.calvavexPIF_OBJECTHEADER hdr = (Structs.calvavexPIF_OBJECTHEADER)Marshal.PtrToStructure(p, typeof(Structs.calvavexPIF_OBJECTHEADER));
+                total += Math.Max(1L, (long)hdr.dwNumEntries);
+            }
+            return (int)total;
+        }
         private DataTable GetSeriesTable()
         {
             // Clone copies only the columns, so each call starts from an empty table with the
@@ -120,13 +132,13 @@ namespace MelbeMex.PatientStudyCentric
                 string ext = "";
 
                 // These arrays are filled in step by fileslength, so index k in each one describes
-                // the same row. The capacity is 1000 rows across every object and entry of the
-                // study.
-                string[] fnames = new string[1000];
-                string[] descs = new string[1000];
-                string[] exts = new string[1000];
-                string[] objtypes = new string[1000];
-                string[] dates = new string[1000];
+                // the same row. The capacity covers every object and entry of the study.
+                int capacity = CountEntries(ptr_files, number_of_files);
+                string[] fnames = new string[capacity];
+                string[] descs = new string[capacity];
+                string[] exts = new string[capacity];
+                string[] objtypes = new string[capacity];
+                string[] dates = new string[capacity];
                 string seqText = "Sequence #";
                 int fileslength = 0;
 
