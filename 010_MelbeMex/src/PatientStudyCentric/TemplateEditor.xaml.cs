@@ -18,6 +18,7 @@ namespace MelbeMex.PatientStudyCentric
     {
         string defaultype = "";
         string defaultemplate = "";
+        string storedtype = "";
         BindingList<ReportTemplateTitleClass> TemplateTypes = new BindingList<ReportTemplateTitleClass>();
         BindingList<ReportTemplateTitleClass> TemplateTitles = new BindingList<ReportTemplateTitleClass>();
         Dictionary<ReportTemplateTitleClass, ReportTemplateClass> m_template = new Dictionary<ReportTemplateTitleClass, ReportTemplateClass>();
@@ -88,6 +89,7 @@ namespace MelbeMex.PatientStudyCentric
                 // both downloads fail, both grids get empty lists.
                 ReportTemplateType_Editor editType = new ReportTemplateType_Editor();
                 defaultype = editType.reportTypeDefault;
+                storedtype = defaultype;
                 TemplateTypes = editType.ReportTypeList;
                 chkSendORU.IsChecked = editType.SendORUDeafult;
                 // An empty stored default falls back to the first type so that InitializeRecord
@@ -236,12 +238,14 @@ namespace MelbeMex.PatientStudyCentric
             if(namestr.Equals("Select Type"))
             {
                 ReadWriteINIfile.SaveSectionValue("SelectedReportTypeandTemplate", "SelectedReportType", defaultype, pdcfile, true);
+                storedtype = defaultype;
             }
             // The chosen template reaches the file only when the window closes, taken from
             // txtdefaultTmp.
             if (namestr.Equals("Select Template"))
             {
                 ReadWriteINIfile.SaveSectionValue("SelectedReportTypeandTemplate", "SelectedReportType", defaultype, pdcfile, true);
+                storedtype = defaultype;
                 txtdefaultTmp.Text = defaultemplate;
             }
         }
@@ -339,9 +343,13 @@ namespace MelbeMex.PatientStudyCentric
                 }
                 // The stored type selection follows the rename only when the renamed type was the
                 // default.
-                if (defaultype.Equals(selectType.title))
+                if (storedtype.Equals(selectType.title))
                 {
                     ReadWriteINIfile.SaveSectionValue("SelectedReportTypeandTemplate", "SelectedReportType", typeEditor.outType, pdcfile,false);
+                    storedtype = typeEditor.outType;
+                }
+                if (defaultype.Equals(selectType.title))
+                {
                     defaultype = typeEditor.outType; 
                 }
                 selectType.title = typeEditor.outType;
@@ -362,8 +370,9 @@ namespace MelbeMex.PatientStudyCentric
             {
                 // Deleting the default type clears both stored selections, because the template
                 // belonged to that type.
-                if (defaultype.Equals(selectType.title))
+                if (storedtype.Equals(selectType.title))
                 {
+                    storedtype = "";
                     ReadWriteINIfile.SaveSectionValue("SelectedReportTypeandTemplate", "SelectedReportType", "", pdcfile, false);
                     ReadWriteINIfile.SaveSectionValue("SelectedReportTypeandTemplate", "SelectedTemplate", "", pdcfile, false);
                 }
@@ -429,13 +438,13 @@ namespace MelbeMex.PatientStudyCentric
                     ReportTemplateClass outtemplate = td.UpdatedReportTemplate;
                     ReportTemplateTitleClass title1 = new ReportTemplateTitleClass();
                     title1.title = outtemplate.title;
-                    m_template.Add(title1, outtemplate);
                    
                     ReportTemplateTitleClass title = TemplateTitles.Where(x => x.title.Equals(oldTitle)).FirstOrDefault();
                     if (title != null)
                     {
                         title.title = outtemplate.title;
                     }
+                    m_template.Add(title != null ? title : title1, outtemplate);
                     // The default follows the rename in both the field and the text box, and the
                     // text box value is what gets saved on close.
                     if (defaultemplate.Equals(oldTitle))
@@ -467,7 +476,7 @@ namespace MelbeMex.PatientStudyCentric
                 // Only this template's key is removed. The type's section and its other templates
                 // stay.
                 ReadWriteINIfile.DeleteSectionValue(selectType.title, selectTemplate.title, pdcfile);
-                var Result = TemplateTitles.Where(x => x.title.Equals(selectTemplate.title)).First();
+                var Result = TemplateTitles.Where(x => x.title.Equals(selectTemplate.title)).FirstOrDefault();
                 try
                 {
                     TemplateTitles.Remove(Result);
