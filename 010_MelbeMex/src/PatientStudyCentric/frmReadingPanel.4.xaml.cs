@@ -731,10 +731,8 @@ namespace MelbeMex.PatientStudyCentric
                                         break;
                                     }
                                 }
-                                if (bExist && sRef.Length >= 2)
+                                if (sRef.Length >= 2 && m_ReportResults[k].Any(r => r != null && !string.IsNullOrEmpty(r.FileNameOnServer)) && (sOrder == "" || Convert.ToInt32(sRef[1]) > Convert.ToInt32(sOrder)))
                                     sOrder = sRef[1];
-                                else
-                                    sOrder = "";
                             }
                             catch
                             {
