@@ -586,6 +586,13 @@ namespace MelbeMex.PatientStudyCentric
                     }
 
                 }
+                else
+                {
+                    splash.Close();
+                    frmDialog saveFailForm = new frmDialog(String.Format(Functions.GetString(321), " Report "), "", false, false, false, "OK", "", "");
+                    saveFailForm.ShowDialog();
+                    return false;
+                }
 
                 // When the panel stays open, the signed file is reloaded into the header. The
                 // editor below is hidden and emptied, the header takes the full height, and the
