@@ -166,7 +166,9 @@ namespace MelbeMex.PatientStudyCentric
                             }
                             catch (Exception ex0)
                             {
+                                System.Windows.MessageBox.Show(Functions.GetString("resSRI_SRX_Error") + ex0.Message, "Status Notify SRI 8695", MessageBoxButton.OK, MessageBoxImage.Error);
 
+                                Logger.Instance.WriteException("Status Notify save 8696", ex0);
                             }
                         }));
 
