@@ -410,13 +410,12 @@ namespace MelbeMex.PatientStudyCentric
 
             if (ret == ReferringPhysError.success)
             {
-                // Both boxes are overwritten with the encrypted text, so every later read of the
-                // box stores the encrypted form.
-                if (settings.bEncryptedPasswords)
+                // The boxes keep the typed text; only the stored value holds the encrypted form.
+                // A password still as loaded from the account is already the stored, encrypted form.
+                string storedPw = txtfindReferring1pw.passwordArea.Password;
+                if (settings.bEncryptedPasswords && !(m_ReferMDExist && storedPw == ori_referRecord.RefPassword))
                 {
-                    string newpw1 = Functions.getEncryptedpw(txtfindReferring1pw.passwordArea.Password.Trim());
-                    txtfindReferring1pw.passwordArea.Password = newpw1;
-                    txtfindReferring1pw1.passwordArea.Password = newpw1;
+                    storedPw = Functions.getEncryptedpw(txtfindReferring1pw.passwordArea.Password.Trim());
                 }
                              
                 bool aallow = false;
@@ -437,7 +436,7 @@ namespace MelbeMex.PatientStudyCentric
                     // Stays 0 when the update fails or no row matches the ID, so the first grid
                     // row is the one activated below.
                     int iIndex = 0;
-                    referRecord.RefPassword = txtfindReferring1pw.passwordArea.Password;            
+                    referRecord.RefPassword = storedPw;            
                     if (m_ReferMDExist)
                     {
                         if (AcctMgrView.UpdateAcctMgr(referRecord))
@@ -456,7 +455,7 @@ namespace MelbeMex.PatientStudyCentric
 
                                     // These column names include the brackets and must match the
                                     // table's column names exactly.
-                                    dr["[Password]"] = txtfindReferring1pw.passwordArea.Password.Trim();
+                                    dr["[Password]"] = storedPw.Trim();
                                     dr["[Owner]"] = referRecord.RefOwner;
 
                                     dr["Address1"] = referRecord.RefAddress1;
@@ -498,7 +497,7 @@ namespace MelbeMex.PatientStudyCentric
                             newRow["Fax"] = referRecord.RefFax;
                             newRow["Pager"] = referRecord.RefCell;
 
-                            newRow["[Password]"] = txtfindReferring1pw.passwordArea.Password.Trim();
+                            newRow["[Password]"] = storedPw.Trim();
                             newRow["[Owner]"] = referRecord.RefOwner;
 
                             newRow["Address1"] = referRecord.RefAddress1;
@@ -513,6 +512,11 @@ namespace MelbeMex.PatientStudyCentric
                             m_ReferDV.Table.Rows.Add(newRow);
                             iIndex = m_ReferDV.Table.Rows.IndexOf(newRow);
 
+                        }
+                        else
+                        {
+                            // InsertAcctMgr has already shown resInsertAcctMgrFailed.
+                            return;
                         }
                     }
 
