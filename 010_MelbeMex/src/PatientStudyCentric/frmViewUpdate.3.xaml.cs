@@ -132,7 +132,7 @@ namespace MelbeMex.PatientStudyCentric
                     // clicked row selected.
                     if (m_ClickedReadingLabel != ReadingMD)
                     {
-                        foreach (ISelectableItem selRecord in xamDataGrid_findReadphy.SelectedItems)
+                        foreach (ISelectableItem selRecord in xamDataGrid_findReadphy.SelectedItems.Cast<ISelectableItem>().ToList())
                         {
                             DataRecord deselectRecord = (DataRecord)selRecord;
                             if (deselectRecord != record)
