@@ -160,13 +160,10 @@ namespace MelbeMex.PatientStudyCentric
 						string subStrObjectType = dataRecord.Cells["ObjectType"].Value.ToString();
 						string subStrFileName = dataRecord.Cells["filename"].Value.ToString();
 						
-						deletedRowName.Add(subStrFileDesc);
-						deletedRowType.Add(subStrObjectType);
-						deletedRowFileName.Add(subStrFileName);
 						string[] subStrings = subStrFileName.Split('|');
 						if (subStrings.Length < 4)
 						{
-							return;
+							break;
 						}
 						string objStr = subStrings[0];
 						short objType = Convert.ToInt16(subStrings[1]);
@@ -174,17 +171,20 @@ namespace MelbeMex.PatientStudyCentric
 
 						if (!JalmetixQRC.ValidatePqrHandle(Settings.settings.Hhandle))
 						{
-							return;
+							break;
 						}
+						deletedRowName.Add(subStrFileDesc);
+						deletedRowType.Add(subStrObjectType);
+						deletedRowFileName.Add(subStrFileName);
 
 						// Only types 1 and 6 take the per-sub-file series path. Every other type,
 						// 17 included, is deleted as one whole object by its id, even though the
 						// confirmation list calls type 17 a series.
 						if (objType != 6 && objType != 1)
 						{
-							// Several rows can share one object id. The first row deletes the
-							// archive object, and the later rows only remove their own cached
-							// file.
+							// Several rows can share one object id. The first row whose delete
+							// succeeds deletes the archive object, and the later rows only remove
+							// their own cached file.
 							if (jsfTable.ContainsKey(objStr))
 							{
 								Logger.Instance.WriteToLogInformation("Skipping OBJECTID, duplicate file:" + subStrFileDesc + " Date:" + m_ViewUpdate.StudyDate + " UID:" + m_ViewUpdate.UID);
@@ -192,7 +192,6 @@ namespace MelbeMex.PatientStudyCentric
 								continue;
 							}
 
-							jsfTable[objStr] = 1;
 
 							Logger.Instance.WriteToLogInformation("Report Delete file:" + subStrFileDesc + " Date:" + m_ViewUpdate.StudyDate + " UID:" + m_ViewUpdate.UID);
 							ret = JalmetixQRC.ExternFunctions.pqr_DeleteStudyObject(Settings.settings.Hhandle.GetHandle, m_ViewUpdate.Owner, m_ViewUpdate.UID, d1, objStr);
@@ -204,9 +203,13 @@ namespace MelbeMex.PatientStudyCentric
 								stromsg = new SyroTec.Common.frmDialog(Functions.GetString("resDelReportFailed") + ret.ToString(), "", false, false, false, "OK", "");
 								ShowThenBringForward(stromsg);
 								Logger.Instance.WriteToLogInformation("Report Delete file error code:" + ret.ToString());
+								deletedRowName.RemoveAt(deletedRowName.Count - 1);
+								deletedRowType.RemoveAt(deletedRowType.Count - 1);
+								deletedRowFileName.RemoveAt(deletedRowFileName.Count - 1);
 							}
 							else
 							{
+								jsfTable[objStr] = 1;
 								DeleteLocalFileFromCache(fileName);
 							}
 						}
@@ -218,17 +221,25 @@ namespace MelbeMex.PatientStudyCentric
 							// deleted in the archive on its own, and a failure is logged without
 							// stopping the others.
 							string[] subFiles = fileName.Split('+');
+							bool subFailed = false;
 							for (int i = 0; i < subFiles.Length; i++)
 							{
 								ret = JalmetixQRC.ExternFunctions.pqr_DeleteStudySubObject(Settings.settings.Hhandle.GetHandle, m_ViewUpdate.Owner, m_ViewUpdate.UID, Convert.ToInt32(d1), objStr, subFiles[i]);
 								if (ret < 0)
 								{
 									Logger.Instance.WriteToLogInformation("Image Delete file error code:" + ret.ToString());
+									subFailed = true;
 								}
 								else
 								{
 									DeleteLocalFileFromCache(fileName);
 								}
+							}
+							if (subFailed)
+							{
+								deletedRowName.RemoveAt(deletedRowName.Count - 1);
+								deletedRowType.RemoveAt(deletedRowType.Count - 1);
+								deletedRowFileName.RemoveAt(deletedRowFileName.Count - 1);
 							}
 						}
 					}
@@ -574,6 +585,7 @@ namespace MelbeMex.PatientStudyCentric
 						ShowThenBringForward(stromsg);
 						lblprogress.Content = string.Empty;
 						lblprogress.Refresh();
+						Settings.settings.DeviceActived = false;
 						return;
 					}
 					Logger.Instance.WriteToLogInformation(" allowing DCM ");
@@ -589,6 +601,7 @@ namespace MelbeMex.PatientStudyCentric
 			// work is done.
 			lockStudyBeforeThread();
 			#endregion
+			bool orderListVisible = xamDataGrid_OrderList_Associate.Visibility == Visibility.Visible;
 			try
 			{
 			Task.Factory.StartNew(() =>
@@ -613,7 +626,7 @@ namespace MelbeMex.PatientStudyCentric
 				}
 				else
 				{
-					if (xamDataGrid_OrderList_Associate.Visibility == Visibility.Visible) { origin = StudySeriesManagementOp.AssociateStudyOrigin.order; }
+					if (orderListVisible) { origin = StudySeriesManagementOp.AssociateStudyOrigin.order; }
 					StudySeriesManagementOp.ChangeAndMoveStudyFiles(origin, m_ViewUpdate, Records , splitStudy, m_JPEGObj, lblprogress, this);
 				}
 
@@ -634,7 +647,7 @@ namespace MelbeMex.PatientStudyCentric
 				{
 					SetSeriesData(m_ViewUpdate.Owner,m_ViewUpdate.UID, m_ViewUpdate.iStudyDate, m_ViewUpdate.StudyKey);
 					//Call for study deletion if all the images are associated
-					if (!copyFiles && m_totalSeriesNumber == selectionCount)
+					if (!copyFiles && !task.IsFaulted && m_totalSeriesNumber == selectionCount)
 					{
 						StudySeriesManagementOp.DeleteStudyAfterMerge(m_ViewUpdate, ViewUpdate);
 					}
