@@ -117,7 +117,7 @@ namespace MelbeMex.PatientStudyCentric
                             }
                         }
                     }
-                    else
+                    else if (sriIndex >= 0)
                     {
                         string signedby = signedSRIs[sriIndex].szSignedBy;
                         // The "[" characters are removed before the timestamp is formatted.
