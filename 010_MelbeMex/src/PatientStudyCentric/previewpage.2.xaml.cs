@@ -107,11 +107,11 @@ namespace MelbeMex.PatientStudyCentric
                     int nDaysOneYear = (((calendar.IsLeapYear(hc.StudyDateTime.Year)) ? 366 : 365));
                     if (span.TotalDays < nDaysOneYear) // less than one year
                     {
-                        // Whole weeks come from the rounded day count, while the leftover comes
-                        // from the unrounded days, and nAgeMonths holds that leftover in days
-                        // here. For example, 45.6 days gives 46 / 7 = 6 weeks and 45.6 % 7 = 3
+                        // Whole weeks and the leftover both come from the unrounded days, and
+                        // nAgeMonths holds that leftover in days here. For example, 45.6 days
+                        // gives 45.6 / 7 = 6 weeks and 45.6 % 7 = 3
                         // days.
-                        int weeks = (int)Math.Round(span.TotalDays) / 7;
+                        int weeks = (int)(span.TotalDays / 7);
                         nAgeMonths = (int)(span.TotalDays % 7);
                         // 364 days is exactly 52 weeks, which can happen in a leap study year. It
                         // is shown as 51 weeks 6 days instead.
