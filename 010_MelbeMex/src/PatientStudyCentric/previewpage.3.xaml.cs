@@ -197,7 +197,7 @@ namespace MelbeMex.PatientStudyCentric
                                         script_sec.Append("<b>" + grp.text + ": </b> ");
                                         // The tabify layout takes precedence when a group matches
                                         // both tabify and findingFormats.
-                                        if (srexchange.tabifyFindings.Exists(t => t.findingRptSection == grp.linkedGroup.groupSection))
+                                        if (grp.linkedGroup != null && srexchange.tabifyFindings.Exists(t => t.findingRptSection == grp.linkedGroup.groupSection))
                                         {
                                             if (srexchange.PPSettings.fullLineBreaks)
                                                 script_sec.Append(lineBreak);
@@ -358,7 +358,7 @@ namespace MelbeMex.PatientStudyCentric
                                     foreach (Report r in grp.subReports)
                                     {
                                         bool isMultiLevelGroup = r.IsMultiLevelGroup();
-                                        gSentence += Report.processTextTail(processText(r.text), isMultiLevelGroup);
+                                        gSentence += Report.processTextTail(processText(r.text), !isMultiLevelGroup);
                                     }
                                 }
 
