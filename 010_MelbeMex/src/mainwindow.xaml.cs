@@ -525,6 +525,7 @@ namespace MelbeMex
                                 var aaa = Application.Current.FindResource("playStyle");
                             }
                             catch { }
+                            Application.Current.Resources.EndInit();
                             if (Application.Current.Resources.MergedDictionaries.Count == 0)
                             {
                                 System.Threading.Tasks.Task.Delay(100).Wait();
@@ -647,6 +648,7 @@ namespace MelbeMex
                         var aaa = Application.Current.FindResource("playStyle");
                     }
                     catch { }
+                    Application.Current.Resources.EndInit();
                     if (Application.Current.Resources.MergedDictionaries.Count == 0)
                     {
                         System.Threading.Tasks.Task.Delay(100).Wait();
@@ -903,13 +905,14 @@ namespace MelbeMex
             // the server answers 1 for its status query.
             relNote.Visibility = Visibility.Collapsed;
             whatsNew.Visibility = Visibility.Collapsed;
-            if (Settings.settings.ShowManPage == System.Windows.Visibility.Visible)
+            int nPort;
+            if (Settings.settings.ShowManPage == System.Windows.Visibility.Visible && int.TryParse(m_login.port, out nPort))
             {
-                if (ExternFunctions.pqr_ShowManPage(m_login.host, Int32.Parse(m_login.port), m_login.username, "","Status^Release") == 1)
+                if (ExternFunctions.pqr_ShowManPage(m_login.host, nPort, m_login.username, "","Status^Release") == 1)
                 {
                     relNote.Visibility = Settings.settings.ShowManPage;
                 }
-                if (ExternFunctions.pqr_ShowManPage(m_login.host, Int32.Parse(m_login.port), m_login.username, "", "Status^WhatsNew") == 1)
+                if (ExternFunctions.pqr_ShowManPage(m_login.host, nPort, m_login.username, "", "Status^WhatsNew") == 1)
                 {
                     whatsNew.Visibility = Settings.settings.ShowManPage;
                 }
