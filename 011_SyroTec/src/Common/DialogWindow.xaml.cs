@@ -173,6 +173,7 @@ namespace SyroTec.Common
 
             btnYes.Visibility = Visibility.Collapsed;
             btnNo.Content = Functions.GetString(227);
+            btnNo.Visibility = Visibility.Visible;
             btnCancel.Visibility = Visibility.Collapsed;
         }
     }
