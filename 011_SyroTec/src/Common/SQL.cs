@@ -581,7 +581,7 @@ namespace SyroTec.Common
                             }
                         }
                     }
-                    strbWhere.Append(strbIn.ToString().Substring(0, strbIn.ToString().Length - 1) + ")");
+                    strbWhere.Append((strbIn.Length > 0 ? strbIn.ToString(0, strbIn.Length - 1) : "''") + ")");
                 }
                 else
                 {

@@ -40,6 +40,8 @@ namespace FrontEnd.Tests.SyroTec
             Assert.Equal("Study.Owner in ('a','b')", SQL.OwnerString("Study", "a|b|", "Owner"));
             Assert.Equal("Owner in ('b')", SQL.OwnerString("", "a|b", "Owner", new List<string> { "B" }));
             Assert.Equal("", SQL.OwnerString("", " ", "Owner"));
+            // No listed owner allowed: a list that matches nothing.
+            Assert.Equal("Owner in ('')", SQL.OwnerString("", "a|b", "Owner", new List<string> { "C" }));
         }
 
         [Fact]
