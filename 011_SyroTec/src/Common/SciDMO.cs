@@ -20,7 +20,7 @@ namespace SyroTec.Common
 
         private object ctrl;
 
-        private Dictionary<string, object> commands;
+        private Dictionary<string, object> commands = new Dictionary<string, object>();
 
         public bool isWpfCtrl
         {
