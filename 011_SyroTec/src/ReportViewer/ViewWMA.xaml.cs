@@ -79,7 +79,7 @@ namespace SyroTec.ReportViewer
                 HostMedia.UnloadedBehavior = System.Windows.Controls.MediaState.Manual;
                 // Stop and the skip buttons stay disabled until the first play.
                 IsPlaying(false);
-                HostMedia.Source = new System.Uri((@sFile), UriKind.Relative);
+                HostMedia.Source = new System.Uri((@sFile), UriKind.RelativeOrAbsolute);
 
                 // The timer is created only for an existing file; for a missing file MediaOpened
                 // would meet a null m_Timer.
@@ -244,7 +244,6 @@ namespace SyroTec.ReportViewer
         }
         private void btnPlay2_Click(object sender, RoutedEventArgs e)
         {
-            IsPlaying(true);
             lastPressed = (int)btnPress.Play;
             // At the end of the media, stopping first rewinds to the start so Play replays instead
             // of doing nothing.
@@ -252,6 +251,7 @@ namespace SyroTec.ReportViewer
             {
                 btnStop_Click(null, null);
             }
+            IsPlaying(true);
             HostMedia.Play();
             btnPause.Visibility = Visibility.Visible;
             btnPlay2.Visibility = Visibility.Hidden;
