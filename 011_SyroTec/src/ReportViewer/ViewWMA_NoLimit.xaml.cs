@@ -352,7 +352,7 @@ namespace SyroTec.ReportViewer
             byte[] buffer = new byte[260];
             error = ExternFunctions.mciSendString(Pcommand, buffer, 260, IntPtr.Zero);
             string statusmsg = JalmetixQRC.ConvertBytesToString(buffer);
-            int index = statusmsg.IndexOf("\0");
+            int index = statusmsg.IndexOf('\0');
             if (index != -1)
             {
                 statusmsg = statusmsg.Substring(0, index);
@@ -373,7 +373,7 @@ namespace SyroTec.ReportViewer
             byte[] buffer = new byte[260];
             error = ExternFunctions.mciSendString(Pcommand, buffer, 260, IntPtr.Zero);
             string statusmsg = JalmetixQRC.ConvertBytesToString(buffer);
-            int index = statusmsg.IndexOf("\0");
+            int index = statusmsg.IndexOf('\0');
             if (index != -1)
             {
                 statusmsg = statusmsg.Substring(0, index);
@@ -394,7 +394,7 @@ namespace SyroTec.ReportViewer
             byte[] buffer = new byte[260];
             error = ExternFunctions.mciSendString(Pcommand, buffer, 260, IntPtr.Zero);
             string statusmsg = JalmetixQRC.ConvertBytesToString(buffer);
-            int index = statusmsg.IndexOf("\0");
+            int index = statusmsg.IndexOf('\0');
             if (index != -1)
             {
                 statusmsg = statusmsg.Substring(0, index);
@@ -415,7 +415,7 @@ namespace SyroTec.ReportViewer
             byte[] buffer = new byte[260];
             error = ExternFunctions.mciSendString(Pcommand, buffer, 260, IntPtr.Zero);
             string statusmsg = JalmetixQRC.ConvertBytesToString(buffer);
-            int index = statusmsg.IndexOf("\0");
+            int index = statusmsg.IndexOf('\0');
             if (index != -1)
             {
                 statusmsg = statusmsg.Substring(0, index);
@@ -436,7 +436,7 @@ namespace SyroTec.ReportViewer
             byte[] buffer = new byte[260];
             error = ExternFunctions.mciSendString(Pcommand, buffer, 260, IntPtr.Zero);
             string statusmsg = JalmetixQRC.ConvertBytesToString(buffer);
-            int index = statusmsg.IndexOf("\0");
+            int index = statusmsg.IndexOf('\0');
             if (index != -1)
             {
                 statusmsg = statusmsg.Substring(0, index);
@@ -478,7 +478,7 @@ namespace SyroTec.ReportViewer
                 byte[] buffer = new byte[260];
                 error = ExternFunctions.mciSendString(Pcommand, buffer, 260, IntPtr.Zero);
                 string statusmsg = JalmetixQRC.ConvertBytesToString(buffer);
-                int index = statusmsg.IndexOf("\0");
+                int index = statusmsg.IndexOf('\0');
                 if (index != -1)
                 {
                     statusmsg = statusmsg.Substring(0, index);

@@ -60,11 +60,15 @@ namespace SyroTec.Utils {
                 IntPtr ret = IntPtr.Zero;
                 IntPtr link = IntPtr.Zero;
                 object lockObj = null;
+                bool lockTaken = false;
                 // The string passed to OpenDataSource differs from the key matched here, for
                 // example "acctmgr" opens "AcctData". Keep both in step when adding a source.
+                try {
                 switch (openDataSource_dsn.ToLower()) {
                     case "vpdemo":
-                        lock (dbHandle_vpDemo_LockObj) {
+                        lockObj = dbHandle_vpDemo_LockObj;
+                        System.Threading.Monitor.Enter(lockObj, ref lockTaken);
+                        {
                             // The link is opened lazily under its lock, so two threads cannot both
                             // open it. A result of IntPtr.Zero is stored as is and is retried on
                             // the next call.
@@ -76,7 +80,9 @@ namespace SyroTec.Utils {
                         lockObj = dbHandle_vpDemo_LockObj;
                         break;
                     case "prdatabase":
-                        lock (dbHandle_PatientData_LockObj) {
+                        lockObj = dbHandle_PatientData_LockObj;
+                        System.Threading.Monitor.Enter(lockObj, ref lockTaken);
+                        {
                             if (dbHandle_PatientData == IntPtr.Zero)
                                 dbHandle_PatientData = ExternFunctions.pqr_smgdb_OpenDataSource(handle, "PrDatabase");
                         }
@@ -88,7 +94,9 @@ namespace SyroTec.Utils {
                             loggerCallback(sql);
                         break;
                     case "acctmgr":
-                        lock (dbHandle_AcctMgr_LockObj) {
+                        lockObj = dbHandle_AcctMgr_LockObj;
+                        System.Threading.Monitor.Enter(lockObj, ref lockTaken);
+                        {
                             if (dbHandle_AcctMgr == IntPtr.Zero)
                                 dbHandle_AcctMgr = ExternFunctions.pqr_smgdb_OpenDataSource(handle, "AcctData");
                         }
@@ -96,7 +104,9 @@ namespace SyroTec.Utils {
                         lockObj = dbHandle_AcctMgr_LockObj;
                         break;
                     case "audit":
-                        lock (dbHandle_Audit_LockObj) {
+                        lockObj = dbHandle_Audit_LockObj;
+                        System.Threading.Monitor.Enter(lockObj, ref lockTaken);
+                        {
                             if (dbHandle_Audit == IntPtr.Zero)
                                 dbHandle_Audit = ExternFunctions.pqr_smgdb_OpenDataSource(handle, "AuditTrail");
                         }
@@ -104,7 +114,9 @@ namespace SyroTec.Utils {
                         lockObj = dbHandle_Audit_LockObj;
                         break;
                     case "outcomes":
-                        lock (dbHandle_Outcomes_LockObj) {
+                        lockObj = dbHandle_Outcomes_LockObj;
+                        System.Threading.Monitor.Enter(lockObj, ref lockTaken);
+                        {
                             if (dbHandle_Outcomes == IntPtr.Zero)
                                 dbHandle_Outcomes = ExternFunctions.pqr_smgdb_OpenDataSource(handle, "OutComes");
                         }
@@ -125,15 +137,14 @@ namespace SyroTec.Utils {
                     } catch {
                         ret = IntPtr.Zero;
                         error = -1;
-                        // Dispatcher.Invoke blocks this worker thread until the dialog has been
-                        // shown for three seconds and closed. Calling this from the UI thread
-                        // would freeze the UI for that time.
-                        System.Windows.Application.Current.Dispatcher.Invoke(() => {
+                        // The dialog is posted to the UI thread and closes itself after three
+                        // seconds, so neither this thread nor the UI thread waits for it.
+                        System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(async () => {
                             Common.frmDialog f = new Common.frmDialog("DB Re-Initializing...", true);
                             f.ShowEx();
-                            System.Threading.Thread.Sleep(3000);
+                            await System.Threading.Tasks.Task.Delay(3000);
                             f.Close();
-                        });
+                        }));
 
                     } finally {
                         // The finally block runs on both success and failure, so the link opened
@@ -178,6 +189,9 @@ namespace SyroTec.Utils {
                             }
                         }
                     }
+                }
+                } finally {
+                    if (lockTaken) System.Threading.Monitor.Exit(lockObj);
                 }
                 return ret;
             }
@@ -243,10 +257,8 @@ namespace SyroTec.Utils {
                             dbHandle_Outcomes = IntPtr.Zero;
                         } finally {
                             try {
-                                // ToInt32 on a 64-bit pointer above the Int32 range throws
-                                // OverflowException. The check also skips negative values such as
-                                // -1.
-                                if (handle != IntPtr.Zero && handle.ToInt32() > 0) {
+                                // The check skips negative values such as -1.
+                                if (handle != IntPtr.Zero && handle.ToInt64() > 0) {
                                     ExternFunctions.pqr_Disconnect(handle);
                                 }
                             } finally {
@@ -319,12 +331,12 @@ namespace SyroTec.Utils {
                     feedback = ConvertBytesToString(pcodeBuffer);
                     // Cuts the text at the first NUL. Without this, the zero padding of the
                     // 400-byte buffer would end up in the message.
-                    var endPos = feedback.IndexOf("\0");
+                    var endPos = feedback.IndexOf('\0');
                     if (endPos >= 0) {
                         feedback = feedback.Substring(0, endPos);
                     }
-                    // A valid handle must be non-zero, not -1, and positive as an Int32.
-                    if (handle != IntPtr.Zero && handle != Handle.INVALID_HANDLE_VALUE && handle.ToInt32() > 0) {
+                    // A valid handle must be non-zero, not -1, and positive.
+                    if (handle != IntPtr.Zero && handle != Handle.INVALID_HANDLE_VALUE && handle.ToInt64() > 0) {
                         return new Handle(handle);
                     }
                     System.Threading.Thread.Sleep(1000);
@@ -374,12 +386,12 @@ namespace SyroTec.Utils {
 
         /// <summary>
         /// Logs in with a plain password. Any failure, including an exception, returns null. A
-        /// negative or overflowing pointer value is treated as failure.
+        /// negative pointer value is treated as failure.
         /// </summary>
         public static Handle LoginWithUP(string username, string password, string JalmetixServerURL, int JalmetixServerPort) {
             try {
                 IntPtr ret = ExternFunctions.pqr_SystemConnectAltLogin(JalmetixServerURL, (ushort)JalmetixServerPort, username, password);
-                if (ret != IntPtr.Zero && ret.ToInt32() > 0) {
+                if (ret != IntPtr.Zero && ret.ToInt64() > 0) {
                     return new Handle(ret);
                 }
             } catch (Exception) {
@@ -388,8 +400,8 @@ namespace SyroTec.Utils {
         }
 
         /// <summary>
-        /// One timer per Handle, looked up by reference. The list is used without locking in
-        /// ValidatePqrHandle and under _lockObject in Logout.
+        /// One timer per Handle, looked up by reference. The list is used under _lockObject in
+        /// ValidatePqrHandle and in Logout.
         /// </summary>
         static List<QRCHandleTimer> qRCHandleTimers = new List<QRCHandleTimer>();
 
@@ -413,10 +425,13 @@ namespace SyroTec.Utils {
             if (SyroTec.Settings.settings.InLogout)
                 retries = 0;
             // Creates the timer on first use, so every handle passed in here starts being tracked.
-            var qRCHandleTimer = qRCHandleTimers.FirstOrDefault(t => t.handle != null && t.handle == handle);
-            if (qRCHandleTimer == null) {
-                qRCHandleTimer = new QRCHandleTimer(handle);
-                qRCHandleTimers.Add(qRCHandleTimer);
+            QRCHandleTimer qRCHandleTimer;
+            lock (_lockObject) {
+                qRCHandleTimer = qRCHandleTimers.FirstOrDefault(t => t.handle != null && t.handle == handle);
+                if (qRCHandleTimer == null) {
+                    qRCHandleTimer = new QRCHandleTimer(handle);
+                    qRCHandleTimers.Add(qRCHandleTimer);
+                }
             }
             if (qRCHandleTimer.Validate()) {
                 Settings.settings.IsBlockDashboard = false;
@@ -653,9 +668,7 @@ namespace SyroTec.Utils {
                 IntPtr dataEntry = Marshal.AllocHGlobal(sizeObjectEntry);
                 for (int index = 0; index < numObjects; index++) {
                     var current = intPtrArray[index];
-                    // ToInt32 truncates pointers above the 32-bit range. This relies on the
-                    // process running as 32-bit.
-                    ExternFunctions.CopyMemory(dataHeader, new IntPtr(current.ToInt32()), Marshal.SizeOf(typeof(Structs.calvavexPIF_OBJECTHEADER)));
+                    ExternFunctions.CopyMemory(dataHeader, current, Marshal.SizeOf(typeof(Structs.calvavexPIF_OBJECTHEADER)));
                     Structs.calvavexPIF_OBJECTHEADER header = (Structs.calvavexPIF_OBJECTHEADER)Marshal.PtrToStructure(dataHeader, typeof(Structs.calvavexPIF_OBJECTHEADER));
                     PifObject pifObjecjt = new PifObject();
                     pifObjecjt.Header = header;

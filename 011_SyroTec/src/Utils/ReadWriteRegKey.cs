@@ -54,7 +54,7 @@ namespace SyroTec.Utils
 
                 String retval = ConvertBytesToString(buf);
                 // Cuts at the first NUL, dropping padding from the fixed-size buffer.
-                int first = retval.IndexOf("\0");
+                int first = retval.IndexOf('\0');
                 if (first != -1) retval = retval.Substring(0, first);
                 return retval;
             }
