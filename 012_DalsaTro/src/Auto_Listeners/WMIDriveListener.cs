@@ -59,6 +59,7 @@ namespace DalsaTro.Auto_Listeners
                 weqCDChangedEvent.Dispose();
                 weqCDChangedEvent = null;
             }
+            weqCDChanged = null;
         }
 
         public void StopUSB()
@@ -70,6 +71,7 @@ namespace DalsaTro.Auto_Listeners
                 weqCreateEvent.Dispose();
                 weqCreateEvent = null;
             }
+            weqInsert = null;
 
             if (weqRemoveEvent != null)
             {
@@ -78,6 +80,7 @@ namespace DalsaTro.Auto_Listeners
                 weqRemoveEvent.Dispose();
                 weqRemoveEvent = null;
             }
+            weqRemoved = null;
         }
 
         /// <summary>
@@ -228,9 +231,9 @@ namespace DalsaTro.Auto_Listeners
                 // Formatting for list search
                 keyTemp = drive.Key.Replace("\\", "");
                 // Backslashes and dots are stripped before the LIKE match; for example a DeviceID
-                // written as \\.\PHYSICALDRIVE1 is searched as PHYSICALDRIVE1.
+                // written as \\.\PHYSICALDRIVE1 is searched as any DeviceID ending in PHYSICALDRIVE1.
                 keyTemp = keyTemp.Replace(".", "");                
-                var objDriveSearcher = new ManagementObjectSearcher($"select * from Win32_DiskDrive where DeviceID Like '{keyTemp}'");
+                var objDriveSearcher = new ManagementObjectSearcher($"select * from Win32_DiskDrive where DeviceID Like '%{keyTemp}'");
                 var objHDQueryCollection = objDriveSearcher.Get();
 
                 if (objHDQueryCollection.Count == 0)
