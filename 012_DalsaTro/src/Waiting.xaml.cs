@@ -10,6 +10,7 @@ namespace DalsaTro
         public static bool bShow = false;
         private static Waiting ms_frmSplash;
         private static Thread ms_oThread;
+        private static readonly object ms_lock = new object();
         private DelegateCloseScreen m_delegateClose;
         public Waiting()
         {
@@ -25,13 +26,16 @@ namespace DalsaTro
 
         public static void ShowWaiting()
         {
-            if (ms_frmSplash != null) return;
-            bShow = true;
-            ms_oThread = new Thread(new ThreadStart(ShowForm));
-            ms_oThread.Name = "SS";
-            ms_oThread.IsBackground = true;
-            ms_oThread.SetApartmentState(ApartmentState.STA);
-            ms_oThread.Start();
+            lock (ms_lock)
+            {
+                if (ms_oThread != null) return;
+                bShow = true;
+                ms_oThread = new Thread(new ThreadStart(ShowForm));
+                ms_oThread.Name = "SS";
+                ms_oThread.IsBackground = true;
+                ms_oThread.SetApartmentState(ApartmentState.STA);
+                ms_oThread.Start();
+            }
         }
 
         public static Waiting SplashForm
@@ -41,8 +45,13 @@ namespace DalsaTro
 
         private static void ShowForm()
         {
-            ms_frmSplash = new Waiting();
-            ms_frmSplash.Show();
+            Waiting frm = new Waiting();
+            lock (ms_lock)
+            {
+                if (ms_oThread != Thread.CurrentThread) return;
+                ms_frmSplash = frm;
+            }
+            frm.Show();
             System.Windows.Threading.Dispatcher.Run();
         }
 
@@ -50,9 +59,20 @@ namespace DalsaTro
         {
             try
             {
-                if (ms_frmSplash != null && ms_frmSplash.m_delegateClose != null)
+                Waiting frm;
+                lock (ms_lock)
                 {
-                    ms_frmSplash.Dispatcher.Invoke(ms_frmSplash.m_delegateClose);
+                    frm = ms_frmSplash;
+                    if (frm == null)
+                    {
+                        ms_oThread = null;
+                        bShow = false;
+                        return;
+                    }
+                }
+                if (frm.m_delegateClose != null)
+                {
+                    frm.Dispatcher.Invoke(frm.m_delegateClose);
                 }                
             }
             catch 
@@ -62,9 +82,12 @@ namespace DalsaTro
 
         private void CloseSplash()
         {
-            ms_oThread = null;
-            ms_frmSplash = null;
-            bShow = false;
+            lock (ms_lock)
+            {
+                ms_oThread = null;
+                ms_frmSplash = null;
+                bShow = false;
+            }
             Close();
         }
 
