@@ -234,7 +234,7 @@ namespace ObleRix
 
         /// <summary>
         /// Autosave is off for the whole restore so that no tick writes while the file is swapped.
-        /// The return on a file error leaves it off; every other path turns it back on at the end.
+        /// The returns on a file or parse error leave it off; every other path turns it back on at the end.
         /// </summary>
         private void HandleRestore(object sender, string fileName)
         {
@@ -260,10 +260,6 @@ namespace ObleRix
                 this.fileDesc.Content = sDesc;
             }
 
-            _SRIscript = SRIscript_bak;
-            if (this.srExch != null) srExch.Dispose();
-            this.srExch = new SrExchange(null);
-            srExch.designerMode = true;
             string sBakFilename = SyroTec.Settings.settings.TEMPPATH + fileName + ".bak";
             // The backup "<name>.bak" is downloaded into TEMPPATH from the folder the save uploaded
             // it to: OWNER, or OWNER\facility for a facility other than "General". A result of
@@ -275,6 +271,10 @@ namespace ObleRix
             {
                 if (File.Exists(sBakFilename))
                 {
+                    _SRIscript = SRIscript_bak;
+                    if (this.srExch != null) srExch.Dispose();
+                    this.srExch = new SrExchange(null);
+                    srExch.designerMode = true;
                     
                         srExch.handlerQRC = SyroTec.Settings.settings.Hhandle.GetHandle;
                    
@@ -298,8 +298,17 @@ namespace ObleRix
                     }
 
                     // Initialize reloads from m_INIfile, the path set by the last load or save-as.
-                    if (!Initialize())//initialize utsri which in return will iniitalize autosave
+                    try
+                    {
+                        if (!Initialize())//initialize utsri which in return will iniitalize autosave
+                            return;
+                    }
+                    catch (Exception excp)
+                    {
+                        System.Windows.MessageBox.Show("Structured Reporting script parsing error 20. The next message box contains more detailed information about the error.");
+                        System.Windows.MessageBox.Show(excp.Message);
                         return;
+                    }
                     m_utSRI = new SRImain(srExch, _SRIscript, sini_bak, this, Source);
                     m_utSRI.SaveAsListener += HandleSaveAs;
                     m_utSRI.RestoreBackupAction += HandleRestore;
