@@ -463,7 +463,8 @@ namespace ObleRix
 
                 // second, replace tblWidth with 10500 (2nd table only - for begin, end, and cellx)  
                 int posits = restablelines.LastIndexOf(@"\trowd");
-                posits = restablelines.Substring(0, posits).LastIndexOf(@"\trowd");
+                int prevposits = restablelines.Substring(0, posits).LastIndexOf(@"\trowd");
+                if (prevposits >= 0) posits = prevposits;
                 string secondtableandonward = restablelines.Substring(posits);
 
                 secondtableandonward = secondtableandonward.Replace(@"trbrdrb\brdrtbl", @"trbrdrb\brdrs");
