@@ -40,6 +40,7 @@ namespace ObleRix
             {
                 chkShowMenu.IsChecked = false;
                 chkShowHeader.IsChecked = chkShowMeasurements.IsChecked= chkShowSignCC.IsChecked = true;
+                rbSRIStyle.IsChecked = true;
             }
                 
             // ShowDialog blocks until the preview closes, and only then does this dialog close.
