@@ -160,9 +160,9 @@ namespace ObleRix
                 {
                     foreach (string sKey in _srExch.requestedCopyPrior.Keys)
                     {
-                        // First throws when a saved section id is no longer offered; the catch
-                        // then stops restoring the remaining keys.
-                        RptSection rs = sections.First(rsk => rsk.section.Equals(sKey));
+                        // A saved section id that is no longer offered is skipped.
+                        RptSection rs = sections.FirstOrDefault(rsk => rsk.section.Equals(sKey));
+                        if (rs == null) continue;
 
                         // Selecting the section fires SelectionChanged, which fills
                         // selectedEntries; the matching below depends on that having run.
@@ -171,9 +171,9 @@ namespace ObleRix
                         foreach (string sRE in sREs)
                         {
                             if (selectedEntries.Count == 0) break;
-                            if (selectedEntries.Any(re => re.menuString.Equals(sRE)))
+                            if (selectedEntries.Any(re => string.Equals(re.menuString, sRE)))
                             {
-                                RptEntry retype = selectedEntries.First(re => re.menuString.Equals(sRE));
+                                RptEntry retype = selectedEntries.First(re => string.Equals(re.menuString, sRE));
                                 if( retype != null )
                                    listBoxMeasurement.SelectedItems.Add(retype);
                             }
@@ -209,6 +209,7 @@ namespace ObleRix
                     {
                         // The counter runs across all sections, so keys stay unique: the third
                         // selected entry in section "LV" gives "LV_003".
+                        if (re.menuString == null) continue;
                         string sKey = re.realSection.section + "_" + string.Format("{0:D3}", index++);
                         string sValue = re.menuString.Trim();
                         _srExch.iniFile.WriteValue(sKey, "CopyPrior", sValue);
