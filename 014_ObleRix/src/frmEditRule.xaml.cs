@@ -429,8 +429,12 @@ namespace ObleRix
 
             if (dlg.IsOK)
             {
-                rw.rule.MALE_RuleEvidences.Remove(rew.maleEv);
-                rw.rule.FEMALE_RuleEvidences.Remove(rew.femaleEv);
+                int evIdx = rew.maleEv != null ? rw.rule.MALE_RuleEvidences.IndexOf(rew.maleEv) : rw.rule.FEMALE_RuleEvidences.IndexOf(rew.femaleEv);
+                if (evIdx >= 0)
+                {
+                    rw.rule.MALE_RuleEvidences.RemoveAt(evIdx);
+                    rw.rule.FEMALE_RuleEvidences.RemoveAt(evIdx);
+                }
 
                 lbNonCopyRules.Items.Clear();
                 SetNonCopySection(rw);
@@ -471,15 +475,19 @@ namespace ObleRix
 
                 string newSource = fes.newText1();
 
-                List<Tuple<double, double>> validRange = RuleEvidenceWrapper.validRanges(newSource);
-                if (validRange == null)
+                List<Tuple<double, double>> validRange = null;
+                if (rew.maleEv != null)
                 {
-                    return;
-                }
+                    validRange = RuleEvidenceWrapper.validRanges(newSource);
+                    if (validRange == null)
+                    {
+                        return;
+                    }
 
-                // Male ranges are replaced before the female text is checked. If the female text
-                // then fails validation, the return leaves the new male ranges in place.
-                RuleEvidenceWrapper.ParseRanges(rew.maleEv.ruleRanges, validRange);
+                    // Male ranges are replaced before the female text is checked. If the female text
+                    // then fails validation, the return leaves the new male ranges in place.
+                    RuleEvidenceWrapper.ParseRanges(rew.maleEv.ruleRanges, validRange);
+                }
 
                 // With the "same evidence" box checked, the male text is also used for the female
                 // side.
@@ -488,13 +496,16 @@ namespace ObleRix
                     newSource = fes.newText2();
                 }
 
-                validRange = RuleEvidenceWrapper.validRanges(newSource);
-                if (validRange == null)
+                if (rew.femaleEv != null)
                 {
-                    return;
-                }
+                    validRange = RuleEvidenceWrapper.validRanges(newSource);
+                    if (validRange == null)
+                    {
+                        return;
+                    }
 
-                RuleEvidenceWrapper.ParseRanges(rew.femaleEv.ruleRanges, validRange);
+                    RuleEvidenceWrapper.ParseRanges(rew.femaleEv.ruleRanges, validRange);
+                }
                 SetNonCopySection(rw);
             }
 
