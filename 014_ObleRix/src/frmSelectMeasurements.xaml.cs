@@ -96,8 +96,8 @@ namespace ObleRix
         }
 
         /// <summary>
-        /// Every checked row adds a copy to currentGroup and a rule linking the source entry to the
-        /// copy. This includes rows checked on load. Unchecked rows drop their rule when it is
+        /// Every checked row without a rule adds a copy to currentGroup and a rule linking the source
+        /// entry to the copy. Rows checked on load keep their existing rule. Unchecked rows drop their rule when it is
         /// present. Rows with a null rule are left alone.
         /// </summary>
         private void btnsave_Click(object sender, RoutedEventArgs e)
@@ -107,7 +107,7 @@ namespace ObleRix
                 isChanged = true;
                 foreach (RptEntryProcWrapper wrapper in rptEWrapper)
                 {
-                    if (wrapper.selected)
+                    if (wrapper.selected && wrapper.rule == null)
                     {
                         RptEntry newE = currentGroup.AddEntry(wrapper.rptE.entryType, false);
                         newE.CopyEntry(wrapper.rptE);
@@ -115,7 +115,7 @@ namespace ObleRix
                         Rule newRule = new Rule(wrapper.rptE, newE, srxIn);
                         srxIn.rules.Add(newRule);
                     }
-                    else
+                    else if (!wrapper.selected)
                     {
                         if (srxIn.rules.Contains(wrapper.rule))
                         {
