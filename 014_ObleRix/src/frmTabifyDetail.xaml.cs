@@ -44,6 +44,9 @@ namespace ObleRix
                     chkEvenClass.IsChecked = false;
                     chkTableClass.IsChecked = false;
                     chkOddClass.IsChecked = false;
+                    txtTableClass.Text = tfiOriginal.tableClass;
+                    txtEvenCSS.Text = tfiOriginal.rowClassEven;
+                    txtOddCSS.Text = tfiOriginal.rowClassOdd;
                 }
             }
         }
