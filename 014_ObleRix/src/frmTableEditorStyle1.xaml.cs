@@ -189,6 +189,9 @@ namespace ObleRix
 					// edited.
 					newCell.format = "*NEW*";
 					newCell.obj = "*NEW*";
+					for (uint k = (uint)cellsInRow.Count; k > (uint)columnIndex; k--) {
+						cellsInRow [k] = cellsInRow [k - 1];
+					}
 					cellsInRow [(uint)columnIndex] = newCell;
 				}
 				
@@ -197,6 +200,10 @@ namespace ObleRix
 				foreach (KeyValuePair<uint, Dictionary<uint, RptTableCell>> rowPair in this.currentTable.cells) {
 					Dictionary<uint, RptTableCell> cellsInRow = rowPair.Value;
 					cellsInRow.Remove ((uint)columnIndex);
+					for (uint k = (uint)columnIndex + 1; cellsInRow.ContainsKey (k); k++) {
+						cellsInRow [k - 1] = cellsInRow [k];
+						cellsInRow.Remove (k);
+					}
 				}
 				
 				this.currentTable.columnHeaders.RemoveAt (columnIndex);
@@ -230,6 +237,10 @@ namespace ObleRix
 				// correspond.
 				int rowIndexToRemove = this.lbRows.SelectedIndex;
 				this.currentTable.cells.Remove ((uint)rowIndexToRemove);
+				for (uint k = (uint)rowIndexToRemove + 1; this.currentTable.cells.ContainsKey (k); k++) {
+					this.currentTable.cells [k - 1] = this.currentTable.cells [k];
+					this.currentTable.cells.Remove (k);
+				}
 				this.lbRows.SelectedItem = null;
 				this.lbRows.Items.Remove (cbr);
 			}
@@ -264,7 +275,7 @@ namespace ObleRix
 
 		void applyEdits_Click(object sender, RoutedEventArgs e)
 		{
-			RptSection section = (this.comboBoxSection.SelectedItem as ComboObjStyle1).section;
+			RptSection section = (this.comboBoxSection.SelectedItem as ComboObjStyle1)?.section;
 			ComboObjStyle1 selCol = this.comboBoxColumn.SelectedItem as ComboObjStyle1;
 			RptTableCell rtc = selCol.rtc;
 			ComboObjStyle1 coboEntry = this.comboBoxMeasurement.SelectedItem as ComboObjStyle1;
@@ -280,6 +291,9 @@ namespace ObleRix
 					return;
 				}
 				
+				if (coboEntry == null) {
+					return;
+				}
 				RptEntry entry = coboEntry.entry as RptEntry;
 				rtc.obj = entry;
 				rtc.format = this.columnFormat.Text;
@@ -346,8 +360,8 @@ namespace ObleRix
 							= true;
 						
 						// The section list can be empty here after a cleared row selection; it is
-						// refilled only for new tables.
-						if (this.currentTable.isNew && this.comboBoxSection.Items.Count == 0) {
+						// refilled here when empty.
+						if (this.comboBoxSection.Items.Count == 0) {
 							this.comboBoxSection.Items.Add (new ComboObjStyle1 (this.currentTable.SourceSections () [0]));
 							
 							if (this.currentTable.SourceSections ().Count > 1) {
