@@ -329,6 +329,16 @@ namespace ObleRix
                     // placeholder and writes no binding for it.
                     empty.format = "*NEW*";
                     empty.obj = "*NEW*";
+                    // move the cells at and after the new column up one key
+                    uint last = (uint)column;
+                    while (rowVals.ContainsKey(last))
+                    {
+                        last++;
+                    }
+                    for (uint k = last; k > (uint)column; k--)
+                    {
+                        rowVals[k] = rowVals[k - 1];
+                    }
                     rowVals[(uint)column] = empty;
                 }
                 currentTable.columnHeaders.Insert(column, theColumns[column]);
@@ -340,6 +350,12 @@ namespace ObleRix
                 {
                     Dictionary<uint, RptTableCell> rowVals = cells.Value;
                     rowVals.Remove((uint)column);
+                    // move the following cells down one key so no gap is left
+                    for (uint k = (uint)column + 1; rowVals.ContainsKey(k); k++)
+                    {
+                        rowVals[k - 1] = rowVals[k];
+                        rowVals.Remove(k);
+                    }
                 }
                 currentTable.columnHeaders.RemoveAt(column);
             }
