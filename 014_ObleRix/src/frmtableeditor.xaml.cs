@@ -298,7 +298,7 @@ namespace ObleRix
                 {
                     srx.iniFile.WriteValue("Location", sectionKey, sourceSections[0].SectionID + "|" + sourceSections[1].SectionID);
                 }
-                else
+                else if (sourceSections.Count > 0)
                 {
                     srx.iniFile.WriteValue("Location", sectionKey, sourceSections[0].SectionID + "|");
                 }
@@ -308,6 +308,8 @@ namespace ObleRix
             // stays STYL003 for style 3.
             if (rbStyle2.IsChecked==true || rbStyle3.IsChecked == true || rbStyle4.IsChecked==true)
             {
+                // These styles need a source section; LoadSections has already warned.
+                if (currentTable.SourceSections().Count == 0) { isOK = false; Close(); return; }
                 //we have an old flavour table
                 var fmt = "STYL003";
                 var delim = "^";
@@ -319,7 +321,8 @@ namespace ObleRix
                 string rowHeaders = "TRW|O|U|L|";
                 var sourceSections = currentTable.SourceSections();
                 var srcDoppler = sourceSections[0];
-                RptSection srcEcho = null;
+                // With a single source section that section fills every row.
+                RptSection srcEcho = srcDoppler;
                 if (currentTable.SourceSections().Count > 1) srcEcho = currentTable.SourceSections()[1];
                 if (fmt == "STYL004")
                 {
@@ -340,6 +343,10 @@ namespace ObleRix
                         if (srcEcho!=null) rows.Add(srcEcho);
                     }
                     else if (rb2D3.IsChecked == true && srcDoppler.section == "MSMT_ECHO_2DMM")
+                    {
+                        rows.Add(srcDoppler);
+                    }
+                    else if (rb2D3.IsChecked == true && srcDoppler.section == "MSMT_ECHO_DOPPLER")
                     {
                         if (srcEcho != null) rows.Add(srcEcho);
                     }
