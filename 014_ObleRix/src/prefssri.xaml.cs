@@ -100,12 +100,14 @@ namespace ObleRix
             {
                 chkExpandToDo.IsChecked = true;
                 chkExpandToDo.IsEnabled = false;
+                chkGroupMeasurement.IsEnabled = false;
+                chkGroupMeasurement.IsChecked = true;
                 chkignoretodo.IsEnabled = false;
                 chkignoretodo.IsChecked = true;
             }
             else
             {
-                chkGroupMeasurement.IsEnabled = false;
+                chkGroupMeasurement.IsEnabled = true;
                 chkignoretodo.IsEnabled = true;
                 chkignoretodo.IsChecked = _srExch.prefIgnoreToDo;
             }
