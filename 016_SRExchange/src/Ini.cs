@@ -493,8 +493,10 @@ public class Ini
 
         foreach (var remKey in keys)
         {
-            // Assumes every key is at least as long as keyFormat; the prefix is not checked, only
+            // Keys shorter than keyFormat are skipped; the prefix is not checked, only
             // cut off by length.
+            if (remKey.Length < fromIndex)
+                continue;
             var remainKey = remKey.Substring(fromIndex);
             int k = 0;
             if (int.TryParse(remainKey, out k))
