@@ -13,6 +13,7 @@ namespace SRExchange
         public Dictionary<string, string[]> macros;
         private Dictionary<RptEntry, string> macroRules;
         private List<RptEntry> entries;
+        private Dictionary<string, int> queryIndices = new Dictionary<string, int>();
 
         public DBMacro(SrExchange srExch_in)
         {
@@ -35,7 +36,7 @@ namespace SRExchange
             if (srExch.dob.Year > 1800) dob_str = srExch.dob.ToShortDateString();
             AddMacros("DOB", dob_str);
             dob_str = string.Empty;
-            if (srExch.studyDate.Year > 1800) dob_str = ((int)(srExch.studyDate.Subtract(srExch.dob).TotalDays / 365.25)).ToString();
+            if (srExch.studyDate.Year > 1800 && srExch.dob.Year > 1800) dob_str = ((int)(srExch.studyDate.Subtract(srExch.dob).TotalDays / 365.25)).ToString();
             AddMacros("PATIENTAGE", dob_str);
 
             double height_inch = srExch._patientHeight;
@@ -121,6 +122,7 @@ namespace SRExchange
                         DSNs.Add(queryPair[0], dsnHandle);
                     }
                     queries.Add(queryPair[1], dsnHandle);
+                    queryIndices[queryPair[1]] = i - 1;
                 }
             }
         }
@@ -177,7 +179,9 @@ namespace SRExchange
             foreach (string query_in in queries_db_readout_list)
             {
                 q_i++;
-                string dbString = string.Format("Macro{0:D3}", q_i);
+                int macroIndex;
+                if (!queryIndices.TryGetValue(query_in, out macroIndex)) macroIndex = q_i;
+                string dbString = string.Format("Macro{0:D3}", macroIndex);
 
                 string[] keys = srExch.iniFile.GetKeys(dbString);
                 string fieldNames = "";
