@@ -142,8 +142,9 @@ namespace SRExchange
                     h = img.Height;
                 }
                 int studyDate = Convert.ToInt32(srExchange.studyDate.ToString("yyyyMMdd"));
-                srPicomQRC.pqr_UploadJpegsAsImageObject(srExchange.handlerQRC, srExchange.owner, studyDate,
-                    srExchange.studyUID, 0, srExchange.vascular ? "Vascular Diagram" : "Coronary Tree", w, h, files.Length, files);
+                if (srPicomQRC.pqr_UploadJpegsAsImageObject(srExchange.handlerQRC, srExchange.owner, studyDate,
+                    srExchange.studyUID, 0, srExchange.vascular ? "Vascular Diagram" : "Coronary Tree", w, h, files.Length, files) < 0)
+                    return;
             }
             foreach (string f in files)
                 File.Delete(f);

@@ -355,8 +355,8 @@ namespace SRExchange
         {
             if (isIMGDirty && !srExchange.localUpdateOnly)
             {
-                SaveIMG();
                 isIMGDirty = false;
+                SaveIMG();
             }
         }
 
@@ -437,6 +437,7 @@ namespace SRExchange
 
             if(objLen < 0)
             {
+                isIMGDirty = true;
                 return;
             }
 
@@ -1152,7 +1153,7 @@ namespace SRExchange
                 }
                 List<NMData2> nmData2s = new List<NMData2>();
 
-                List<NMData> nmDatas = this.nmDatas[nStage].ToList<NMData>();
+                List<NMData> nmDatas = this.nmDatas[nStage].Take(nmCounts[nStage]).ToList<NMData>();
                 for (int score = 4; score >= 0; --score)
                 {
                     foreach (NMData nmData in nmDatas.FindAll(n => (n.m_nScore == score && !String.IsNullOrEmpty(n.m_szLblNmbr))))
@@ -1333,7 +1334,8 @@ namespace SRExchange
                     csa4s.Add(cstScSgmt);
                 }
             }
-            if (((GetNmScrFrmSg(csSgKey, 5) >= -1) && (GetNmScrFrmSg(csSgKey, 5)
+            bool ringNamed = !String.IsNullOrEmpty(segms);
+            if (!ringNamed && ((GetNmScrFrmSg(csSgKey, 5) >= -1) && (GetNmScrFrmSg(csSgKey, 5)
                 == GetNmScrFrmSg(csSgKey, 6))
                 && (GetNmScrFrmSg(csSgKey, 5) == GetNmScrFrmSg(csSgKey, 11))
                 && (GetNmScrFrmSg(csSgKey, 5) == GetNmScrFrmSg(csSgKey, 12)
@@ -1364,7 +1366,7 @@ namespace SRExchange
                     csa4s.Add(cstScSgmt);
                 }
             }
-            if (((GetNmScrFrmSg(csSgKey, 2) >= -1) && (GetNmScrFrmSg(csSgKey, 2)
+            if (!ringNamed && ((GetNmScrFrmSg(csSgKey, 2) >= -1) && (GetNmScrFrmSg(csSgKey, 2)
                 == GetNmScrFrmSg(csSgKey, 3))
                 && (GetNmScrFrmSg(csSgKey, 2) == GetNmScrFrmSg(csSgKey, 8))
                 && (GetNmScrFrmSg(csSgKey, 2) == GetNmScrFrmSg(csSgKey, 9)
@@ -1395,7 +1397,7 @@ namespace SRExchange
                     csa4s.Add(cstScSgmt);
                 }
             }
-            if (((GetNmScrFrmSg(csSgKey, 1) >= -1) && (GetNmScrFrmSg(csSgKey, 1)
+            if (!ringNamed && ((GetNmScrFrmSg(csSgKey, 1) >= -1) && (GetNmScrFrmSg(csSgKey, 1)
                 == GetNmScrFrmSg(csSgKey, 7))
                 && (GetNmScrFrmSg(csSgKey, 1) == GetNmScrFrmSg(csSgKey, 13))))
             {
@@ -1424,7 +1426,7 @@ namespace SRExchange
                     csa4s.Add(cstScSgmt);
                 }
             }
-            if (((GetNmScrFrmSg(csSgKey, 4) >= -1) && (GetNmScrFrmSg(csSgKey, 4)
+            if (!ringNamed && ((GetNmScrFrmSg(csSgKey, 4) >= -1) && (GetNmScrFrmSg(csSgKey, 4)
                 == GetNmScrFrmSg(csSgKey, 10))
                 && (GetNmScrFrmSg(csSgKey, 4) == GetNmScrFrmSg(csSgKey, 15))))
             {
@@ -1701,7 +1703,7 @@ namespace SRExchange
             rvrsbPrcnt = 0;
             // The overall category comes from the first merged row only, which is the highest
             // stress score because of the merge order.
-            if (nmData[0].m_nScoreStrs != 0)
+            if (nmData.Count() > 0 && nmData[0].m_nScoreStrs != 0)
                 rvrsbPrcnt = (int)((((nmData[0].m_nScoreStrs - nmData[0].m_nScoreRst) * 100) / (nmData[0].m_nScoreStrs * 1.0)) + 0.5);
             bool insm = false;
             bool bRC432 = true;
@@ -1747,12 +1749,12 @@ namespace SRExchange
             }
 
             String szSeverity = String.Empty;
-            if (!String.IsNullOrEmpty(nmData[0].m_szSeverity))
+            if (nmData.Count() > 0 && !String.IsNullOrEmpty(nmData[0].m_szSeverity))
             {
                 szSeverity = String.Format(" of {0} intensity", nmData[0].m_szSeverity.ToLower());
             }
             String szNMType = String.Empty;
-            if (!String.IsNullOrEmpty(nmData[0].m_szType))
+            if (nmData.Count() > 0 && !String.IsNullOrEmpty(nmData[0].m_szType))
             {
                 String typeString = nmData[0].m_szType.ToLower();
                 if (typeString == "mixed defects")

@@ -186,12 +186,12 @@ namespace SRExchange {
         public void Save() {
             if (!isJSFDirty || srExchange.localUpdateOnly) { return; }
 
+            isJSFDirty = false;
             if (srExchange.studyData.qwModality == 64ul || srExchange.studyData.qwModality == 1024ul) {
                 SaveIMG();
             } else {
                 SaveJSF();
             }
-            isJSFDirty = false;
         }
 
         private void SaveIMG() {
@@ -235,8 +235,8 @@ namespace SRExchange {
 
             if (!srPicomQRC.ValidatePqrHandle(srExchange.handlerQRC)) { return; }
             Int32 studyDate = Convert.ToInt32(srExchange.studyDate.ToString("yyyyMMdd"));
-            srPicomQRC.pqr_UploadJpegsAsImageObject(srExchange.handlerQRC, srExchange.owner, studyDate,
-                srExchange.studyUID, 0, "Wall Motion Analysis", nDestX, nSrcX, nCount, filePath);
+            if (srPicomQRC.pqr_UploadJpegsAsImageObject(srExchange.handlerQRC, srExchange.owner, studyDate,
+                srExchange.studyUID, 0, "Wall Motion Analysis", nDestX, nSrcX, nCount, filePath) < 0) { isJSFDirty = true; }
         }
 
         private void SaveJSF() {
