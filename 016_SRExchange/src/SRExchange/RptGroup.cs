@@ -733,7 +733,7 @@ namespace SRExchange
                 var entry = srExch.GetScriptEntry(indexStr, sect);
                 if (!string.IsNullOrEmpty(entry) && entry.IndexOf("|FreeText|") == 9)
                 {   // clean existing freeText entry in INI file
-                    srExch.iniFile.WriteValue(indexStr, rptSection.section, (string)null);
+                    srExch.iniFile.WriteValue(indexStr, sect, (string)null);
                 }
                 if (secType == RptSection.SectType.conclusion)
                 {   // clean concl FreeTextIndex
