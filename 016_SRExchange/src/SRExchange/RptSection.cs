@@ -655,9 +655,8 @@ namespace SRExchange {
 
                 if (srExchange.mainFNDG != null)
                 {
-                    // First throws if no main findings group points to this section, so the null
-                    // check that follows never sees a null.
-                    RptGroup grpSection = srExchange.mainFNDG.rptGroups.First(g => g.groupSection == this);
+                    // If no main findings group points to this section, the label is left as it is.
+                    RptGroup grpSection = srExchange.mainFNDG.rptGroups.FirstOrDefault(g => g.groupSection == this);
                     if (grpSection != null)
                         menuString = grpSection.menuString;
                 }

@@ -22,6 +22,16 @@ BSA=1.8
 001=BRM|O|T|L|Uncheck Normals|Uncheck Normals||
 ";
 
+        private const string HiddenFetus = @"[General]
+[REPORT]
+001=SCT|O|S|FNDG_Left_Ventricle
+002=SCT|O|S|FNDG_Fetus_A
+[FNDG_Left_Ventricle]
+001=BRM|O|T|L|Size|size is^Cavity|1|2|normal|dilated
+[FNDG_Fetus_A]
+001=BRM|O|T|L|Size|size is^Cavity|1|2|normal|dilated
+";
+
         private static string Write(string name)
         {
             string dir = Path.Combine(Path.GetTempPath(), "obr_" + Guid.NewGuid().ToString("N"));
@@ -73,6 +83,17 @@ BSA=1.8
             srx.Save(true, path + ".autosave", false);
             Assert.Equal("Note", Entry(Open(path)).menuString);
             Assert.Equal("Remark", Entry(Open(path + ".autosave")).menuString);
+        }
+
+        [Fact]
+        public void TemplateWithAHiddenFetusSectionSaves()
+        {
+            string path = Write("report.ini");
+            File.WriteAllText(path, HiddenFetus);
+            var srx = Open(path);
+            string saved = Path.Combine(Path.GetDirectoryName(path), "saved.ini");
+            srx.Save(true, saved);
+            Assert.True(File.Exists(saved));
         }
     }
 }
