@@ -375,8 +375,8 @@ namespace SRExchange
 
         /// <summary>
         /// When BSA is calculated automatically it is recomputed first, so the entries recalculated
-        /// after it see the new value. Only selected calculated entries that use height or BMI are
-        /// recalculated here.
+        /// after it see the new value. Only selected calculated entries that use height, weight or
+        /// BMI are recalculated here.
         /// </summary>
         internal void ReCalcMacros()
         {
@@ -392,6 +392,9 @@ namespace SRExchange
                         if (elemExpr.Contains("$PATIENTHEIGHT$") ||
                             elemExpr.Contains("$PATIENTHEIGHT_INCH$") ||
                             elemExpr.Contains("$PATIENTHEIGHT_CM$") ||
+                            elemExpr.Contains("$PATIENTWEIGHT$") ||
+                            elemExpr.Contains("$PATIENTWEIGHT_LB$") ||
+                            elemExpr.Contains("$PATIENTWEIGHT_KG$") ||
                             elemExpr.Contains("$BMI$"))
                         {
                             entry.CalculateExpr();

@@ -43,6 +43,14 @@ namespace FrontEnd.Tests.SRExchange
         }
 
         [Fact]
+        public void CalUsingTheWeightFollowsAWeightChange()
+        {
+            var srx = TestIni.Load("[General]\nWeight=50\n[REPORT]\n001=SCT|O|S|MSMT_2D\n[MSMT_2D]\n001=CAL|M|T|L|Dose|$PATIENTWEIGHT$*2|||2||Dose\n");
+            srx.patientWeight = 70;
+            Assert.Equal("140.00", srx.GetRptEntry(1, 1).inputValue);
+        }
+
+        [Fact]
         public void CalWithMissingReferenceHasNoValue()
         {
             var srx = TestIni.Load(TemplateTests.Echo.Replace("ZSCORE([001])", "[001]+[009]"));
