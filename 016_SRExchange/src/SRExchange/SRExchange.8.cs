@@ -208,8 +208,8 @@ namespace SRExchange
                             foreach (RptSubEntry subEnt in rptEnt.rptSubEntries)
                             {
                                 // Sub-entries are paired by menuOrder, not by list position. If no
-                                // partner exists, the Assert fires, but otherSubEnt.selected is
-                                // still read on the next lines.
+                                // partner exists, the Assert fires and that sub-entry counts as
+                                // unselected on the other side.
                                 RptSubEntry otherSubEnt = otherEnt.rptSubEntries.FirstOrDefault((RptSubEntry se) => se.menuOrder == subEnt.menuOrder);
                                 Assert(otherSubEnt != null, "Building Addendum - Number of selection entries not matched in " + rptEnt.menuString);
                                 if (subEnt.selected)
@@ -217,7 +217,7 @@ namespace SRExchange
                                     if (!string.IsNullOrEmpty(rptSelections)) { rptSelections += ", "; }
                                     rptSelections += subEnt.menuString;
                                 }
-                                if (otherSubEnt.selected)
+                                if (otherSubEnt != null && otherSubEnt.selected)
                                 {
                                     if (!string.IsNullOrEmpty(otherSelections)) { otherSelections += ", "; }
                                     otherSelections += otherSubEnt.menuString;

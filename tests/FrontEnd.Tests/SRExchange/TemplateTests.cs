@@ -94,6 +94,14 @@ BSA=1.8
         }
 
         [Fact]
+        public void AddendumAgainstAReportWithoutANewChoiceIsBuilt()
+        {
+            string other = TestIni.Write("[REPORT]\n001=SCT|O|S|FNDG_LV\n[FNDG_LV]\n001=BRO|O|T|L|Walls|walls are|1|2|thin|thick\n", "other.ini");
+            var srx = TestIni.Load("[REPORT]\n001=SCT|O|S|FNDG_LV\n[FNDG_LV]\n001=BRO|O|T|L|Walls|walls are|1^3|3|thin|thick|normal\n");
+            Assert.NotNull(srx.CreateAddendum(other, System.DateTime.UtcNow));
+        }
+
+        [Fact]
         public void ExclusiveRuleClearsOnlyItsOwnMembers()
         {
             var srx = TestIni.Load(@"[REPORT]
