@@ -246,7 +246,6 @@ namespace SRExchange
             iniFile.WriteValue("Required_Findings", "General", SSettings.reqFNDG ? "1" : "0");
             iniFile.WriteValue("Required_Measurements", "General", SSettings.reqMSMT ? "1" : "0");
             iniFile.WriteValue("SignedUseTimestamp", "General", SPSettings.signUseTimestamp ? "1" : "0");
-            SPSettings.signUseTimestamp = true;
             string efwTags = null;
             // The EFW tags are joined with "|". An empty list leaves the value null.
             foreach (var efw in includeToEFWs)

@@ -102,6 +102,16 @@ BSA=1.8
         }
 
         [Fact]
+        public void TimestampSigningOffSurvivesTwoSaves()
+        {
+            var srx = TestIni.Load(Echo.Replace("[General]", "[General]\nSignedUseTimestamp=0"));
+            string saved = Path.Combine(Path.GetDirectoryName(srx.iniFilePath), "saved.ini");
+            srx.Save(true, saved);
+            srx.Save(true, saved);
+            Assert.Equal("0", new Ini(saved).GetValue("SignedUseTimestamp", "General"));
+        }
+
+        [Fact]
         public void ExclusiveRuleClearsOnlyItsOwnMembers()
         {
             var srx = TestIni.Load(@"[REPORT]
