@@ -262,11 +262,12 @@ namespace SRExchange
             if (expression.Contains('%'))
             {
                 string[] parts = expression.Split(new char[] { '%' });
-                foreach (string part in parts)
+                for (int i = 0; i < parts.Length; i++)
                 {
+                    string part = parts[i];
                     parser.SetExpr(part);
                     double tmp = parser.Eval();
-                    if (part == parts.First())
+                    if (i == 0)
                         result = tmp;
                     else
                         result %= tmp;
@@ -799,11 +800,10 @@ namespace SRExchange
                                         conclText = rpt.text;
                                 }
                                 // Input box and calculated values get a closing period unless a
-                                // sentence spec formats them. conclText.Last() throws on empty
-                                // text.
+                                // sentence spec formats them. Empty text is left as it is.
                                 if (srcEntry.controlType == RptEntry.ControlType.inputbox || srcEntry.controlType == RptEntry.ControlType.calculated)
                                 {
-                                    if (!srcEntry.hasSentenceSpec && conclText.Last() != '.')
+                                    if (!srcEntry.hasSentenceSpec && !string.IsNullOrEmpty(conclText) && conclText.Last() != '.')
                                         conclText += ".";
                                 }
                                 if (!srcEntry.hasSentenceSpec && !string.IsNullOrEmpty(conclText))

@@ -33,6 +33,7 @@ namespace FrontEnd.Tests.SRExchange
 
         [Theory]
         [InlineData("10%4%3", 2)]
+        [InlineData("7%7", 0)]
         [InlineData("DATE(2020-01-02) > DATE(2019-12-31)", 1)]
         [InlineData("0 AND 1 OR 1", 1)]
         [InlineData("x+1", 0)]
