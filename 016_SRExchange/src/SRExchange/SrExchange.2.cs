@@ -718,10 +718,10 @@ namespace SRExchange
                     {
                         // A COPY rule whose evidence includes no CAL entry gets a mirrored twin.
                         // The twin swaps target and first source, so the copy runs in both
-                        // directions. This assumes both the male and female evidence lists have at
-                        // least one element. Rule is constructed a second time from the same ini
-                        // data, so the twin does not share entry swaps with the original.
-                        if (!rule.MALE_RuleEvidences.Any(re => re.sourceEntry.entryType == RptEntry.EntryType.CAL))
+                        // directions. It is made only when both the male and female evidence lists
+                        // have at least one element. Rule is constructed a second time from the same
+                        // ini data, so the twin does not share entry swaps with the original.
+                        if (rule.MALE_RuleEvidences.Count > 0 && rule.FEMALE_RuleEvidences.Count > 0 && !rule.MALE_RuleEvidences.Any(re => re.sourceEntry.entryType == RptEntry.EntryType.CAL))
                         {
                             var rule2 = new Rule(iniFile, i, this);
                             RptEntry tmp = rule2.targetEntry;

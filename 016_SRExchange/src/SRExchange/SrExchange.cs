@@ -121,7 +121,7 @@ namespace SRExchange
                         {
                             // This reads the male evidences loaded so far, so the COPY type check
                             // relies on the evidence lines preceding ACTION.
-                            RptEntry sourceEntry = this.MALE_RuleEvidences?.First()?.sourceEntry;
+                            RptEntry sourceEntry = this.MALE_RuleEvidences?.FirstOrDefault()?.sourceEntry;
                             srExchange.Assert((sourceEntry?.entryType == this.targetEntry.entryType) || ((sourceEntry?.entryType != RptEntry.EntryType.CAL) && (this.targetEntry.entryType != RptEntry.EntryType.CAL)),
                                 string.Format("[{0}] COPY source and target entries have different entry types.", ruleSection));
                         }
@@ -145,6 +145,7 @@ namespace SRExchange
                     RptEntry sourceEntry = this.srExchange.GetRptEntry(myLayoutFields[5]);
                     srExchange.Assert(sourceEntry != null,
                         string.Format("[{0}] unrecognized entry in key '{1}'", ruleSection, ruleEntrykey));
+                    if (sourceEntry == null) continue;
                     if (sourceEntry.srExch.designerMode) sourceEntry.hasRule = true;
                     RuleEvidence ruleEvidence = new RuleEvidence(gender, Convert.ToInt32(numPos), sourceEntry);
                     // Each non-empty field from 8 onward becomes a range whose index is its

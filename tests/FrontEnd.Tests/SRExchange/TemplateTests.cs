@@ -93,6 +93,16 @@ BSA=1.8
             Assert.False(TestIni.Load("[General]\nDisable_OB_Calculations=1\n").enableOBCalculation);
         }
 
+        [Theory]
+        [InlineData("OR", "FEVIDENCE01|001^009")]
+        [InlineData("COPY", "MEVIDENCE01|001^009\n003=||||FEVIDENCE01|001^009")]
+        public void RuleWithAnUnknownEvidenceEntryLoads(string operand, string evidence)
+        {
+            var srx = TestIni.Load("[REPORT]\n001=SCT|O|S|INDI_Reason\n[INDI_Reason]\n001=BRM|O|T|L|Chest pain|chest pain\n"
+                + "[RULE01]\n001=||||OPERAND|" + operand + "\n002=||||" + evidence + "\n009=||||ACTION|001^001\n");
+            Assert.Single(srx.rules);
+        }
+
         [Fact]
         public void AddendumAgainstAReportWithoutANewChoiceIsBuilt()
         {
