@@ -285,7 +285,7 @@ namespace SRExchange
 
         public int GetHashCode(string str)
         {
-            return str.GetHashCode();
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(str);
         }
     }
     public class TabifyFindingsInfo
