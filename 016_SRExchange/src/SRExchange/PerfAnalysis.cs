@@ -823,12 +823,13 @@ namespace SRExchange
                     for (int nStage = 0; nStage < MAXSTAGE; ++nStage)
                     {
                         String imgFilePath = path + "001.000" + Convert.ToString(nStage) + ".JPG";
-                        if (System.IO.File.Exists(imgFilePath) && ExtractDataFromIMG(imgFilePath) >= 0)
+                        int stageId = System.IO.File.Exists(imgFilePath) ? ExtractDataFromIMG(imgFilePath) : -1;
+                        if (stageId >= 0)
                         {
-                            RptGroup group = GetGroup(nStage);
+                            RptGroup group = GetGroup(stageId);
                             if ((group != null) && (String.IsNullOrEmpty(group.freeText)))
                             {
-                                UpdateReportPreview(nStage);
+                                UpdateReportPreview(stageId);
                             }
                         }
                     }

@@ -865,9 +865,9 @@ namespace SRExchange {
                         if (File.Exists(img)) {
                             int stageId = ExtractDataFromIMG(img);
                             if (stageId >= 0) {
-                                RptGroup rg = GetGroup(idIdx);
+                                RptGroup rg = GetGroup(stageId);
                                 if (rg != null && String.IsNullOrEmpty(rg.freeText)) {
-                                    UpdateReportPreview(idIdx);
+                                    UpdateReportPreview(stageId);
                                 }
                             }
                         }
