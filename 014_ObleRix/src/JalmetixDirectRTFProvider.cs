@@ -416,7 +416,7 @@ namespace ObleRix
 
                                     // These replacements act on the whole body, so every cell edge
                                     // with the same value moves.
-                                    sMeasPara = sMeasPara.Replace(strcellx, "cellx10500");
+                                    if (strcellx != "") { sMeasPara = sMeasPara.Replace(strcellx, "cellx10500"); }
                                     if (changesecondtolast)
                                     {
                                         sMeasPara = sMeasPara.Replace(strcellx2, "cellx7500");
@@ -463,7 +463,8 @@ namespace ObleRix
 
                 // second, replace tblWidth with 10500 (2nd table only - for begin, end, and cellx)  
                 int posits = restablelines.LastIndexOf(@"\trowd");
-                posits = restablelines.Substring(0, posits).LastIndexOf(@"\trowd");
+                int prevposits = restablelines.Substring(0, posits).LastIndexOf(@"\trowd");
+                if (prevposits >= 0) posits = prevposits;
                 string secondtableandonward = restablelines.Substring(posits);
 
                 secondtableandonward = secondtableandonward.Replace(@"trbrdrb\brdrtbl", @"trbrdrb\brdrs");

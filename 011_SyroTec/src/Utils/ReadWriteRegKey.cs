@@ -54,7 +54,7 @@ namespace SyroTec.Utils
 
                 String retval = ConvertBytesToString(buf);
                 // Cuts at the first NUL, dropping padding from the fixed-size buffer.
-                int first = retval.IndexOf("\0");
+                int first = retval.IndexOf('\0');
                 if (first != -1) retval = retval.Substring(0, first);
                 return retval;
             }
@@ -135,9 +135,9 @@ namespace SyroTec.Utils
                 // Setting
                 try
                 {
-                    // CreateSubKey creates a missing key before the delete; any error, including a
-                    // missing value, returns false.
-                    RegistryKey rk = baseRegistryKey.CreateSubKey(subKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    // A missing key counts as deleted; any other error, including a missing
+                    // value, returns false.
+                    RegistryKey rk = baseRegistryKey.OpenSubKey(subKey, true);
                     if (rk == null) return true;
                     rk.DeleteValue(KeyName.ToUpper());
                     return true;

@@ -33,6 +33,7 @@ namespace FrontEnd.Tests.SRExchange
 
         [Theory]
         [InlineData("10%4%3", 2)]
+        [InlineData("7%7", 0)]
         [InlineData("DATE(2020-01-02) > DATE(2019-12-31)", 1)]
         [InlineData("0 AND 1 OR 1", 1)]
         [InlineData("x+1", 0)]
@@ -40,6 +41,14 @@ namespace FrontEnd.Tests.SRExchange
         {
             new SrX(false);
             Assert.Equal(expected, SrX.EvalExpression(expr), 6);
+        }
+
+        [Fact]
+        public void CalUsingTheWeightFollowsAWeightChange()
+        {
+            var srx = TestIni.Load("[General]\nWeight=50\n[REPORT]\n001=SCT|O|S|MSMT_2D\n[MSMT_2D]\n001=CAL|M|T|L|Dose|$PATIENTWEIGHT$*2|||2||Dose\n");
+            srx.patientWeight = 70;
+            Assert.Equal("140.00", srx.GetRptEntry(1, 1).inputValue);
         }
 
         [Fact]

@@ -93,6 +93,34 @@ BSA=1.8
             Assert.False(TestIni.Load("[General]\nDisable_OB_Calculations=1\n").enableOBCalculation);
         }
 
+        [Theory]
+        [InlineData("OR", "FEVIDENCE01|001^009")]
+        [InlineData("COPY", "MEVIDENCE01|001^009\n003=||||FEVIDENCE01|001^009")]
+        public void RuleWithAnUnknownEvidenceEntryLoads(string operand, string evidence)
+        {
+            var srx = TestIni.Load("[REPORT]\n001=SCT|O|S|INDI_Reason\n[INDI_Reason]\n001=BRM|O|T|L|Chest pain|chest pain\n"
+                + "[RULE01]\n001=||||OPERAND|" + operand + "\n002=||||" + evidence + "\n009=||||ACTION|001^001\n");
+            Assert.Single(srx.rules);
+        }
+
+        [Fact]
+        public void AddendumAgainstAReportWithoutANewChoiceIsBuilt()
+        {
+            string other = TestIni.Write("[REPORT]\n001=SCT|O|S|FNDG_LV\n[FNDG_LV]\n001=BRO|O|T|L|Walls|walls are|1|2|thin|thick\n", "other.ini");
+            var srx = TestIni.Load("[REPORT]\n001=SCT|O|S|FNDG_LV\n[FNDG_LV]\n001=BRO|O|T|L|Walls|walls are|1^3|3|thin|thick|normal\n");
+            Assert.NotNull(srx.CreateAddendum(other, System.DateTime.UtcNow));
+        }
+
+        [Fact]
+        public void TimestampSigningOffSurvivesTwoSaves()
+        {
+            var srx = TestIni.Load(Echo.Replace("[General]", "[General]\nSignedUseTimestamp=0"));
+            string saved = Path.Combine(Path.GetDirectoryName(srx.iniFilePath), "saved.ini");
+            srx.Save(true, saved);
+            srx.Save(true, saved);
+            Assert.Equal("0", new Ini(saved).GetValue("SignedUseTimestamp", "General"));
+        }
+
         [Fact]
         public void ExclusiveRuleClearsOnlyItsOwnMembers()
         {
