@@ -121,7 +121,7 @@ namespace MelbeMex.PatientStudyCentric
             if (m_bHideYearBack)
             {
                 gridstudyListOptions.Visibility = System.Windows.Visibility.Hidden;
-                tfs2618.Visibility = System.Windows.Visibility.Hidden;
+                mrnFilterPanel.Visibility = System.Windows.Visibility.Hidden;
                 // When year-back is hidden, the MRN filter and the Patient ID column are hidden as
                 // well.
                 this.xamDataGrid_StudyList.FieldLayouts["FieldLayout"].Fields["PatientID"].Visibility = System.Windows.Visibility.Hidden;

@@ -116,7 +116,7 @@ namespace MelbeMex.PatientStudyCentric
                             m_ReportSigned = false;
                         }
                         //if file name length shorter than 4, the Substring will take error, must change condition
-                        //DSTAADHOC-231: only work on new report file which the file name is "222000~ + .RTF"
+                        //only work on new report file which the file name is "222000~ + .RTF"
                         if ((newReport == null && rpt.FileNameOnServer.Length > 4 && rpt.FileNameOnServer.Substring(0, rpt.FileNameOnServer.Length - 4) == Settings.REPORT_CLIENT_PREFIX + "00") || 
                             ((newReport != null && rpt == newReport)))
                         {
@@ -192,7 +192,7 @@ namespace MelbeMex.PatientStudyCentric
                                 else
                                 {
                                     m_CurrentReportExist = LoadFileInRichTextBox(rpt.FileName, m_Template, rpt.FileDesc);
-                                }//fix DSTAADHOC-163: there is one file for report creating or editing, there should be not two
+                                }// one file is used for both creating and editing a report, not two
                             }
                             if (m_CurrentReportExist)
                             {
@@ -569,9 +569,9 @@ namespace MelbeMex.PatientStudyCentric
                                 }
                                 if (m_DiagCodeDisplay)
                                 {
-                                    hc.Diagnosis = DiagCode.Text; //fix this on 03/20/2012, if you don't do this, the "Update Record" in the above method will not work
+                                    hc.Diagnosis = DiagCode.Text; // without this, the "Update Record" in the above method will not work
                                     strDiagnosis = DiagCode.Text.Trim();
-                                }//fix case 36037 on 03/21/2012, when you save VR report, the status will update to "Read"
+                                }// when a VR report is saved, the status is updated below
                                 if (m_bSaveVR && m_CurrentReportSaved == false)
                                 {
                                     // For an addendum, the study status is first reset through SQL
@@ -600,7 +600,7 @@ namespace MelbeMex.PatientStudyCentric
                                         GridWithConstFilterEvent?.Invoke(hc);
                                     }
                                 }
-                                else if (m_allowSign)//fix case #40755, add this condition || isAddendumn == false (not save and sign) 
+                                else if (m_allowSign)
                                 {
                                     if (isAddendumn)
                                     {
