@@ -412,7 +412,7 @@ namespace MelbeMex
                     ReadWriteINIfile.DeleteSectionValue("Destination Servers", null, m_INIpath);
                     for (int i = 0; i < m_StudyExport.Count; i++)
                     {
-                        string storecuString = String.Empty;
+                        string serverEntry = String.Empty;
                         String keyname = m_StudyExport.Keys.ToList<String>()[i] as String;
                         PCLayoutINI.StudyExport studyExport = m_StudyExport[keyname] as PCLayoutINI.StudyExport;
                         // Both layouts hold 11 semicolon-separated fields with MenuGroup last.
@@ -421,13 +421,13 @@ namespace MelbeMex
                         // DescAcctID, DescSource and DescStatus in those three places.
                         if (studyExport.Type == 1)
                         {
-                            storecuString = (int)studyExport.Type + ";" + studyExport.DescName + ";" + studyExport.IPaddress + ";" + studyExport.Port + ";" + studyExport.AETitle + ";" + studyExport.LocalAETitle + ";" + studyExport.TransmitMode.ToString() + ";;;0;" + studyExport.MenuGroup;
+                            serverEntry = (int)studyExport.Type + ";" + studyExport.DescName + ";" + studyExport.IPaddress + ";" + studyExport.Port + ";" + studyExport.AETitle + ";" + studyExport.LocalAETitle + ";" + studyExport.TransmitMode.ToString() + ";;;0;" + studyExport.MenuGroup;
                         }
                         else
                         {
-                            storecuString = (int)studyExport.Type + ";" + studyExport.DescName + ";" + studyExport.IPaddress + ";" + studyExport.Port + ";" + studyExport.AETitle + ";" + studyExport.LocalAETitle + ";" + studyExport.TransmitMode.ToString() + ";" + studyExport.DescAcctID + ";" + studyExport.DescSource + ";" + studyExport.DescStatus + ";" + studyExport.MenuGroup;
+                            serverEntry = (int)studyExport.Type + ";" + studyExport.DescName + ";" + studyExport.IPaddress + ";" + studyExport.Port + ";" + studyExport.AETitle + ";" + studyExport.LocalAETitle + ";" + studyExport.TransmitMode.ToString() + ";" + studyExport.DescAcctID + ";" + studyExport.DescSource + ";" + studyExport.DescStatus + ";" + studyExport.MenuGroup;
                         }
-                        ReadWriteINIfile.SaveSectionValue("Destination Servers", "Server" + (i + 1).ToString(), storecuString, m_INIpath);
+                        ReadWriteINIfile.SaveSectionValue("Destination Servers", "Server" + (i + 1).ToString(), serverEntry, m_INIpath);
 
                         // LocalPush is written inside the loop. With an empty export collection,
                         // neither general.useLocalPush nor the LocalPush key is updated; with

@@ -1195,11 +1195,11 @@ namespace MelbeMex
             lblerror1.Visibility = Visibility.Collapsed;
             string newSection = string.Empty;
             string newValue = string.Empty;
-            string seversrc = txtServerDesc.Text;
+            string serverDesc = txtServerDesc.Text;
             // An existing description is overwritten in its own INI section. The user is asked
             // first only when showDialog is true. This path returns before the password is copied
             // back.
-            if (m_login.serverinfo.ContainsKey(seversrc))
+            if (m_login.serverinfo.ContainsKey(serverDesc))
             {
                 bool okToSave = (showDialog == false);
                 if (showDialog)
@@ -1214,17 +1214,17 @@ namespace MelbeMex
                 if (okToSave)
                 {
                     string servername = string.Empty;
-                    m_login.serverdescDic.TryGetValue(seversrc, out servername);
+                    m_login.serverdescDic.TryGetValue(serverDesc, out servername);
                     // Same layout the tree reader splits: description;host;port;user;view, plus
                     // the image stream host if one is set.
-                    newValue = seversrc + ";" + txthost.Text.Trim() + ";" + ttxport.Text.Trim() + ";" + txtusername1.Text.Trim() + ";" + ComboHome.SelectedIndex.ToString();
+                    newValue = serverDesc + ";" + txthost.Text.Trim() + ";" + ttxport.Text.Trim() + ";" + txtusername1.Text.Trim() + ";" + ComboHome.SelectedIndex.ToString();
                     if (!string.IsNullOrEmpty(m_login.imageStreamHost))
                     {
                         newValue += ";" + m_login.imageStreamHost;
                     }
                     ReadWriteINIfile.SaveSectionValue("Power List", servername, newValue, m_INIpath, true);
                     Settings.settings.m_LoginServerEtc = newValue;
-                    m_login.serverinfo[seversrc] = newValue;
+                    m_login.serverinfo[serverDesc] = newValue;
                 }
                 return;
             }
@@ -1236,7 +1236,7 @@ namespace MelbeMex
                 if (m_login.serverdescDic.Count == 0)
                 {
                     newSection = "Server0";
-                    newValue = seversrc + ";" + txthost.Text.Trim() + ";" + ttxport.Text.Trim() + ";" + txtusername1.Text.Trim() + ";" + ComboHome.SelectedIndex.ToString();
+                    newValue = serverDesc + ";" + txthost.Text.Trim() + ";" + ttxport.Text.Trim() + ";" + txtusername1.Text.Trim() + ";" + ComboHome.SelectedIndex.ToString();
                 }
                 else
                 {
@@ -1245,7 +1245,7 @@ namespace MelbeMex
                     {
                         string number = new string(lastSection.Reverse().TakeWhile(char.IsDigit).Reverse().ToArray());
                         newSection = lastSection.Substring(0, lastSection.Length - number.Length) + (Convert.ToInt32(number) + 1);
-                        newValue = seversrc + ";" + txthost.Text.Trim() + ";" + ttxport.Text.Trim() + ";" + txtusername1.Text.Trim() + ";" + ComboHome.SelectedIndex.ToString();
+                        newValue = serverDesc + ";" + txthost.Text.Trim() + ";" + ttxport.Text.Trim() + ";" + txtusername1.Text.Trim() + ";" + ComboHome.SelectedIndex.ToString();
                     }
                 }
 
@@ -1254,10 +1254,10 @@ namespace MelbeMex
                 if (ServerInfoFromINI.ResetSelectedServer())
                 {
                     ReadWriteINIfile.SaveSectionValue("Power List", newSection, newValue, m_INIpath, true);
-                    m_login.serverdescDic.Add(seversrc, newSection);
-                    m_login.serverinfo.Add(seversrc, newValue);
+                    m_login.serverdescDic.Add(serverDesc, newSection);
+                    m_login.serverinfo.Add(serverDesc, newValue);
                     m_login.RefreshDataItems();
-                    m_login.selectedserver = seversrc;
+                    m_login.selectedserver = serverDesc;
                     xamDataTree_Loaded();
                 }
             }
@@ -1283,16 +1283,16 @@ namespace MelbeMex
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
             string sectionName = string.Empty;
-            string seversrc = txtServerDesc.Text;
+            string serverDesc = txtServerDesc.Text;
             // The section is looked up from the typed description. An unknown description deletes
             // nothing.
-            m_login.serverdescDic.TryGetValue(seversrc, out sectionName);
+            m_login.serverdescDic.TryGetValue(serverDesc, out sectionName);
             if (!string.IsNullOrEmpty(sectionName))
             {
                 ServerInfoFromINI.ResetSelectedServer();
                 ReadWriteINIfile.DeleteSectionValue("Power List", sectionName, m_INIpath);
-                m_login.serverdescDic.Remove(seversrc);
-                m_login.serverinfo.Remove(seversrc);
+                m_login.serverdescDic.Remove(serverDesc);
+                m_login.serverinfo.Remove(serverDesc);
                 m_login.RefreshDataItems();
                 // Clears the form once the entry is gone.
                 btnNew_Click(null, null);

@@ -187,15 +187,15 @@ namespace MelbeMex.OrderCentric
 
                     string workhour_str = OrdersData.GetWorkHourFromResource(m_noOrder.SchedStationAETitle, m_noOrder.Owner, startTime.DayOfWeek.ToString());
                     bool bAvailable = false;
-                    string[] quecks = workhour_str.Split(',');
-                    foreach (string quick in quecks)
+                    string[] workhourRanges = workhour_str.Split(',');
+                    foreach (string range in workhourRanges)
                     {
                         if (String.IsNullOrEmpty(workhour_str))
                         {
                             bAvailable = false;
                             break;
                         }
-                        string[] workhour = quick.Split('-');
+                        string[] workhour = range.Split('-');
                         if (workhour.Length == 2)
                         {
                             StartEnd pair = new StartEnd();
@@ -484,8 +484,8 @@ namespace MelbeMex.OrderCentric
                 comboView.ItemsSource = SyroTec.Settings.settings.ORDER_SCHED_VIEWMODE;
                 comboView.SelectedIndex = 0;
 
-                m_mulptiSelectMod = OrdersData.GetModList(m_noOrderVM.Order.Modality);
-                SchedMod.ItemsSource = m_mulptiSelectMod;
+                m_multiSelectMod = OrdersData.GetModList(m_noOrderVM.Order.Modality);
+                SchedMod.ItemsSource = m_multiSelectMod;
 
                 SchedMod.ComboSelectionChangedEvent = SchedMod_SelectionChanged;
 

@@ -377,10 +377,10 @@ namespace MelbeMex.OrderCentric
 
         private bool SaveNewReferringPhysician()
         {
-            string strErrMsg = "";
+            string accountId = "";
             string ENTER = "ftN107#!" + DateTime.Now.Millisecond.ToString();
             ReferringRecord referer1;
-            string extInfor = "";
+            string errorMessage = "";
             referer1 = new ReferringRecord();
             referer1.RefName = m_noOrderVM.RefPhysician.LastName + ", " + m_noOrderVM.RefPhysician.FirstName;
             referer1.RefNPI = m_noOrderVM.RefPhysician.NPI;
@@ -389,14 +389,13 @@ namespace MelbeMex.OrderCentric
             DateTime mydate = DateTime.Now;
             // The account ID is the last name, then the first name, then ten digits of MMddHHmmss
             // with no separators and no year. With LastName "LAST" and FirstName "FIRST", saved on
-            // month 03, day 03 at 14:05:09, the ID is "LASTFIRST0303140509". strErrMsg holds this
-            // ID here, not an error message.
+            // month 03, day 03 at 14:05:09, the ID is "LASTFIRST0303140509".
             string mydateStr = mydate.ToString("MMddHHmmss");
-            strErrMsg = m_noOrderVM.RefPhysician.LastName + m_noOrderVM.RefPhysician.FirstName + mydateStr;
-            referer1.RefAccountID = strErrMsg;
-            frmViewUpdate.ReferringPhysError refStatus = frmViewUpdate.VerifyRefer(ENTER, ENTER, referer1, true, true, out extInfor);
+            accountId = m_noOrderVM.RefPhysician.LastName + m_noOrderVM.RefPhysician.FirstName + mydateStr;
+            referer1.RefAccountID = accountId;
+            frmViewUpdate.ReferringPhysError refStatus = frmViewUpdate.VerifyRefer(ENTER, ENTER, referer1, true, true, out errorMessage);
             // A duplicate NPI returns false without any message. Success returns the insert
-            // result. Every other status shows the text that VerifyRefer put in extInfor.
+            // result. Every other status shows the text that VerifyRefer put in errorMessage.
             switch (refStatus)
             {
                 case frmViewUpdate.ReferringPhysError.dupnpi:
@@ -412,7 +411,7 @@ namespace MelbeMex.OrderCentric
                     }
                     return flag;
                 default:
-                    Utils.ShowMessage(extInfor, System.Windows.MessageBoxImage.Hand);
+                    Utils.ShowMessage(errorMessage, System.Windows.MessageBoxImage.Hand);
                     break;
             }
             return false;

@@ -56,7 +56,7 @@ namespace MelbeMex.OrderCentric
         private FieldSortDescription fsd_proc;
 
         private string m_INIpath = "";
-        private ObservableNodeList m_mulptiSelectMod = new ObservableNodeList();
+        private ObservableNodeList m_multiSelectMod = new ObservableNodeList();
         /// <summary>
         /// These strings are the INI section and key names, and renaming them loses sort orders
         /// saved earlier.

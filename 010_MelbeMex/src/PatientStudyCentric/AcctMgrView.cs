@@ -203,9 +203,9 @@ namespace MelbeMex.PatientStudyCentric
 
             if (owner != "")
             {
-                string pWnr = owner.Replace("'", "''");
+                string escapedOwner = owner.Replace("'", "''");
                 query = " AccountType in (2,6) AND ";
-                string[] users = pWnr.Split(new char[] { '|' });
+                string[] users = escapedOwner.Split(new char[] { '|' });
                 string tgtUsers = " ( ";
                 foreach (string u in users)
                 {

@@ -261,9 +261,9 @@ namespace MelbeMex.PatientStudyCentric
       // An entry counts as signed only when the account, the signer and the timestamp are all
       // non-empty. The query is lazy and is re-run over fileList each time it is enumerated.
       var collectionOfSignedSRI = fileList.Where(x => !string.IsNullOrEmpty(x.szSignedAccountID) && !string.IsNullOrEmpty(x.szSignedBy) && !string.IsNullOrEmpty(x.szSignedTimeStamp)).OrderByDescending(x => x.ini);
-      var lastesSignedIni = collectionOfSignedSRI.FirstOrDefault();
-      if(collectionOfSignedSRI != null && lastesSignedIni != null) {
-        rptFile.lastSignedIni = lastesSignedIni.ini == null ? "" : lastesSignedIni.ini;
+      var latestSignedIni = collectionOfSignedSRI.FirstOrDefault();
+      if(collectionOfSignedSRI != null && latestSignedIni != null) {
+        rptFile.lastSignedIni = latestSignedIni.ini == null ? "" : latestSignedIni.ini;
         rptFile.collectionOfSignedSRI = collectionOfSignedSRI;
       }
 

@@ -66,11 +66,11 @@ namespace MelbeMex.PatientStudyCentric
                     if (item.secType == RptSection.SectType.finding || item.secType == RptSection.SectType.conclusion || item.secType == RptSection.SectType.recommendation || item.secType == RptSection.SectType.Reason
                         || item.secType == RptSection.SectType.indication || item.secType == RptSection.SectType.MEDREC)
                     {
-                        SRIpriorSection sths = new SRIpriorSection();
-                        sths.secType = item.secType;
-                        sths.section = item.menuString;
-                        sths.selected = true;
-                        SRIslist.Add(sths);
+                        SRIpriorSection priorSection = new SRIpriorSection();
+                        priorSection.secType = item.secType;
+                        priorSection.section = item.menuString;
+                        priorSection.selected = true;
+                        SRIslist.Add(priorSection);
                     }
                 }
             }

@@ -932,11 +932,11 @@ namespace MelbeMex.PatientStudyCentric
 
         private void SaveFile(string folder, bool asyncSave)
         {
-            string sPrex;
+            string sPrefix;
             if (rdDICOM.IsChecked.GetValueOrDefault() || rdDICOMUSB.IsChecked.GetValueOrDefault())
-                sPrex = "DICOM_";
+                sPrefix = "DICOM_";
             else
-                sPrex = "PICOM_";
+                sPrefix = "PICOM_";
             string sWorkFolder;
 
             // Picks the first free numbered folder. If DICOM_01 exists, the output goes to
@@ -945,7 +945,7 @@ namespace MelbeMex.PatientStudyCentric
             do
             {
                 i++;
-                var s = string.Format("{0}{1:D2}", sPrex, i);
+                var s = string.Format("{0}{1:D2}", sPrefix, i);
                 sWorkFolder = Path.Combine(folder, s);                
             } while (Directory.Exists(sWorkFolder));
 
@@ -1144,7 +1144,7 @@ namespace MelbeMex.PatientStudyCentric
         {
             if (string.IsNullOrEmpty(sFileName))
                 return false;
-            var sSurfix = string.Empty;
+            var sSuffix = string.Empty;
             var sPre = string.Empty;
             // The name is split at the first dot, and the type is compared upper-cased.
             // "12345.IMG" gives "12345(xyz).pvs"; JSF gives "(xyt)" and EKG gives "(ekg)". Other
@@ -1156,21 +1156,21 @@ namespace MelbeMex.PatientStudyCentric
                 sPre = sFileName.Substring(0, i);
                 if (sType == "IMG")
                 {
-                    sSurfix = "(xyz).pvs";
+                    sSuffix = "(xyz).pvs";
                 }
                 else if (sType == "JSF")
                 {
-                    sSurfix = "(xyt).pvs";
+                    sSuffix = "(xyt).pvs";
                 }
                 else if (sType == "EKG")
                 {
-                    sSurfix = "(ekg).pvs";
+                    sSuffix = "(ekg).pvs";
                 }
             }
 
-            if (!string.IsNullOrEmpty(sSurfix))
+            if (!string.IsNullOrEmpty(sSuffix))
                 using (BinaryWriter binWriter =
-                       new BinaryWriter(File.Open(Path.Combine(strPathToDownLoadFile, sPre + sSurfix), FileMode.Create)))
+                       new BinaryWriter(File.Open(Path.Combine(strPathToDownLoadFile, sPre + sSuffix), FileMode.Create)))
                 {
                     // BinaryWriter.Write(string) stores a length prefix followed by the UTF-8
                     // bytes of the file name.

@@ -80,22 +80,22 @@ namespace MelbeMex.PatientStudyCentric
                 // don't stack it.
                 if (PCLayoutINI.GeneralSetting.Instance.PlaceUserNameRemark && hc.StatusID != StatusID)
                 {
-                    string dicrem = "[" + (Settings.UserNameForRemarks.Length > 64 ? Settings.UserNameForRemarks.Substring(0, 64) : Settings.UserNameForRemarks) + "]";
+                    string userPrefix = "[" + (Settings.UserNameForRemarks.Length > 64 ? Settings.UserNameForRemarks.Substring(0, 64) : Settings.UserNameForRemarks) + "]";
 
-                    if (rem.IndexOf(dicrem) != 0)
+                    if (rem.IndexOf(userPrefix) != 0)
                     {
                         // Empty remarks get the bare prefix only when the stored remarks are also
                         // empty; otherwise a single space is sent.
                         if (string.IsNullOrEmpty(rem))
                         {
                             if (rem.Equals(hc.Remarks))
-                                STDQStudyStruct.szRemarks = dicrem;
+                                STDQStudyStruct.szRemarks = userPrefix;
                             else
                                 STDQStudyStruct.szRemarks = " ";
                         }
                         else
                         {
-                            STDQStudyStruct.szRemarks = dicrem + rem;
+                            STDQStudyStruct.szRemarks = userPrefix + rem;
                         }
                     }
                     else
@@ -454,25 +454,25 @@ namespace MelbeMex.PatientStudyCentric
                     simpletimeStamp = simpletimeStamp + " - " + Settings.Private_Account_NPI;
                 }
 
-                string simpleTimeSTampNPRrefix = "";
+                string signatureLine = "";
 
                 if (m_reportsettings.bPhyName)
                 {
-                    simpleTimeSTampNPRrefix = m_reportsettings.PhysicianName + "  " + simpletimeStamp;
+                    signatureLine = m_reportsettings.PhysicianName + "  " + simpletimeStamp;
                 }
                 else
                 {
-                    simpleTimeSTampNPRrefix = Settings.Full_Name + "  " + simpletimeStamp;
+                    signatureLine = Settings.Full_Name + "  " + simpletimeStamp;
                 }
 
                 if (!string.IsNullOrEmpty(strprefixTS))
                 {
-                    simpleTimeSTampNPRrefix = strprefixTS + " " + simpleTimeSTampNPRrefix;
+                    signatureLine = strprefixTS + " " + signatureLine;
                 }
 
                 this.uc.RichTextControl.SelectionFont = new System.Drawing.Font("Calibri",
                     PCLayoutINI.Report.Instance.fontsize);
-                this.uc.RichTextControl.SelectedText = "\n" + simpleTimeSTampNPRrefix;
+                this.uc.RichTextControl.SelectedText = "\n" + signatureLine;
 
                 if (iReportEnum == Settings.ReportEnum.SigAdd)
                 {

@@ -81,7 +81,7 @@ namespace MelbeMex.PatientStudyCentric
             string strBiPrefix = "diagCodeIni";
             string strValue = "";
             System.Reflection.PropertyInfo prop = null;
-            System.Reflection.PropertyInfo pVlue = null;
+            System.Reflection.PropertyInfo pValue = null;
             System.Reflection.PropertyInfo pBindValue = null;
             object Keyobj = null;
             object Valueobj = null;
@@ -92,7 +92,7 @@ namespace MelbeMex.PatientStudyCentric
             {
 
                 prop = type.GetProperty(strPrefix + i.ToString());
-                pVlue = type.GetProperty(strVPrefix + i.ToString());
+                pValue = type.GetProperty(strVPrefix + i.ToString());
                 pBindValue = type.GetProperty(strBiPrefix + i.ToString());
                 Keyobj = prop.GetValue(diagcode, null);
                 strValue = (Keyobj == null) ? "" : Keyobj.ToString();
@@ -108,7 +108,7 @@ namespace MelbeMex.PatientStudyCentric
                 }
                 // The pair takes its dictionary key from the diagCodeIniN property and its value
                 // from diagkeyvalueN, not from the diagCodeKeyN text checked above.
-                listKVPair.Add(new Tuple<System.Reflection.PropertyInfo, System.Reflection.PropertyInfo>(pBindValue, pVlue));
+                listKVPair.Add(new Tuple<System.Reflection.PropertyInfo, System.Reflection.PropertyInfo>(pBindValue, pValue));
             }
             //add or update
             foreach (Tuple<System.Reflection.PropertyInfo, System.Reflection.PropertyInfo> item in listKVPair)

@@ -388,10 +388,10 @@ namespace MelbeMex.PatientStudyCentric
                                 // low half is cast to uint so a low word with its top bit set is
                                 // not sign-extended into the high half. For example, high 1 and
                                 // low 0x80000000 give 0x180000000.
-                                DateTime DateTime1970 = DateTime.FromFileTime((((long)Secs.dwHighDateTime) << 32) + (uint)Secs.dwLowDateTime);
-                                string wtime2 = DateTime1970.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                                DateTime lastWriteTime = DateTime.FromFileTime((((long)Secs.dwHighDateTime) << 32) + (uint)Secs.dwLowDateTime);
+                                string lastWriteTimeText = lastWriteTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
 
-                                filename = filename + "|" + wtime2;
+                                filename = filename + "|" + lastWriteTimeText;
                                 ++tmpIC;
                             }
                             break;

@@ -111,7 +111,7 @@ namespace MelbeMex.PatientStudyCentric
             // The double-click flag is read and reset at once, so it affects only this event. A
             // double click on a row that is already selected keeps it selected instead of toggling
             // it off.
-            bool wasDpuble = isDoubleClicked;
+            bool wasDoubleClicked = isDoubleClicked;
             isDoubleClicked = false;
 
             try
@@ -120,7 +120,7 @@ namespace MelbeMex.PatientStudyCentric
                 if (record == null || record.RecordType != RecordType.DataRecord)
                     return;
 
-                if (wasDpuble && record.IsSelected)
+                if (wasDoubleClicked && record.IsSelected)
                     return;
 
                 record.IsSelected = !record.IsSelected;

@@ -385,7 +385,7 @@ namespace MelbeMex.PatientStudyCentric
 
         private void btnReferSave_Click(object sender, RoutedEventArgs e)
         {
-            string aa = "";
+            string errorMessage = "";
 
             if (!JalmetixQRC.ValidatePqrHandle(settings.Hhandle, null, 10)) return;
             
@@ -406,7 +406,7 @@ namespace MelbeMex.PatientStudyCentric
                 checkExistingAcct = true;
 
             var ret = VerifyRefer(txtfindReferring1pw.passwordArea.Password.Trim(), txtfindReferring1pw1.passwordArea.Password.Trim(), referRecord, 
-                checkExistingAcct, changeNPI, out aa);
+                checkExistingAcct, changeNPI, out errorMessage);
 
             if (ret == ReferringPhysError.success)
             {
@@ -418,20 +418,20 @@ namespace MelbeMex.PatientStudyCentric
                     storedPw = Functions.getEncryptedpw(txtfindReferring1pw.passwordArea.Password.Trim());
                 }
                              
-                bool aallow = false;
+                bool allowed = false;
                 // RESEARCH accounts skip the login prompt. For all others nothing is written
                 // unless the login succeeds.
                 if (SyroTec.Settings.settings.Account_Type == (uint)EnumAccountTypes.RESEARCH)
-                    aallow = true;
+                    allowed = true;
                 else
                 {
                     Authenticate password = new Authenticate(m_ViewUpdate.Owner);
                     ShowThenBringForward(password);
 
-                    aallow = password.isLogin;
+                    allowed = password.isLogin;
                 }
 
-                if (aallow)
+                if (allowed)
                 {             
                     // Stays 0 when the update fails or no row matches the ID, so the first grid
                     // row is the one activated below.
@@ -534,7 +534,7 @@ namespace MelbeMex.PatientStudyCentric
                 }
             }
             else
-                setErrorLabel(Visibility.Visible, aa);
+                setErrorLabel(Visibility.Visible, errorMessage);
         }
 
        
@@ -568,10 +568,10 @@ namespace MelbeMex.PatientStudyCentric
                 errorMessage = String.Format(Functions.GetString(EnumMessages.REQUIRED), "Owner");
                 return ReferringPhysError.owner;
             }
-            string result6 = AppClass.Common.ValidatePasswords(SyroTec.Settings.settings.EnforceStrongPassword, null, pw, pw1);
-            if (!String.IsNullOrEmpty(result6))
+            string passwordError = AppClass.Common.ValidatePasswords(SyroTec.Settings.settings.EnforceStrongPassword, null, pw, pw1);
+            if (!String.IsNullOrEmpty(passwordError))
             {
-                errorMessage = result6;
+                errorMessage = passwordError;
                 return ReferringPhysError.password;
             }
 

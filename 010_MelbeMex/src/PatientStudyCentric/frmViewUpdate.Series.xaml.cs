@@ -557,14 +557,14 @@ namespace MelbeMex.PatientStudyCentric
 				string fileName = subStrings[2].ToLower();
 				Logger.Instance.WriteToLogInformation("selected file is : " + fileName);
 
-				StudySeriesManagementOp.ImageTypeMatch listareequal = StudySeriesManagementOp.IsJPGSequence;
+				StudySeriesManagementOp.ImageTypeMatch imageTypeMatch = StudySeriesManagementOp.IsJPGSequence;
 
 				// A type 1 source must be checked against a JPG sequence in the target. Any other
 				// type is checked against plain images.
 				if (objType != 1)  // first type not jpgseq, look for imagetype only
 				{
 					Logger.Instance.WriteToLogInformation("object type is not image, " + objType.ToString() + " : looking for IMG");
-					listareequal = StudySeriesManagementOp.IsImage;
+					imageTypeMatch = StudySeriesManagementOp.IsImage;
 				}
 				else
 					Logger.Instance.WriteToLogInformation("looking for JPG Sequence");
@@ -572,7 +572,7 @@ namespace MelbeMex.PatientStudyCentric
 
 				Logger.Instance.WriteToLogInformation("target study : " + splitStudy.UID + " date: " + splitStudy.iStudyDate.ToString());
 
-				if (StudySeriesManagementOp.HasImgJsfObject(splitStudy.Owner, splitStudy.UID, splitStudy.iStudyDate, listareequal))
+				if (StudySeriesManagementOp.HasImgJsfObject(splitStudy.Owner, splitStudy.UID, splitStudy.iStudyDate, imageTypeMatch))
 				{
 					// allow DCM
 
@@ -609,7 +609,7 @@ namespace MelbeMex.PatientStudyCentric
 				string dirname = Functions.GetCachePath(Settings.settings.Hhandle_Query, ViewUpdate.Owner, ViewUpdate.UID, ViewUpdate.iStudyDate);
 
 				StudySeriesManagementOp.SetSUIDFromOrders(m_ViewUpdate.Owner, m_ViewUpdate.accountID, m_ViewUpdate.iStudyDate.ToString(), splitStudy, this, copyFiles);
-				SyroTec.Common.JalmetixSplashScreen thumbnailSpalshscreen = new SyroTec.Common.JalmetixSplashScreen(null);
+				SyroTec.Common.JalmetixSplashScreen thumbnailSplashScreen = new SyroTec.Common.JalmetixSplashScreen(null);
 				// The selection is copied into a plain list before it is handed to the move or
 				// copy call.
 				List<Record> Records = new List<Record>();
@@ -632,7 +632,7 @@ namespace MelbeMex.PatientStudyCentric
 
 				this.Dispatcher.Invoke(new Winforms.MethodInvoker(() =>
 					{
-						thumbnailSpalshscreen.Close();
+						thumbnailSplashScreen.Close();
 						// Toggling Topmost brings the window back in front of the closed splash
 						// before it is activated.
 						this.Topmost = false;

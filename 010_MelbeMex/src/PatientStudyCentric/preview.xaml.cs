@@ -198,9 +198,9 @@ namespace MelbeMex.PatientStudyCentric
                     {
                         if (addRpt.subReports != null)
                         {
-                            foreach (var cild in addRpt.subReports)
+                            foreach (var child in addRpt.subReports)
                             {
-                                mod.subReports.Add(cild);
+                                mod.subReports.Add(child);
                             }
                         }
                     }

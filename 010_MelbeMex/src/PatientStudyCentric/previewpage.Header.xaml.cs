@@ -523,14 +523,14 @@ namespace MelbeMex.PatientStudyCentric
             
             if (srexchange.PPSettings.headerIncludesHWBSA)
             {
-                string hehight = "Height(Cm): ";
+                string height = "Height(Cm): ";
                 string weight = "Weight(Kg): ";
                 if (srexchange.isUnitInImperial)
                 {
-                    hehight = "Height(Inch): ";
+                    height = "Height(Inch): ";
                     weight = "Weight(Lb): ";
                 }
-                patientTable.Add(new List<string> { hehight, getDoubleStr(srexchange.patientHeight) });              
+                patientTable.Add(new List<string> { height, getDoubleStr(srexchange.patientHeight) });              
                 patientTable.Add(new List<string> { "BSA: ", getDoubleStr(Math.Round(srexchange.BSA, 2)) });
                 patientTable.Add(new List<string> { weight, getDoubleStr(srexchange.patientWeight) });
             }
@@ -733,12 +733,12 @@ namespace MelbeMex.PatientStudyCentric
             if (srexchange.SPSettings.signUseTimestamp)
             {
                 string strtemp = string.IsNullOrEmpty(signedRptTime) ? "" : getSignedTimeStamp(signedRptTime); 
-                DateTime strtemps = DateTime.MinValue;
+                DateTime signedTime = DateTime.MinValue;
                 // The text from getSignedTimeStamp is parsed again with the current culture. If
                 // there is no stored stamp or that parse fails, the current time is shown instead.
-                if (DateTime.TryParse(strtemp, out strtemps))
+                if (DateTime.TryParse(strtemp, out signedTime))
                 {
-                    strSignedTimeStamp = SyroTec.Common.Functions.GetTimeStampDefaultFormat(strtemps);
+                    strSignedTimeStamp = SyroTec.Common.Functions.GetTimeStampDefaultFormat(signedTime);
                 }
                 else
                 {

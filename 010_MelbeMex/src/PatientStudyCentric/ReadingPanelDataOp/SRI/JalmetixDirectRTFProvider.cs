@@ -800,12 +800,12 @@ namespace MelbeMex.PatientStudyCentric.ReadingPanelDataOp.SRI
             string toRemoveMatch = "{\\f3 {\\ltrch ";
             if (sOut.Contains(toRemoveMatch))
             {
-                int indexOfPattern = sOut.IndexOf(toRemoveMatch);
+                int indexOfTitleMatch = sOut.IndexOf(toRemoveMatch);
                 string pattern = "}\\li0\\ri0\\sa240\\sb120\\fi0\\qc\\par}";
-                int indexOfPartTern = sOut.IndexOf(pattern, indexOfPattern);
+                int indexOfPattern = sOut.IndexOf(pattern, indexOfTitleMatch);
                 // The pattern must appear after the first title match, but the replacement then
                 // applies to every occurrence in the body.
-                if (indexOfPartTern > 0)
+                if (indexOfPattern > 0)
                 {
                     sOut = sOut.Replace(pattern, "}\\li0\\ri0\\sa0\\sb0\\fi0\\qc\\par}");
                 }
