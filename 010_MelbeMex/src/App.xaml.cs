@@ -211,11 +211,11 @@ namespace MelbeMex
 			}
 			else if (e.Args.Length != 0)
 			{
-				Logger.Instance.WriteToLogInformation("Command line mode: " + e.Args[0].ToString().Trim());
+				Logger.Instance.WriteToLogInformation("Command line mode: " + e.Args[0].Trim());
 				commandLineMode = true;
 				// Only the first argument is read, so the whole command must arrive as one
 				// argument.
-				string commandLine = e.Args[0].ToString().Trim();
+				string commandLine = e.Args[0].Trim();
 				clf = new CommandLineFactory(commandLine);
 				// A parse error, missing module, parse exception or decrypt error is written to
 				// standard error and ends the application before any login.

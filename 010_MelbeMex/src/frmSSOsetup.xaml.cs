@@ -77,8 +77,7 @@ namespace MelbeMex
             base.OnMouseLeftButtonDown(e);
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                System.Windows.Window r = (System.Windows.Window)this;
-                r.DragMove();
+                DragMove();
             }
         }
 

@@ -381,11 +381,10 @@ namespace MelbeMex
                     {
                         // Server numbers follow the order in which the collection enumerates its
                         // keys, so the third key becomes Server3.
-                        String keyname = m_DICOMcollection.Keys.ToList<String>()[i] as String;
+                        String keyname = m_DICOMcollection.Keys.ToList<String>()[i];
 
-                        // A value that is not a DicomRetrieve gives null from the 'as' cast, and
-                        // the next line then throws, ending the save here.
-                        PCLayoutINI.DicomRetrieve dicom = m_DICOMcollection[keyname] as PCLayoutINI.DicomRetrieve;
+                        // A null value makes the next line throw, ending the save here.
+                        PCLayoutINI.DicomRetrieve dicom = m_DICOMcollection[keyname];
                         // Twelve fields are joined with ';' in a fixed order, from DicomIP to
                         // RetrieveAE. A value that itself contains ';' adds a field and shifts
                         // every one after it.
@@ -413,8 +412,8 @@ namespace MelbeMex
                     for (int i = 0; i < m_StudyExport.Count; i++)
                     {
                         string serverEntry = String.Empty;
-                        String keyname = m_StudyExport.Keys.ToList<String>()[i] as String;
-                        PCLayoutINI.StudyExport studyExport = m_StudyExport[keyname] as PCLayoutINI.StudyExport;
+                        String keyname = m_StudyExport.Keys.ToList<String>()[i];
+                        PCLayoutINI.StudyExport studyExport = m_StudyExport[keyname];
                         // Both layouts hold 11 semicolon-separated fields with MenuGroup last.
                         // Type 1 leaves fields 8 and 9 empty and puts a literal 0 in field 10,
                         // e.g. "1;Name;host;port;AE;LocalAE;mode;;;0;group". Other types put

@@ -522,7 +522,7 @@ namespace MelbeMex
                             Application.Current.Resources.BeginInit();
                             try
                             {
-                                var aaa = Application.Current.FindResource("playStyle");
+                                Application.Current.FindResource("playStyle");
                             }
                             catch { }
                             Application.Current.Resources.EndInit();
@@ -645,7 +645,7 @@ namespace MelbeMex
                     Application.Current.Resources.BeginInit();
                     try
                     {
-                        var aaa = Application.Current.FindResource("playStyle");
+                        Application.Current.FindResource("playStyle");
                     }
                     catch { }
                     Application.Current.Resources.EndInit();

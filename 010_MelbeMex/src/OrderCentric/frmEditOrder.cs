@@ -61,9 +61,9 @@ namespace MelbeMex.OrderCentric
           this.m_eoOriginalOrder = order;
         OrdersData.m_Owner = this.m_eoOriginalOrder.Owner;
       }
-      this.comboPregStatus.ItemsSource = (IEnumerable) settings.ORDERPREGSTATUS;
-      this.comboPriority.ItemsSource = (IEnumerable) settings.ORDERPRIORITY_NOBLANK;
-      this.comboSex.ItemsSource = (IEnumerable) settings.SEXLIST_ALLU;
+      this.comboPregStatus.ItemsSource = settings.ORDERPREGSTATUS;
+      this.comboPriority.ItemsSource = settings.ORDERPRIORITY_NOBLANK;
+      this.comboSex.ItemsSource = settings.SEXLIST_ALLU;
       this.m_isFromScheduler = isFromScheduler;
       this.m_isFromSRI = isFromSRI;
       this.m_ExamCodeLockNumber = -1;
@@ -110,7 +110,7 @@ namespace MelbeMex.OrderCentric
           this.m_eoOrderDetail = this.m_eoOriginalOrder;
           this.DisablePatientFieldsForExistingStudy();
         }
-        this.dockEditOrderDemo.DataContext = (object) (this.m_isFromScheduler ? this.m_eoOrderDetail : this.m_eoOriginalOrder);
+        this.dockEditOrderDemo.DataContext = (this.m_isFromScheduler ? this.m_eoOrderDetail : this.m_eoOriginalOrder);
         this.m_eoOldStatusID = this.m_eoOrderDetail.StatusID;
         if (OrderView.m_odStatus == null)
           OrderView.SetOrderStatus();
@@ -128,26 +128,26 @@ namespace MelbeMex.OrderCentric
         if (!string.IsNullOrEmpty(this.m_eoOrderDetail.StudyInstanceUID))
           frmEditOrder.orderStudyUIDs = frmEditOrder.GetOrderStudies(this.m_eoOrderDetail.OrderNumber, this.m_eoOrderDetail.StudyInstanceUID, this.m_eoOriginalOrder.Owner);
         this.GetICD9NodeList(this.m_eoOrderDetail.IcdCodes);
-        this.lbICD9.ItemsSource = (IEnumerable) this.ICD9NodeList;
+        this.lbICD9.ItemsSource = this.ICD9NodeList;
         this.lbICD9.DisplayMemberPath = "Title";
         if (settings.UnitFormatIndex == 0)
         {
-          this.lblWeight.Content = (object) Functions.GetString("326");
-          this.lblHeight.Content = (object) Functions.GetString("330");
+          this.lblWeight.Content = Functions.GetString("326");
+          this.lblHeight.Content = Functions.GetString("330");
           this.m_eoOriginalOrder.WeightStr = this.m_eoOriginalOrder.WeightKg;
           this.m_eoOriginalOrder.HeightStr = this.m_eoOriginalOrder.HeightCm;
         }
         else
         {
-          this.lblWeight.Content = (object) Functions.GetString("327");
-          this.lblHeight.Content = (object) Functions.GetString("331");
+          this.lblWeight.Content = Functions.GetString("327");
+          this.lblHeight.Content = Functions.GetString("331");
           this.m_eoOriginalOrder.WeightStr = Functions.ConvertToLbFromKg((object) this.m_eoOriginalOrder.WeightKg);
           this.m_eoOriginalOrder.HeightStr = Functions.ConvertFromCMtoInch((object) this.m_eoOriginalOrder.HeightCm);
         }
         this.m_eoOrderDetail.WeightStr = this.m_eoOriginalOrder.WeightStr;
         this.m_eoOrderDetail.HeightStr = this.m_eoOriginalOrder.HeightStr;
         this.m_eoOriginalOrder.IsOrderChanged = false;
-        this.dockEditOrderFields.DataContext = (object) this.m_eoOrderDetail;
+        this.dockEditOrderFields.DataContext = this.m_eoOrderDetail;
         this.txtSUID.IsEnabled = false;
         this.txtSUID.Opacity = 0.5;
         this.txtOrder.IsEnabled = false;
@@ -159,7 +159,7 @@ namespace MelbeMex.OrderCentric
         this.txtVisitID.textArea.MaxLength = 16;
         this.m_eoOrderDetail.IsOrderChanged = false;
         this.m_eoOrderDetail.IsExamCodeChanged = false;
-        this.mainWindowError.Content = (object) "";
+        this.mainWindowError.Content = "";
         this.mainWindowError.Visibility = Visibility.Hidden;
         OrderHelper.SetSourceLock(this.comboSource, this.m_eoOrderDetail.Source);
       }
@@ -223,36 +223,36 @@ namespace MelbeMex.OrderCentric
     {
       try
       {
-        this.mainWindowError.Content = (object) "";
+        this.mainWindowError.Content = "";
         this.mainWindowError.Visibility = Visibility.Hidden;
         if (string.IsNullOrEmpty(this.m_eoOrderDetail.OrderNumber))
         {
-          this.mainWindowError.Content = (object) Functions.GetString("resEdtOrdrErrOrdrNbr");
+          this.mainWindowError.Content = Functions.GetString("resEdtOrdrErrOrdrNbr");
           this.mainWindowError.Visibility = Visibility.Visible;
         }
         else if (string.IsNullOrEmpty(this.m_eoOrderDetail.AccessionNumber))
         {
-          this.mainWindowError.Content = (object) Functions.GetString("resEdtOrdrErrAcsnNbr");
+          this.mainWindowError.Content = Functions.GetString("resEdtOrdrErrAcsnNbr");
           this.mainWindowError.Visibility = Visibility.Visible;
         }
-        else if (string.IsNullOrEmpty(this.m_eoOrderDetail.MRN) || (long) this.m_eoOrderDetail.MRN.Length < 2L)
+        else if (string.IsNullOrEmpty(this.m_eoOrderDetail.MRN) || this.m_eoOrderDetail.MRN.Length < 2)
         {
-          this.mainWindowError.Content = (object) Functions.GetString("resPromptMRN");
+          this.mainWindowError.Content = Functions.GetString("resPromptMRN");
           this.mainWindowError.Visibility = Visibility.Visible;
         }
         else if (string.IsNullOrEmpty(this.m_eoOrderDetail.Priority))
         {
-          this.mainWindowError.Content = (object) Functions.GetString("resEdtOrdrErrPriority");
+          this.mainWindowError.Content = Functions.GetString("resEdtOrdrErrPriority");
           this.mainWindowError.Visibility = Visibility.Visible;
         }
         else if (string.IsNullOrEmpty(this.m_eoOrderDetail.ReferringPhysician))
         {
-          this.mainWindowError.Content = (object) Functions.GetString("resEdtOrdrErrRfrnPhys");
+          this.mainWindowError.Content = Functions.GetString("resEdtOrdrErrRfrnPhys");
           this.mainWindowError.Visibility = Visibility.Visible;
         }
         else if (string.IsNullOrEmpty(this.m_eoOrderDetail.SchedStationAETitle))
         {
-          this.mainWindowError.Content = (object) Functions.GetString("resEdtOrdrErrAETitle");
+          this.mainWindowError.Content = Functions.GetString("resEdtOrdrErrAETitle");
           this.mainWindowError.Visibility = Visibility.Visible;
         }
         else
@@ -271,7 +271,7 @@ namespace MelbeMex.OrderCentric
           if (this.m_eoOrderDetail.IsExamCodeChanged)
             frmEditOrder.UpdateStudyWithNewExamCode(this.m_eoOrderDetail.OrderNumber, this.m_eoOrderDetail.StudyInstanceUID, this.m_eoOriginalOrder.Owner, this.m_eoOrderDetail.SchedProcStepID);
           this.m_eoOrderDetail.IcdCodes = this.ComposeICD9ListToStr();
-          TextBox template = (TextBox) this.comboSource.Template.FindName("PART_EditableTextBox", (FrameworkElement) this.comboSource);
+          TextBox template = (TextBox) this.comboSource.Template.FindName("PART_EditableTextBox", this.comboSource);
           if (template.IsEnabled && !string.Equals(template.Text, this.m_eoOrderDetail.Source))
             this.m_eoOrderDetail.Source = template.Text.Trim();
           else if (this.comboSource.IsEnabled && !this.comboSource.IsEditable && (this.comboSource.SelectedItem != null && !string.Equals(this.comboSource.SelectedItem.ToString().Trim(), this.m_eoOrderDetail.Source.Trim())))
@@ -300,7 +300,7 @@ namespace MelbeMex.OrderCentric
             }
             else
             {
-              this.mainWindowError.Content = (object) Functions.GetString("resEdtOrdrFailed");
+              this.mainWindowError.Content = Functions.GetString("resEdtOrdrFailed");
               this.mainWindowError.Visibility = Visibility.Visible;
               Utils.ShowMessage(Functions.GetString("resEdtOrdrFailed"), MessageBoxImage.Asterisk);
               return;
@@ -308,7 +308,7 @@ namespace MelbeMex.OrderCentric
           }
           else
           {
-            this.mainWindowError.Content = (object) Functions.GetString("resEdtOrdrNothing");
+            this.mainWindowError.Content = Functions.GetString("resEdtOrdrNothing");
             this.mainWindowError.Visibility = Visibility.Visible;
             return;
           }
@@ -318,7 +318,7 @@ namespace MelbeMex.OrderCentric
       catch (Exception ex)
       {
         Logger.Instance.WriteToLogInformation("edit order update failed: " + ex.ToString());
-        this.mainWindowError.Content = (object) Functions.GetString("resEdtOrdrFailed");
+        this.mainWindowError.Content = Functions.GetString("resEdtOrdrFailed");
         this.mainWindowError.Visibility = Visibility.Visible;
         Utils.ShowMessage(Functions.GetString("resEdtOrdrFailed"), MessageBoxImage.Hand);
       }
@@ -338,7 +338,7 @@ namespace MelbeMex.OrderCentric
         if (frmEditOrder.orderStudyUIDs.Count > 1)
           message = Functions.GetString("resOrderhasStudies");
         frmDialog frmDialog = new frmDialog(message, "", false, false, true, Functions.GetString(221), Functions.GetString("resCancel"), "");
-        ((Window) frmDialog).ShowDialog();
+        frmDialog.ShowDialog();
         if (frmDialog.IsOK)
         {
           int result = 0;
@@ -347,7 +347,7 @@ namespace MelbeMex.OrderCentric
             if (int.TryParse(orderStudyUiD[1], out result) && (((long) result & 8L) > 0L || ((long) result & 16L) > 0L))
             {
               frmDialog frmDialog2 = new frmDialog(Functions.GetString("resStudySigned"), "", false, false, true, Functions.GetString(221), Functions.GetString(222), "");
-              ((Window) frmDialog2).ShowDialog();
+              frmDialog2.ShowDialog();
               if (!frmDialog2.IsOK)
               {
                 flag = false;
@@ -363,7 +363,7 @@ namespace MelbeMex.OrderCentric
             if (!StudyCentricEvents.UpdateExamCodes(list1, Functions.AddQuote(newExamCode), owner, list2, out strErr))
             {
               Logger.Instance.WriteToLogInformation("study update exam codes failed: " + strErr);
-              ((Window) new frmDialog("Update failed, please update manually using Manage Study")).ShowDialog();
+              new frmDialog("Update failed, please update manually using Manage Study").ShowDialog();
             }
           }
         }
@@ -475,7 +475,7 @@ namespace MelbeMex.OrderCentric
           this.txtfindReferring.Text = this.m_eoOrderDetail.SecondPhysician;
           this.LoadDropPanelList(str, this.m_eoOrderDetail.SecondPhysician);
         }
-        this.xamDataGrid_findRefphy.DataSource = (IEnumerable) this.listRefPhy;
+        this.xamDataGrid_findRefphy.DataSource = this.listRefPhy;
       }
       catch
       {
@@ -487,7 +487,7 @@ namespace MelbeMex.OrderCentric
       try
       {
         this.LoadDropPanelList(this.m_eoType, this.txtfindReferring.Text);
-        this.xamDataGrid_findRefphy.DataSource = (IEnumerable) this.listRefPhy;
+        this.xamDataGrid_findRefphy.DataSource = this.listRefPhy;
       }
       catch
       {
@@ -562,7 +562,7 @@ namespace MelbeMex.OrderCentric
             }
           }
         }
-        this.xamDataGrid_findICDCodes.DataSource = (IEnumerable) this.listICD9;
+        this.xamDataGrid_findICDCodes.DataSource = this.listICD9;
       }
       catch
       {
@@ -597,7 +597,7 @@ namespace MelbeMex.OrderCentric
             }
           }
         }
-        this.xamDataGrid_findICDCodes.DataSource = (IEnumerable) this.listICD9;
+        this.xamDataGrid_findICDCodes.DataSource = this.listICD9;
       }
       catch
       {
@@ -618,7 +618,7 @@ namespace MelbeMex.OrderCentric
             this.ICD9NodeList.Add(node);
           }
         }
-        this.lbICD9.ItemsSource = (IEnumerable) this.ICD9NodeList;
+        this.lbICD9.ItemsSource = this.ICD9NodeList;
         if (this.dropPanelICDCodes.Visibility != Visibility.Visible)
           return;
         this.btnhideHeaderICDCodes.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
@@ -663,13 +663,13 @@ namespace MelbeMex.OrderCentric
       {
         string str = e.Parameter.ToString();
         this.m_noFindPatORProcVM = new FindPatProcViewModel(str);
-        this.dropPanelFindProcedure.DataContext = (object) this.m_noFindPatORProcVM;
+        this.dropPanelFindProcedure.DataContext = this.m_noFindPatORProcVM;
         this.m_noOrderVM = new ReschdNewOrderViewModel(this.m_eoOrderDetail, false, false, false);
         this.m_noOrderVM.LoadPatProcDropPanelList(str, "", "", "");
         this.m_noFindPatORProcVM.txtLast_Code = this.m_eoOrderDetail.SchedProcStepID;
-        this.comboProcedureMOD.ItemsSource = (IEnumerable) settings.ORDERMODALITY;
+        this.comboProcedureMOD.ItemsSource = settings.ORDERMODALITY;
         this.comboProcedureMOD.IsEnabled = true;
-        this.xamDataGrid_findPatProc.DataSource = (IEnumerable) this.m_noOrderVM.listProcedure;
+        this.xamDataGrid_findPatProc.DataSource = this.m_noOrderVM.listProcedure;
       }
       catch
       {
@@ -696,7 +696,7 @@ namespace MelbeMex.OrderCentric
         if (this.m_noFindPatORProcVM == null)
           return;
         this.m_noOrderVM.LoadPatProcDropPanelList("Procedure", this.m_noFindPatORProcVM.txtLast_Code, this.m_noFindPatORProcVM.txtFirst_Desc, this.m_noFindPatORProcVM.txtMod);
-        this.xamDataGrid_findPatProc.DataSource = (IEnumerable) this.m_noOrderVM.listProcedure;
+        this.xamDataGrid_findPatProc.DataSource = this.m_noOrderVM.listProcedure;
       }
       catch
       {

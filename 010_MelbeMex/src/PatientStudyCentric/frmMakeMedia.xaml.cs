@@ -1046,17 +1046,15 @@ namespace MelbeMex.PatientStudyCentric
 
             if (!bHaveDrive)
             {
-                var m_dlg1 = new frmDialog(Functions.GetString("resMakeMediaNoDVD"), "", false, false, false, "OK", "",
-                    "");
-                m_dlg1.ShowDialog();
+                new frmDialog(Functions.GetString("resMakeMediaNoDVD"), "", false, false, false, "OK", "",
+                    "").ShowDialog();
                 return;
             }
 
             if (!DVDRWexists())
             {
-                var m_dlg = new frmDialog(Functions.GetString("resMakeMediaNoDVDRW"), "", false, false, false, "OK", "",
-                    "");
-                m_dlg.ShowDialog();
+                new frmDialog(Functions.GetString("resMakeMediaNoDVDRW"), "", false, false, false, "OK", "",
+                    "").ShowDialog();
                 return;
             }
 

@@ -144,12 +144,12 @@ namespace MelbeMex.PatientStudyCentric
                             {
                                 bUseableObject = true;
                                 int EntrySize = Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
-                                ptrObjEntry = (System.IntPtr)Marshal.AllocHGlobal(EntrySize);
+                                ptrObjEntry = Marshal.AllocHGlobal(EntrySize);
                                 // The object entries are stored right after the header in the same
                                 // block. Entry k starts at ptrObjHdr + sizeof(header) + k *
                                 // EntrySize, so k = 2 skips the header and two entries. This case
                                 // reads only the first entry.
-                                JalmetixQRC.ExternFunctions.CopyMemory(ptrObjEntry, (System.IntPtr)ptrObjHdr + (int)Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER)), EntrySize);
+                                JalmetixQRC.ExternFunctions.CopyMemory(ptrObjEntry, ptrObjHdr + Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER)), EntrySize);
                                 JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY objEntry = (JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY)Marshal.PtrToStructure(ptrObjEntry, typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
                                 Marshal.FreeHGlobal(ptrObjEntry);
                                 sStuidArray = objEntry.szFileName.Split(new Char[] { '\0' });
@@ -177,11 +177,11 @@ namespace MelbeMex.PatientStudyCentric
                                 for (int k = 0; k < objHeader.dwNumEntries; k++)
                                 {
                                     int EntrySize = Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
-                                    ptrObjEntry = (System.IntPtr)Marshal.AllocHGlobal(EntrySize);
+                                    ptrObjEntry = Marshal.AllocHGlobal(EntrySize);
                                     // Entry k of dwNumEntries is read at the header size plus k
                                     // whole entries. Each entry is copied into a temporary
                                     // unmanaged buffer, marshalled, and freed before the next one.
-                                    JalmetixQRC.ExternFunctions.CopyMemory(ptrObjEntry, (System.IntPtr)ptrObjHdr + (int)Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER)) + (EntrySize * k), EntrySize);
+                                    JalmetixQRC.ExternFunctions.CopyMemory(ptrObjEntry, ptrObjHdr + Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER)) + (EntrySize * k), EntrySize);
                                     JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY objEntry = (JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY)Marshal.PtrToStructure(ptrObjEntry, typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
                                     Marshal.FreeHGlobal(ptrObjEntry);
                                     sStuidArray = objEntry.szFileName.Split(new Char[] { '\0' });
@@ -239,8 +239,8 @@ namespace MelbeMex.PatientStudyCentric
                                 for (int k = 0; k < objHeader.dwNumEntries; k++)
                                 {
                                     int EntrySize = Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
-                                    ptrObjEntry = (System.IntPtr)Marshal.AllocHGlobal(EntrySize);
-                                    JalmetixQRC.ExternFunctions.CopyMemory(ptrObjEntry, (System.IntPtr)ptrObjHdr + (int)Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER)) + (EntrySize * k), EntrySize);
+                                    ptrObjEntry = Marshal.AllocHGlobal(EntrySize);
+                                    JalmetixQRC.ExternFunctions.CopyMemory(ptrObjEntry, ptrObjHdr + Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER)) + (EntrySize * k), EntrySize);
                                     JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY objEntry = (JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY)Marshal.PtrToStructure(ptrObjEntry, typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
                                     Marshal.FreeHGlobal(ptrObjEntry);
                                     sStuidArray = objEntry.szFileName.Split(new Char[] { '\0' });
@@ -282,8 +282,8 @@ namespace MelbeMex.PatientStudyCentric
                                 for (int k = 0; k < objHeader.dwNumEntries; k++)
                                 {
                                     int EntrySize = Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
-                                    ptrObjEntry = (System.IntPtr)Marshal.AllocHGlobal(EntrySize);
-                                    JalmetixQRC.ExternFunctions.CopyMemory(ptrObjEntry, (System.IntPtr)ptrObjHdr + (int)Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER)) + (EntrySize * k), EntrySize);
+                                    ptrObjEntry = Marshal.AllocHGlobal(EntrySize);
+                                    JalmetixQRC.ExternFunctions.CopyMemory(ptrObjEntry, ptrObjHdr + Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER)) + (EntrySize * k), EntrySize);
                                     JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY objEntry = (JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY)Marshal.PtrToStructure(ptrObjEntry, typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
                                     Marshal.FreeHGlobal(ptrObjEntry);
                                     sStuidArray = objEntry.szFileName.Split(new Char[] { '\0' });
@@ -321,8 +321,8 @@ namespace MelbeMex.PatientStudyCentric
                                 for (int k = 0; k < objHeader.dwNumEntries; k++)
                                 {
                                     int EntrySize = Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
-                                    ptrObjEntry = (System.IntPtr)Marshal.AllocHGlobal(EntrySize);
-                                    JalmetixQRC.ExternFunctions.CopyMemory(ptrObjEntry, (System.IntPtr)ptrObjHdr + (int)Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER)) + (EntrySize * k), EntrySize);
+                                    ptrObjEntry = Marshal.AllocHGlobal(EntrySize);
+                                    JalmetixQRC.ExternFunctions.CopyMemory(ptrObjEntry, ptrObjHdr + Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER)) + (EntrySize * k), EntrySize);
                                     JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY objEntry = (JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY)Marshal.PtrToStructure(ptrObjEntry, typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
                                     Marshal.FreeHGlobal(ptrObjEntry);
                                     sStuidArray = objEntry.szFileName.Split(new Char[] { '\0' });
@@ -364,10 +364,10 @@ namespace MelbeMex.PatientStudyCentric
                                 bUseableObject = true;
                                 JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY objEntry = new JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY();
                                 int EntrySize = Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
-                                ptrObjEntry = (System.IntPtr)Marshal.AllocHGlobal(EntrySize);
+                                ptrObjEntry = Marshal.AllocHGlobal(EntrySize);
                                 // Only the first entry is read for these types. Its last write
                                 // time is added as "yyyy-MM-dd HH:mm:ss.fff" in local time.
-                                JalmetixQRC.ExternFunctions.CopyMemory(ptrObjEntry, (System.IntPtr)ptrObjHdr + (int)Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER)), EntrySize);
+                                JalmetixQRC.ExternFunctions.CopyMemory(ptrObjEntry, ptrObjHdr + Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER)), EntrySize);
                                 objEntry = (JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY)Marshal.PtrToStructure(ptrObjEntry, typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
                                 Marshal.FreeHGlobal(ptrObjEntry);
                                 sStuidArray = objEntry.szFileName.Split(new Char[] { '\0' });
@@ -401,8 +401,8 @@ namespace MelbeMex.PatientStudyCentric
                                 for (int k = 0; k < objHeader.dwNumEntries; k++)
                                 {
                                     int EntrySize = Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
-                                    ptrObjEntry = (System.IntPtr)Marshal.AllocHGlobal(EntrySize);
-                                    JalmetixQRC.ExternFunctions.CopyMemory(ptrObjEntry, (System.IntPtr)ptrObjHdr + (int)Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER)) + (EntrySize * k), EntrySize);
+                                    ptrObjEntry = Marshal.AllocHGlobal(EntrySize);
+                                    JalmetixQRC.ExternFunctions.CopyMemory(ptrObjEntry, ptrObjHdr + Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER)) + (EntrySize * k), EntrySize);
                                     JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY objEntry = (JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY)Marshal.PtrToStructure(ptrObjEntry, typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
                                     Marshal.FreeHGlobal(ptrObjEntry);
                                     sStuidArray = objEntry.szFileName.Split(new Char[] { '\0' });
@@ -439,8 +439,8 @@ namespace MelbeMex.PatientStudyCentric
                             {
                                 bUseableObject = true;
                                 int EntrySize = Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
-                                ptrObjEntry = (System.IntPtr)Marshal.AllocHGlobal(EntrySize);
-                                JalmetixQRC.ExternFunctions.CopyMemory(ptrObjEntry, (System.IntPtr)ptrObjHdr + (int)Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER)), EntrySize);
+                                ptrObjEntry = Marshal.AllocHGlobal(EntrySize);
+                                JalmetixQRC.ExternFunctions.CopyMemory(ptrObjEntry, ptrObjHdr + Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTHEADER)), EntrySize);
                                 JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY objEntry = (JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY)Marshal.PtrToStructure(ptrObjEntry, typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
                                 Marshal.FreeHGlobal(ptrObjEntry);
                                 sStuidArray = objEntry.szFileName.Split(new Char[] { '\0' });

@@ -192,8 +192,7 @@ namespace MelbeMex.PatientStudyCentric
             txtfindReferring1ID.textArea.IsReadOnly = false;
             xamDataGrid_findRefphy.FontSize = settings.Font_Size;
 
-            AcctMgrView asd = new AcctMgrView("", m_ViewUpdate.Owner,"");
-            m_ReferDV = asd.ReferringDV;
+            m_ReferDV = new AcctMgrView("", m_ViewUpdate.Owner,"").ReferringDV;
             xamDataGrid_findRefphy.DataSource = m_ReferDV;     //must cancel out binding otherwise it will crash
 
 

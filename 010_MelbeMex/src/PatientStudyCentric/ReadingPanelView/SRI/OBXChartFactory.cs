@@ -337,12 +337,12 @@ namespace MelbeMex.PatientStudyCentric.ReadingPanelView.SRI
         /// </summary>
         public OBXDataCollection CreateEFWHadlock1991Collection(double curVal, float weeks)
         {
-            int[] max = new int[] { (int)26, (int)34, (int)43, (int)55, (int)70, (int)88, (int)110, (int)136, (int)167, (int)205, (int)248, (int)299, (int)359, (int)426, (int)503, (int)589,
-                            (int)685, (int)791, (int)908, (int)1034, (int)1169, (int)1313, (int)1465, (int)1622, (int)1783, (int)1946, (int)2110, (int)2271, (int)2427, (int)2576, (int)2714 };
-            int[] avg = new int[] { (int)35, (int)45, (int)58, (int)73, (int)93, (int)117, (int)146, (int)181, (int)223, (int)273, (int)331, (int)399, (int)478, (int)568, (int)670, (int)785,
-                            (int)913, (int)1055, (int)1210, (int)1379, (int)1559, (int)1751, (int)1953, (int)2162, (int)2377, (int)2595, (int)2813, (int)3028, (int)3236, (int)3435, (int)3619 };
-            int[] min = new int[] { (int)44, (int)56, (int)73, (int)91, (int)116, (int)146, (int)183, (int)226, (int)279, (int)341, (int)414, (int)499, (int)598, (int)710, (int)838, (int)981,
-                            (int)1141, (int)1319, (int)1513, (int)1724, (int)1946, (int)2189, (int)2441, (int)2703, (int)2971, (int)3244, (int)3516, (int)3785, (int)4045, (int)4294, (int)4524 };
+            int[] max = new int[] { 26, 34, 43, 55, 70, 88, 110, 136, 167, 205, 248, 299, 359, 426, 503, 589,
+                            685, 791, 908, 1034, 1169, 1313, 1465, 1622, 1783, 1946, 2110, 2271, 2427, 2576, 2714 };
+            int[] avg = new int[] { 35, 45, 58, 73, 93, 117, 146, 181, 223, 273, 331, 399, 478, 568, 670, 785,
+                            913, 1055, 1210, 1379, 1559, 1751, 1953, 2162, 2377, 2595, 2813, 3028, 3236, 3435, 3619 };
+            int[] min = new int[] { 44, 56, 73, 91, 116, 146, 183, 226, 279, 341, 414, 499, 598, 710, 838, 981,
+                            1141, 1319, 1513, 1724, 1946, 2189, 2441, 2703, 2971, 3244, 3516, 3785, 4045, 4294, 4524 };
             OBXDataCollection efwOBXLocal = new OBXDataCollection(max.Count());
             int weekCounter = 0;
             for (int i = 0; i < max.Count(); ++i, ++weekCounter)
@@ -467,12 +467,12 @@ namespace MelbeMex.PatientStudyCentric.ReadingPanelView.SRI
         /// </summary>
         public OBXDataCollection CreateEFWWilliams1982Collection(double curVal, float weeks)
         {
-            int[] max = new int[] { (int)320, (int)365, (int)417, (int)477, (int)546, (int)627, (int)720, (int)829, (int)955, (int)1100, (int)1284, (int)1499, (int)1728, (int)1974, (int)2224, (int)2455, (int)2642,
-                                     (int)2790, (int)2881, (int)2946, (int)3011, (int)3044, (int)3043, (int)3009, (int)2941, (int)2844, (int)2720 };
-            int[] avg = new int[] { (int)513, (int)589, (int)675, (int)773, (int)882, (int)1005, (int)1143, (int)1298, (int)1484, (int)1695, (int)1920, (int)2155, (int)2394, (int)2628, (int)2849, (int)3052, (int)3227,
-                                     (int)3364, (int)3462, (int)3524, (int)3589, (int)3626, (int)3633, (int)3611, (int)3560, (int)3482, (int)3377 };
-            int[] min = new int[] { (int)746, (int)861, (int)989, (int)1132, (int)1289, (int)1463, (int)1653, (int)1859, (int)2136, (int)2402, (int)2673, (int)2910, (int)3132, (int)3333, (int)3521, (int)3706, (int)3867, (int)3994,
-                                     (int)4080, (int)4127, (int)4185, (int)4221, (int)4233, (int)4224, (int)4191, (int)4136, (int)4059 };
+            int[] max = new int[] { 320, 365, 417, 477, 546, 627, 720, 829, 955, 1100, 1284, 1499, 1728, 1974, 2224, 2455, 2642,
+                                     2790, 2881, 2946, 3011, 3044, 3043, 3009, 2941, 2844, 2720 };
+            int[] avg = new int[] { 513, 589, 675, 773, 882, 1005, 1143, 1298, 1484, 1695, 1920, 2155, 2394, 2628, 2849, 3052, 3227,
+                                     3364, 3462, 3524, 3589, 3626, 3633, 3611, 3560, 3482, 3377 };
+            int[] min = new int[] { 746, 861, 989, 1132, 1289, 1463, 1653, 1859, 2136, 2402, 2673, 2910, 3132, 3333, 3521, 3706, 3867, 3994,
+                                     4080, 4127, 4185, 4221, 4233, 4224, 4191, 4136, 4059 };
             OBXDataCollection efwOBXLocal = new OBXDataCollection(max.Count());
             int weekCounter = 0;
             for (int i = 0; i < max.Count(); ++i, ++weekCounter)
@@ -490,9 +490,9 @@ namespace MelbeMex.PatientStudyCentric.ReadingPanelView.SRI
         /// </summary>
         private OBXDataCollection CreateBPDDefault(double curVal, int weeks) //Not Used, kept for reference.
         {
-            int[] max = new int[] { (int)12, (int)20, (int)27, (int)34, (int)41, (int)48, (int)53, (int)60, (int)65, (int)71, (int)75, (int)79, (int)83, (int)86, (int)90 };
-            int[] avg = new int[] { (int)16, (int)24, (int)32, (int)40, (int)47, (int)52, (int)60, (int)66, (int)71, (int)76, (int)80, (int)86, (int)89, (int)92, (int)95 };
-            int[] min = new int[] { (int)22, (int)30, (int)38, (int)44, (int)51, (int)58, (int)64, (int)70, (int)76, (int)80, (int)85, (int)90, (int)93, (int)97, (int)99 };
+            int[] max = new int[] { 12, 20, 27, 34, 41, 48, 53, 60, 65, 71, 75, 79, 83, 86, 90 };
+            int[] avg = new int[] { 16, 24, 32, 40, 47, 52, 60, 66, 71, 76, 80, 86, 89, 92, 95 };
+            int[] min = new int[] { 22, 30, 38, 44, 51, 58, 64, 70, 76, 80, 85, 90, 93, 97, 99 };
             for (int i = 0; i < max.Count(); ++i)
                 efwOBX.Current.Add(new MyDataPoint(double.NaN, max[i], min[i], avg[i], double.NaN, (2 * i) + 12));
             efwOBX.AddCurrentDataPointByWeek(curVal, weeks, 1);
@@ -505,9 +505,9 @@ namespace MelbeMex.PatientStudyCentric.ReadingPanelView.SRI
         /// </summary>
         private OBXDataCollection CreateHCDefault(double curVal, int weeks) //Not Used, kept for reference.
         {
-            int[] max = new int[] { (int)50, (int)80, (int)110, (int)135, (int)160, (int)185, (int)210, (int)230, (int)250, (int)265, (int)285, (int)300, (int)310, (int)320, (int)330 };
-            int[] avg = new int[] { (int)70, (int)100, (int)125, (int)150, (int)175, (int)200, (int)225, (int)245, (int)265, (int)285, (int)300, (int)315, (int)330, (int)335, (int)345 };
-            int[] min = new int[] { (int)85, (int)115, (int)140, (int)170, (int)195, (int)215, (int)240, (int)260, (int)280, (int)300, (int)315, (int)330, (int)345, (int)355, (int)360 };
+            int[] max = new int[] { 50, 80, 110, 135, 160, 185, 210, 230, 250, 265, 285, 300, 310, 320, 330 };
+            int[] avg = new int[] { 70, 100, 125, 150, 175, 200, 225, 245, 265, 285, 300, 315, 330, 335, 345 };
+            int[] min = new int[] { 85, 115, 140, 170, 195, 215, 240, 260, 280, 300, 315, 330, 345, 355, 360 };
             for (int i = 0; i < max.Count(); ++i)
                 efwOBX.Current.Add(new MyDataPoint(double.NaN, max[i], min[i], avg[i], double.NaN, (2 * i) + 12));
             efwOBX.AddCurrentDataPointByWeek(curVal, weeks, 1);
