@@ -309,9 +309,9 @@ namespace MelbeMex.OrderCentric
         private void btnAddDBReferring_Click(object sender, RoutedEventArgs e)
         {
             bool isLogin = false;
-            // Accounts of type 4 skip the Authenticate dialog. All others must pass it before the
+            // RESEARCH accounts skip the Authenticate dialog. All others must pass it before the
             // physician is saved.
-            if (Settings.settings.Account_Type == 4)
+            if (Settings.settings.Account_Type == (uint)EnumAccountTypes.RESEARCH)
             {
                 isLogin = true;
             }
@@ -342,7 +342,7 @@ namespace MelbeMex.OrderCentric
             {
                 bool isLogin = false;
                 // Same login gate as btnAddDBReferring_Click.
-                if (Settings.settings.Account_Type == 4)
+                if (Settings.settings.Account_Type == (uint)EnumAccountTypes.RESEARCH)
                 {
                     isLogin = true;
                 }

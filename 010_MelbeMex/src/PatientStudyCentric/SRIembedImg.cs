@@ -224,7 +224,7 @@ namespace MelbeMex.PatientStudyCentric
       }
 
       List<SRIpobObj> fileList = new List<SRIpobObj>();
-      foreach (var p in studyFiles.pifObj.Where(p => p.Header.dwObjectType == 2)) {
+      foreach (var p in studyFiles.pifObj.Where(p => p.Header.dwObjectType == (uint)SyroTec.Common.Constant.enmPIC_OBJECT_TYPE.ADDITION_OBJECT)) {
         var h = p.Header;
 
         foreach (var entry in p.Entries) {

@@ -559,7 +559,7 @@ namespace MelbeMex.PatientStudyCentric
             calvavexObj.szPatientName = hc.Fullname;
             calvavexObj.bOverwrite = true;
             calvavexObj.dwNumEntries = 1;
-            calvavexObj.dwObjectType = 2;
+            calvavexObj.dwObjectType = (uint)Constant.enmPIC_OBJECT_TYPE.ADDITION_OBJECT;
             calvavexObj.dwVersion = 8;
             calvavexObj.iSuggestedNameBase = 2;
 

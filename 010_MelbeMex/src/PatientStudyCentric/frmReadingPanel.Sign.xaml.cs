@@ -761,7 +761,7 @@ namespace MelbeMex.PatientStudyCentric
                             fileObjHeader.szDescription.Trim();
                         }
 
-                        if (fileObjHeader.dwObjectType == 2)
+                        if (fileObjHeader.dwObjectType == (uint)Constant.enmPIC_OBJECT_TYPE.ADDITION_OBJECT)
                         {
                             int filedefSize = Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
                             IntPtr pDef = Marshal.AllocHGlobal(filedefSize);

@@ -111,16 +111,16 @@ namespace MelbeMex.PatientStudyCentric
                     seriesinstanceuid = sStuidArray[0];
                     switch (typeEnum)
                     {
-                        case 1:
-                        case 6:
+                        case (uint)Constant.enmPIC_OBJECT_TYPE.SIMPLE_OBJECT:
+                        case (uint)Constant.enmPIC_OBJECT_TYPE.MPAGE_OBJECT:
                             // A count prefix such as "[3] " is shown only when there is more than
                             // one image. Type 6 gets it only up to 512 images, while type 1 has no
                             // limit.
                             if (objHeader.iNumImages > 1)
                             {
-                                if (objHeader.iNumImages <= 512 && typeEnum == 6)
+                                if (objHeader.iNumImages <= 512 && typeEnum == (uint)Constant.enmPIC_OBJECT_TYPE.MPAGE_OBJECT)
                                     type = "[" + objHeader.iNumImages.ToString() + "] ";
-                                else if (typeEnum == 1)
+                                else if (typeEnum == (uint)Constant.enmPIC_OBJECT_TYPE.SIMPLE_OBJECT)
                                     type = "[" + objHeader.iNumImages.ToString() + "] ";
 
                             }
@@ -140,7 +140,7 @@ namespace MelbeMex.PatientStudyCentric
                     {
                         case 0:
                             break;
-                        case 1:
+                        case (uint)Constant.enmPIC_OBJECT_TYPE.SIMPLE_OBJECT:
                             {
                                 bUseableObject = true;
                                 int EntrySize = Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
@@ -171,7 +171,7 @@ namespace MelbeMex.PatientStudyCentric
                             }
                             break;
 
-                        case 2:
+                        case (uint)Constant.enmPIC_OBJECT_TYPE.ADDITION_OBJECT:
                             {
                                 bUseableObject = true;
                                 for (int k = 0; k < objHeader.dwNumEntries; k++)
@@ -233,7 +233,7 @@ namespace MelbeMex.PatientStudyCentric
                                 ++tmpIC;
                             }
                             break;
-                        case 6:
+                        case (uint)Constant.enmPIC_OBJECT_TYPE.MPAGE_OBJECT:
                             {
                                 bUseableObject = true;
                                 for (int k = 0; k < objHeader.dwNumEntries; k++)
@@ -276,7 +276,7 @@ namespace MelbeMex.PatientStudyCentric
                                 ++tmpIC;
                             }
                             break;
-                        case 7:
+                        case (uint)Constant.enmPIC_OBJECT_TYPE.FIGURE_OBJECT:
                             {
                                 bUseableObject = true;
                                 for (int k = 0; k < objHeader.dwNumEntries; k++)
@@ -315,7 +315,7 @@ namespace MelbeMex.PatientStudyCentric
                                 ++tmpIC;
                             }
                             break;
-                        case 10:
+                        case (uint)Constant.enmPIC_OBJECT_TYPE.ANNOTATION_OBJECT:
                             {
                                 bUseableObject = true;
                                 for (int k = 0; k < objHeader.dwNumEntries; k++)
@@ -358,8 +358,8 @@ namespace MelbeMex.PatientStudyCentric
                             }
 
                             break;
-                        case 16:
-                        case 17:
+                        case (uint)Constant.enmPIC_OBJECT_TYPE.PICTURE_OBJECT:
+                        case (uint)Constant.enmPIC_OBJECT_TYPE.VIDEO_OBJECT:
                             {
                                 bUseableObject = true;
                                 JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY objEntry = new JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY();
@@ -395,7 +395,7 @@ namespace MelbeMex.PatientStudyCentric
                                 ++tmpIC;
                             }
                             break;
-                        case 4:
+                        case (uint)Constant.enmPIC_OBJECT_TYPE.INET_OBJECT:
                             {
                                 bUseableObject = true;
                                 for (int k = 0; k < objHeader.dwNumEntries; k++)
@@ -435,7 +435,7 @@ namespace MelbeMex.PatientStudyCentric
                                 ++tmpIC;
                             }
                             break;
-                        case 12:
+                        case (uint)Constant.enmPIC_OBJECT_TYPE.ENC_STUDY:
                             {
                                 bUseableObject = true;
                                 int EntrySize = Marshal.SizeOf(typeof(JalmetixQRC.Structs.calvavexPIF_OBJECTENTRY));
