@@ -1827,9 +1827,9 @@ namespace SyroTec.Utils {
                 public string sszCmdLine;
                 public int iPobIndex;
                 public uint dwPobType;
-                [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 780)]
+                [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_PATH * 3)]
                 public string szMasks;
-                [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+                [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_PATH)]
                 public string szFileName;
                 [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 4096)]
                 public string szData;
