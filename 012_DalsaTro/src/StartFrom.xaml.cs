@@ -817,7 +817,7 @@ namespace DalsaTro
                     {
                         iCatchID = 1;
                     }
-                    m_Animation.Change(-1, -1);//关闭计时器 -1
+                    m_Animation.Change(Timeout.Infinite, Timeout.Infinite);//关闭计时器 -1
                     switch (iCatchID)
                     {
                         case 0:
