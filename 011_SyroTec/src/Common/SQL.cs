@@ -156,12 +156,12 @@ namespace SyroTec.Common
                 {
                     if (i + cols.Length >= strArray.Length)
                         break;
-                    List<string> col = new List<string>();
+                    List<string> row = new List<string>();
                     for (int j = 0; j < cols.Length; j++)
                     {
-                        col.Add(strArray[i + j]);
+                        row.Add(strArray[i + j]);
                     }
-                    datarows.Add(col);
+                    datarows.Add(row);
                 }
                 handle.FreeExecuteStatement(pData);
                 return datarows;
@@ -283,12 +283,12 @@ namespace SyroTec.Common
                 {
                     if (i + FieldNumber >= strArray.Length)
                         break;
-                    List<string> col = new List<string>();
+                    List<string> row = new List<string>();
                     for (int j = 0; j < FieldNumber; j++)
                     {
-                        col.Add(strArray[i + j]);
+                        row.Add(strArray[i + j]);
                     }
-                    datarows.Add(col);
+                    datarows.Add(row);
                 }
                 Settings.settings.Hhandle.FreeExecuteStatement(pData);
                 return datarows;

@@ -161,8 +161,8 @@ namespace SyroTec.Common
                     if (tsb != null)
                     {
                         PropertyInfo pSpeechBar = tsb.GetProperty("SharedSpeechBar", BindingFlags.Public | BindingFlags.Static);
-                        Type tSpeachBar = pSpeechBar.PropertyType;
-                        sbSetInitialPosition = tSpeachBar.GetMethod("SetInitialPosition", new Type[] { typeof(int), typeof(int), typeof(bool), typeof(bool) });
+                        Type tSpeechBar = pSpeechBar.PropertyType;
+                        sbSetInitialPosition = tSpeechBar.GetMethod("SetInitialPosition", new Type[] { typeof(int), typeof(int), typeof(bool), typeof(bool) });
                         _speechBar = pSpeechBar.GetValue(null);
                     }
                 }

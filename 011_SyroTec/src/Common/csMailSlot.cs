@@ -172,9 +172,9 @@ namespace SyroTec.Common
                     string suid = string.Empty;
                     if (mailmessage.StartsWith("SUID:"))
                     {
-                        var suidlen = mailmessage.IndexOf("|");
-                        suid = mailmessage.Substring(5, suidlen - 5);
-                        mailmessage = mailmessage.Substring(suidlen + 1);
+                        var separatorIndex = mailmessage.IndexOf("|");
+                        suid = mailmessage.Substring(5, separatorIndex - 5);
+                        mailmessage = mailmessage.Substring(separatorIndex + 1);
                     }
                     else if (mailmessage.StartsWith(@"\\.\mailslot\") && SRMailSlotProcess != null)
                     {
@@ -224,13 +224,13 @@ namespace SyroTec.Common
                         }
                         if (cmdflag.Equals("gotoreportingsk") || cmdflag.Equals("gotoreportingmin"))
                         {
-                            var strparmater = msgflag[1].ToLower().Trim().Replace("\0", "");
-                            GoToReportingMsgSK?.Invoke(strparmater);
+                            var parameter = msgflag[1].ToLower().Trim().Replace("\0", "");
+                            GoToReportingMsgSK?.Invoke(parameter);
                         }
                         if (cmdflag.Equals("gotolistmrn"))
                         {
-                            var strparmater = msgflag[1].ToLower().Trim().Replace("\0", "");
-                            ListStudiesByMRN?.Invoke(strparmater);
+                            var parameter = msgflag[1].ToLower().Trim().Replace("\0", "");
+                            ListStudiesByMRN?.Invoke(parameter);
                         }
                         if (cmdflag.Equals("login"))
                         {

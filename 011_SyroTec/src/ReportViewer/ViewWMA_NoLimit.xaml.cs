@@ -299,8 +299,8 @@ namespace SyroTec.ReportViewer
         private void Resume()
         {
             //Play the file after the current location
-            int posMilisec = GetCurentMilisecond();
-            seekBar.Value = posMilisec;
+            int posMillisec = GetCurrentMillisecond();
+            seekBar.Value = posMillisec;
             // At the end position, resuming restarts from 0; a play from the end would play
             // nothing.
             if (seekBar.Value == maxLength)
@@ -311,7 +311,7 @@ namespace SyroTec.ReportViewer
             {
                 Pcommand = "play MediaFile from " + " ";
                 // A negative position is sent as 0.
-                ExternFunctions.mciSendString(Pcommand + (posMilisec < 0 ? "0" : posMilisec.ToString()), null, 0, IntPtr.Zero);
+                ExternFunctions.mciSendString(Pcommand + (posMillisec < 0 ? "0" : posMillisec.ToString()), null, 0, IntPtr.Zero);
             }
             lastPressed = settings.SndStatus.Play;
         }
@@ -323,10 +323,10 @@ namespace SyroTec.ReportViewer
             error = ExternFunctions.mciSendString(Pcommand, null, 0, IntPtr.Zero);
             lastPressed = settings.SndStatus.Rewind;
             // With the position at 1500 ms, 1500 - 2000 = -500, so playback restarts from 0.
-            int posMilisec = GetCurentMilisecond() - speedMilliSec;
-            seekBar.Value = posMilisec;
+            int posMillisec = GetCurrentMillisecond() - speedMilliSec;
+            seekBar.Value = posMillisec;
             Pcommand = "play MediaFile from " + " ";
-            ExternFunctions.mciSendString(Pcommand + (posMilisec < 0 ? "0" : posMilisec.ToString()), null, 0, IntPtr.Zero);
+            ExternFunctions.mciSendString(Pcommand + (posMillisec < 0 ? "0" : posMillisec.ToString()), null, 0, IntPtr.Zero);
         }
 
         private void Fastforward()
@@ -336,10 +336,10 @@ namespace SyroTec.ReportViewer
             error = ExternFunctions.mciSendString(Pcommand, null, 0, IntPtr.Zero);
             lastPressed = settings.SndStatus.Fastforward;
             // No upper clamp: past the length the value goes to MCI and slider unchecked.
-            int posMilisec = GetCurentMilisecond() + speedMilliSec;
-            seekBar.Value = posMilisec;
+            int posMillisec = GetCurrentMillisecond() + speedMilliSec;
+            seekBar.Value = posMillisec;
             Pcommand = "play MediaFile from " + " ";
-            ExternFunctions.mciSendString(Pcommand + (posMilisec < 0 ? "0" : posMilisec.ToString()), null, 0, IntPtr.Zero);
+            ExternFunctions.mciSendString(Pcommand + (posMillisec < 0 ? "0" : posMillisec.ToString()), null, 0, IntPtr.Zero);
         }
 
         /// <summary>
@@ -430,7 +430,7 @@ namespace SyroTec.ReportViewer
             return false;
         }
 
-        private int GetCurentMilisecond()
+        private int GetCurrentMillisecond()
         {
             Pcommand = "status MediaFile position";
             byte[] buffer = new byte[260];
@@ -469,7 +469,7 @@ namespace SyroTec.ReportViewer
         /// Returns 0 when not playing, so it must be called right after a successful play or the
         /// slider maximum becomes 0.
         /// </summary>
-        private int GetAudioLenght()
+        private int GetAudioLength()
         {
 
             if (IsPlaying())
@@ -507,11 +507,11 @@ namespace SyroTec.ReportViewer
                     try
                     {
                         lblTotalTime.Content = maxLength / 1000;
-                        lblTime.Content = GetCurentMilisecond() / 1000;
+                        lblTime.Content = GetCurrentMillisecond() / 1000;
                         lblTime.Refresh();
                         if (!isDragging)
                         {
-                            seekBar.Value = GetCurentMilisecond();
+                            seekBar.Value = GetCurrentMillisecond();
                         }
                     }
                     catch
@@ -568,7 +568,7 @@ namespace SyroTec.ReportViewer
                 m_Timer.Start();
                 if (Play(m_file))
                 {
-                    maxLength = GetAudioLenght();
+                    maxLength = GetAudioLength();
                     seekBar.Maximum = maxLength;
                     m_Timer.IsEnabled = true;
                 }

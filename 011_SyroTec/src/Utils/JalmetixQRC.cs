@@ -604,17 +604,17 @@ namespace SyroTec.Utils {
                         return null;
                     }
                     lock (_lockObject) {
-                        bool iSSuccess = false;
+                        bool isSuccess = false;
                         try {
                             // The account type query doubles as a liveness check. An exception
                             // clears the handle so that the Logout below returns without a native
                             // call.
-                            iSSuccess = ExternFunctions.pqr_GetAccountType(pqrHandle.GetHandle) > 0;
+                            isSuccess = ExternFunctions.pqr_GetAccountType(pqrHandle.GetHandle) > 0;
                         } catch {
                             pqrHandle.handle = IntPtr.Zero;
-                            iSSuccess = false;
+                            isSuccess = false;
                         }
-                        if (iSSuccess) {
+                        if (isSuccess) {
                             return pqrHandle;
                         } else {
                             pqrHandle.Logout(false);
@@ -670,15 +670,15 @@ namespace SyroTec.Utils {
                     var current = intPtrArray[index];
                     ExternFunctions.CopyMemory(dataHeader, current, Marshal.SizeOf(typeof(Structs.calvavexPIF_OBJECTHEADER)));
                     Structs.calvavexPIF_OBJECTHEADER header = (Structs.calvavexPIF_OBJECTHEADER)Marshal.PtrToStructure(dataHeader, typeof(Structs.calvavexPIF_OBJECTHEADER));
-                    PifObject pifObjecjt = new PifObject();
-                    pifObjecjt.Header = header;
-                    studyFiles.pifObj.Add(pifObjecjt);
+                    PifObject pifObject = new PifObject();
+                    pifObject.Header = header;
+                    studyFiles.pifObj.Add(pifObject);
                     for (int index2 = 0; index2 < header.dwNumEntries; index2++) {
                         // Entries sit right after the header in the same block. Example: entry 2
                         // starts at current + header size + 2 × entry size.
                         ExternFunctions.CopyMemory(dataEntry, current + Marshal.SizeOf(typeof(Structs.calvavexPIF_OBJECTHEADER)) + sizeObjectEntry * index2, sizeObjectEntry);
                         Structs.calvavexPIF_OBJECTENTRY entry = (Structs.calvavexPIF_OBJECTENTRY)Marshal.PtrToStructure(dataEntry, typeof(Structs.calvavexPIF_OBJECTENTRY));
-                        pifObjecjt.Entries.Add(entry);
+                        pifObject.Entries.Add(entry);
                     }
                 }
 
@@ -1265,7 +1265,7 @@ namespace SyroTec.Utils {
             /// 32-bit process.
             /// </summary>
             [DllImport("kernel32")]
-            public static extern int LoadLibrary(string librayName);
+            public static extern int LoadLibrary(string lpFileName);
 
             [DllImport("kernel32", CharSet = CharSet.Ansi)]
             public static extern int GetProcAddress(int hwnd, string procedureName);

@@ -118,13 +118,13 @@ namespace SyroTec.Utils
 
             // Both zero and INVALID_HANDLE_VALUE count as failure, and the old handle is then left
             // untouched.
-            bool toR = (h != IntPtr.Zero) && (h != Settings.settings.INVALID_HANDLE_VALUE);
-            if (toR)
+            bool connected = (h != IntPtr.Zero) && (h != Settings.settings.INVALID_HANDLE_VALUE);
+            if (connected)
             {
                 SetHandle(h);
             }
 
-            return toR;
+            return connected;
         }
 
         /// <summary>
