@@ -513,7 +513,7 @@ namespace SyroTec.Common
                     // An empty value uses the current time. Any other value is parsed, converted
                     // to local time and formatted with the current culture, and text that cannot
                     // be parsed throws.
-                    m_CreatedDate = (string.IsNullOrEmpty(value)) ? Convert.ToDateTime(DateTime.Now).ToString() : Convert.ToDateTime(value).ToLocalTime().ToString(); // created date shown as local date
+                    m_CreatedDate = (string.IsNullOrEmpty(value)) ? DateTime.Now.ToString() : Convert.ToDateTime(value).ToLocalTime().ToString(); // created date shown as local date
                 }
             }
           

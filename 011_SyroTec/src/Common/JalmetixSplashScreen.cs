@@ -77,7 +77,7 @@ namespace SyroTec.Common
             TimeSpan interval = DateTime.Now - showTime;
             if (interval < TimeSpan.FromMilliseconds(1000))
             {
-                Thread.Sleep(1000 - (int)interval.Milliseconds);
+                Thread.Sleep(1000 - interval.Milliseconds);
             }
 
             frmSplash.Topmost = false;

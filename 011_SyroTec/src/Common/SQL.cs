@@ -100,8 +100,7 @@ namespace SyroTec.Common
                 List<string> whereSqls = new List<string>();
                 for (int i = 0; i < whereCols.Length; i++)
                 {
-                    string format = EqualLikeFormat(whereCols[i], whereVals[i]);
-                    whereSqls.Add(format);
+                    whereSqls.Add(EqualLikeFormat(whereCols[i], whereVals[i]));
                 }
 
                 string tables = string.Empty;
@@ -193,8 +192,7 @@ namespace SyroTec.Common
                 List<string> whereSqls = new List<string>();
                 for (int i = 0; i < whereCols.Length; i++)
                 {
-                    string format = EqualLikeFormat(whereCols[i], whereVals[i]);
-                    whereSqls.Add(format);
+                    whereSqls.Add(EqualLikeFormat(whereCols[i], whereVals[i]));
                 }
 
                 //SQL string combined from the parameters
@@ -306,8 +304,7 @@ namespace SyroTec.Common
                 List<string> whereSqls = new List<string>();
                 for (int i = 0; i < whereCols.Length; i++)
                 {
-                    string format = EqualLikeFormat(whereCols[i], whereVals[i]);
-                    whereSqls.Add(format);
+                    whereSqls.Add(EqualLikeFormat(whereCols[i], whereVals[i]));
                 }
 
                 string query = string.Format("DELETE FROM {0} WHERE {1}", tableName, string.Join(" AND ", whereSqls.ToArray()));
@@ -387,13 +384,11 @@ namespace SyroTec.Common
                 List<string> wheres = new List<string>();
                 for (int i = 0; i < cols.Length; i++)
                 {
-                    string upd = string.Format("{0} = {1}", cols[i], colVals[i]);
-                    upds.Add(upd);
+                    upds.Add(string.Format("{0} = {1}", cols[i], colVals[i]));
                 }
                 for (int i = 0; i < whereCols.Length; i++)
                 {
-                    string format = EqualLikeFormat(whereCols[i], whereVals[i]);
-                    wheres.Add(format);
+                    wheres.Add(EqualLikeFormat(whereCols[i], whereVals[i]));
                 }
 
                 string sql = string.Format("UPDATE {0} SET {1} WHERE {2}", tableName, string.Join(", ", upds.ToArray()), string.Join(" AND ", wheres.ToArray()));
@@ -598,8 +593,7 @@ namespace SyroTec.Common
                 List<string> whereSqls = new List<string>();
                 for (int i = 0; i < whereCols.Length; i++)
                 {
-                    string format = EqualLikeFormat(whereCols[i], whereVals[i]);
-                    whereSqls.Add(format);
+                    whereSqls.Add(EqualLikeFormat(whereCols[i], whereVals[i]));
                 }
                 string tables = string.Empty;
                 // for multi tables
@@ -629,7 +623,7 @@ namespace SyroTec.Common
                 }
                 string[] strArray = Marshal.PtrToStringAnsi(pData, length).Split(new char[1] { (char)0 });
                 Settings.settings.Hhandle.FreeExecuteStatement(pData);
-                return strArray[0].ToString();
+                return strArray[0];
             }
             catch (Exception ex)
             {

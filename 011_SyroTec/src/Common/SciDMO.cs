@@ -283,7 +283,7 @@ namespace SyroTec.Common
 
             // The control's type decides which controller is used. A WPF Control selects the WPF
             // VuiController, and anything else selects the Windows Forms one.
-            ctrl = (object)uiCtrl;
+            ctrl = uiCtrl;
 
             // Only one controller per instance is kept. Any earlier one is closed and disposed
             // before it is replaced.

@@ -27,7 +27,7 @@ namespace SyroTec.HelpViewer
 
             if (helpWindows.ContainsKey(Key))
             {
-                window = helpWindows[Key] as Window;
+                window = helpWindows[Key];
 
                 if (window.WindowState == WindowState.Minimized)
                     window.WindowState = WindowState.Normal;

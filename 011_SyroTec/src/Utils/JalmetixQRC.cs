@@ -1300,15 +1300,13 @@ namespace SyroTec.Utils {
             public static byte[] TypeBytes(Type t) {
                 // Returns a zeroed byte buffer of the marshalled size of the type, for native
                 // calls that fill a structure.
-                var info = new byte[Marshal.SizeOf(t)];
-                return info;
+                return new byte[Marshal.SizeOf(t)];
             }
 
             public static int[] TypeInt(Type t) {
                 // The length is the byte size of the type, so the int array is four times larger
                 // than the structure.
-                var info = new int[Marshal.SizeOf(t)];
-                return info;
+                return new int[Marshal.SizeOf(t)];
             }
 
             /// <summary>
@@ -2248,9 +2246,9 @@ namespace SyroTec.Utils {
                     get {
                         string tempTime = Convert.ToString(StudyDate);
                         try {
-                            string xyear = Convert.ToString(tempTime.Substring(0, 4)); //Year
-                            string xmonth = Convert.ToString(tempTime.Substring(4, 2)); //Month
-                            string xday = Convert.ToString(tempTime.Substring(6, 2)); //Day
+                            string xyear = tempTime.Substring(0, 4); //Year
+                            string xmonth = tempTime.Substring(4, 2); //Month
+                            string xday = tempTime.Substring(6, 2); //Day
                             return new DateTime(Convert.ToInt32(xyear), Convert.ToInt32(xmonth), Convert.ToInt32(xday));
                         } catch {
                             return DateTime.Now;

@@ -123,10 +123,10 @@ namespace SyroTec.Utils
         {
             try
             {
-                String date = studyDate.ToString();
+                String date = studyDate;
                 String d = String.Format("{0}-{1}-{2}", date.Substring(0, 4), date.Substring(4, 2), date.Substring(6, 2));
                 // A time of "0" means no time, so only the date is returned.
-                String time = studyTime == "" || studyTime == "0" ? "" : studyTime.ToString();
+                String time = studyTime == "" || studyTime == "0" ? "" : studyTime;
                 String t = "";
                 if (time != "")
                 {

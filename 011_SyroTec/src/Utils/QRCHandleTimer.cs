@@ -54,7 +54,7 @@ namespace SyroTec.Utils
 
             lock (objlock)
             {
-                if (handle != null && handle.GetHandle != IntPtr.Zero && (IntPtr)handle.GetHandle != Settings.settings.INVALID_HANDLE_VALUE)
+                if (handle != null && handle.GetHandle != IntPtr.Zero && handle.GetHandle != Settings.settings.INVALID_HANDLE_VALUE)
                 {
                     // Check if handle is valid, will be slow when network is not connected
                     try { bValidate = ExternFunctions.pqr_GetAccountType(this.handle.GetHandle) > 0; }
