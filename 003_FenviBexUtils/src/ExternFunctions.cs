@@ -27,11 +27,11 @@ namespace FenviBex.Utils
                 byte[] feedback = new byte[32];
                 // The port goes through a ushort cast before it widens back to the int parameter,
                 // so values above 65535 wrap. For example, 70000 becomes 4464.
-                IntPtr temp = JalmetixQRC.ExternFunctions.pqr_JalmetixWebConnect(JalmetixServerURL, (ushort)JalmetixServerPort, username, password, feedback);
+                IntPtr connectionHandle = JalmetixQRC.ExternFunctions.pqr_JalmetixWebConnect(JalmetixServerURL, (ushort)JalmetixServerPort, username, password, feedback);
                 // Only a non-zero handle whose value is positive is wrapped.
                 // Anything else counts as a failed login and yields null.
-                if (temp != IntPtr.Zero && temp.ToInt64() > 0)
-                    return new JalmetixQRC.Handle(temp);
+                if (connectionHandle != IntPtr.Zero && connectionHandle.ToInt64() > 0)
+                    return new JalmetixQRC.Handle(connectionHandle);
                 else
                     return null;
             }
@@ -47,9 +47,9 @@ namespace FenviBex.Utils
             {
                 // This is the same wrap-or-null rule as Login, but through the alternate-login
                 // entry point, which takes the port as UInt16 directly.
-                IntPtr temp = JalmetixQRC.ExternFunctions.pqr_SystemConnectAltLogin(JalmetixServerURL, (ushort)JalmetixServerPort, username, password);
-                if (temp != IntPtr.Zero && temp.ToInt64() > 0)
-                    return new JalmetixQRC.Handle(temp);
+                IntPtr connectionHandle = JalmetixQRC.ExternFunctions.pqr_SystemConnectAltLogin(JalmetixServerURL, (ushort)JalmetixServerPort, username, password);
+                if (connectionHandle != IntPtr.Zero && connectionHandle.ToInt64() > 0)
+                    return new JalmetixQRC.Handle(connectionHandle);
                 else
                     return null;
             }
@@ -1481,7 +1481,7 @@ namespace FenviBex.Utils
 
             // Checks the internet connection   
             [DllImport("wininet.dll")]
-            public static extern bool InternetGetConnectedState(out int Description, int ReservedValue);
+            public static extern bool InternetGetConnectedState(out int flags, int ReservedValue);
 
             
             //// Start TCPServer: iPort -1 means use 104

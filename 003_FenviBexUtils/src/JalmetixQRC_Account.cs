@@ -21,7 +21,7 @@ namespace FenviBex.Utils
 		private int m_distribution;
 		private int m_VirtualLink;
 		private string m_szReadingGroup = "";
-		private string m_VirtaulAccountID = "";
+		private string m_VirtualAccountID = "";
 		private string m_NPI = "";
 
 		// get variable routines
@@ -70,7 +70,7 @@ namespace FenviBex.Utils
 		}
 
 		public string VirtaulAccountID {
-			get { return m_VirtaulAccountID; }
+			get { return m_VirtualAccountID; }
 		}
 
 		public string NPI {
@@ -86,16 +86,16 @@ namespace FenviBex.Utils
 			int accObjSize = Marshal.SizeOf(typeof(JalmetixQRC.Structs.AccountInfo));
 
 			// init buffer
-			var aptrResult = new byte[accObjSize];
+			var accountBuffer = new byte[accObjSize];
 
-			errorcode = JalmetixQRC.ExternFunctions.pqr_GetAccountInfo(handle.GetHandle, username, aptrResult);
+			errorcode = JalmetixQRC.ExternFunctions.pqr_GetAccountInfo(handle.GetHandle, username, accountBuffer);
 
 			// Only a positive return code means the buffer was filled; on zero or a negative code
 			// every field keeps its default (0 or empty string).
 			if (errorcode > 0) {
 				// The byte array is pinned so its address stays fixed while PtrToStructure reads
 				// from it; the finally block always releases the pin.
-				GCHandle accountPinnedHandle = GCHandle.Alloc(aptrResult, GCHandleType.Pinned);
+				GCHandle accountPinnedHandle = GCHandle.Alloc(accountBuffer, GCHandleType.Pinned);
 				try {
 					JalmetixQRC.Structs.AccountInfo tempStructure = (JalmetixQRC.Structs.AccountInfo)Marshal.PtrToStructure(accountPinnedHandle.AddrOfPinnedObject(),
 						typeof(JalmetixQRC.Structs.AccountInfo));
@@ -109,7 +109,7 @@ namespace FenviBex.Utils
 					m_AccountAccess 		= tempStructure.dwAccountAccess;
 					m_VirtualLink 			= tempStructure.iVirtualLink;
 					m_szReadingGroup 		= tempStructure.szReadingGroup;
-					m_VirtaulAccountID 		= tempStructure.szVirtualAccountID;
+					m_VirtualAccountID 		= tempStructure.szVirtualAccountID;
 					m_NPI 					= tempStructure.szNPI;
 
 					// Convert type standard to type string
