@@ -29,31 +29,31 @@ namespace ZaldeVel
                 //Get total study count and patient info from the info file
                 if (File.Exists(JalmetixInfoFile))
                 {
-                    string unknown1 = "", unknown2 = "", unknown3 = "";
+                    string entry = "", key = "", value = "";
                     var source = ReadWriteINIfile.ReadSection(section, JalmetixInfoFile);
                     foreach (var item in source)
                     {
                         if (item != "")
                         {
-                            unknown1 = item.Trim().Replace("\0", "");
+                            entry = item.Trim().Replace("\0", "");
                             // Each non-empty entry must contain '='. Without one, Substring throws
                             // and the catch returns the fields read so far. Only the first '='
                             // splits the entry, so "name=A=B" gives the value "A=B".
-                            unknown2 = unknown1.Substring(0, unknown1.IndexOf("="));
-                            unknown3 = unknown1.Substring(unknown1.IndexOf("=") + 1);
-                            if (unknown2.ToLower().Equals("id"))
-                            { pt.MRN = unknown3; }
-                            else if (unknown2.ToLower().Equals("name"))
-                            { pt.Name =unknown3; }
-                            else if (unknown2.ToLower().Equals("gender"))
-                            { pt.Gender = unknown3; }
-                            else if (unknown2.ToLower().Equals("dob"))
-                            { pt.DOB = Common.ConvertIntstringToDateString(unknown3); }
-                            else if (unknown2.ToLower().Equals("numberofstudies"))
+                            key = entry.Substring(0, entry.IndexOf("="));
+                            value = entry.Substring(entry.IndexOf("=") + 1);
+                            if (key.ToLower().Equals("id"))
+                            { pt.MRN = value; }
+                            else if (key.ToLower().Equals("name"))
+                            { pt.Name =value; }
+                            else if (key.ToLower().Equals("gender"))
+                            { pt.Gender = value; }
+                            else if (key.ToLower().Equals("dob"))
+                            { pt.DOB = Common.ConvertIntstringToDateString(value); }
+                            else if (key.ToLower().Equals("numberofstudies"))
                             {
                                 int iTemp = 0;
                                 // A non-numeric count becomes 0 rather than failing.
-                                pt.NumberOfStudies = int.TryParse(unknown3, out iTemp) ? iTemp : 0;
+                                pt.NumberOfStudies = int.TryParse(value, out iTemp) ? iTemp : 0;
                             }
                         }
                     }
@@ -79,7 +79,7 @@ namespace ZaldeVel
             {
                 if (NumberOfStudies == 0)
                 { return list; }
-                string unknown1 = "", unknown2 = "", unknown3 = "";
+                string entry = "", key = "", value = "";
                 for (int i = 1; i <= NumberOfStudies; i++)
                 {
                     StudyData studyData = new StudyData();
@@ -97,19 +97,19 @@ namespace ZaldeVel
                     {
                         if (item != "")
                         {
-                            unknown1 = item.Trim().Replace("\0", "");
-                            unknown2 = unknown1.Substring(0, unknown1.IndexOf("="));
-                            unknown3 = unknown1.Substring(unknown1.IndexOf("=") + 1);
-                            if (unknown2.ToLower().Equals("accessionnumber"))
-                            { studyData.Accession = unknown3; }
-                            else if (unknown2.ToLower().Equals("modality"))
-                            { studyData.Modality =unknown3 ; }
-                            else if (unknown2.ToLower().Equals("studydate"))
-                            { studyData.StudyDate = Common.ConvertIntstringToDateString(unknown3) ; }
-                            else if (unknown2.ToLower().Equals("description"))
-                            { studyData.Description = unknown3; }
-                            else if (unknown2.ToLower().Equals("referringphysician"))
-                            { studyData.ReferringPhysician = unknown3; }
+                            entry = item.Trim().Replace("\0", "");
+                            key = entry.Substring(0, entry.IndexOf("="));
+                            value = entry.Substring(entry.IndexOf("=") + 1);
+                            if (key.ToLower().Equals("accessionnumber"))
+                            { studyData.Accession = value; }
+                            else if (key.ToLower().Equals("modality"))
+                            { studyData.Modality =value ; }
+                            else if (key.ToLower().Equals("studydate"))
+                            { studyData.StudyDate = Common.ConvertIntstringToDateString(value) ; }
+                            else if (key.ToLower().Equals("description"))
+                            { studyData.Description = value; }
+                            else if (key.ToLower().Equals("referringphysician"))
+                            { studyData.ReferringPhysician = value; }
                         }
                     }
                     // Zero-based: section Study03 becomes Number 2, which MainWindow matches to a
@@ -196,81 +196,81 @@ namespace ZaldeVel
                             list.Add(sdd);
                         }
                     }
-                    string[] picss = Directory.GetFiles(item, "*.DCM");
-                    foreach (var pic in picss)
+                    string[] dcmFiles = Directory.GetFiles(item, "*.DCM");
+                    foreach (var dcmFile in dcmFiles)
                     {
                         SeriesData sdd = new SeriesData();
                         sdd.ImgType = "DCM";
                         // "DICOM Image" is not one of the viewer types, so MainWindow opens .DCM
                         // files with the default application.
                         sdd.Type = "DICOM Image";
-                        sdd.FilePath = pic;
-                        int index = pic.LastIndexOf('\\');
-                        sdd.Description = "DICOM Image #" + dicomCounter++ + ": " + pic.Substring(index + 1);
+                        sdd.FilePath = dcmFile;
+                        int index = dcmFile.LastIndexOf('\\');
+                        sdd.Description = "DICOM Image #" + dicomCounter++ + ": " + dcmFile.Substring(index + 1);
                         list.Add(sdd);
                     }
                     // JPG and TIF share one counter, as the four report extensions below do.
-                    string[] gerundo = { "*.JPG", "*.TIF" };
-                    foreach (string gerund in gerundo)
+                    string[] pictureFilters = { "*.JPG", "*.TIF" };
+                    foreach (string pictureFilter in pictureFilters)
                     {
-                        string[] pors = Directory.GetFiles(item, gerund);
-                        foreach (var por in pors)
+                        string[] pictures = Directory.GetFiles(item, pictureFilter);
+                        foreach (var picture in pictures)
                         {
                             SeriesData sds = new SeriesData();
                             sds.ImgType = "JPG";
                             sds.Type = "Picture";
-                            sds.FilePath = por;
-                            int index = por.LastIndexOf('\\');
-                            sds.Description = "Picture #" + jpgCounter++ + ": " + por.Substring(index + 1);
+                            sds.FilePath = picture;
+                            int index = picture.LastIndexOf('\\');
+                            sds.Description = "Picture #" + jpgCounter++ + ": " + picture.Substring(index + 1);
                             list.Add(sds);
                         }
                     }
                     // Windows matches a three-letter extension pattern against longer extensions
                     // too. So "*.DOC" also picks up .docx files, and "*.HTM" below picks up .html
                     // files.
-                    string[] rpts = { "*.TXT", "*.DOC", "*.RTF", "*.PDF" };
-                    foreach (string rpt in rpts)
+                    string[] reportFilters = { "*.TXT", "*.DOC", "*.RTF", "*.PDF" };
+                    foreach (string reportFilter in reportFilters)
                     {
-                        string[] reps = Directory.GetFiles(item, rpt);
-                        foreach (var tes in reps)
+                        string[] reports = Directory.GetFiles(item, reportFilter);
+                        foreach (var report in reports)
                         {
                             SeriesData sde = new SeriesData();
                             sde.ImgType = "RPT";
                             sde.Type = "Report";
-                            sde.FilePath = tes;
-                            int index = tes.LastIndexOf('\\');
-                            sde.Description = "Report #" + reportCounter++ + ": " + tes.Substring(index + 1);
+                            sde.FilePath = report;
+                            int index = report.LastIndexOf('\\');
+                            sde.Description = "Report #" + reportCounter++ + ": " + report.Substring(index + 1);
                             list.Add(sde);
                         }
                     }
-                    string[] wmaaa = Directory.GetFiles(item, "*.WMA");
-                    foreach (var wav in wmaaa)
+                    string[] dictations = Directory.GetFiles(item, "*.WMA");
+                    foreach (var dictation in dictations)
                     {
                         SeriesData sdee = new SeriesData();
                         sdee.ImgType = "WMA";
                         sdee.Type = "Dictation";
-                        sdee.FilePath = wav;
-                        int index = wav.LastIndexOf('\\');
-                        sdee.Description = "Dictation #" + dictationCounter++ + ": " + wav.Substring(index + 1);
+                        sdee.FilePath = dictation;
+                        int index = dictation.LastIndexOf('\\');
+                        sdee.Description = "Dictation #" + dictationCounter++ + ": " + dictation.Substring(index + 1);
                         list.Add(sdee);
                     }
-                    string[] mes = { "*.MPG", "*.AVI", "*.MOV", "*.MP4" };
-                    foreach (string me in mes)
+                    string[] movieFilters = { "*.MPG", "*.AVI", "*.MOV", "*.MP4" };
+                    foreach (string movieFilter in movieFilters)
                     {
-                        string[] pidd = Directory.GetFiles(item, me);
-                        foreach (var pid in pidd)
+                        string[] movies = Directory.GetFiles(item, movieFilter);
+                        foreach (var movie in movies)
                         {
                             SeriesData sde = new SeriesData();
                             sde.ImgType = "MPG";
                             sde.Type = "Movie";
-                            sde.FilePath = pid;
-                            int index = pid.LastIndexOf('\\');
-                            sde.Description = "Movie #" + movieCounter++ + ": " + pid.Substring(index + 1);
+                            sde.FilePath = movie;
+                            int index = movie.LastIndexOf('\\');
+                            sde.Description = "Movie #" + movieCounter++ + ": " + movie.Substring(index + 1);
                             list.Add(sde);
                         }
                     }
-                    string[] hatml = Directory.GetFiles(item, "*.HTM");
-                    foreach (var htm in hatml)
+                    string[] htmlFiles = Directory.GetFiles(item, "*.HTM");
+                    foreach (var htm in htmlFiles)
                     {
                         SeriesData sdd = new SeriesData();
                         sdd.ImgType = "HTM";
@@ -283,16 +283,16 @@ namespace ZaldeVel
                     string[] snps = { "*.SNP" };
                     foreach (string snp in snps)
                     {
-                        string[] ekg = Directory.GetFiles(item, snp);
-                        foreach (var snpp in ekg)
+                        string[] snpFiles = Directory.GetFiles(item, snp);
+                        foreach (var snpFile in snpFiles)
                         {
                             SeriesData sds = new SeriesData();
                             sds.ImgType = "SNP";
                             sds.Type = "SNP";
                             sds.ImgNumber = "1";
-                            sds.FilePath = snpp;
-                            int index = snpp.LastIndexOf('\\');
-                            sds.Description = "SNP #" + imgCounter++ + ": " + snpp.Substring(index + 1);
+                            sds.FilePath = snpFile;
+                            int index = snpFile.LastIndexOf('\\');
+                            sds.Description = "SNP #" + imgCounter++ + ": " + snpFile.Substring(index + 1);
                             list.Add(sds);
                         }
                     }

@@ -13,7 +13,7 @@ namespace ZaldeVel
     {
          
         [System.Runtime.InteropServices.DllImport("kernel32")]
-        public static extern int LoadLibrary(string librayName);
+        public static extern int LoadLibrary(string lpFileName);
         private string _JalmetixInfoFile = "PicomInfo.DAT";
         private string _DATFilePath = "";
         private int NumberOfStudies = 0;
@@ -132,22 +132,22 @@ namespace ZaldeVel
 
                 StudyData sd = (StudyData)record.DataItem;
                 DirectoryInfo dir = new DirectoryInfo(_CurrentDirectory);
-                List<string> allst=(from subDirectory in dir.GetDirectories()
+                List<string> folderNames=(from subDirectory in dir.GetDirectories()
                                   select subDirectory.Name).ToList();
-                string dt ="";
-                foreach (string s in allst)
+                string studyFolder ="";
+                foreach (string s in folderNames)
                {
-                    int pp = 0;
-                    if (int.TryParse(s, out pp))
+                    int folderNumber = 0;
+                    if (int.TryParse(s, out folderNumber))
                     { 
-                        if (pp == sd.Number)
-                        { dt= s; break; }
+                        if (folderNumber == sd.Number)
+                        { studyFolder= s; break; }
                 }
                 }
-                if (string.IsNullOrEmpty(dt)) { sed = new BindingList<SeriesData>(); return; }
-               dt = Path.Combine(_CurrentDirectory, dt);
+                if (string.IsNullOrEmpty(studyFolder)) { sed = new BindingList<SeriesData>(); return; }
+               studyFolder = Path.Combine(_CurrentDirectory, studyFolder);
                 // Kept in sed so that a double-click on the study grid opens this list.
-                sed = GetData.GetSeriesData(dt);
+                sed = GetData.GetSeriesData(studyFolder);
                 xamDataGrid_Series.DataSource = sed;
             }
         }
@@ -245,12 +245,12 @@ namespace ZaldeVel
             }
             else
             {
-                ProcessStartInfo cigg = new ProcessStartInfo(); 
-                cigg.FileName = sd.FilePath;
-                cigg.Verb = "Open";
-                Process vggg = new Process();
-                vggg.StartInfo = cigg;
-                vggg.Start();
+                ProcessStartInfo startInfo = new ProcessStartInfo(); 
+                startInfo.FileName = sd.FilePath;
+                startInfo.Verb = "Open";
+                Process process = new Process();
+                process.StartInfo = startInfo;
+                process.Start();
             }
         }
 
