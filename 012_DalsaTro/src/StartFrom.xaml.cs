@@ -37,7 +37,7 @@ namespace DalsaTro
         string execPath = string.Empty;
 
         bool bListenerOpen = false;
-        bool bPerferenceOpen = false;
+        bool bPreferenceOpen = false;
         bool isLoginPanelOpened = false;
 
         csMailSlot m_mailslot;
@@ -206,8 +206,8 @@ namespace DalsaTro
             if (!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password) && !string.IsNullOrEmpty(URL))
             {
                 //缓存中保存的信息
-                string inifomation = ReadWriteINIfile.ReadString(SharedLibraries.ShareTypes.settings.DATA_TRANSFER, "Login", Functions.GetWinTempPath() + "DalsaTro.ini");
-                string decCache = CryptorEngine.Decrypt(inifomation, true);
+                string encryptedLogin = ReadWriteINIfile.ReadString(SharedLibraries.ShareTypes.settings.DATA_TRANSFER, "Login", Functions.GetWinTempPath() + "DalsaTro.ini");
+                string decCache = CryptorEngine.Decrypt(encryptedLogin, true);
                 if (!string.IsNullOrEmpty(decCache))
                 {
                     string[] stArr = decCache.Split(';');
@@ -490,10 +490,10 @@ namespace DalsaTro
                 login.Click += new System.EventHandler(login_Click);
                 menu.Items.Add(login);
                 menu.Items.Add("-");
-                System.Windows.Forms.ToolStripMenuItem perference = new System.Windows.Forms.ToolStripMenuItem();
-                perference.Text = "Preferences...";
-                perference.Click += new System.EventHandler(Perference_Click);
-                menu.Items.Add(perference);
+                System.Windows.Forms.ToolStripMenuItem preference = new System.Windows.Forms.ToolStripMenuItem();
+                preference.Text = "Preferences...";
+                preference.Click += new System.EventHandler(Perference_Click);
+                menu.Items.Add(preference);
                 menu.Items.Add("-");
                 System.Windows.Forms.ToolStripMenuItem exit = new System.Windows.Forms.ToolStripMenuItem();
                 exit.Text = "Exit";
@@ -520,10 +520,10 @@ namespace DalsaTro
                 menu.Items.Add("-");
 
               
-                System.Windows.Forms.ToolStripMenuItem perference = new System.Windows.Forms.ToolStripMenuItem();
-                perference.Text = "Preferences...";
-                perference.Click += new System.EventHandler(Perference_Click);
-                menu.Items.Add(perference);
+                System.Windows.Forms.ToolStripMenuItem preference = new System.Windows.Forms.ToolStripMenuItem();
+                preference.Text = "Preferences...";
+                preference.Click += new System.EventHandler(Perference_Click);
+                menu.Items.Add(preference);
                 menu.Items.Add("-");
 
 
@@ -549,7 +549,7 @@ namespace DalsaTro
         }
         private void Logout()
         {
-            if(SharedLibraries.ShareTypes.settings.bUploadOpen || bPerferenceOpen || bListenerOpen)
+            if(SharedLibraries.ShareTypes.settings.bUploadOpen || bPreferenceOpen || bListenerOpen)
             {
                 ni.BalloonTipText = "Please close all panels before signing out";
                 ni.ShowBalloonTip(100);
@@ -567,7 +567,7 @@ namespace DalsaTro
         }
         private void Exit()
         {
-            if (SharedLibraries.ShareTypes.settings.bUploadOpen || bPerferenceOpen || bListenerOpen || isLoginPanelOpened)
+            if (SharedLibraries.ShareTypes.settings.bUploadOpen || bPreferenceOpen || bListenerOpen || isLoginPanelOpened)
             {
                 ni.BalloonTipText = "Please close all panels before exit";
                 ni.ShowBalloonTip(100);
@@ -688,12 +688,12 @@ namespace DalsaTro
         }
         public void Perference_Click(object sender, EventArgs e)
         {
-            if (!bPerferenceOpen)
+            if (!bPreferenceOpen)
             {
-                bPerferenceOpen = true;
+                bPreferenceOpen = true;
                 Preference preference = new Preference();
                 preference.ShowDialog();
-                bPerferenceOpen = false;
+                bPreferenceOpen = false;
                 AutoListenersFactory();
             }
         }

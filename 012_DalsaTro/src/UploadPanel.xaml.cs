@@ -482,7 +482,7 @@ namespace DalsaTro
                 foreach (var item in sc)
                 {
                     string filename = item.filepath;
-                    string accpath = Path.GetExtension(filename);
+                    string extension = Path.GetExtension(filename);
                     // Only paths with a directory part are copied. The new name takes a two-digit
                     // sequence from the number of files already in the study folder. With 3 files
                     // there, the name starts "DOCUMENT_03_".
@@ -493,14 +493,14 @@ namespace DalsaTro
                         string newfilename = Path.Combine(settings.ProcessTempFolder, item.StudyUID);
                         //Count files in the folder
                         int count = ProcessData.FileNumber(newfilename);
-                        string seriesUID = "DOCUMENT_";
+                        string documentPrefix = "DOCUMENT_";
                         if (count < 10)
-                            seriesUID += "0" + count.ToString();
+                            documentPrefix += "0" + count.ToString();
                         else
-                            seriesUID += count.ToString();
+                            documentPrefix += count.ToString();
 
                         // The original extension is kept inside the name, and ".pwpk" is appended.
-                        newfilename = newfilename + "\\" + seriesUID + "_" + description + accpath + ".pwpk";
+                        newfilename = newfilename + "\\" + documentPrefix + "_" + description + extension + ".pwpk";
                         File.Copy(filename, newfilename);
                     }
                 }
@@ -780,9 +780,9 @@ namespace DalsaTro
                         string sex;
                         string subfolder;
                         string description;
-                        string order;
+                        string accession;
                         string modality;
-                        string element;
+                        string studyDate;
 
                         foreach (string skey in this.study.Keys)
                         {
@@ -827,21 +827,21 @@ namespace DalsaTro
                             pObject.Selected = false;
                             pObject.GenerateNewPatientID = true;
 
-                            order = svalue[4];
+                            accession = svalue[4];
 
-                            pObject.Accession = order;
+                            pObject.Accession = accession;
                             modality = svalue[5];
                             pObject.Modality = modality;
 
                             description = svalue[6];
                             pObject.DESC = description;
 
-                            element = svalue[7];
-                            if (element.Length == 8)
+                            studyDate = svalue[7];
+                            if (studyDate.Length == 8)
                             {
-                                element = String.Format("{0}-{1}-{2}", element.Substring(0, 4), element.Substring(4, 2), element.Substring(6, 2));
+                                studyDate = String.Format("{0}-{1}-{2}", studyDate.Substring(0, 4), studyDate.Substring(4, 2), studyDate.Substring(6, 2));
                             }
-                            pObject.StudyDate = element;
+                            pObject.StudyDate = studyDate;
 
                             // A study is added only once. The match uses accession, MRN, name, DOB
                             // and study UID together, so reloading the same folder does not
@@ -1037,18 +1037,18 @@ namespace DalsaTro
                             }
                         }    
                     
-                        // This query is deferred. Every later use of serr (Count, the foreach
+                        // This query is deferred. Every later use of unselectedSeries (Count, the foreach
                         // loops, and CopyDirectory) re-evaluates it against mediaSeries as it
                         // stands at that moment. Since nothing here changes Selected between uses,
                         // each pass sees the same set of unselected series.
-                        var serr = from item in mediaSeries
+                        var unselectedSeries = from item in mediaSeries
                                     where !item.Selected
                                     select item;
 
                         // The upload is refused only when every series is unselected. When
                         // mediaSeries is empty, both counts are zero, so the dialog also shows and
                         // the buttons are re-enabled.
-                        if (serr.Count() == mediaSeries.Count())
+                        if (unselectedSeries.Count() == mediaSeries.Count())
                         {
                             frmDialog dgForm = new frmDialog("Nothing Selected For Upload", "", false, false, false, "OK", "", "");
 
@@ -1077,7 +1077,7 @@ namespace DalsaTro
 
                         if ( !isDicomDir )
                         {
-                            foreach (var serie in serr)
+                            foreach (var serie in unselectedSeries)
                             {
                                 if (!string.IsNullOrEmpty(serie.seriesUID))
                                 {
@@ -1137,9 +1137,9 @@ namespace DalsaTro
                             if (!System.IO.Directory.Exists(inputfoldername))
                                 System.IO.Directory.CreateDirectory(inputfoldername);
                             DirectoryInfo di = new DirectoryInfo(inputfoldername);
-                            ProcessData.CopyDirectory(m_sourceFolder, inputfoldername, true, serr);
+                            ProcessData.CopyDirectory(m_sourceFolder, inputfoldername, true, unselectedSeries);
 
-                            foreach (var serie in serr)
+                            foreach (var serie in unselectedSeries)
                             {
                                 // only DCM files will be copied. Since enumerating serie.seriesUID == null collect irrelevant files like dicomdir
                                 if (!string.IsNullOrEmpty(serie.seriesUID) )
@@ -1197,7 +1197,7 @@ namespace DalsaTro
                             // This third pass over the unselected series runs after compression.
                             // It clears what grouping may have put back under the process folder,
                             // then removes a study folder once it has no subfolders left.
-                            foreach (var serie in serr)
+                            foreach (var serie in unselectedSeries)
                             {
                                 if (!string.IsNullOrEmpty(serie.seriesUID))
                                 {
@@ -1299,7 +1299,7 @@ namespace DalsaTro
                 return;
             }
 
-            string playload = "";
+            string payload = "";
 
             if ( e.Argument != null && e.Argument is bool && (bool)e.Argument ) // export to node
             {
@@ -1326,11 +1326,11 @@ namespace DalsaTro
                 else
                     iExit = settings.sendState.MergeError;
             }
-            else if (ProcessData.SendFiles(outputzipname, m_sendToServerFoldername, 0, ref playload, sender))
+            else if (ProcessData.SendFiles(outputzipname, m_sendToServerFoldername, 0, ref payload, sender))
             {
                 // A server send succeeds only if the merge of the returned payload also succeeds.
                 // A failed send skips the merge.
-                if (ProcessData.MergeFiles(playload))
+                if (ProcessData.MergeFiles(payload))
                 {
                     iExit = settings.sendState.Done;
                 }
@@ -1457,7 +1457,7 @@ namespace DalsaTro
                 if (ffd.SelectedPaths == null)
                 {
                     string source = ffd.SelectedPath;
-                    string temps = "dicomdir";
+                    string dicomdirName = "dicomdir";
 
                     // Paths in the CD burning staging folder are mapped to the optical drive
                     // letter, so files are read from the disc itself.
@@ -1473,7 +1473,7 @@ namespace DalsaTro
                     // A single non-DICOMDIR file is copied on its own. A file ending in "dcm"
                     // switches the process folder to the new subfolder until the load below has
                     // run.
-                    if (!System.IO.Directory.Exists(source) && System.IO.File.Exists(source) && !source.ToLower().EndsWith(temps) /* Timing: between 1. user select dicomdir 2. user select to file open */ )
+                    if (!System.IO.Directory.Exists(source) && System.IO.File.Exists(source) && !source.ToLower().EndsWith(dicomdirName) /* Timing: between 1. user select dicomdir 2. user select to file open */ )
                     {
                         // Single File: Need to copy the single file to temp folder for Process
                         string filename = Path.GetFileName(source);
@@ -1501,7 +1501,7 @@ namespace DalsaTro
 
                         // Picking a DICOMDIR file uses its directory as the source, and the files
                         // are not copied.
-                        if (m_sourceFolder.ToLower().EndsWith(temps)) // Dicomdir case
+                        if (m_sourceFolder.ToLower().EndsWith(dicomdirName)) // Dicomdir case
                         {
                             m_sourceFolder = Path.GetDirectoryName(m_sourceFolder);
                             settings.DataTempFolder = m_sourceFolder;

@@ -346,8 +346,8 @@ namespace DalsaTro.AppClass
 
                             if (!seriesDic.ContainsKey(seriesFolder_key))
                             {
-                                string severValue = seriesdesc + "|1|" + sopClassUID;
-                                seriesDic.Add(seriesFolder_key, severValue);
+                                string seriesValue = seriesdesc + "|1|" + sopClassUID;
+                                seriesDic.Add(seriesFolder_key, seriesValue);
                             }
                             else
                             {
@@ -702,8 +702,8 @@ namespace DalsaTro.AppClass
             var seriesFolder_key = subfolder + "|" + sopClassUID + @"\" + seriesUIDMap[seriesUID];
             if (!seriesDic.ContainsKey(seriesFolder_key))
             {
-                string severValue = seriesdesc + "|1";
-                seriesDic.Add(seriesFolder_key, severValue);
+                string seriesValue = seriesdesc + "|1";
+                seriesDic.Add(seriesFolder_key, seriesValue);
 
                 //get series temp folder -  each series has a separate temp folder under study temp folder
                 seriesPath = Path.Combine(dirPath, seriesUIDMap[seriesUID]);
@@ -1014,9 +1014,9 @@ namespace DalsaTro.AppClass
 
         public static bool IsConnectedToInternet()
         {
-            int Description;
+            int flags;
             return ExternFunctions.InternetGetConnectedState(
-                                                    out Description, 0);
+                                                    out flags, 0);
         }
 
         public static void ExtractStrings(string s1, out string s4, out string s5, out string s11)
@@ -1280,20 +1280,20 @@ namespace DalsaTro.AppClass
 
         public static string GetIPAddress()
         {
-            string strHostName = "";
+            string ipAddress = "";
             // Getting Ip address of local machine...
             // First get the host name of local machine.
-            strHostName = "?";
+            ipAddress = "?";
             IPAddress[] addr = Dns.GetHostEntry(Dns.GetHostName()).AddressList;
             foreach (IPAddress address in addr)
             {
                 if (address.AddressFamily.ToString() == "InterNetwork")
                 {
-                    strHostName = address.ToString();
+                    ipAddress = address.ToString();
                 }
             }
 
-            return strHostName;
+            return ipAddress;
         }
 
     }

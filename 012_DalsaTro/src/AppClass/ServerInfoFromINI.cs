@@ -14,7 +14,7 @@ namespace DalsaTro.AppClass
             string substr_keyvalue = "";
             string key = "";
             string str = "";
-            string temp = "";
+            string selectedServerName = "";
             foreach (string key0 in str_keys)
             {
                 if (key0 != "")
@@ -44,7 +44,7 @@ namespace DalsaTro.AppClass
                         }
                         if (key.ToLower().Contains("selectedserver"))
                         {
-                            temp = str.Trim();
+                            selectedServerName = str.Trim();
                         }
                        
                     }
@@ -52,10 +52,10 @@ namespace DalsaTro.AppClass
                 
             }
             // If no selectedserver entry names a listed server, selectedserver is left unchanged.
-            if (arrKey.ContainsKey(temp))
+            if (arrKey.ContainsKey(selectedServerName))
             {
                 string server = "";
-                arrKey.TryGetValue(temp, out server);
+                arrKey.TryGetValue(selectedServerName, out server);
                 if (server != "")
                 {
                     string[] check = server.Split(';');

@@ -30,7 +30,7 @@ namespace DalsaTro.Auto_Listeners
         /// Maps a Win32_DiskDrive DeviceID to the drive letter reported for it, and holds only
         /// drives seen inserted after StartUSB.
         /// </summary>
-        private Dictionary<string, string> drivesAtStartup;
+        private Dictionary<string, string> insertedDrives;
 
         public WMIDriveListener(bool createUSBListeners, bool createCDListener)
         {
@@ -88,7 +88,7 @@ namespace DalsaTro.Auto_Listeners
         /// </summary>
         private void CreateDriveList()
         {
-            drivesAtStartup = new Dictionary<string, string>();
+            insertedDrives = new Dictionary<string, string>();
         }
       
         /// <summary>
@@ -196,9 +196,9 @@ namespace DalsaTro.Auto_Listeners
 
                         // Only the first letter found per disk is stored and reported; later
                         // partitions of the same device are skipped by the key check.
-                        if (!string.IsNullOrEmpty(driveLetter) && !drivesAtStartup.ContainsKey(device))
+                        if (!string.IsNullOrEmpty(driveLetter) && !insertedDrives.ContainsKey(device))
                         {
-                            drivesAtStartup.Add(device, driveLetter);
+                            insertedDrives.Add(device, driveLetter);
 
                             driveActivated?.Invoke(driveLetter);
                         }
@@ -214,19 +214,19 @@ namespace DalsaTro.Auto_Listeners
         /// <param name="e"></param>
         public void DriveRemoved(object Sender, EventArrivedEventArgs e)
         {
-            ManagementBaseObject test = e.NewEvent["TargetInstance"] as ManagementBaseObject;
+            ManagementBaseObject targetInstance = e.NewEvent["TargetInstance"] as ManagementBaseObject;
             
-            if (!(test is ManagementBaseObject)) return;
+            if (!(targetInstance is ManagementBaseObject)) return;
             // With no tracked drives there is nothing to match, so the WMI queries below are
             // skipped.
-            if (drivesAtStartup.Count <= 0) return;
+            if (insertedDrives.Count <= 0) return;
 
             string key=String.Empty, value= String.Empty;
             string keyTemp = String.Empty;
 
             // Each tracked drive is looked up again by DeviceID; the first one no longer present
             // is taken as the removed drive, so one event reports at most one drive.
-            foreach (KeyValuePair<string,string> drive in drivesAtStartup)
+            foreach (KeyValuePair<string,string> drive in insertedDrives)
             {
                 // Formatting for list search
                 keyTemp = drive.Key.Replace("\\", "");
@@ -247,7 +247,7 @@ namespace DalsaTro.Auto_Listeners
 
             if (!string.IsNullOrEmpty(key))
             {
-                drivesAtStartup.Remove(key);
+                insertedDrives.Remove(key);
                 driveDeactivated?.Invoke(value);
             }
         }
@@ -287,19 +287,19 @@ namespace DalsaTro.Auto_Listeners
         private void CDChanged(object sender, EventArrivedEventArgs e)
         {
             ManagementBaseObject evt = (ManagementBaseObject)e.NewEvent["TargetInstance"];
-            string driver = (string)evt["DeviceID"];
+            string drive = (string)evt["DeviceID"];
 
             // A non-null VolumeName is read as media present. DataTempFolder is set to the drive
             // on insertion and cleared on removal before the callbacks run.
             if (evt.Properties["VolumeName"].Value?.ToString() != null)
             {
-                ShareTypes.settings.DataTempFolder = driver;
-                cdInserted?.Invoke(driver);
+                ShareTypes.settings.DataTempFolder = drive;
+                cdInserted?.Invoke(drive);
             }
             else
             {
                 ShareTypes.settings.DataTempFolder = "";
-                cdRemoved?.Invoke(driver);
+                cdRemoved?.Invoke(drive);
             }
         }
 
