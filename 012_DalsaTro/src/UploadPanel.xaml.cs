@@ -903,8 +903,7 @@ namespace DalsaTro
                                         // Outside the DICOMDIR case, the count is parsed so that a
                                         // non-number throws and leaves DCMNumber unset. A count of
                                         // zero is shown as 1.
-                                        int temp = Int32.Parse(valueParts[1]);
-                                        se.DCMNumber = temp.ToString();
+                                        se.DCMNumber = Int32.Parse(valueParts[1]).ToString();
 
                                         if (se.DCMNumber == "0")
                                             se.DCMNumber = "1";
