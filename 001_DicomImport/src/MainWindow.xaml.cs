@@ -873,10 +873,7 @@ namespace DicomImport
 				this.saveDCM.IsEnabled = false;
 				foreach (var item in dcmGrid.Columns)
 				{
-					//this two line same
-					var value = (bool)item.GetValue(DataGridColumn.IsReadOnlyProperty);
-					value = true;
-					item.SetValue(DataGridColumn.IsReadOnlyProperty, value);
+					item.SetValue(DataGridColumn.IsReadOnlyProperty, true);
 				}
 			}
 		}
@@ -992,10 +989,7 @@ namespace DicomImport
 			{
 				foreach (var item in grid.Columns)
 				{
-					//this two line same
-					var value = (bool)item.GetValue(DataGridColumn.IsReadOnlyProperty);
-					value = true;
-					item.SetValue(DataGridColumn.IsReadOnlyProperty, value);
+					item.SetValue(DataGridColumn.IsReadOnlyProperty, true);
 				}
 			}
 		}
