@@ -247,19 +247,19 @@ namespace DicomImport
             // Saves the entered destination first, so every send also makes it the current one in
             // the settings file.
             SaveButton_Click(null, null);
-            SendDCM sender1 = new SendDCM();
-            sender1.ipAddress = host.Text;
+            SendDCM dcmSender = new SendDCM();
+            dcmSender.ipAddress = host.Text;
             // Throws if the port text is not a whole number.
-            sender1.port = Convert.ToInt32(port.Text);
-            sender1.remoteAE = remoteAE.Text;
-            sender1.localAE = localAE.Text;
+            dcmSender.port = Convert.ToInt32(port.Text);
+            dcmSender.remoteAE = remoteAE.Text;
+            dcmSender.localAE = localAE.Text;
             SelectFiles();
             foreach (DicomFile file in files)
             {
                 // Every file is queued first; Send then transmits the whole batch.
-                sender1.PushCStore(file);
+                dcmSender.PushCStore(file);
             }
-            sender1.Send();
+            dcmSender.Send();
             System.Windows.Input.Mouse.OverrideCursor = null;
             SendButton.IsEnabled = true;
             this.Close();
