@@ -87,7 +87,7 @@ namespace JalvaBex
                         // the JPEG is saved inside this using block.
                         var image = System.Drawing.Image.FromStream(ms);
                         
-                        System.Drawing.Imaging.ImageCodecInfo jgpEncoder = GetEncoderInfo(System.Drawing.Imaging.ImageFormat.Jpeg);
+                        System.Drawing.Imaging.ImageCodecInfo jpgEncoder = GetEncoderInfo(System.Drawing.Imaging.ImageFormat.Jpeg);
 
                         System.Drawing.Imaging.Encoder myEncoder =
                             System.Drawing.Imaging.Encoder.Compression;
@@ -101,7 +101,7 @@ namespace JalvaBex
 
                         // The post-increment gives names like ScannedJPG0.JPG, then
                         // ScannedJPG1.JPG.
-                        image.Save(diOutput.FullName + System.IO.Path.DirectorySeparatorChar + "ScannedJPG" + (count++).ToString() + ".JPG", jgpEncoder, myEncoderParameters);
+                        image.Save(diOutput.FullName + System.IO.Path.DirectorySeparatorChar + "ScannedJPG" + (count++).ToString() + ".JPG", jpgEncoder, myEncoderParameters);
                         ms.Close();
                         ms.Dispose();
                         myEncoderParameters.Dispose();
