@@ -926,15 +926,15 @@ namespace SRExchange
                     }
                     int nmScoresIndx = iniSecs.ToList().IndexOf(iniSecNm);
                     ref int nmScoretotal = ref nmScorestotal[nmScoresIndx];
-                    String[] temp2s = (String[])srExchange.iniFile.GetKeys(iniSecNm);
-                    foreach (String temp2 in temp2s)
+                    String[] segmentKeys = (String[])srExchange.iniFile.GetKeys(iniSecNm);
+                    foreach (String segmentKey in segmentKeys)
                     {
                         // Keys that are not segment names are skipped, and so are values that are
                         // not integers.
-                        int sg_id = GetSgmntId(temp2);
+                        int sg_id = GetSgmntId(segmentKey);
                         if (sg_id >= 0)
                         {
-                            String val_str = (String)srExchange.iniFile.GetValue(temp2, iniSecNm);
+                            String val_str = (String)srExchange.iniFile.GetValue(segmentKey, iniSecNm);
                             int val_int = 0;
                             if (!int.TryParse(val_str, out val_int))
                             {
@@ -1586,9 +1586,9 @@ namespace SRExchange
         private String GenerateStatementNm(int stageID_ZeroBased)
         {
             String sttmnt = null;
-            int tm = 0;
+            int stressDefectCount = 0;
             int rvrsbPrcnt = 0;
-            int pa = 0;
+            int restDefectCount = 0;
 
             if (String.IsNullOrEmpty(stageLabels[stageID_ZeroBased]))
             {
@@ -1597,12 +1597,12 @@ namespace SRExchange
 
             List<NMData2> nmData = nmDataDic[stageID_ZeroBased];
 
-            List<int> stipla = new List<int>();
-            List<int> pa_ = new List<int>();
-            List<int> siesmas = new List<int>();
-            List<int> hval0s = new List<int>();
-            List<int> pula1s = new List<int>();
-            List<int> pula2s = new List<int>();
+            List<int> abnormalLabels = new List<int>();
+            List<int> fixedLabels = new List<int>();
+            List<int> notVisualizedLabels = new List<int>();
+            List<int> reversibleLabels = new List<int>();
+            List<int> mostlyReversibleLabels = new List<int>();
+            List<int> partiallyReversibleLabels = new List<int>();
 
             for (int i = 0; i < nmData.Count(); i++)
             {
@@ -1611,7 +1611,7 @@ namespace SRExchange
                 int lblnbr = nmData[i].m_nLabel;
                 if (scrstrs > 0)
                 {
-                    tm++;
+                    stressDefectCount++;
                     // This is the reversible percent, rounded half up. For example, stress 3 and
                     // rest 1 give 2*100/3 = 66.7, which becomes 67: "mostly reversible" at the
                     // default cutoff of 67. Stress 3 and rest 0 give 100, which is reversible.
@@ -1620,62 +1620,62 @@ namespace SRExchange
                     // defect. This check comes before the percent classes.
                     if ((scrstrs > 0) && (scrrsts > 0) && (scrrsts >= scrstrs))
                     {
-                        pa_.Add(lblnbr);
+                        fixedLabels.Add(lblnbr);
                     }
                     else if (rvrsbPrcnt >= 100)
                     {
-                        hval0s.Add(lblnbr);
+                        reversibleLabels.Add(lblnbr);
                     }
                     else if (rvrsbPrcnt >= revCutOff)
                     {
-                        pula1s.Add(lblnbr);
+                        mostlyReversibleLabels.Add(lblnbr);
                     }
                     else if (rvrsbPrcnt < revCutOff)
                     {
-                        pula2s.Add(lblnbr);
+                        partiallyReversibleLabels.Add(lblnbr);
                     }
-                    stipla.Add(lblnbr);
+                    abnormalLabels.Add(lblnbr);
                 }
                 else if (scrstrs < 0)    // Register non-perfusion segments("NV" segments in an ini file).
                 {
-                    siesmas.Add(lblnbr);
+                    notVisualizedLabels.Add(lblnbr);
                 }
                 if (scrrsts > 0)
                 {
-                    pa++;
+                    restDefectCount++;
                 }
             }
 
             // Joining segment abnormality's labels in a string.
             // oia == all abnormality, oip == the fiest group being tested, oir = the rest group and two ungrouped ones.
-            String oia = JoinStrings(stipla);
-            String oipred = SegmentsGroup(pa_);
+            String oia = JoinStrings(abnormalLabels);
+            String oipred = SegmentsGroup(fixedLabels);
             if (String.IsNullOrEmpty(oipred))
             {
-                oipred = JoinStrings(pa_);
+                oipred = JoinStrings(fixedLabels);
             }
-            String oireverses = JoinStrings(hval0s);
-            String oimostlys = JoinStrings(pula1s);
-            String oipartialfs = JoinStrings(pula2s);
-            String oip2NV = JoinStrings(siesmas);
+            String oireverses = JoinStrings(reversibleLabels);
+            String oimostlys = JoinStrings(mostlyReversibleLabels);
+            String oipartialfs = JoinStrings(partiallyReversibleLabels);
+            String oip2NV = JoinStrings(notVisualizedLabels);
 
             // Setting the defect size for Stressed state
             String dfctsz = String.Empty;
             // Stress defect size counts the segments with a positive stress score: 1-2 small, 3-4
             // medium, 5 or more large.
-            if (tm > 0 && tm <= 2)
+            if (stressDefectCount > 0 && stressDefectCount <= 2)
             {
                 dfctsz = "small";
             }
-            else if (tm >= 3 && tm <= 4)
+            else if (stressDefectCount >= 3 && stressDefectCount <= 4)
             {
                 dfctsz = "medium";
             }
-            else if (tm >= 5)
+            else if (stressDefectCount >= 5)
             {
                 dfctsz = "large";
             }
-            else if (tm == 0)
+            else if (stressDefectCount == 0)
             {
                 dfctsz = "no";
             }
@@ -1683,19 +1683,19 @@ namespace SRExchange
             // Setting the defect size for Rested state
             String dfctsz_rest = String.Empty;
             // Rest size counts the segments with a positive rest score, using the same bands.
-            if (pa > 0 && pa <= 2)
+            if (restDefectCount > 0 && restDefectCount <= 2)
             {
                 dfctsz_rest = "a small defect";
             }
-            else if (pa >= 3 && pa <= 4)
+            else if (restDefectCount >= 3 && restDefectCount <= 4)
             {
                 dfctsz_rest = "a medium defect";
             }
-            else if (pa >= 5)
+            else if (restDefectCount >= 5)
             {
                 dfctsz_rest = "a large defect";
             }
-            else if (pa == 0)
+            else if (restDefectCount == 0)
             {
                 dfctsz_rest = "normal";
             }
@@ -1706,26 +1706,26 @@ namespace SRExchange
             // stress score because of the merge order.
             if (nmData.Count() > 0 && nmData[0].m_nScoreStrs != 0)
                 rvrsbPrcnt = (int)((((nmData[0].m_nScoreStrs - nmData[0].m_nScoreRst) * 100) / (nmData[0].m_nScoreStrs * 1.0)) + 0.5);
-            bool insm = false;
-            bool bRC432 = true;
-            String wrdgs_z = "reversible";
+            bool fixedOrMixed = false;
+            bool allFixed = true;
+            String defectCategory = "reversible";
             if (rvrsbPrcnt == 100)
             {
-                wrdgs_z = "reversible";
+                defectCategory = "reversible";
             }
             else if (rvrsbPrcnt <= 0)
             {
-                wrdgs_z = "partially reversible";
+                defectCategory = "partially reversible";
             }
             else if (rvrsbPrcnt >= revCutOff)       // use config value for CutOff measurement
             {
-                wrdgs_z = "mostly reversible";
+                defectCategory = "mostly reversible";
             }
             else if (rvrsbPrcnt < revCutOff)        // use config value for CutOff measurement
             {
-                wrdgs_z = "partially reversible";
+                defectCategory = "partially reversible";
             }
-            // Negative scores are treated as 0 here. insm is set by any fixed segment. bRC432
+            // Negative scores are treated as 0 here. fixedOrMixed is set by any fixed segment. allFixed
             // stays true only if every segment with stress has a rest score at least as high.
             for (int i = 0; i < nmData.Count(); i++)
             {
@@ -1741,11 +1741,11 @@ namespace SRExchange
                 }
                 if ((scrstrs >= 0) && (scrrsts > 0) && (scrrsts >= scrstrs))
                 {
-                    insm = true;
+                    fixedOrMixed = true;
                 }
                 else if (scrstrs > 0)
                 {
-                    bRC432 = false;
+                    allFixed = false;
                 }
             }
 
@@ -1776,24 +1776,24 @@ namespace SRExchange
                 szNMType += ".";
             }
             // A mix of two or more reversibility classes also takes the grouped wording.
-            if (((hval0s.Count() > 0 && pula2s.Count() > 0 && pula1s.Count() > 0) ||
-                 (hval0s.Count() > 0 && pula2s.Count() > 0 && pula1s.Count() == 0) ||
-                 (hval0s.Count() > 0 && pula2s.Count() == 0 && pula1s.Count() > 0) ||
-                 (hval0s.Count() == 0 && pula2s.Count() > 0 && pula1s.Count() > 0)))
+            if (((reversibleLabels.Count() > 0 && partiallyReversibleLabels.Count() > 0 && mostlyReversibleLabels.Count() > 0) ||
+                 (reversibleLabels.Count() > 0 && partiallyReversibleLabels.Count() > 0 && mostlyReversibleLabels.Count() == 0) ||
+                 (reversibleLabels.Count() > 0 && partiallyReversibleLabels.Count() == 0 && mostlyReversibleLabels.Count() > 0) ||
+                 (reversibleLabels.Count() == 0 && partiallyReversibleLabels.Count() > 0 && mostlyReversibleLabels.Count() > 0)))
             {
-                insm = true;
+                fixedOrMixed = true;
             }
 
             // With a single class and no fixed segment, the segment text comes from IntlStmntMkr's
             // grouping rather than from the per-class lists.
-            if (!insm)      // Staccato Documentation for combination of abnormality 1
+            if (!fixedOrMixed)      // Staccato Documentation for combination of abnormality 1
             {
-                List<String> inferiorF_ = new List<String>();
-                List<String> restnones = new List<String>();
-                List<String> reverseslates = new List<String>();
-                List<String> nmjostly = new List<String>();
-                List<String> arti_ = new List<String>();
-                IntlStmntMkr(stageLabels[stageID_ZeroBased], inferiorF_, restnones, reverseslates, nmjostly, arti_);
+                List<String> notVisualizedNames = new List<String>();
+                List<String> abnormalNames = new List<String>();
+                List<String> score2Names = new List<String>();
+                List<String> score3Names = new List<String>();
+                List<String> score4Names = new List<String>();
+                IntlStmntMkr(stageLabels[stageID_ZeroBased], notVisualizedNames, abnormalNames, score2Names, score3Names, score4Names);
                 // The lists built above are cleared because this path uses only IntlStmntMkr's
                 // output.
                 oip2NV = String.Empty;
@@ -1803,70 +1803,70 @@ namespace SRExchange
                 oia = String.Empty;
 
                 // Join all abnormality classes using comma and and.
-                restnones.AddRange(reverseslates);
-                restnones.AddRange(nmjostly);
-                restnones.AddRange(arti_);
+                abnormalNames.AddRange(score2Names);
+                abnormalNames.AddRange(score3Names);
+                abnormalNames.AddRange(score4Names);
 
-                for (int i = 0; i < restnones.Count(); i++)
+                for (int i = 0; i < abnormalNames.Count(); i++)
                 {
-                    oia += restnones[i];
-                    if (restnones.Count() > 1 && restnones.Count() - 2 == i)
+                    oia += abnormalNames[i];
+                    if (abnormalNames.Count() > 1 && abnormalNames.Count() - 2 == i)
                     {
                         oia += " and ";
                     }
-                    else if (restnones.Count() > 1 && restnones.Count() - 1 > i)
+                    else if (abnormalNames.Count() > 1 && abnormalNames.Count() - 1 > i)
                     {
                         oia += ", ";
                     }
-                    else if (restnones.Count() > 1 && restnones.Count() - 1 == i)
+                    else if (abnormalNames.Count() > 1 && abnormalNames.Count() - 1 == i)
                     {
                         // Wall names are substituted only once the whole joined text is known, and
                         // only when the item count equals the wall's segment count.
                         oia = oia.ToLower();
                         if ((oia.Contains("basal anterior")) && (oia.Contains("basal anteroseptal"))
                             && (oia.Contains("basal inferoseptal")) && (oia.Contains("basal inferior"))
-                            && (oia.Contains("basal inferolateral")) && (oia.Contains("basal anterolateral")) && (restnones.Count() == 6))
+                            && (oia.Contains("basal inferolateral")) && (oia.Contains("basal anterolateral")) && (abnormalNames.Count() == 6))
                         {
                             oia = "basal segments";
                         }
                         else if ((oia.Contains("basal anteroseptal")) && (oia.Contains("basal inferoseptal"))
                             && (oia.Contains("mid anteroseptal")) && (oia.Contains("mid inferoseptal"))
-                            && (oia.Contains("apical septal")) && (restnones.Count() == 5))
+                            && (oia.Contains("apical septal")) && (abnormalNames.Count() == 5))
                         {
                             oia = "septal wall";
                         }
                         else if ((oia.Contains("basal inferolateral")) && (oia.Contains("basal anterolateral"))
                             && (oia.Contains("mid inferolateral")) && (oia.Contains("mid anterolateral"))
-                            && (oia.Contains("apical lateral")) && (restnones.Count() == 5))
+                            && (oia.Contains("apical lateral")) && (abnormalNames.Count() == 5))
                         {
                             oia = "lateral wall";
                         }
                         else if ((oia.Contains("basal inferior")) && (oia.Contains("mid inferior"))
-                            && (oia.Contains("apical inferior")) && (restnones.Count() == 3))
+                            && (oia.Contains("apical inferior")) && (abnormalNames.Count() == 3))
                         {
                             oia = "inferior wall";
                         }
                         else if ((oia.Contains("basal anterior")) && (oia.Contains("mid anterior"))
-                            && (oia.Contains("apical anterior")) && (restnones.Count() == 3))
+                            && (oia.Contains("apical anterior")) && (abnormalNames.Count() == 3))
                         {
                             oia = "anterior wall";
                         }
                         else if ((oia.Contains("apical anterior")) && (oia.Contains("apical septal"))
                             && (oia.Contains("apical inferior")) && (oia.Contains("apical lateral"))
-                            && (oia.Contains("apex")) && (restnones.Count() == 5))
+                            && (oia.Contains("apex")) && (abnormalNames.Count() == 5))
                         {
                             oia = "apical";
                         }
                     }
                 }
-                for (int i = 0; i < inferiorF_.Count(); i++)
+                for (int i = 0; i < notVisualizedNames.Count(); i++)
                 {
-                    oip2NV += inferiorF_[i];
-                    if (inferiorF_.Count() > 1 && inferiorF_.Count() - 2 == i)
+                    oip2NV += notVisualizedNames[i];
+                    if (notVisualizedNames.Count() > 1 && notVisualizedNames.Count() - 2 == i)
                     {
                         oip2NV += " and ";
                     }
-                    else if (inferiorF_.Count() > 1 && inferiorF_.Count() - 1 > i)
+                    else if (notVisualizedNames.Count() > 1 && notVisualizedNames.Count() - 1 > i)
                     {
                         oip2NV += ", ";
                     }
@@ -1881,15 +1881,15 @@ namespace SRExchange
                     sttmnt += " and {rest_size} during rest";
                 }
 
-                String s = (stipla.Count > 1) ? "segments" : "segment";
+                String s = (abnormalLabels.Count > 1) ? "segments" : "segment";
                 sttmnt = sttmnt + ". It is a {defect category} perfusion abnormality{severity} located in the {segments} " + s + ".";
             }
             else
             {
-                if (bRC432)
+                if (allFixed)
                 {
                     // Fixed defect
-                    String s = (pa_.Count > 1) ? "segments" : "segment";
+                    String s = (fixedLabels.Count > 1) ? "segments" : "segment";
                     sttmnt = "Myocardial perfusion images show a {stress_size} defect{severity} during stress. It is a fixed perfusion abnormality in the {segments_fxd} " + s + ".";
                 }
                 else
@@ -1900,7 +1900,7 @@ namespace SRExchange
             }
 
             // Construction of the final sentence when there is no Abnormality in Stressed as well as Rested State
-            if ((rvrsbPrcnt == 0) && (tm == 0))
+            if ((rvrsbPrcnt == 0) && (stressDefectCount == 0))
             {
                 sttmnt = "Myocardial perfusion images show no evidence of myocardial infarction or ischemia.";
             }
@@ -1911,7 +1911,7 @@ namespace SRExchange
                 sttmnt += szNMType;
                 sttmnt = sttmnt.Replace("{stress_size}", dfctsz);
                 sttmnt = sttmnt.Replace("{rest_size}", dfctsz_rest);
-                sttmnt = sttmnt.Replace("{defect category}", wrdgs_z);
+                sttmnt = sttmnt.Replace("{defect category}", defectCategory);
                 sttmnt = sttmnt.Replace("{severity}", szSeverity);
                 sttmnt = sttmnt.Replace("{segments_fxd}", oipred.ToLower());
                 sttmnt = sttmnt.Replace("{segments}", oia.ToLower());
@@ -1920,22 +1920,22 @@ namespace SRExchange
                     String s_ = String.Empty;
                     if (!String.IsNullOrEmpty(oipred))
                     {
-                        String s = (pa_.Count > 1) ? "segments" : "segment";
+                        String s = (fixedLabels.Count > 1) ? "segments" : "segment";
                         s_ += "a fixed perfusion abnormality located in the " + oipred.ToLower() + " " + s + ", ";
                     }
                     if (!String.IsNullOrEmpty(oipartialfs))
                     {
-                        String s = (pula2s.Count > 1) ? "segments" : "segment";
+                        String s = (partiallyReversibleLabels.Count > 1) ? "segments" : "segment";
                         s_ += "a partially reversible perfusion abnormality located in the " + oipartialfs.ToLower() + " " + s + ", ";
                     }
                     if (!String.IsNullOrEmpty(oimostlys))
                     {
-                        String s = (pula1s.Count > 1) ? "segments" : "segment";
+                        String s = (mostlyReversibleLabels.Count > 1) ? "segments" : "segment";
                         s_ += "a mostly reversible perfusion abnormality located in the " + oimostlys.ToLower() + " " + s + ", ";
                     }
                     if (!String.IsNullOrEmpty(oireverses))
                     {
-                        String s = (hval0s.Count > 1) ? "segments" : "segment";
+                        String s = (reversibleLabels.Count > 1) ? "segments" : "segment";
                         s_ += "a reversible perfusion abnormality located in the " + oireverses.ToLower() + " " + s + ", ";
                     }
                     // The trailing ", " after the last group is trimmed before the period.
@@ -1946,11 +1946,11 @@ namespace SRExchange
 
                 }
             }
-            if (siesmas.Count > 0)
+            if (notVisualizedLabels.Count > 0)
             {
                 String sentence2 = " ({segmentsNV} segments were not well visualized)";
                 // Singular wording is used when exactly one segment was not well visualized.
-                if (1 == siesmas.Count())
+                if (1 == notVisualizedLabels.Count())
                 {
                     sentence2 = sentence2.Replace("segments were ", "segment was ");
                 }

@@ -1570,12 +1570,12 @@ namespace SRExchange {
             {
                 if (selected == false || forceRefresh == true)
                 {
-                    Report abttReport = topReport.subReports.FirstOrDefault(rpt => rpt.linkedRptBase == this);
-                    if (abttReport != null)
+                    Report ownReport = topReport.subReports.FirstOrDefault(rpt => rpt.linkedRptBase == this);
+                    if (ownReport != null)
                     {
                         try
                         {
-                            topReport.subReports.Remove(abttReport);
+                            topReport.subReports.Remove(ownReport);
                         }
                         catch (Exception e)
                         {

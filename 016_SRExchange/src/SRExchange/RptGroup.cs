@@ -484,22 +484,21 @@ namespace SRExchange
             if (!ret) return ret;
             
             // remove a rule associated with the entry as well, if exists
-            var rulesLeft = new List<Rule>();
+            var rulesToRemove = new List<Rule>();
             foreach (var ruleRM in srExch.rules)
             {
-                // Rules that target or are triggered by the removed entry are collected for
-                // deletion. The list named rulesLeft holds the rules being removed.
-                bool a = false;
+                // Rules that target or are triggered by the removed entry are collected for deletion.
+                bool removeRule = false;
                 if(ruleRM.targetEntry == removedEnt)
                 {
-                    a = true;
+                    removeRule = true;
                 }else if (ruleRM.HasRuleTrigger(removedEnt, true))
                 {
-                    a = true;
+                    removeRule = true;
                 }
-                if(a)
+                if(removeRule)
                 {
-                    rulesLeft.Add(ruleRM);
+                    rulesToRemove.Add(ruleRM);
                 }
             }
 
@@ -507,7 +506,7 @@ namespace SRExchange
             // note that there can be more than one rule per entry
             if (reOrderingInProcess == 0)
             {
-                foreach (var ruleRM in rulesLeft)
+                foreach (var ruleRM in rulesToRemove)
                 {
                     if (ruleRM.isDuplicatedTwoWayCopy == null)
                     {
@@ -516,19 +515,19 @@ namespace SRExchange
                     }
                     srExch.rules.Remove(ruleRM);
                 }
-                if (rulesLeft.Count() > 0)
+                if (rulesToRemove.Count() > 0)
                 {
                     // The remaining originals are renumbered RULE01, RULE02... with no gaps. Each
                     // copy takes the number of the last original before it.
-                    int iSecuence = 0;
+                    int iSequence = 0;
                     // fix subsequent rule indecies
                     foreach (var ruleRM in srExch.rules)
                     {
                         if (ruleRM.isDuplicatedTwoWayCopy == null)
                         {
-                            iSecuence++;
+                            iSequence++;
                         }
-                        var newRuleString = string.Format("RULE{0:D2}", iSecuence);
+                        var newRuleString = string.Format("RULE{0:D2}", iSequence);
                         if (newRuleString != ruleRM.ruleSection)
                         {   // fix
                             if (ruleRM.isDuplicatedTwoWayCopy == null)
@@ -858,19 +857,19 @@ namespace SRExchange
         internal bool IsGroupSectionHidden()
         {
             if (groupSection == null) return false;
-            int pluarlity = srExch.plurality;
+            int plurality = srExch.plurality;
 
             var mSect = "MSMT_BIOMETRY_";
             // The digit after the prefix is its value as a number, and A counts as 0 for fetus
             // letters. Sections at index plurality or higher are hidden, so with plurality 2,
             // BIOMETRY_2 and Fetus_C are hidden.
-            if (groupSection.secType == RptSection.SectType.measurment && groupSection.section.StartsWith(mSect, StringComparison.CurrentCultureIgnoreCase) && (groupSection.section[mSect.Length] - '0') >= pluarlity)
+            if (groupSection.secType == RptSection.SectType.measurment && groupSection.section.StartsWith(mSect, StringComparison.CurrentCultureIgnoreCase) && (groupSection.section[mSect.Length] - '0') >= plurality)
             {
                 return true;
             }
 
             var fSect = "FNDG_Fetus_";
-            if (groupSection.secType == RptSection.SectType.finding && groupSection.section.StartsWith(fSect, StringComparison.CurrentCultureIgnoreCase) && (groupSection.section[fSect.Length] - 'A') >= pluarlity)
+            if (groupSection.secType == RptSection.SectType.finding && groupSection.section.StartsWith(fSect, StringComparison.CurrentCultureIgnoreCase) && (groupSection.section[fSect.Length] - 'A') >= plurality)
             {
                 return true;
             }

@@ -767,7 +767,7 @@ namespace SRExchange
                 txt = iniFile.GetValue("Rpt_Display_Sq", "General");
                 if (!String.IsNullOrEmpty(txt))
                 {
-                    List<Report> festivity = new List<Report>();
+                    List<Report> orderedReports = new List<Report>();
                     // Addendum is always placed first when the display sequence names no Addendum.
                     if (!txt.Contains("Addendum"))
                         txt = txt.Insert(0, "Addendum|");
@@ -830,24 +830,24 @@ namespace SRExchange
                             var enList = reports.ToList().FindAll(rpt => rpt.secType == en);
                             if ((enList != null) && (enList.Count() > 0) && (en != RptSection.SectType.unknown))
                             {
-                                festivity.AddRange(enList);
+                                orderedReports.AddRange(enList);
                             }
                         }
                     }
                     // The listed reports are moved to the front in the listed order. Reports whose
                     // type is not listed keep their relative order after them.
-                    if (festivity.Count() > 0)
+                    if (orderedReports.Count() > 0)
                     {
                         // If a type appears twice in the sequence, its reports occur twice in
-                        // festivity. Remove then drops only one instance each time, and the
+                        // orderedReports. Remove then drops only one instance each time, and the
                         // reinsert leaves duplicates in reports.
-                        foreach (var u in festivity)
+                        foreach (var u in orderedReports)
                         {
                             reports.Remove(u);
                         }
 
                         int idx = 0;
-                        foreach (var dx in festivity)
+                        foreach (var dx in orderedReports)
                         {
                             reports.Insert(idx++, dx);
                         }

@@ -352,13 +352,13 @@ namespace SRExchange
 
         void GroupSection_Set(RptSection rptSect, BindingList<RptBase> rptGrps = null)
         {
-            RptSection parrentSection = null;
+            RptSection parentSection = null;
             // Only finding sections, when a combined findings section exists, and MSMT_BIOMETRY_
             // measurement sections are regrouped. Other sections are left untouched.
             if (rptSect.secType == RptSection.SectType.finding && mainFNDG != null)
-                parrentSection = mainFNDG;
+                parentSection = mainFNDG;
             else if (rptSect.secType == RptSection.SectType.measurment && rptSect.section.StartsWith("MSMT_BIOMETRY_"))
-                parrentSection = mainOB;
+                parentSection = mainOB;
             else return;
 
             if (rptGrps == null)
@@ -374,15 +374,15 @@ namespace SRExchange
             foreach (var group in rptGrps.Where(g => g is RptGroup))
             {
                 var realGroup = group as RptGroup;
-                realGroup.rptSection = parrentSection;
+                realGroup.rptSection = parentSection;
                 realGroup.groupSection = rptSect;
                 // Only groups whose parent was the merged child section move up. Nested groups
                 // keep their enclosing group as parent.
                 if (realGroup.parent == rptSect)
-                    realGroup.parent = parrentSection;
+                    realGroup.parent = parentSection;
                 // The ID is the parent's group count, hidden groups included, plus one, taken
                 // before this group is added. The first merged group therefore gets 1.
-                realGroup.groupID = parrentSection.rptGroups.Count + parrentSection.hiddenGroups.Count + 1;
+                realGroup.groupID = parentSection.rptGroups.Count + parentSection.hiddenGroups.Count + 1;
                 if (realGroup.rptEntries != null)
                 {
                     if (realGroup.rptEntries.Any(e => e is RptGroup))

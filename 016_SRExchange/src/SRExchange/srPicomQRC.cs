@@ -751,10 +751,10 @@ namespace SRExchange
         public static StudyFiles GetStudyFiles(IntPtr handlerQRC, string owner, string studyUID, DateTime studyDate)
         {
             StudyFiles studyFiles = null;
-            int owtDate = 0;
+            int iStudyDate = 0;
             // The archive takes dates as yyyyMMdd integers, for example 15 March 2021 becomes
             // 20210315.
-            if (string.IsNullOrEmpty(owner) || string.IsNullOrEmpty(studyUID) || !Int32.TryParse(studyDate.ToString("yyyyMMdd"), out owtDate))
+            if (string.IsNullOrEmpty(owner) || string.IsNullOrEmpty(studyUID) || !Int32.TryParse(studyDate.ToString("yyyyMMdd"), out iStudyDate))
             {
                 return studyFiles;
             }
@@ -764,7 +764,7 @@ namespace SRExchange
                 return studyFiles;
             }
             int iNumObjects = 0;
-            IntPtr pFileObject = pqr_ListStudyFilesWithTimes(handlerQRC, owner, studyUID, owtDate, ref iNumObjects,
+            IntPtr pFileObject = pqr_ListStudyFilesWithTimes(handlerQRC, owner, studyUID, iStudyDate, ref iNumObjects,
                 IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
             // From this point the caller gets a non-null StudyFiles, possibly with an empty list;
             // null is returned only for missing owner or UID or an unusable handle.
