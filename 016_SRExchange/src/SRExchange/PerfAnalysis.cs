@@ -926,7 +926,7 @@ namespace SRExchange
                     }
                     int nmScoresIndx = iniSecs.ToList().IndexOf(iniSecNm);
                     ref int nmScoretotal = ref nmScorestotal[nmScoresIndx];
-                    String[] segmentKeys = (String[])srExchange.iniFile.GetKeys(iniSecNm);
+                    String[] segmentKeys = srExchange.iniFile.GetKeys(iniSecNm);
                     foreach (String segmentKey in segmentKeys)
                     {
                         // Keys that are not segment names are skipped, and so are values that are
@@ -934,7 +934,7 @@ namespace SRExchange
                         int sg_id = GetSgmntId(segmentKey);
                         if (sg_id >= 0)
                         {
-                            String val_str = (String)srExchange.iniFile.GetValue(segmentKey, iniSecNm);
+                            String val_str = srExchange.iniFile.GetValue(segmentKey, iniSecNm);
                             int val_int = 0;
                             if (!int.TryParse(val_str, out val_int))
                             {
@@ -991,8 +991,8 @@ namespace SRExchange
             {
                 return false;
             }
-            String nFramesStr = (String)srExchange.iniFile.GetValue("NumFrames", "PERFUSION_ANALYSIS");
-            String offsetStr = (String)srExchange.iniFile.GetValue("Offset", "PERFUSION_ANALYSIS");
+            String nFramesStr = srExchange.iniFile.GetValue("NumFrames", "PERFUSION_ANALYSIS");
+            String offsetStr = srExchange.iniFile.GetValue("Offset", "PERFUSION_ANALYSIS");
             int nFrames = 0;
             int offset = 0;
             if ((!int.TryParse(nFramesStr, out nFrames)) || (!int.TryParse(offsetStr, out offset)))

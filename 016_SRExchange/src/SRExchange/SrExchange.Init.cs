@@ -724,12 +724,11 @@ namespace SRExchange
                         if (rule.MALE_RuleEvidences.Count > 0 && rule.FEMALE_RuleEvidences.Count > 0 && !rule.MALE_RuleEvidences.Any(re => re.sourceEntry.entryType == RptEntry.EntryType.CAL))
                         {
                             var rule2 = new Rule(iniFile, i, this);
-                            RptEntry tmp = rule2.targetEntry;
-                            RptEntry tmp2 = rule2.MALE_RuleEvidences[0].sourceEntry;
-                            rule2.targetEntry = tmp2;
+                            RptEntry oldTarget = rule2.targetEntry;
+                            rule2.targetEntry = rule2.MALE_RuleEvidences[0].sourceEntry;
                             rule2.targetEntry.hasRule = true;
-                            rule2.MALE_RuleEvidences[0].sourceEntry = tmp;
-                            rule2.FEMALE_RuleEvidences[0].sourceEntry = tmp;
+                            rule2.MALE_RuleEvidences[0].sourceEntry = oldTarget;
+                            rule2.FEMALE_RuleEvidences[0].sourceEntry = oldTarget;
                             rule2.isDuplicatedTwoWayCopy = rule;
                             rules.Add(rule2);
                         }

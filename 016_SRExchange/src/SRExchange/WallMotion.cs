@@ -363,7 +363,7 @@ namespace SRExchange {
             if (jsfHeader.iImageTime == 0) {
                 jsfHeader.iImageTime = Convert.ToInt32(now.ToString("HHmm"));
             }
-            uint dwModality = (uint)srExchange.studyData.dwModality;
+            uint dwModality = srExchange.studyData.dwModality;
             if (dwModality <= 0) {
                 dwModality = 128u;
             }
