@@ -715,7 +715,7 @@ namespace SRExchange
             }
 
             String imgFilePath = null;
-            foreach (var pifObj in srExchange.studyFiles.pifObj.Where(p => ((p.Header.dwObjectType == 1) && (p.Header.szDescription.Equals("Perfusion Analysis", StringComparison.CurrentCultureIgnoreCase)))).Reverse())
+            foreach (var pifObj in srExchange.studyFiles.pifObj.Where(p => ((p.Header.dwObjectType == srPicomQRC.PO_OBJECTTYPE_IMAGE) && (p.Header.szDescription.Equals("Perfusion Analysis", StringComparison.CurrentCultureIgnoreCase)))).Reverse())
             {
                 var entry = pifObj.Entries.LastOrDefault(e => (!String.IsNullOrEmpty(e.szFileName)));
                 if (!String.IsNullOrEmpty(entry.szFileName))

@@ -279,9 +279,9 @@ namespace SRExchange {
             }
 
             if (fileType == FILETYPE.jsf) {
-                Header.dwObjectType = 6u;
+                Header.dwObjectType = srPicomQRC.PO_OBJECTTYPE_JPEG_SEQUENCE;
             } else if (fileType == FILETYPE.img) {
-                Header.dwObjectType = 1u;
+                Header.dwObjectType = srPicomQRC.PO_OBJECTTYPE_IMAGE;
                 Header.szDescription = "Wall Motion Analysis";
             }
 
@@ -663,12 +663,12 @@ namespace SRExchange {
             Func<srPicomQRC.PifObject, Boolean> filter = null;
             if (fileType == FILETYPE.img) {
                 filter = (p) => {
-                    return (p.Header.dwObjectType == 1u) &&
+                    return (p.Header.dwObjectType == srPicomQRC.PO_OBJECTTYPE_IMAGE) &&
                            p.Header.szDescription.Equals("Wall Motion Analysis", StringComparison.CurrentCultureIgnoreCase);
                 };
             } else if (fileType == FILETYPE.jsf) {
                 filter = (p) => {
-                    return (p.Header.dwObjectType == 6u);
+                    return (p.Header.dwObjectType == srPicomQRC.PO_OBJECTTYPE_JPEG_SEQUENCE);
                 };
             } else { return szCompressedFilePath; }
 
