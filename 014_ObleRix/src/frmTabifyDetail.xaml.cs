@@ -32,7 +32,7 @@ namespace ObleRix
             {
                 if (tfiOriginal.defaultAll)
                 {
-                    comboCols.SelectedItem = "2";
+                    comboCols.SelectedItem = TabifyFindingsInfo.defaultColString;
                     chkEvenClass.IsChecked = true;
                     chkTableClass.IsChecked = true;
                     chkOddClass.IsChecked = true;
@@ -62,7 +62,7 @@ namespace ObleRix
             tfiSaved = new TabifyFindingsInfo(tfiOriginal.findingSection);
 
             // "2" is the default column count, so only other counts are stored.
-            if (comboCols.SelectedItem.ToString() != "2")
+            if (comboCols.SelectedItem.ToString() != TabifyFindingsInfo.defaultColString)
             {
                 tfiSaved.defaultAll = false;
                 tfiSaved.columnCount = int.Parse(comboCols.SelectedItem.ToString());
@@ -71,7 +71,7 @@ namespace ObleRix
             // A checked default box stores its fixed class name and ignores the text box.
             if ((bool)chkTableClass.IsChecked)
             {
-                tfiSaved.tableClass = "table-row-2";
+                tfiSaved.tableClass = TabifyFindingsInfo.defaultTable;
             }
             else
             {
@@ -80,7 +80,7 @@ namespace ObleRix
             }
             if ((bool)chkEvenClass.IsChecked)
             {
-                tfiSaved.rowClassEven = "even-table-row";
+                tfiSaved.rowClassEven = TabifyFindingsInfo.defaultEven;
             }
             else
             {
@@ -89,7 +89,7 @@ namespace ObleRix
             }
             if ((bool)chkOddClass.IsChecked)
             {
-                tfiSaved.rowClassOdd = "odd-table-row";
+                tfiSaved.rowClassOdd = TabifyFindingsInfo.defaultOdd;
             }
             else
             {

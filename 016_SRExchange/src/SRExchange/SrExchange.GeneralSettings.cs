@@ -658,18 +658,18 @@ namespace SRExchange
 				// item[4] is the odd class. For example "X^4" gives 4 columns with the default
 				// classes.
 				List<string> fndgs = new List<string>(stringValue.Split(new char[] { '|' }).ToArray());
-				int columnCount = 2;
-				string cssClass = "table-row-2";
-				string oddClass = "odd-table-row";
-				string evenClass = "even-table-row";
+				int columnCount = TabifyFindingsInfo.defaultColInt;
+				string cssClass = TabifyFindingsInfo.defaultTable;
+				string oddClass = TabifyFindingsInfo.defaultOdd;
+				string evenClass = TabifyFindingsInfo.defaultEven;
 				foreach (string s in fndgs)
 				{
 					// The defaults are reset for every entry, so settings from one entry do not
 					// carry over to the next.
-					columnCount = 2; // 2 is default
-					cssClass = "table-row-2"; // default, no ';' belonw, report will look for individual css for each column
-					oddClass = "odd-table-row"; // default, no ';' below, report will look for individual css for odd
-					evenClass = "even-table-row"; // default, no ';' below, report will look for individual css for even
+					columnCount = TabifyFindingsInfo.defaultColInt;
+					cssClass = TabifyFindingsInfo.defaultTable; // default, no ';' belonw, report will look for individual css for each column
+					oddClass = TabifyFindingsInfo.defaultOdd; // default, no ';' below, report will look for individual css for odd
+					evenClass = TabifyFindingsInfo.defaultEven; // default, no ';' below, report will look for individual css for even
 					string[] item = s.Split(new char[] { '^' });
 					if (item != null && item.Count<string>() > 0)
 					{
