@@ -105,16 +105,16 @@ namespace ObleRix
                 // Saved format is user;_;server;port;[source;]flag, e.g. "user;_;host;796;1" (5
                 // fields) or "user;_;host;796;SRC;2" (6 fields). Field 1 is never read, and
                 // ReadLoginString guarantees at least 5 fields.
-                var usernameInius = loginString.Split(';');
+                var loginFields = loginString.Split(';');
 
-                signin.UserName = usernameInius[0];
-                signin.ServerIP = usernameInius[2];
-                signin.Port = usernameInius[3];
+                signin.UserName = loginFields[0];
+                signin.ServerIP = loginFields[2];
+                signin.Port = loginFields[3];
 
                 // The source is present only in the 6-field form.
-                if (usernameInius.Length > 5)
+                if (loginFields.Length > 5)
                 {
-                    signin.Source = usernameInius[4];
+                    signin.Source = loginFields[4];
                     txtSource.Text = signin.Source;
                 }
             }

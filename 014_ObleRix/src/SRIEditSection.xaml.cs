@@ -39,7 +39,7 @@ namespace ObleRix
         /// </value>
         public bool optional { get; private set; }
         // Text shown in the name label
-        public string lablename = "Section Name:";
+        public string labelName = "Section Name:";
 
         /// <summary>
         /// Disables the optional checkbox.
@@ -117,7 +117,7 @@ namespace ObleRix
             // and leaves every property unchanged.
             if (string.IsNullOrWhiteSpace(txtsection.Text))
             {
-                System.Windows.MessageBox.Show(string.Format(SyroTec.Common.Functions.GetString(17), lablename.TrimEnd(':')));
+                System.Windows.MessageBox.Show(string.Format(SyroTec.Common.Functions.GetString(17), labelName.TrimEnd(':')));
                 return;
             }
             if (txtsection.Text.Contains("^") || txtTitle.Text.Contains("^"))
@@ -139,9 +139,9 @@ namespace ObleRix
 
         private void SRIEditSection_Loaded(object sender, RoutedEventArgs e)
         {
-            // The label is applied on Loaded, so a caller can set lablename after construction but
+            // The label is applied on Loaded, so a caller can set labelName after construction but
             // before showing the window.
-            lblname.Content = lablename;
+            lblname.Content = labelName;
         }
     }
 }

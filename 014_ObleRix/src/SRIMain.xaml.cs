@@ -309,7 +309,7 @@ namespace ObleRix
             RptSection section = EntryDictionary[_CurrentSection];
 
             SRIEditSection editsec = new SRIEditSection("", false, "", true);
-            editsec.lablename = "Group Name:";
+            editsec.labelName = "Group Name:";
             editsec.ShowDialog();
             if (editsec.isSave == true)
             {
@@ -354,7 +354,7 @@ namespace ObleRix
             _CurrentSection = m_drp.DataRecord.DataItem.ToString();
             RptSection section = EntryDictionary[_CurrentSection];
             SRIEditSection editsec = new SRIEditSection(section.menuString, false, string.Empty, section.optional);
-            editsec.lablename = "Section Name:";
+            editsec.labelName = "Section Name:";
 
             var sectionType = section.secType;
             // Mandatory section types keep their name, so only the optional flag can change for
@@ -449,11 +449,11 @@ namespace ObleRix
 
         private void xamDataGrid_Sections_RecordActived(object sender, RecordActivatedEventArgs e)
         {
-            var vv = ((XamDataGrid)sender).ActiveRecord as DataRecord;
+            var activeRecord = ((XamDataGrid)sender).ActiveRecord as DataRecord;
             // Only data rows load a section, not header, summary or other record types.
-            if (vv != null && vv.RecordType == RecordType.DataRecord)
+            if (activeRecord != null && activeRecord.RecordType == RecordType.DataRecord)
             {
-                LoadSection(vv.DataItem as string);
+                LoadSection(activeRecord.DataItem as string);
             }
         }
 
@@ -727,7 +727,7 @@ namespace ObleRix
 
             sec.DisableOptionalCheckbox();
             sec.Title = "Upload to Server";
-            sec.lablename = "Template Name:";
+            sec.labelName = "Template Name:";
             sec.ShowDialog();
             if (sec.isSave == false)
             {
@@ -934,9 +934,9 @@ namespace ObleRix
             }
 
             string section = "ReportType";
-            List<string> rettype = ReadWriteINIfile.ReadSection(section, settings.TEMPPATH + SRIfilename).ToList();
+            List<string> reportTypeLines = ReadWriteINIfile.ReadSection(section, settings.TEMPPATH + SRIfilename).ToList();
 
-            foreach (string t in rettype)
+            foreach (string t in reportTypeLines)
             {
                 if (t.Contains("=Unpublished Local Templates"))
                 {

@@ -120,8 +120,8 @@ namespace ObleRix
         private void CreateEvidences()
         {
             RptEntryWrapper rew = (this.lbCopyEntries.SelectedItem as RptEntryWrapper);
-            RuleEvidence rule1 = new RuleEvidence(SrExchange.GenderType.male, this.newRule.MALE_RuleEvidences.Count() + 1, rew.re);
-            this.newRule.MALE_RuleEvidences.Add(rule1);
+            RuleEvidence maleEvidence = new RuleEvidence(SrExchange.GenderType.male, this.newRule.MALE_RuleEvidences.Count() + 1, rew.re);
+            this.newRule.MALE_RuleEvidences.Add(maleEvidence);
             string strRanges = "";
             System.Collections.Generic.List<System.Tuple<double, double>> myTuple = null;
             if (this.newRule.operand != Rule.OperandType.EXCLUSIVE)
@@ -131,7 +131,7 @@ namespace ObleRix
                 myTuple=RuleEvidenceWrapper.validRanges(strRanges);
                 if (myTuple == null)
                     return;
-                RuleEvidenceWrapper.ParseRanges(rule1.ruleRanges, myTuple);
+                RuleEvidenceWrapper.ParseRanges(maleEvidence.ruleRanges, myTuple);
                 // While the same-ranges box is unchecked, strRanges switches to the female text
                 // for use below.
                 if (this.cb1.IsChecked.HasValue)
@@ -145,8 +145,8 @@ namespace ObleRix
 
                 }
             }
-            RuleEvidence rule2 = new RuleEvidence(SrExchange.GenderType.female, this.newRule.FEMALE_RuleEvidences.Count() + 1, rew.re);
-            this.newRule.FEMALE_RuleEvidences.Add(rule2);
+            RuleEvidence femaleEvidence = new RuleEvidence(SrExchange.GenderType.female, this.newRule.FEMALE_RuleEvidences.Count() + 1, rew.re);
+            this.newRule.FEMALE_RuleEvidences.Add(femaleEvidence);
             if (this.newRule.operand != Rule.OperandType.EXCLUSIVE)
             {
                 if (this.cb1.IsChecked.HasValue)
@@ -163,7 +163,7 @@ namespace ObleRix
                 myTuple=RuleEvidenceWrapper.validRanges(strRanges);
                 if (myTuple == null)
                     return;
-                RuleEvidenceWrapper.ParseRanges(rule2.ruleRanges, myTuple);
+                RuleEvidenceWrapper.ParseRanges(femaleEvidence.ruleRanges, myTuple);
           
             }
         }

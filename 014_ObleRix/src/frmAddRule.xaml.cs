@@ -224,12 +224,12 @@ namespace ObleRix
             }
             else
             {
-                RuleEvidence ref2 = new RuleEvidence(SRExchange.SrExchange.GenderType.female, 1, mRptE);
-                newRule.FEMALE_RuleEvidences.Add(ref2);
+                RuleEvidence femaleEvidence = new RuleEvidence(SRExchange.SrExchange.GenderType.female, 1, mRptE);
+                newRule.FEMALE_RuleEvidences.Add(femaleEvidence);
 
                 rst = RuleEvidenceWrapper.validRanges(txtEdit2.Text);
                 if (rst == null) return;
-                RuleEvidenceWrapper.ParseRanges(ref2.ruleRanges, rst);
+                RuleEvidenceWrapper.ParseRanges(femaleEvidence.ruleRanges, rst);
             }
         }
 

@@ -173,9 +173,9 @@ namespace ObleRix
                             if (selectedEntries.Count == 0) break;
                             if (selectedEntries.Any(re => string.Equals(re.menuString, sRE)))
                             {
-                                RptEntry retype = selectedEntries.First(re => string.Equals(re.menuString, sRE));
-                                if( retype != null )
-                                   listBoxMeasurement.SelectedItems.Add(retype);
+                                RptEntry matchedEntry = selectedEntries.First(re => string.Equals(re.menuString, sRE));
+                                if( matchedEntry != null )
+                                   listBoxMeasurement.SelectedItems.Add(matchedEntry);
                             }
                         }
                     }
@@ -198,14 +198,14 @@ namespace ObleRix
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
             _srExch.iniFile.CleanSection("CopyPrior", false);
-            IList irl = this.listBoxMeasurement.SelectedItems;
-            if (irl != null)
+            IList selectedItems = this.listBoxMeasurement.SelectedItems;
+            if (selectedItems != null)
             {
-                if (irl.Count > 0)
+                if (selectedItems.Count > 0)
                 {
                     _srExch.iniFile.AddSection("CopyPrior");
                     int index = 1;
-                    foreach (RptEntry re in irl)
+                    foreach (RptEntry re in selectedItems)
                     {
                         // The counter runs across all sections, so keys stay unique: the third
                         // selected entry in section "LV" gives "LV_003".

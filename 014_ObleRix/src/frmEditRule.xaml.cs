@@ -76,11 +76,11 @@ namespace ObleRix
                 }
             }
 
-            var myTTR = mRptE.GetRules(Rule.OperandType.ANY);
+            var myTargetRules = mRptE.GetRules(Rule.OperandType.ANY);
 
-            if (myTTR != null)
+            if (myTargetRules != null)
             {
-                foreach (Rule r in myTTR)
+                foreach (Rule r in myTargetRules)
                 {
                     if (r.operand == Rule.OperandType.COPY)
                     {

@@ -369,12 +369,12 @@ namespace ObleRix
             if (lbRows.SelectedItem != null)
             {
                 // do not try to make this lean because all behind bindings will not be updated properly
-                ComboObjStyleBIO tmpComboObj1 = lbRows.SelectedItem as ComboObjStyleBIO;
+                ComboObjStyleBIO selectedRow = lbRows.SelectedItem as ComboObjStyleBIO;
                 // Setting the selection to null and back raises lbRows_SelectionChanged, which
                 // rebuilds comboBoxColumn from the changed row. Selecting index 0 then reloads the
                 // cell fields.
                 lbRows.SelectedItem = null;
-                lbRows.SelectedItem = tmpComboObj1;
+                lbRows.SelectedItem = selectedRow;
                 comboBoxColumn.SelectedItem = null;
                 comboBoxColumn.SelectedIndex = 0;
             }

@@ -255,15 +255,15 @@ namespace ObleRix
         private void BindWidths(RptTable currentTable)
         {
             StringBuilder sb = new StringBuilder();
-            foreach(var ww in currentTable.columnWidths)
+            foreach(var width in currentTable.columnWidths)
             {
-                sb.Append(ww);
+                sb.Append(width);
                 sb.Append("~");
             }
-            string checkW = sb.ToString();
-            if (!string.IsNullOrEmpty(checkW))
+            string widthsText = sb.ToString();
+            if (!string.IsNullOrEmpty(widthsText))
             {
-                txtWidth.Text = checkW.Substring(0, checkW.Length - 1);
+                txtWidth.Text = widthsText.Substring(0, widthsText.Length - 1);
             }
         }
 

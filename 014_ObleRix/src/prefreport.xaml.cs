@@ -421,10 +421,10 @@ namespace ObleRix
             try
             {
                 string[] logoArrayExisting = new string[0];
-                string temp = _srExch.GetScriptEntry("ShowLogo", "General");
+                string showLogo = _srExch.GetScriptEntry("ShowLogo", "General");
                 string tempSltdLogo = _srExch.GetScriptEntry("SelectedLogo", "General");
                 int sltdLogo = 0;
-                if (!string.IsNullOrEmpty(temp))
+                if (!string.IsNullOrEmpty(showLogo))
                 {
                     chkShowlogo.IsChecked = true;
                     btnBrowse.IsEnabled = true;
@@ -435,7 +435,7 @@ namespace ObleRix
                         Int32.TryParse(tempSltdLogo, out sltdLogo);
 
 
-                    logoArrayExisting = temp.Split('|');
+                    logoArrayExisting = showLogo.Split('|');
                     sp.logoCollection.AddRange(logoArrayExisting);
                     comboLogos.SelectedIndex = sltdLogo;
                     // A SelectedLogo value past the end of the list, or a negative one, throws
