@@ -205,8 +205,7 @@ namespace ObleRix
             // the round trip.
             using (var stream = new MemoryStream(Encoding.Default.GetBytes(temp_xml_char_array)))
             {
-                string dataformat = DataFormats.Rtf;
-                rtfBox.Selection.Load(stream, dataformat);
+                rtfBox.Selection.Load(stream, DataFormats.Rtf);
             }
 
             rtfBox.SelectAll();

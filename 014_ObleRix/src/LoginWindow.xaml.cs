@@ -315,8 +315,7 @@ namespace ObleRix
                 login = login + signin.Source + ";2";
             else
                 login += "1";
-            var usernameandurl = login;
-            ReadWriteINIfile.SaveSectionValue(SrDesigner, LOGIN, usernameandurl, m_INIpath);
+            ReadWriteINIfile.SaveSectionValue(SrDesigner, LOGIN, login, m_INIpath);
 
             onHelpSuccess = OnHelpSuccess;
             // Reset before each launch; only OnHelpSuccess sets it back to true, when the server's

@@ -1089,8 +1089,7 @@ namespace ObleRix
 
         private void btnHelp_Click(object sender, RoutedEventArgs e)
         {
-            String server = settings.HelpURL;
-            SyroTec.HelpViewer.HelpMediator.ShowHelp("SRDesigner", server);
+            SyroTec.HelpViewer.HelpMediator.ShowHelp("SRDesigner", settings.HelpURL);
             return;
         }
 

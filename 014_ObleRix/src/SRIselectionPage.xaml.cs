@@ -182,9 +182,8 @@ namespace ObleRix
 
         private string SaveToString()
         {
-            string file = "# SRDesigner Autosaved on ";
             // The header line uses the "yyyyMMdd HH:mm" format.
-            string autosave = file + DateTime.Now.ToString("yyyyMMdd HH:mm");
+            string autosave = "# SRDesigner Autosaved on " + DateTime.Now.ToString("yyyyMMdd HH:mm");
 
             StringBuilder sb = new StringBuilder(autosave);
             sb.Append(Environment.NewLine);
