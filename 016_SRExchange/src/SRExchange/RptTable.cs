@@ -206,7 +206,7 @@ namespace SRExchange
 					break;
 				// TRW lines written with '^' separators are rewritten to '|' so they split like
 				// the rest.
-				if (line.StartsWith("TRW") && line.Contains("^")) // hack fix to prior bug
+				if (line.StartsWith("TRW") && line.Contains("^"))
 					line = line.Replace("^", "|");
 
 				string[] data = line.Split('|');

@@ -138,7 +138,7 @@ namespace SRExchange
                             var referenceGroup = rptSec.rptAllGroups.FirstOrDefault(g => g.realSection == currSec);
                             if (referenceGroup != null)
                             {
-                                if (!rptSec.reportOrders.Contains(group.groupID)) // Fix Order issue
+                                if (!rptSec.reportOrders.Contains(group.groupID)) // a group already in the order keeps its place
                                 {
                                     // Place the new group right after the reference group. With
                                     // reportOrders [1,4,7] and reference 4, the new ID goes in at
