@@ -244,24 +244,38 @@ namespace DicomImport
                 return;
             SendButton.IsEnabled = false;
             System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait; ;
-            // Saves the entered destination first, so every send also makes it the current one in
-            // the settings file.
-            SaveButton_Click(null, null);
-            SendDCM dcmSender = new SendDCM();
-            dcmSender.ipAddress = host.Text;
-            // Throws if the port text is not a whole number.
-            dcmSender.port = Convert.ToInt32(port.Text);
-            dcmSender.remoteAE = remoteAE.Text;
-            dcmSender.localAE = localAE.Text;
-            SelectFiles();
-            foreach (DicomFile file in files)
+            try
             {
-                // Every file is queued first; Send then transmits the whole batch.
-                dcmSender.PushCStore(file);
+                // Saves the entered destination first, so every send also makes it the current one
+                // in the settings file.
+                SaveButton_Click(null, null);
+                SendDCM dcmSender = new SendDCM();
+                dcmSender.ipAddress = host.Text;
+                // Throws if the port text is not a whole number; the message is shown below and
+                // the window stays open.
+                dcmSender.port = Convert.ToInt32(port.Text);
+                dcmSender.remoteAE = remoteAE.Text;
+                dcmSender.localAE = localAE.Text;
+                SelectFiles();
+                foreach (DicomFile file in files)
+                {
+                    // Every file is queued first; Send then transmits the whole batch.
+                    dcmSender.PushCStore(file);
+                }
+                dcmSender.Send();
             }
-            dcmSender.Send();
-            System.Windows.Input.Mouse.OverrideCursor = null;
-            SendButton.IsEnabled = true;
+            catch (Exception err)
+            {
+                // Send reports socket errors itself; any other failure, such as a rejected
+                // association, is shown here.
+                MessageBox.Show(err.Message);
+                return;
+            }
+            finally
+            {
+                System.Windows.Input.Mouse.OverrideCursor = null;
+                SendButton.IsEnabled = true;
+            }
             this.Close();
         }
     }

@@ -253,6 +253,7 @@ namespace MelbeMex
 		{
 			if (e.Exception is TaskCanceledException)
 			{
+				e.Handled = true;
 				return;
 			}
 			ServerInfoFromINI.SignOut();
@@ -268,6 +269,7 @@ namespace MelbeMex
 				return;
 			}
 			AppExceptionOnce = true;
+			e.Handled = true;
 			Logger.Instance.WriteUnhandledException("Dispatcher exception", e.Exception);
 		}
 

@@ -315,7 +315,7 @@ namespace ObleRix
             {
                 // The duplicate test compares group menu strings exactly, so a name differing only
                 // in case counts as new.
-                if (section.rptGroups.Where(x => x.menuString.Equals(editsec.sectionname)).FirstOrDefault() != null)        // Check duplicate group
+                if (section.rptGroups != null && section.rptGroups.Where(x => x.menuString.Equals(editsec.sectionname)).FirstOrDefault() != null)        // Check duplicate group
                 {
                     frmDialog instance = new frmDialog("Group " + editsec.sectionname + " already existed.",
                                                                     "", false, false, false, "OK", "", "");
@@ -439,9 +439,10 @@ namespace ObleRix
                 srExch.rptSections.Remove(section);
                 this.setSections();
 
-                // After the rebuild, the first remaining section becomes active and is loaded
-                // through RecordActivated.
-                xamDataGrid_Sections.Records[0].IsActive = true;
+                // After the rebuild, the first remaining section, if any, becomes active and is
+                // loaded through RecordActivated.
+                if (xamDataGrid_Sections.Records.Count > 0)
+                    xamDataGrid_Sections.Records[0].IsActive = true;
                 xamDataGrid_Sections.Focus();
             }
         }

@@ -314,8 +314,13 @@ namespace ObleRix
                 string backupfile = settings.TEMPPATH + ReadSRIScript.JalmetixSRIScripts + ".save";
                 string ININewFileName = settings.TEMPPATH + ReadSRIScript.JalmetixSRIScripts;
                 // The current file becomes the .save backup before the .new file takes its name.
-                // File.Move throws if a .save file is already there, and the catch below reports
-                // that.
+                // A .save file left by an earlier save whose upload failed is removed first, as
+                // File.Move does not overwrite.
+                if (File.Exists(backupfile))
+                {
+                    File.SetAttributes(backupfile, System.IO.FileAttributes.Normal);
+                    File.Delete(backupfile);
+                }
                 File.Move(ININewFileName, backupfile);
                 File.Move(ININewFile, ININewFileName);
 

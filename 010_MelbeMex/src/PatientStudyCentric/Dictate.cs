@@ -474,6 +474,7 @@ namespace MelbeMex.PatientStudyCentric
             if (!IsInitialized)
             {
                 ThrowException("Uninitialized.");
+                return;
             }
 
             IntPtr ptrGeneric = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(SyroTec.Utils.mciSendCommandNativeMethods.MCI_GENERIC_PARMS)));
@@ -486,8 +487,12 @@ namespace MelbeMex.PatientStudyCentric
             Marshal.FreeHGlobal(ptrGeneric);
             if (m_err != 0)
             {
-                // A failed stop closes the device and removes any temporary save file.
+                // A failed stop closes the device and removes any temporary save file. The status
+                // is set to normal first so that the close does not stop again, and the close
+                // leaves it uninitialized.
+                m_status = SyroTec.Settings.settings.SndStatus.sndNormal;
                 InternalClose();
+                return;
             }
 
             m_status = SyroTec.Settings.settings.SndStatus.sndNormal;

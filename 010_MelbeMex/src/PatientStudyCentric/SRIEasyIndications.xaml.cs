@@ -173,7 +173,8 @@ namespace MelbeMex.PatientStudyCentric
         {
           if (srIselectedFnds.rptSubentry != null)
             srIselectedFnds.rptSubentry.selected = srIselectedFnds.selected;
-          srIselectedFnds.rptentry.selected = srIselectedFnds.selected;
+          // An entry with sub-entries stays selected while any of them is.
+          srIselectedFnds.rptentry.selected = srIselectedFnds.selected || srIselectedFnds.rptSubentry != null && srIselectedFnds.rptentry.rptSubEntries.Any(rseS => rseS.selected);
           // A radio entry ends unselected when none of its options is still selected.
           if (!srIselectedFnds.selected && srIselectedFnds.rptentry.controlType == SRExchange.RptEntry.ControlType.radiobutton && srIselectedFnds.rptentry.rptSubEntries != null)
           {
@@ -183,13 +184,13 @@ namespace MelbeMex.PatientStudyCentric
           }
         }
         // Entries dropped from the grid are written back after the kept ones. Select and deselect
-        // keep deselectList and selectedFind disjoint, so this pass never undoes a choice applied
-        // above.
+        // keep deselectList and selectedFind disjoint, and an entry keeps its selection while a
+        // kept sub-entry of it is selected, so this pass never undoes a choice applied above.
         foreach (SRIselectedFnds rsiSf in this.deselectList)
         {
           if (rsiSf.rptSubentry != null)
             rsiSf.rptSubentry.selected = false;
-          rsiSf.rptentry.selected = false;
+          rsiSf.rptentry.selected = rsiSf.rptSubentry != null && rsiSf.rptentry.rptSubEntries.Any(rseS => rseS.selected);
           if (rsiSf.rptentry.controlType == SRExchange.RptEntry.ControlType.radiobutton && rsiSf.rptentry.rptSubEntries != null)
           {
             IEnumerable<SRExchange.RptSubEntry> source = ((IEnumerable<SRExchange.RptSubEntry>) rsiSf.rptentry.rptSubEntries).Where<SRExchange.RptSubEntry>((Func<SRExchange.RptSubEntry, bool>) (rseS => rseS.selected));
@@ -260,12 +261,13 @@ namespace MelbeMex.PatientStudyCentric
         return;
       BindingList<SRIselectedFnds> itemsSource = this.searchresults.ItemsSource as BindingList<SRIselectedFnds>;
       // Each keystroke filters the list already shown, so deleting characters cannot widen it. An
-      // empty list plus Backspace rebuilds from availableFind before filtering. Entries already in
-      // the grid are skipped by Reset, so none is added twice.
+      // empty list plus Backspace empties availableFind and rebuilds it before filtering. Entries
+      // already in the grid are skipped by Reset, so none is added twice.
       if (itemsSource.Count == 0 && e.Key == Key.Back)
       {
         using (new WaitCursor())
         {
+          this.availableFind.Clear();
           this.Reset(this.availableFind, false);
           itemsSource = this.availableFind;
         }

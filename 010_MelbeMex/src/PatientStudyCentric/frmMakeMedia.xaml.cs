@@ -338,8 +338,12 @@ namespace MelbeMex.PatientStudyCentric
                     return;
                 }
 
-                SelectSeries(m_SeriesView.Table, Convert.ToBoolean(e.Editor.Value));
-                m_SeriesView.Table.AcceptChanges();
+                // A study without series has no series view; only Tables[1] is updated then.
+                if (m_SeriesView != null)
+                {
+                    SelectSeries(m_SeriesView.Table, Convert.ToBoolean(e.Editor.Value));
+                    m_SeriesView.Table.AcceptChanges();
+                }
                 SelectSeries(m_DataSet.Tables[1], Convert.ToBoolean(e.Editor.Value));
                 m_DataSet.Tables[1].AcceptChanges();
             }
@@ -1459,12 +1463,15 @@ namespace MelbeMex.PatientStudyCentric
 
         private void uncheckSeries_Click(object sender, RoutedEventArgs e)
         {
-            // Only series of the active study are cleared, in both Tables[1] and the grid's copy.
+            // Only series of the active study are cleared, in both Tables[1] and the grid's copy,
+            // which a study without series does not have.
             foreach (DataRow row in m_DataSet.Tables[1].Rows)
                 if ((int)row["id"] == headerID)
                     row["Selected"] = false;
             m_DataSet.Tables[1].AcceptChanges();
 
+            if (m_SeriesView == null)
+                return;
             foreach (DataRow row in m_SeriesView.Table.Rows)
                 if (Convert.ToInt32(row["id"]) == headerID)
                     row["Selected"] = false;

@@ -612,15 +612,15 @@ namespace MelbeMex.PatientStudyCentric
 
         private void DeleteSCButton_Click(object sender, RoutedEventArgs e, object btnC)
         {
+            ComboBoxItem cbItem;
             lock (m_LockLiveTile)
             {
                 m_itemcontent = btnC.ToString();
-                // The indexer throws if the toolbar has no button with this name.
-                User_Control.shortcutBtnControl btn = shortCutButtons[m_itemcontent];
-                DropTarget.Children.Remove(btn);
-                ComboBoxItem cbItem = cbItems.FirstOrDefault(i => i.Content.Equals(m_itemcontent));
-                DeleteShortcut(cbItem);
+                cbItem = cbItems.FirstOrDefault(i => i.Content.Equals(m_itemcontent));
             }
+            // DeleteShortcut asks first, outside the lock, and takes the button off the toolbar
+            // only when the answer is Yes.
+            DeleteShortcut(cbItem);
         }
         
         private void Button_Click(object sender, RoutedEventArgs e)

@@ -89,7 +89,7 @@ namespace SyroTec.Utils
         }
         /// <summary>
         /// With includeWriteToDisk false the change lives only in the cache. Otherwise (also in the
-        /// 4-argument form) the file is saved and the whole cache, every file included, is dropped.
+        /// 4-argument form) the file is saved and dropped from the cache; other files keep theirs.
         /// </summary>
         public static int SaveSectionValue(String section, String key, String value, String filename, bool includeWriteToDisk = true)
         {
@@ -98,7 +98,7 @@ namespace SyroTec.Utils
             if (includeWriteToDisk)
             {
                 ini.Save("");
-                Clear();
+                iniFileList.Remove(filename);
             }
             return 1;
         }

@@ -196,7 +196,9 @@ namespace SRExchange
                 
                 string query = query_in.Replace("*", fieldNames);
 
-                query = ExpandMacros(query);
+                // Values go into the statement text, as the data source takes no parameters, so
+                // their quotes are doubled.
+                query = ExpandMacros(query, false, null, true);
 
                 int flag = 0;
                 int returnedRow = 0;
@@ -355,7 +357,7 @@ namespace SRExchange
 
         }
 
-        public string ExpandMacros(string string_in, bool translate = false, RptEntry rptEntry = null)
+        public string ExpandMacros(string string_in, bool translate = false, RptEntry rptEntry = null, bool sqlQuote = false)
         {
             string result = string_in;
             if (string.IsNullOrEmpty(result)) return result;
@@ -430,7 +432,7 @@ namespace SRExchange
 
                             if (tx_value.Contains(match))
                             {
-                                tx_value = tx_value.Replace(match, value);
+                                tx_value = tx_value.Replace(match, sqlQuote ? value.Replace("'", "''") : value);
                             }
 
                             result = result.Replace(match, tx_value);
@@ -439,7 +441,7 @@ namespace SRExchange
 
                     else
                     {
-                        result = result.Replace(match, value);
+                        result = result.Replace(match, sqlQuote ? value.Replace("'", "''") : value);
                     }
 
                     if (string.IsNullOrEmpty(value))

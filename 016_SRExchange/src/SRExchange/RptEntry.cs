@@ -2868,7 +2868,8 @@ namespace SRExchange {
                 rptSubEntries.ListChanged += new ListChangedEventHandler(rptSubEntries_ListChanged);
             }
 
-            RptSubEntry newRptSubEntry = new RptSubEntry(this, menuString_in);
+            // The order argument picks the constructor that splits free text after '^' into rptText.
+            RptSubEntry newRptSubEntry = new RptSubEntry(this, menuString_in, 0);
             rptSubEntries.Add(newRptSubEntry);
             newRptSubEntry.PropertyChanged += new PropertyChangedEventHandler(rptSubEntry_PropertyChanged);
             srExch.SetDirty();

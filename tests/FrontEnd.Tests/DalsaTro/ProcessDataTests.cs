@@ -164,6 +164,9 @@ namespace FrontEnd.Tests.DalsaTro
             WriteDicom(Path.Combine("src", "x.dcm"), "1.2", "1.2.3", "1.2.3.9", "");
             WriteDicom(Path.Combine("src", "sub", "y.dcm"), "1.2", "1.2.3", "1.2.3.1", "");
             string copy = Path.Combine(work, "copy");
+            // A file that another program only reads is ready to copy.
+            using (File.Open(Path.Combine(work, "src", "x.dcm"), FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.True(ProcessData.IsFileUnLocked(Path.Combine(work, "src", "x.dcm")));
             ProcessData.CopyDirectory(Path.Combine(work, "src"), copy, true, new[] { new global::DalsaTro.SeriesClass { seriesUID = "1.2.3.9" } });
             Assert.False(File.Exists(Path.Combine(copy, "x.dcm")));
             Assert.True(File.Exists(Path.Combine(copy, "sub", "y.dcm")));

@@ -37,6 +37,9 @@ BSA=1.8
             var size = back.GetRptEntry(2, 1);
             Assert.Equal("Cavity", size.groupName);
             Assert.Equal("normal", size.rptSubEntries.Single(s => s.selected).menuString);
+            var added = size.AddSubEntry("enlarged^is enlarged");
+            Assert.Equal("enlarged", added.menuString);
+            Assert.Equal("is enlarged", added.rptText);
         }
 
         [Fact]

@@ -35,11 +35,16 @@ namespace FrontEnd.Tests.SyroTec
                 Assert.Equal("gamma", ReadWriteINIfile.ReadString("Server1", "Host", file));
                 ReadWriteINIfile.Clear();
                 Assert.Equal("beta", ReadWriteINIfile.ReadString("Server1", "Host", file));
+                // Saving another file to disk keeps this file's cache-only edit.
+                ReadWriteINIfile.SaveSectionValue("Server1", "Host", "delta", file, false);
+                ReadWriteINIfile.SaveSectionValue("Server1", "Port", "11112", file + ".other");
+                Assert.Equal("delta", ReadWriteINIfile.ReadString("Server1", "Host", file));
             }
             finally
             {
                 ReadWriteINIfile.Clear();
                 File.Delete(file);
+                File.Delete(file + ".other");
             }
         }
 
