@@ -1282,11 +1282,10 @@ namespace FenviBex.Utils
                     int iXdim, int iYdim, int iNumJpegs, [In, MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPStr)] string[] lpnewFileNames);
 
             /// <summary>
-            /// The buffer is passed as an immutable string, so native writes into it are not
-            /// visible to the caller.
+            /// The native side fills the caller's byte buffer, up to iBufSize bytes.
             /// </summary>
             [DllImport("JalmetixQRC.dll")]
-            public static extern int pqr_ListFilesFromProfileOrVirtualFolder(IntPtr handle, string lpszVirtualFolder, string lpszSubFolder, string lpszFileExtension, int iMaxNumRequired, ref int lpiNumReturned, string lpBuffer, int iBufSize);
+            public static extern int pqr_ListFilesFromProfileOrVirtualFolder(IntPtr handle, string lpszVirtualFolder, string lpszSubFolder, string lpszFileExtension, int iMaxNumRequired, ref int lpiNumReturned, byte[] lpBuffer, int iBufSize);
 
             /// <summary>
             /// The callback delegate has to stay alive for the whole enumeration call.
@@ -1376,7 +1375,7 @@ namespace FenviBex.Utils
 
             [DllImport("JalmetixQRC.dll")]
             public static extern int pqr_GetNotes(IntPtr handle, string pszOwner, string pszAccount, string pszSUID, int iStudyDate, int iMode,
-                string pszPrivate, int iPrivateSize, string pszPublic, int iPublicSize, string pszFuture1, int iFuture1Size, string pszFuture2, int iFuture2Size);
+                System.Text.StringBuilder pszPrivate, int iPrivateSize, System.Text.StringBuilder pszPublic, int iPublicSize, System.Text.StringBuilder pszFuture1, int iFuture1Size, System.Text.StringBuilder pszFuture2, int iFuture2Size);
 
             [DllImport("JalmetixQRC.dll")]
             public static extern int pqr_DicomJalmetixSendSeries(IntPtr handle, Structs.DICOM_JALMETIX_SEND_SERIES_INFO lpSeries);

@@ -730,8 +730,8 @@ namespace MelbeMex
 		}
 
 		/// <summary>
-		/// Singletons are cleared, and then Environment.Exit(0) ends the process at once with code
-		/// 0.
+		/// Singletons are cleared, and then Environment.Exit ends the process at once with the
+		/// application's exit code, so a failed command line login still exits with -1.
 		/// </summary>
 		private void App_Exit(object sender, ExitEventArgs e)
 		{
@@ -744,7 +744,7 @@ namespace MelbeMex
 			LanguageChangedEvent = null;
 			Instance = null;
 			Dispatcher.InvokeShutdown();
-			Environment.Exit(0);
+			Environment.Exit(e.ApplicationExitCode);
 		}
 
 		/// <summary>

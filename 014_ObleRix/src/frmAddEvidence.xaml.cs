@@ -108,7 +108,8 @@ namespace ObleRix
 
                 }
             }
-            CreateEvidences();
+            if (!CreateEvidences())
+                return;
             isOK = true;
             this.Close();
         }
@@ -116,8 +117,9 @@ namespace ObleRix
         /// <summary>
         /// Male evidence is numbered after the existing male list, e.g. with 2 entries it gets 3.
         /// Female evidence is numbered against the female list separately.
+        /// Ranges that fail validation leave both lists as they were and return false.
         /// </summary>
-        private void CreateEvidences()
+        private bool CreateEvidences()
         {
             RptEntryWrapper rew = (this.lbCopyEntries.SelectedItem as RptEntryWrapper);
             RuleEvidence maleEvidence = new RuleEvidence(SrExchange.GenderType.male, this.newRule.MALE_RuleEvidences.Count() + 1, rew.re);
@@ -130,7 +132,10 @@ namespace ObleRix
                
                 myTuple=RuleEvidenceWrapper.validRanges(strRanges);
                 if (myTuple == null)
-                    return;
+                {
+                    this.newRule.MALE_RuleEvidences.Remove(maleEvidence);
+                    return false;
+                }
                 RuleEvidenceWrapper.ParseRanges(maleEvidence.ruleRanges, myTuple);
                 // While the same-ranges box is unchecked, strRanges switches to the female text
                 // for use below.
@@ -162,10 +167,15 @@ namespace ObleRix
                 
                 myTuple=RuleEvidenceWrapper.validRanges(strRanges);
                 if (myTuple == null)
-                    return;
+                {
+                    this.newRule.MALE_RuleEvidences.Remove(maleEvidence);
+                    this.newRule.FEMALE_RuleEvidences.Remove(femaleEvidence);
+                    return false;
+                }
                 RuleEvidenceWrapper.ParseRanges(femaleEvidence.ruleRanges, myTuple);
           
             }
+            return true;
         }
 
 

@@ -166,7 +166,7 @@ namespace ObleRix
             return true;
         }
 
-        bool validSelections(IEnumerable<RptEntryWrapper> selREW)
+        bool validSelections(IEnumerable<RptEntryWrapper> selREW, bool skipSelectedSpec = true)
         {
             if (selREW == null || selREW.Count() == 0)
             {
@@ -206,12 +206,11 @@ namespace ObleRix
 
 			int x = lbSpec.SelectedIndex;
 
-            // An entry may belong to only one spec. The spec being edited is skipped, so it can be
-            // saved again with its own entries.
-            if( mLssp != null && x >= 0 )
+            // An entry may belong to only one spec. On Save the spec being edited is skipped, so it
+            // can be saved again with its own entries; Add skips none.
+            if( mLssp != null )
             {
-                KeyValuePair<SentenceSpec, SentenceSpec> kv = mLssp.ElementAt(x);
-                SentenceSpec ssCurrSpec = kv.Value;
+                SentenceSpec ssCurrSpec = skipSelectedSpec && x >= 0 ? mLssp.ElementAt(x).Value : null;
 
                 foreach( KeyValuePair<SentenceSpec,SentenceSpec> kvs in mLssp )
                 {
@@ -301,7 +300,7 @@ namespace ObleRix
                                                  where re.selected
                                                  select re;
 
-            if( !validSelections( selREW ))
+            if( !validSelections( selREW, false ))
             {
                 return;
             }

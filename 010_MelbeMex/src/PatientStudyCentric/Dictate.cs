@@ -340,7 +340,8 @@ namespace MelbeMex.PatientStudyCentric
             if (m_err != 0)
             {
                 ThrowException( m_err, "MCI_SET");
-                m_status = SyroTec.Settings.settings.SndStatus.sndNormal;
+                // ThrowException has already closed the device.
+                m_status = SyroTec.Settings.settings.SndStatus.sndUninit;
                 return false;
             }
             return true;
@@ -394,7 +395,8 @@ namespace MelbeMex.PatientStudyCentric
             if (m_err != 0)
             {
                 ThrowException(m_err, "MCI_RECORD");
-                m_status = SyroTec.Settings.settings.SndStatus.sndNormal;
+                // ThrowException has already closed the device.
+                m_status = SyroTec.Settings.settings.SndStatus.sndUninit;
                 return false;
             }
 
@@ -413,9 +415,9 @@ namespace MelbeMex.PatientStudyCentric
                 ThrowException("Uninitialized.");
             }
 
-            // At or past the end there is nothing to pause. No command is sent and the status is
-            // kept.
-            if (Position >= Length)
+            // At or past the end of playback there is nothing to pause. No command is sent and the
+            // status is kept. A recording that appends at the end is still paused.
+            if (state != SyroTec.Settings.settings.SndStatus.sndPausedRecording && Position >= Length)
             {
                 return;
             }

@@ -433,9 +433,11 @@ namespace MelbeMex.PatientStudyCentric
             // Runs before the flag changes and unticks non-DCM series of the active study.
             CheckDefaultSeries(false);
             // rdPICOM is cleared before the combined checkbox is unchecked. Its Unchecked handler
-            // then sees no PICOM mode and leaves the lossless boxes as they are.
+            // then sees no PICOM mode and leaves the lossless boxes as they are, so the combined
+            // flag is cleared here.
             rdPICOM.IsChecked = false;
             cc.bDicomExport = true;
+            cc.bDicomImageWithPICOMCD = false;
             gblossless.IsEnabled = true;
             chkDICOMimageWithPICOMCD.IsEnabled = false;
             chkDICOMimageWithPICOMCD.IsChecked = false;

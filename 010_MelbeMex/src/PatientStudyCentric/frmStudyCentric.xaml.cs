@@ -262,7 +262,7 @@ namespace MelbeMex.PatientStudyCentric
                                             }
                                         }
                                     }
-                                    if (filename == "")
+                                    if (filename == "" && k == objHeader.dwNumEntries - 1)
                                     {
                                         filename = "NoFileName.JSF";
                                         fileExtension = "JSF";
@@ -301,7 +301,7 @@ namespace MelbeMex.PatientStudyCentric
                                             filename = filename + "+" + TempFileName;
                                         }
                                     }
-                                    if (filename == "")
+                                    if (filename == "" && k == objHeader.dwNumEntries - 1)
                                     {
                                         filename = "NoFileName.SNP";
                                         fileExtension = "SNP";
@@ -343,7 +343,7 @@ namespace MelbeMex.PatientStudyCentric
                                             }
                                         }
                                     }
-                                    if (filename == "")
+                                    if (filename == "" && k == objHeader.dwNumEntries - 1)
                                     {
                                         filename = "NoFileName.ANT";
                                         fileExtension = "ANT";
@@ -424,7 +424,7 @@ namespace MelbeMex.PatientStudyCentric
                                             }
                                         }
                                     }
-                                    if (filename == "")
+                                    if (filename == "" && k == objHeader.dwNumEntries - 1)
                                     {
                                         filename = "NoFileName.CPA";
                                         fileExtension = "CPA";

@@ -943,7 +943,7 @@ namespace SyroTec.Utils {
             public static extern bool pqr_GetServerTime(IntPtr handle, ref Structs.SystemTime lgmt, ref Structs.SystemTime lpst);
 
             [DllImport("JalmetixQRC.dll", EntryPoint = "pqr_GetNotes")]
-            public static extern int pqr_GetNotes(IntPtr handle, string pszOwner, string pszAccount, string pszSUID, int iStudyDate, int iMode, string pszPrivate, int iPrivateSize, string pszPublic, int iPublicSize, string pszFuture1, int iFuture1Size, string pszFuture2, int iFuture2Size);
+            public static extern int pqr_GetNotes(IntPtr handle, string pszOwner, string pszAccount, string pszSUID, int iStudyDate, int iMode, System.Text.StringBuilder pszPrivate, int iPrivateSize, System.Text.StringBuilder pszPublic, int iPublicSize, System.Text.StringBuilder pszFuture1, int iFuture1Size, System.Text.StringBuilder pszFuture2, int iFuture2Size);
 
 
 

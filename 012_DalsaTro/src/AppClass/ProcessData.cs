@@ -58,6 +58,8 @@ namespace DalsaTro.AppClass
             bool ret = false;
             try
             {
+                // A failed subfolder turns this back to false.
+                ret = true;
                 SourcePath = SourcePath.EndsWith(@"\") ? SourcePath : SourcePath + @"\";
                 DestinationPath = DestinationPath.EndsWith(@"\") ? DestinationPath : DestinationPath + @"\";
 
@@ -125,8 +127,6 @@ namespace DalsaTro.AppClass
                             ret = false;
                     }
                 }
-
-                ret = true;
             }
             catch
             {
@@ -140,6 +140,8 @@ namespace DalsaTro.AppClass
             bool ret = false;
             try
             {
+                // A failed subfolder turns this back to false.
+                ret = true;
                 SourcePath = SourcePath.EndsWith(@"\") ? SourcePath : SourcePath + @"\";
                 DestinationPath = DestinationPath.EndsWith(@"\") ? DestinationPath : DestinationPath + @"\";
 
@@ -164,8 +166,6 @@ namespace DalsaTro.AppClass
                             ret = false;
                     }
                 }
-
-                ret = true;
             }
             catch
             {
@@ -179,6 +179,8 @@ namespace DalsaTro.AppClass
             bool ret = false;
             try
             {
+                // A failed subfolder turns this back to false.
+                ret = true;
                 SourcePath = SourcePath.EndsWith(@"\") ? SourcePath : SourcePath + @"\";
                 DestinationPath = DestinationPath.EndsWith(@"\") ? DestinationPath : DestinationPath + @"\";
 
@@ -206,8 +208,6 @@ namespace DalsaTro.AppClass
                             ret = false;
                     }
                 }
-
-                ret = true;
             }
             catch (Exception ex)
             {
@@ -222,6 +222,8 @@ namespace DalsaTro.AppClass
             bool ret = false;
             try
             {
+                // A failed subfolder turns this back to false.
+                ret = true;
                 SourcePath = SourcePath.EndsWith(@"\") ? SourcePath : SourcePath + @"\";
                 DestinationPath = DestinationPath.EndsWith(@"\") ? DestinationPath : DestinationPath + @"\";
 
@@ -253,8 +255,6 @@ namespace DalsaTro.AppClass
                             ret = false;
                     }
                 }
-
-                ret = true;
             }
             catch (Exception ex)
             {

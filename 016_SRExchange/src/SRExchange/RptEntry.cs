@@ -811,6 +811,7 @@ namespace SRExchange {
                         _includeToEFW= false  ;
                         // 'A' to '0' , 'B' to '1'
                         int plurality_index = groupName.Last() - 65;
+                        if (srExch.plurality == 1) plurality_index = 0;
                         string finalStr = menuString + plurality_index.ToString();
                         if ((srExch.includeToEFWs).Contains(finalStr, srExch.strEqualityComparer))
                             _includeToEFW = true;

@@ -169,10 +169,8 @@ namespace SRExchange
                             // GA has 2nd param or it's not db-driven GA...
                             if (int.TryParse(_temp[1], out _GA) && _GA > 2000)
                             {
-                                // re is not null-checked here, so a BOSTONZ call whose first
-                                // argument cannot be resolved throws when it has a numeric second
-                                // argument above 2000.
-                                RptEntry efw = re.realSection.rptAllEntries.FirstOrDefault(x => x.menuString == "EFW");
+                                // A first argument that cannot be resolved adds no EFW entry.
+                                RptEntry efw = re?.realSection.rptAllEntries.FirstOrDefault(x => x.menuString == "EFW");
                                 if (efw != null && !refs.Contains(efw))
                                     refs.Add(efw);
                             }

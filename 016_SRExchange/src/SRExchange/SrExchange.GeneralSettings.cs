@@ -612,16 +612,16 @@ namespace SRExchange
 				miscKey = $"MiscValList{miscIdx + 1}";
 				stringValue = iniFile.GetValue(miscKey, "General");
 				string[] Vals = null;
-				// A value list is stored only when an empty entry had to be added. A list that
-				// already contains an empty entry, for example "A||B", is stored as null.
+				// An empty entry is added to a value list that has none, so "A|B" gives A, B and an
+				// empty choice, while "A||B" is kept as it is.
 				if (!string.IsNullOrEmpty(stringValue))
 				{
 					temp = stringValue.Split(new Char[] { '|', '~' }).ToList();
 					if (!temp.Contains(string.Empty))
 					{
 						temp.Add(string.Empty);
-						Vals = temp.ToArray();
 					}
+					Vals = temp.ToArray();
 				}
 				customHdrValList.Add(Vals);
 

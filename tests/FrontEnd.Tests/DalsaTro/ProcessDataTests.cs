@@ -167,9 +167,12 @@ namespace FrontEnd.Tests.DalsaTro
             // A file that another program only reads is ready to copy.
             using (File.Open(Path.Combine(work, "src", "x.dcm"), FileMode.Open, FileAccess.Read, FileShare.Read))
                 Assert.True(ProcessData.IsFileUnLocked(Path.Combine(work, "src", "x.dcm")));
-            ProcessData.CopyDirectory(Path.Combine(work, "src"), copy, true, new[] { new global::DalsaTro.SeriesClass { seriesUID = "1.2.3.9" } });
+            var unselected = new[] { new global::DalsaTro.SeriesClass { seriesUID = "1.2.3.9" } };
+            Assert.True(ProcessData.CopyDirectory(Path.Combine(work, "src"), copy, true, unselected));
             Assert.False(File.Exists(Path.Combine(copy, "x.dcm")));
             Assert.True(File.Exists(Path.Combine(copy, "sub", "y.dcm")));
+            // Without overwrite the subfolder's copy fails, and so does the whole copy.
+            Assert.False(ProcessData.CopyDirectory(Path.Combine(work, "src"), copy, false, unselected));
         }
 
         private FileInfo WriteDicom(string name, string sopClass, string studyUid, string seriesUid, string seriesDescription)

@@ -51,10 +51,12 @@ namespace FrontEnd.Tests.SRExchange
             Assert.Equal("140.00", srx.GetRptEntry(1, 1).inputValue);
         }
 
-        [Fact]
-        public void CalWithMissingReferenceHasNoValue()
+        [Theory]
+        [InlineData("[001]+[009]")]
+        [InlineData("BOSTONZ([009], 2005)")]
+        public void CalWithMissingReferenceHasNoValue(string formula)
         {
-            var srx = TestIni.Load(TemplateTests.Echo.Replace("ZSCORE([001])", "[001]+[009]"));
+            var srx = TestIni.Load(TemplateTests.Echo.Replace("ZSCORE([001])", formula));
             Assert.True(string.IsNullOrEmpty(srx.GetRptEntry(1, 3).inputValue));
         }
 

@@ -9,6 +9,9 @@ namespace FrontEnd.Tests.SRExchange
     {
         internal const string Echo = @"[General]
 BSA=1.8
+Misc1=Rhythm
+MiscVal1=sinus
+MiscValList1=sinus||paced
 [REPORT]
 001=SCT|O|S|MSMT_2D
 002=SCT|O|S|FNDG_Left_Ventricle
@@ -34,6 +37,7 @@ BSA=1.8
             Assert.Equal("4.2", lvid.inputValue);
             Assert.Equal("cm", lvid.unitRange);
             Assert.Equal("[ 3.5 - 5.6 ] cm", lvid.GetRangeText());
+            Assert.Equal(new[] { "sinus", "", "paced" }, back.customHdrValList.Single());
             var size = back.GetRptEntry(2, 1);
             Assert.Equal("Cavity", size.groupName);
             Assert.Equal("normal", size.rptSubEntries.Single(s => s.selected).menuString);
@@ -94,6 +98,16 @@ BSA=1.8
         {
             Assert.True(TestIni.Load("[General]\nBSA=1\n").enableOBCalculation);
             Assert.False(TestIni.Load("[General]\nDisable_OB_Calculations=1\n").enableOBCalculation);
+        }
+
+        [Fact]
+        public void SingletonMeasurementIncludedInEfwStaysIncluded()
+        {
+            var srx = TestIni.Load("[General]\nPlurality=1\n[REPORT]\n001=SCT|O|S|MSMT_OB\n[MSMT_OB]\n001=MOB|O|T|L|BPD|5.0|20w1d|50\n");
+            srx.GetRptEntry(1, 1).includeToEFW = true;
+            string saved = Path.Combine(Path.GetDirectoryName(srx.iniFilePath), "saved.ini");
+            srx.Save(true, saved);
+            Assert.True(new global::SRExchange.SrExchange(saved, false).GetRptEntry(1, 1).includeToEFW);
         }
 
         [Theory]
